@@ -102,7 +102,7 @@ public class CameraRotation : MonoBehaviour
 					_rotateByAmount = Vector3.zero;
 				}
 			}
-			else if( _uiCameraController.CurrentScreen == UICameraController.ScreenType.Home
+			else if( _uiCameraController.CurrentScreen == UICameraController.ScreenType.GarageMain
 				|| _uiCameraController.CurrentScreen == UICameraController.ScreenType.MyCars
 				|| _uiCameraController.CurrentScreen == UICameraController.ScreenType.Visual
 				)

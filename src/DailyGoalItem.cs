@@ -3,8 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 using EB;
+using Sparx = EB.Sparx;
 using EB.Sparx;
 
 /// <summary>

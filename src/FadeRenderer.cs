@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
+using Time = UnityEngine.Time;
 using EB;
 
 // See AnimateText.cs as a reference

@@ -557,7 +557,7 @@ public class GameCenterChallengeManager : MonoBehaviour
 		// The popup callback looks up the same first pending achievement again, so the pending set
 		// must not change while the popup is open.
 		IAchievementDescription aD = GetAchievementToChallenge();
-	    if (button == PopupScript.CALLBACK_BUTTON.ICON_1)
+	    if (button == PopupScript.CALLBACK_BUTTON.OK)
 	    {
 			GameObject go = ScreenManager.Instance.OpenPopup ("GameCenterChallengeSelectFriendsUI", false);
 			if (go != null)
@@ -598,7 +598,7 @@ public class GameCenterChallengeManager : MonoBehaviour
 	{
 		// This local hides the leaderboardData field.
 		var leaderboardData = GetLeaderboardToChallenge();
-		if (button == PopupScript.CALLBACK_BUTTON.ICON_1) {
+		if (button == PopupScript.CALLBACK_BUTTON.OK) {
 			GameObject go = ScreenManager.Instance.OpenPopup ("GameCenterChallengeSelectFriendsUI", false);
 			if (go != null) {
 				GameCenterChallengeSelectFriendsUI cSFUI = go.GetComponent<GameCenterChallengeSelectFriendsUI>();

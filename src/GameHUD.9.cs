@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using EB;
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 public partial class GameHud : MonoBehaviour
 {

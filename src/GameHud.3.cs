@@ -5,6 +5,7 @@ using EB;
 using EB.Sequence;
 using EB.Sparx;
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 //
 // This class is for controlling hud elements during the game.  shows and hides depending on race

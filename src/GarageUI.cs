@@ -1148,7 +1148,7 @@ public class GarageUI : MonoBehaviour
         // tournament is still running.
         int t = info.ends - EB.Time.Now;
         // Returns true only for a running tournament whose SeenStatus is still NONE.
-        if (t > 0 && info.SeenStatus == eTournamentSeenStatus.NONE)
+        if (t > 0 && info.SeenStatus == TournamentManager.TournamentInfo.TOURNAMENT_SEEN_STATUS.NOT_SEEN)
         {
             return true;
         }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine;
+using EB;
 
 /// <summary>
 /// Level-up popup: captures each animated widget's resting state, hides it, then animates

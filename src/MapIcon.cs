@@ -238,7 +238,7 @@ public class MapIcon : MonoBehaviour
 		{
 			case MapDBObject.RaceType.Challenge:
 			{
-				if ( _thisRace.RaceType == RaceDB.RACE_TYPE.DragRace )
+				if ( _thisRace.RaceType == RaceDB.RACE_TYPE.DRAG )
 				{
 					if ( _thisRace.raceID.Contains("xp") )
 					{

@@ -62,7 +62,7 @@ public class MapSubIcon : MonoBehaviour {
 
         // Progress is filled in only when the map's race type is drag. Otherwise the progress
         // label is hidden.
-        if (_raceInfo.raceType == RaceDB.RACE_TYPE.DRAG) {
+        if (_raceType == RaceDB.RACE_TYPE.DRAG) {
             SetProgress ();
         }
         else {

@@ -138,7 +138,7 @@ public class MapUI : MonoBehaviour
         {
             icon.Initialize();
         }
-        MapManager.Instance.LerpRegionColors(false);
+        MapManager.Instance.LerpRegionColors(false, 1f);
         MapManager.Instance.CalculateMapBounds();
 
         NGUITools.SetActive(_overlayPanel, false);

@@ -83,7 +83,7 @@ public class MapUIRegion : MonoBehaviour
 				string mapId = element._mapId;
 				if (mapId.StartsWith(MapManager.GetClassPrefix(Class)))
 				{
-					ECS.MapInfo map = MapManager.Instance.MapDB.GetMapInfo(mapId);
+					MapDBObject.MapInfo map = MapManager.Instance.MapDB.GetMapInfo(mapId);
 					foreach (string raceId in map.raceIDList)
 					{
 						if (Profile.Instance.IsRaceWon(raceId))

@@ -1,4 +1,5 @@
 using UnityEngine;
+using EB;
 using System.Collections;
 using System;
 using System.Collections.Generic;

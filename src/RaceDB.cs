@@ -476,6 +476,7 @@ public class RaceDB
         LAP,
         SPEED_TRAP,
         DRIFT_LAP,
+        NORMAL,
     }
 
     public enum RACE_MODE
@@ -490,6 +491,8 @@ public class RaceDB
         RACE_WARS,
         TEST_TRACK,
         UNDERGROUND,
+        NONE,
+        BASIC,
     }
 
     static Dictionary<int, RaceData> _RaceDataDicByHash = new Dictionary<int, RaceData>();

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using EB;
+using Sparx = EB.Sparx;
 
 /// <summary>
 /// Popup shown when online race fuel is empty. It lets the player use a spare fuel can, use a

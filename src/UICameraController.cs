@@ -7,7 +7,7 @@ using Time = UnityEngine.Time;
 
 public class UICameraController : MonoBehaviour
 {
-	[Serializable]
+	[System.Serializable]
 	public class ScreenInfo
 	{
 		public float DegreesOfFreedom;
@@ -1093,7 +1093,7 @@ public class UICameraController : MonoBehaviour
 					}
 					else
 					{
-						mapIcon.Select();
+						mapIcon.Select(true);
 						SetMapFocus(mapIcon.transform);
 					}
 				}
@@ -1265,7 +1265,7 @@ public class UICameraController : MonoBehaviour
 				}
 				else
 				{
-					mapIcon.Select();
+					mapIcon.Select(true);
 				}
 			}
 		}

@@ -597,7 +597,7 @@ public class UserGuideManager : MonoBehaviour
 					// performance upgrade screen to read through MustLoadPerformanceUpgrade and
 					// GetRecommendedEngineUpgrade. That screen clears the flag with
 					// SetPerformanceUpgradeScreenLoaded.
-					if (pressedButton == PopupScript.CALLBACK_BUTTON.BUTTON1)
+					if (pressedButton == PopupScript.CALLBACK_BUTTON.OK)
 					{
 						// Show the performance upgrade screen, and show race result on that screen
 						_mustLoadPerformanceUpgradeScreen = true;

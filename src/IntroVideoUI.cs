@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class IntroVideoUI : MonoBehaviour
+{
+    public enum INTRO_VIDEO_STATUS
+    {
+        NONE
+    }
+}

@@ -1,0 +1,128 @@
+// Replacement for the studio's EB framework: EB.Localizer, string tables per language from Resources "Strings/<LANGUAGE>.json".
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace EB
+{
+    public enum Language
+    {
+        Unknown,
+        UNSELECTED,
+        ENGLISH,
+        ENGLISH_US,
+        FRENCH,
+        GERMAN,
+        ITALIAN,
+        SPANISH,
+        NIHONGO,
+        KOREAN,
+        IT,
+        PT,
+        RU,
+        TR,
+        cs,
+        esES,
+        itIT,
+        ptBR,
+        ptPT
+    }
+
+    public static partial class Localizer
+    {
+        static readonly Dictionary<string, string> _strings = new Dictionary<string, string>();
+
+        public static Language Current { get; private set; } = Language.Unknown;
+        public static bool ShowStatuses { get; set; }
+        public static bool ShowStringIds { get; set; }
+
+        public static void Clear()
+        {
+            _strings.Clear();
+            Current = Language.Unknown;
+        }
+
+        public static void LoadAllFromResources(Language language, bool clear = false)
+        {
+            if (clear)
+            {
+                _strings.Clear();
+            }
+            Current = language;
+            var asset = UnityEngine.Resources.Load("Strings/" + language, typeof(UnityEngine.TextAsset)) as UnityEngine.TextAsset;
+            if (asset == null || !(JSON.Parse(asset.text) is Hashtable table))
+            {
+                Debug.LogWarning("Localizer: no string table Strings/" + language);
+                return;
+            }
+            foreach (DictionaryEntry entry in table)
+            {
+                _strings[(string)entry.Key] = Convert.ToString(entry.Value, CultureInfo.InvariantCulture);
+            }
+        }
+
+        public static bool HasString(string id)
+        {
+            return id != null && _strings.ContainsKey(id);
+        }
+
+        public static bool GetString(string id, out string value)
+        {
+            bool found = HasString(id);
+            value = found ? _strings[id] : id;
+            if (ShowStringIds)
+            {
+                value = id;
+            }
+            else if (ShowStatuses)
+            {
+                value = (found ? "[00FF00]" : "[FF0000]") + value + "[-]";
+            }
+            return found;
+        }
+
+        public static string GetString(string id)
+        {
+            GetString(id, out string value);
+            return value;
+        }
+
+        public static string Format(string id, params object[] args)
+        {
+            string text = GetString(id);
+            if (args == null || args.Length == 0)
+            {
+                return text;
+            }
+            try
+            {
+                return string.Format(CultureInfo.InvariantCulture, text, args);
+            }
+            catch (FormatException)
+            {
+                return text;
+            }
+        }
+
+        public static string FormatNumber(double value, bool separators)
+        {
+            return value.ToString(separators ? "#,0.##" : "0.##", CultureInfo.InvariantCulture);
+        }
+
+        public static string FormatTime(int seconds, bool showHours = true)
+        {
+            seconds = Math.Max(0, seconds);
+            if (!showHours && seconds < 3600)
+            {
+                return string.Format("{0:00}:{1:00}", seconds / 60, seconds % 60);
+            }
+            return string.Format("{0:00}:{1:00}:{2:00}", seconds / 3600, seconds / 60 % 60, seconds % 60);
+        }
+
+        public static string FormatTimeHundredthsSeconds(int hundredths)
+        {
+            return string.Format("{0}:{1:00}.{2:00}", hundredths / 6000, hundredths / 100 % 60, hundredths % 100);
+        }
+    }
+}

@@ -1,0 +1,102 @@
+// Stand-in for the EB.Sparx client/game server: its handlers for login reward state, flash sales and achievements.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace EB.Sparx
+{
+    public partial class ServerAccount
+    {
+        public List<string> ExpiredSales = new List<string>();
+        public Dictionary<string, int> Stats = new Dictionary<string, int>();
+        public List<string> Achievements = new List<string>();
+    }
+
+    public static partial class Server
+    {
+        private static Hashtable _gameContent;
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void AddGameHandlers()
+        {
+            Handlers["/loginrewards"] = GameLoginRewards;
+            Handlers["/flashsale"] = GameFlashSale;
+            Handlers["/flashsale/expire"] = GameExpireFlashSale;
+            Handlers["/achievements/progress"] = GameAchievementProgress;
+        }
+
+        // Content of these handlers: Resources/ServerGameData.json.
+        private static object GameContent(string key)
+        {
+            if (_gameContent == null)
+            {
+                _gameContent = (Hashtable)EB.JSON.Parse(Resources.Load<TextAsset>("ServerGameData").text);
+            }
+            return Copy(_gameContent[key]);
+        }
+
+        // The reward list, the consecutive days so far and whether today's is claimed, as ClaimLoginRewards counts.
+        private static object GameLoginRewards(Hashtable data, ServerAccount account)
+        {
+            int day = EB.Time.Now / 86400;
+            bool claimed = Need(account).RewardDay == day;
+            int streak = claimed ? account.RewardStreak : account.RewardDay == day - 1 ? account.RewardStreak + 1 : 0;
+            return new Hashtable { { "days", Content("loginRewards") }, { "streak", streak }, { "claimed", claimed } };
+        }
+
+        // The sale runs for "duration" seconds at the start of every "every" seconds from "start", each run its own
+        // sale, until the player has seen (expired) it.
+        private static object GameFlashSale(Hashtable data, ServerAccount account)
+        {
+            Hashtable sale = (Hashtable)GameContent("flashsale");
+            int start = Int(sale, "start"), every = Math.Max(1, Int(sale, "every"));
+            int run = (EB.Time.Now - start) / every;
+            string id = Str(sale, "id") + "_" + run;
+            int end = start + run * every + Int(sale, "duration");
+            if (end <= EB.Time.Now || Need(account).ExpiredSales.Contains(id))
+            {
+                return new Hashtable();
+            }
+            return new Hashtable { { "id", id }, { "end", end }, { "discounts", sale["discounts"] } };
+        }
+
+        private static object GameExpireFlashSale(Hashtable data, ServerAccount account)
+        {
+            if (!Need(account).ExpiredSales.Contains(Str(data, "id")))
+            {
+                account.ExpiredSales.Add(Str(data, "id"));
+            }
+            return null;
+        }
+
+        // Adds the counts sent for the achievements' stats ({stat: n}) and unlocks those whose stat reaches the target.
+        private static object GameAchievementProgress(Hashtable data, ServerAccount account)
+        {
+            ArrayList achievements = (ArrayList)GameContent("achievements");
+            Need(account);
+            foreach (string stat in data.Keys)
+            {
+                int have;
+                if (achievements.ToArray().Any(a => Str((Hashtable)a, "stat") == stat))
+                {
+                    account.Stats.TryGetValue(stat, out have);
+                    account.Stats[stat] = have + Int(data, stat);
+                }
+            }
+            ArrayList unlocked = new ArrayList();
+            foreach (Hashtable achievement in achievements)
+            {
+                int have;
+                account.Stats.TryGetValue(Str(achievement, "stat"), out have);
+                if (have >= Int(achievement, "target") && !account.Achievements.Contains(Str(achievement, "id")))
+                {
+                    account.Achievements.Add(Str(achievement, "id"));
+                    unlocked.Add(Str(achievement, "id"));
+                }
+            }
+            return new Hashtable { { "unlocked", unlocked } };
+        }
+    }
+}

@@ -1,0 +1,24 @@
+// Replacement for the NGUI UI kit: UIAnchor (keeps its settings; there is no screen to pin to).
+using UnityEngine;
+
+public partial class UIAnchor : MonoBehaviour
+{
+    public enum Side
+    {
+        BottomLeft,
+        Left,
+        TopLeft,
+        Top,
+        TopRight,
+        Right,
+        BottomRight,
+        Bottom,
+        Center,
+    }
+
+    public Camera uiCamera;
+    public UIWidget widgetContainer;
+    public UIPanel panelContainer;
+    public Side side = Side.Center;
+    public Vector2 relativeOffset = Vector2.zero;
+}

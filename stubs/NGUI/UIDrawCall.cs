@@ -1,0 +1,13 @@
+// Replacement for the NGUI UI kit: UIDrawCall (only its clipping modes are used).
+using UnityEngine;
+
+public partial class UIDrawCall : MonoBehaviour
+{
+    public enum Clipping
+    {
+        None,
+        HardClip,
+        AlphaClip,
+        SoftClip,
+    }
+}

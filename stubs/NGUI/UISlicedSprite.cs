@@ -1,0 +1,4 @@
+// Replacement for the NGUI UI kit: UISlicedSprite.
+public partial class UISlicedSprite : UISprite
+{
+}

@@ -1,0 +1,185 @@
+// Stand-in for the Unity player: loads the first level "boot", runs frames and takes a person's commands.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        TextReader input = Console.In;
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--script" && i + 1 < args.Length)
+            {
+                input = new StreamReader(args[++i]);
+            }
+        }
+        EngineLoop.LoadLevel("boot");
+        EngineLoop.Frame();
+        string line;
+        while ((line = input.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            Console.WriteLine("> " + line);
+            if (!Run(line, Console.Out))
+            {
+                break;
+            }
+        }
+        return 0;
+    }
+
+    // Carries out one command; false on quit.
+    public static bool Run(string line, TextWriter output)
+    {
+        string[] parts = line.Split(new[] { ' ' }, 2);
+        string arg = parts.Length > 1 ? parts[1].Trim() : "";
+        switch (parts[0])
+        {
+            case "frames":
+                EngineLoop.RunFrames(int.Parse(arg));
+                break;
+            case "wait":
+                EngineLoop.RunSeconds(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+                break;
+            case "screen":
+                output.Write(DescribeScreen());
+                break;
+            case "tap":
+            {
+                GameObject go = FindActive(arg);
+                if (go == null)
+                {
+                    output.WriteLine("no active object " + arg);
+                    break;
+                }
+                UICamera.Tap(go);
+                EngineLoop.Frame();
+                break;
+            }
+            case "type":
+            {
+                int split = arg.IndexOf(' ');
+                GameObject go = FindActive(split < 0 ? arg : arg.Substring(0, split));
+                UIInput field = go != null ? go.GetComponent<UIInput>() : null;
+                if (field == null)
+                {
+                    output.WriteLine("no input field " + arg);
+                    break;
+                }
+                field.text = split < 0 ? "" : arg.Substring(split + 1);
+                field.Submit();
+                EngineLoop.Frame();
+                break;
+            }
+            case "back":
+                Input.PressKey(KeyCode.Escape);
+                EngineLoop.Frame();
+                break;
+            case "quit":
+                return false;
+            default:
+                output.WriteLine("commands: frames N, wait S, screen, tap PATH, type PATH TEXT, back, quit");
+                break;
+        }
+        return true;
+    }
+
+    public static string DescribeScreen()
+    {
+        StringBuilder sb = new StringBuilder();
+        foreach (GameObject root in EngineLoop.RootObjects)
+        {
+            Describe(root.transform, root.name, sb);
+        }
+        return sb.ToString();
+    }
+
+    static void Describe(Transform t, string path, StringBuilder sb)
+    {
+        if (!t.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        string what = null;
+        UILabel label = t.GetComponent<UILabel>();
+        UISprite sprite = t.GetComponent<UISprite>();
+        UITexture texture = t.GetComponent<UITexture>();
+        if (label != null && label.enabled)
+        {
+            what = "\"" + label.text + "\"";
+        }
+        else if (sprite != null && sprite.enabled)
+        {
+            what = "sprite " + sprite.spriteName;
+        }
+        else if (texture != null && texture.enabled && texture.mainTexture != null)
+        {
+            what = "texture " + texture.mainTexture.name;
+        }
+        Collider collider = t.GetComponent<Collider>();
+        bool tappable = collider != null && collider.enabled;
+        if (what != null || tappable)
+        {
+            sb.Append(tappable ? "[tap] " : "      ").Append(path);
+            if (what != null)
+            {
+                sb.Append("  ").Append(what);
+            }
+            sb.AppendLine();
+        }
+        for (int i = 0; i < t.childCount; i++)
+        {
+            Transform child = t.GetChild(i);
+            Describe(child, path + "/" + child.name, sb);
+        }
+    }
+
+    // An active object by its full path from a root, or else by its name.
+    public static GameObject FindActive(string pathOrName)
+    {
+        GameObject byName = null;
+        foreach (GameObject root in EngineLoop.RootObjects)
+        {
+            GameObject found = Find(root.transform, root.name, pathOrName, ref byName);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return byName;
+    }
+
+    static GameObject Find(Transform t, string path, string wanted, ref GameObject byName)
+    {
+        if (!t.gameObject.activeInHierarchy)
+        {
+            return null;
+        }
+        if (path == wanted || path.EndsWith("/" + wanted) && wanted.Contains("/"))
+        {
+            return t.gameObject;
+        }
+        if (byName == null && t.name == wanted)
+        {
+            byName = t.gameObject;
+        }
+        for (int i = 0; i < t.childCount; i++)
+        {
+            Transform child = t.GetChild(i);
+            GameObject found = Find(child, path + "/" + child.name, wanted, ref byName);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
+}
