@@ -146,7 +146,7 @@ public class AnimateText : MonoBehaviour
 		return Do(label, startValue, endValue, null, null, stringId, formatting, duration, delay, del, emitter);
 	}
 	
-	public static TextAnimation Do(UILabel label, float startValue, float endValue, string prefix, string suffix, Formatting formatting, float duration, float delay, EB.Action< UILabel > del = null, AudioEmitter emitter = null)
+	public static TextAnimation Do(UILabel label, float startValue, float endValue, string prefix, string suffix, Formatting formatting, float duration, float delay = 0f, EB.Action< UILabel > del = null, AudioEmitter emitter = null)
 	{
 		return Do(label, startValue, endValue, prefix, suffix, null, formatting, duration, delay, del, emitter);
 	}

@@ -189,7 +189,7 @@ public class CarCreator : MonoBehaviour
         {
             // On slow devices the lens flare is kept only in the city environment. Plate, brakes
             // and headlight renderers are removed in every environment.
-            if (RenderQualitySettings.Instance.CurrentEnvironment() != CarDB.ENVIRONMENT_TYPE.CITY)
+            if (RenderQualitySettings.Instance.CurrentEnvironment() != RenderQualitySettings.EBG_ENV.CITY)
             {
                 StripRenderer(EB.Util.GetObjectExactMatch(carObj, "Lensflare"));
             }

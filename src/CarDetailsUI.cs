@@ -784,7 +784,7 @@ public class CarDetailsUI : MonoBehaviour {
 				true,
 				(PopupScript.CALLBACK_BUTTON callbackButton) =>
 				{
-					if (callbackButton == PopupScript.CALLBACK_BUTTON.Ok)
+					if (callbackButton == PopupScript.CALLBACK_BUTTON.OK)
 					{
 						ScreenManager.Instance.ShowBlockingOperationUI("ID_UI_PLEASE_WAIT", "ID_UI_COMMUNICATING_WITH_SERVER", true, true);
 						// The purchase runs a frame after the please-wait UI is shown, and that UI
@@ -806,7 +806,7 @@ public class CarDetailsUI : MonoBehaviour {
 				true,
 				(PopupScript.CALLBACK_BUTTON callbackButton) =>
 				{
-					if (callbackButton == PopupScript.CALLBACK_BUTTON.Ok)
+					if (callbackButton == PopupScript.CALLBACK_BUTTON.OK)
 					{
 						GameObject go = ScreenManager.Instance.OpenScreen("NewGachaUI", false);
 						if(go != null)
@@ -814,7 +814,7 @@ public class CarDetailsUI : MonoBehaviour {
 							NewGachaUI gachaScreen = go.GetComponent<NewGachaUI>();
 							// The prize-box tab opened is the event tab if this car is a prize in
 							// an event box, and the base tab otherwise.
-							gachaScreen.DefaultBoxType = _eventBox==null ? GachaBoxObject.BOX_TYPE.BASE : GachaBoxObject.BOX_TYPE.EVENT;
+							gachaScreen.DefaultBoxType = _eventBox==null ? GachaBoxObject.BOX_TYPE.BONUS : GachaBoxObject.BOX_TYPE.EVENT;
 
 							foreach(GachaTab.TabInfo tab in gachaScreen._tabs)
 							{
@@ -924,7 +924,7 @@ public class CarDetailsUI : MonoBehaviour {
 			true,
 			(PopupScript.CALLBACK_BUTTON callbackButton) =>
 			{
-				if (callbackButton == PopupScript.CALLBACK_BUTTON.Ok)
+				if (callbackButton == PopupScript.CALLBACK_BUTTON.OK)
 				{
 					DoPurchaseSoft();
 				}
@@ -1043,7 +1043,7 @@ public class CarDetailsUI : MonoBehaviour {
 			true,
 			(PopupScript.CALLBACK_BUTTON callbackButton) =>
 			{
-				if (callbackButton == PopupScript.CALLBACK_BUTTON.Ok)
+				if (callbackButton == PopupScript.CALLBACK_BUTTON.OK)
 				{
 					DoPurchaseHard();
 				}
@@ -1147,7 +1147,7 @@ public class CarDetailsUI : MonoBehaviour {
 		if(go != null)
 		{
 		    NewGachaUI gachaScreen = go.GetComponent<NewGachaUI>();
-			gachaScreen.DefaultBoxType = _eventBox==null ? GachaBoxObject.BOX_TYPE.BASE : GachaBoxObject.BOX_TYPE.EVENT;
+			gachaScreen.DefaultBoxType = _eventBox==null ? GachaBoxObject.BOX_TYPE.BONUS : GachaBoxObject.BOX_TYPE.EVENT;
 
 			foreach(GachaTab.TabInfo tab in gachaScreen._tabs)
 			{
@@ -1190,7 +1190,7 @@ public class CarDetailsUI : MonoBehaviour {
 
 		ScreenManager.Instance.ShowConfirmationOkCancel("ID_UI_MYCAR_SELL", "ID_UI_MYCAR_SELL_CONFIRM", true, EB.SafeAction.Wrap(this, (PopupScript.CALLBACK_BUTTON btn) =>
 		{
-			if (btn == PopupScript.CALLBACK_BUTTON.Ok)
+			if (btn == PopupScript.CALLBACK_BUTTON.OK)
 			{
 				DoSellForTokens();
 			}

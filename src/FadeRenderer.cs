@@ -48,7 +48,7 @@ public class FadeRenderer : MonoBehaviour
 	/// Uses game time only. realStartTime and realEndTime stay zero, so useRealTime must not be set
 	/// on an animation made this way.
 	/// </summary>
-	public static FadeRendererColor Do(GameObject go, Color startValue, Color endValue, float duration, float delay)
+	public static FadeRendererColor Do(GameObject go, Color startValue, Color endValue, float duration, float delay = 0f)
 	{
 		if (_fadeRendererGameObject == null)
 		{

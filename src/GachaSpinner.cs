@@ -37,7 +37,7 @@ public class GachaSpinner : MonoBehaviour
     private List<string> allIconPaths;
     private List<GachaIcon.Icon> attractIcons;
 
-    public GachaIcon.Type type = GachaIcon.Type.Normal;
+    public GachaIcon.Type type = GachaIcon.Type.Scroller;
 
     private UIPanel[] gachaIconPanels;
 

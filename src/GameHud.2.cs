@@ -34,7 +34,7 @@ public partial class GameHud : MonoBehaviour
       RaceDB.RaceData raceData = RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId);
 
       _raceType = raceData.RaceType;
-      if (_raceType == RaceDB.RACE_TYPE.LEGAL || _raceType == RaceDB.RACE_TYPE.DRIFT)
+      if (_raceType == RaceDB.RACE_TYPE.DRAG || _raceType == RaceDB.RACE_TYPE.DRIFT)
       {
          NGUITools.SetActive(_topBar_DragDrift, true);
          NGUITools.SetActive(_topBar_Solo, false);
@@ -427,7 +427,7 @@ public partial class GameHud : MonoBehaviour
       {
          UpdateCurrentDriftApproachPercent();
       }
-      else if (_callBackHudManager != null && _callBackHudManager._localPlayerController.DriftState != DriftController.DRIFT_STATE.NONE)
+      else if (_callBackHudManager != null && _callBackHudManager._localPlayerController.DriftState != PlayerController.DRIFT_STATE.NONE)
       {
          Drift();
       }

@@ -30,7 +30,7 @@ public partial class GameHud : MonoBehaviour
             {
                 return;
             }
-            if (_callBackHudManager._localPlayerController.DriftState == DriftControl.DriftMode.NotDrifting)
+            if (_callBackHudManager._localPlayerController.DriftState == PlayerController.DRIFT_STATE.NONE)
             {
                 if (_approachingDrift == false)
                 {

@@ -346,7 +346,7 @@ public partial class GameHud : MonoBehaviour
 		}
 		
 		// There is nothing to judge once the drift has already ended.
-		if(_callBackHudManager == null || _callBackHudManager._localPlayerController.DriftState == PlayerController.DRIFT_STATE.OFF)
+		if(_callBackHudManager == null || _callBackHudManager._localPlayerController.DriftState == PlayerController.DRIFT_STATE.NONE)
 		{
 			return;
 		}
@@ -411,7 +411,7 @@ public partial class GameHud : MonoBehaviour
 		if(_callBackHudManager == null)
 			return;
 		
-		if (_callBackHudManager._localPlayerController.CurrentGameMode == PlayerController.RACE_MODE.SHIFT)
+		if (_callBackHudManager._localPlayerController.CurrentGameMode == PlayerController.GAME_MODE.SHIFTING)
 		{
 			StartDriftMode();
 		}

@@ -85,7 +85,7 @@ public partial class GameHud : MonoBehaviour
         set
         {
 			if (_initialized && _enabled) {
-                if (_raceType == RaceDB.RACE_TYPE._1_4_MILE || _raceType == RaceDB.RACE_TYPE.DRIFT) 
+                if (_raceType == RaceDB.RACE_TYPE.DRAG || _raceType == RaceDB.RACE_TYPE.DRIFT) 
 				{
 					// Full bar width is the background's X scale plus 13, and the fraction is
 					// clamped to 0..1. For example, background 287 with 200 of 400 covered gives
@@ -377,7 +377,7 @@ public partial class GameHud : MonoBehaviour
     { 
         set 
         {
-            if (_raceType == RaceDB.RACE_TYPE._1_4_MILE || _raceType == RaceDB.RACE_TYPE.DRIFT) 
+            if (_raceType == RaceDB.RACE_TYPE.DRAG || _raceType == RaceDB.RACE_TYPE.DRIFT) 
 			{
 				_totalTimeLbl.text = value.ToString ("0:00.000");
 			}else if (_raceType == RaceDB.RACE_TYPE.HEIST || _raceType == RaceDB.RACE_TYPE.LAP)
@@ -432,7 +432,7 @@ public partial class GameHud : MonoBehaviour
         }
     }
 
-    public void SetFeedback(string message, Color color, float displayTime, int bonusAmt, bool isDrift, AudioEvent audioFeedback) 
+    public void SetFeedback(string message, Color color, float displayTime, int bonusAmt, bool isDrift, AudioEvent audioFeedback = null) 
     {
         FeedbackMessage messageInfo = new FeedbackMessage(message, color, displayTime, bonusAmt, isDrift, audioFeedback);
 

@@ -46,9 +46,7 @@ public partial class GameHud : MonoBehaviour
 	public UISprite _shiftUpArrowFull;
 	public UISprite _shiftDownArrow;
 	public UISprite _shiftDownArrowFull;
-	private List<UILabel> _tachometerNumbers = new List<UILabel>();
 
-	private List<UISprite> _tachometerTeeth = new List<UISprite>();
 	private float halfBlinkTime = 0.2f;
 	private bool _turningRed = true;
 	public UILabel _feedbackText;

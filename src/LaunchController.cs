@@ -89,7 +89,7 @@ public class LaunchController : MonoBehaviour
             // contains "ff6" or "ff4".
             if (_playerController.IsAI)
             {
-                if (RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.SPORTS_CAR || RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.SPEED_TRAP)
+                if (RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG || RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.SPEED_TRAP)
                 {
                     EB.Debug.Log("CHECKING IF I'M IN THE LIST");
                     char[] delimiter = new char[] { '&' };

@@ -30,7 +30,7 @@ public class LoadingUI_Placeholder : MonoBehaviour
 		_shiftTip.transform.localPosition = _shiftOrigPos + new Vector3(-600, 0, 0);
 		_driftTip.transform.localPosition = _driftOrigPos + new Vector3(-600, 0, 0);
 		
-		if (RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType == RaceDB.TYPE.SPRINT)
+		if (RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType == RaceDB.RACE_TYPE.DRAG)
 		{
 			// Sprint races hide the drift tip; its slide-in is still started but acts on an
 			// inactive object.

@@ -1,4 +1,3 @@
-using System.Collections;
 using EB.Sparx;
 
 // The studio's account service: the player's support page, which the server makes for the account.

@@ -38,7 +38,7 @@ public class ObbManager
         DriveInfo drive = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(folder)));
         if (drive.AvailableFreeSpace < _requiredBytes)
         {
-            Error = "ID_SPARX_CONTENT_FAILED_SPACE";
+            Error = "ID_SPARX_CONTENT_FAILED";
         }
     }
 }

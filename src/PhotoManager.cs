@@ -106,7 +106,7 @@ public class PhotoManager : MonoBehaviour
 
 		RaceDB.RACE_TYPE type = RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType;
 		Camera cam = null;
-		if( type == RaceDB.RACE_TYPE.SPRINT || type == RaceDB.RACE_TYPE.DRIFT || type == RaceDB.RACE_TYPE.DRIFT_LAP)
+		if( type == RaceDB.RACE_TYPE.DRAG || type == RaceDB.RACE_TYPE.DRIFT || type == RaceDB.RACE_TYPE.DRIFT_LAP)
 		{
             cam = GameObject.Find( "PlayerCarScreenShotCam" ).camera;
 		}
@@ -168,7 +168,7 @@ public class PhotoManager : MonoBehaviour
     {
         RaceDB.RACE_TYPE type = RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType;
         Camera cam = null;
-        if( type == RaceDB.RACE_TYPE.SPRINT || type == RaceDB.RACE_TYPE.DRIFT || type == RaceDB.RACE_TYPE.DRIFT_LAP)
+        if( type == RaceDB.RACE_TYPE.DRAG || type == RaceDB.RACE_TYPE.DRIFT || type == RaceDB.RACE_TYPE.DRIFT_LAP)
         {
             cam = GameObject.Find( "PlayerCarScreenShotCamShare" ).camera;
         }

@@ -754,7 +754,7 @@ public class PlayerController : MonoBehaviour
         RaceDB.RACE_TYPE raceType = RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType;
         // A race type not matched below leaves the completed flag unchanged, so it keeps whatever
         // was set before.
-        if (raceType == RaceDB.RACE_TYPE.SHIFT || raceType == RaceDB.RACE_TYPE.DRIFT)
+        if (raceType == RaceDB.RACE_TYPE.DRAG || raceType == RaceDB.RACE_TYPE.DRIFT)
         {
             _completedRaceSuccessfully = true;
         }

@@ -274,7 +274,7 @@ public class RaceManager : MonoBehaviour
 		UserGuideManager.Instance.CanDisplay = true;
 		
 		FPSHUD.Instance.ToggleCaptureAverageRaceFps(true);
-		if(RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType != RaceDB.RACE_TYPE.TIME_TRIAL)
+		if(RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType != RaceDB.RACE_TYPE.DRAG)
 		{
 			// Removes the blur layer from the camera named "DC" for every race type except time
 			// trial.
@@ -474,7 +474,7 @@ public class RaceManager : MonoBehaviour
 				break;
 			}
 			
-			if(_raceData.RaceType == RaceDB.RACE_TYPE.TIME_TRIAL || _raceData.RaceType == RaceDB.RACE_TYPE.DRIFT || _raceData.RaceType == RaceDB.RACE_TYPE.DRIFT_LAP)
+			if(_raceData.RaceType == RaceDB.RACE_TYPE.DRAG || _raceData.RaceType == RaceDB.RACE_TYPE.DRIFT || _raceData.RaceType == RaceDB.RACE_TYPE.DRIFT_LAP)
 			{
 				EB.Debug.Log("Player Finish Time: " + _localPlayerController.FinishTime);
 				EB.Debug.Log("AI Finish Time: " + _aiPlayerController.FinishTime);

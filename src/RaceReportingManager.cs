@@ -1,8 +1,7 @@
-using System.Collections;
 using System.Collections.Generic;
 using EB.Sparx;
 
-// Hands each reporting client its part ("<DataLookup>") of the race results the server sends.
+// Holds the systems that take their part of a race report's answer (see IRaceReporingClient).
 public class RaceReportingManager : SubSystem
 {
     List<IRaceReporingClient> _clients = new List<IRaceReporingClient>();
@@ -19,19 +18,6 @@ public class RaceReportingManager : SubSystem
         if (!_clients.Contains(client))
         {
             _clients.Add(client);
-        }
-    }
-
-    public override void Async(string message, object payload)
-    {
-        base.Async(message, payload);
-        if (message == "racereport")
-        {
-            string error = EB.Dot.String("error", payload, null);
-            foreach (IRaceReporingClient client in _clients)
-            {
-                client.OnReportingData(error, EB.Dot.Object(client.DataLookup, payload, null));
-            }
         }
     }
 }

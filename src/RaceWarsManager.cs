@@ -322,7 +322,7 @@ public class RaceWarsManager : MonoBehaviour
         {
             return;
         }
-        info.carClass = (CarClass.CAR_CLASS)CarDB.GetCarMetaData(Profile.Instance.Recipe.Name).carClass;
+        info.carClass = Profile.Instance.Recipe.CarClass;
         int[] chances = Tuning.Instance.RaceWarsChallengeProbablities;
         int chance = CompletedFTE ? chances[Mathf.Min(info.racesBeforeChallenge, chances.Length - 1)] : 100;
         if (info.racesBeforeChallenge > 0 && UnityEngine.Random.Range(0, 100) < chance)
@@ -332,12 +332,13 @@ public class RaceWarsManager : MonoBehaviour
         }
     }
 
-    // Loads the challenge's opponents from the server when asked to, then (when it loaded them)
-    // opens the challenge; mapId is the race wars map of the challenge's class.
+    // Takes up the challenge on the race wars map (of the challenge's class); loads its opponents,
+    // racers of that class, from the server when asked to, then opens the challenge.
     public IEnumerator PrepareRaceWarsChallenge(string mapId, bool loadOpponents)
     {
         ChallengeInfo info = RWChallengeInfo;
         info.challengeActive = true;
+        info.carClass = MapManager.GetCarClassFromRaceClass(MapManager.GetClass(mapId));
         if (!loadOpponents)
         {
             yield break;
@@ -347,6 +348,7 @@ public class RaceWarsManager : MonoBehaviour
         ArrayList cars = null;
         Request request = Hub.Instance.ApiEndPoint.Post("/racewars/opponents");
         request.AddData("map", mapId);
+        request.AddData("class", (int)info.carClass);
         request.AddData("count", Tuning.Instance.RaceWarsOpponentsPerChallenge);
         Hub.Instance.ApiEndPoint.Service(request, delegate(Response response)
         {

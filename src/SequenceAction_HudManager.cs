@@ -645,7 +645,7 @@ public class SequenceAction_HudManager : Action
 					// The wheelie plays only on a perfect launch in a regular race. The car's name
 					// must match an entry in the '&'-separated tuning list, and the engine upgrade
 					// must be at least 4.
-					if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.REGULAR)
+					if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG)
 					{
 						string[] tokens = Tuning.Instance.CarsThatWheelie.Split(new char[]{'&'}, System.StringSplitOptions.RemoveEmptyEntries);
 						

@@ -67,8 +67,8 @@ public class StoreCurrencyItem : MonoBehaviour
 
             NGUITools.SetActive(EB.Util.GetObjectExactMatch(gameObject, "Bonus"), true);
 
-            GameObject extraBonus = EB.Util.GetObjectExactMatch(gameObject, "ExtraBonus");
-            UIWidget extraBonusWidget = EB.Util.GetObjectExactMatch(extraBonus, "bg").GetComponent<UIWidget>();
+            GameObject extraBonusObj = EB.Util.GetObjectExactMatch(gameObject, "ExtraBonus");
+            UIWidget extraBonusWidget = EB.Util.GetObjectExactMatch(extraBonusObj, "bg").GetComponent<UIWidget>();
             // The Bonus background takes its colour from the ExtraBonus background, so both badges
             // match.
             Color saleColor = extraBonusWidget.color;

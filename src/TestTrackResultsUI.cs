@@ -67,7 +67,7 @@ public class TestTrackResultsUI : ResultsUI
         _streakProgress.InitAudio(_emitter, _generalEmitter, _textFlash);
         // The streak has six races. GetCarProgress already counts this race, so the bar starts one
         // step back and animates forward later.
-        _streakProgress.Init(6, TournamentCarUseTracker.Instance.GetCarProgress(Profile.Instance.ActiveCarId) - 1);
+        _streakProgress.Init(6, TournamentCarUseTracker.Instance.GetCarProgress(Profile.Instance.ActiveCarId) - 1, null, false, false, true);
 
         GameObject shareBtn = EB.Util.GetObjectExactMatch(gameObject, "Share_btn");
         {

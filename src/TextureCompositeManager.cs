@@ -213,7 +213,7 @@ public class TextureCompositeManager : MonoBehaviour
         RenderTexture.active = null;
 
         // copy the result
-        Texture2D result = TextureUtils.FromRenderTexture(renderTexture, false, false);
+        Texture2D result = EB.TextureUtils.FromRenderTexture(renderTexture, false, false);
         cc.Composite = result;
 
         // clean up

@@ -54,9 +54,16 @@ public class TutorialManager : MonoBehaviour
         get{ return _currentActiveTutorial; }
     }
 
+    // The race tutorial steps that teach shifting and NOS.
+    public static class TUTORIAL_ID
+    {
+        public const int SHIFT = 2;
+        public const int NOS = 3;
+    }
+
     public enum TUTORIAL_UI_ELEMENTS
     {
-        None,
+        None = -1,
         BG, 
         PERFECT_RPM_ARROW,
         PERFECT_SHIFT_RPM_ARROW,
@@ -66,7 +73,9 @@ public class TutorialManager : MonoBehaviour
 		PROMPT,
         WELCOME,
         INSTRUCTION,
-        BLOCKER_BG
+        BLOCKER_BG,
+        MAX,
+        NONE = None
     }
 	
 

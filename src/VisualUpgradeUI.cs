@@ -929,7 +929,7 @@ public class VisualUpgradeUI : MonoBehaviour
 	private void DoTakeScreenShot(string fileName)
 	{
 		GameObject gameObject = GameObject.Find("UICarScreenShotCam");
-		if (TextureUtils.SavePictureToFile(gameObject.camera, 300, 152, fileName) != true)
+		if (TextureUtils.SavePictureToFile(gameObject.camera, 300, 152, fileName, null) != true)
 		{
 			EB.Debug.LogWarning("Screenshot failed!");
 		}

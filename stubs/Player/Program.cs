@@ -17,8 +17,7 @@ public static class Program
                 input = new StreamReader(args[++i]);
             }
         }
-        EngineLoop.LoadLevel("boot");
-        EngineLoop.Frame();
+        Start();
         string line;
         while ((line = input.ReadLine()) != null)
         {
@@ -34,6 +33,14 @@ public static class Program
             }
         }
         return 0;
+    }
+
+    // As Unity does: the game's scripts are loaded, then the first level.
+    public static void Start()
+    {
+        System.Reflection.Assembly.Load("Game");
+        EngineLoop.LoadLevel("boot");
+        EngineLoop.Frame();
     }
 
     // Carries out one command; false on quit.

@@ -1,0 +1,58 @@
+using UnityEngine;
+
+// Drives a car down the strip: shifts up once the RPM reaches the perfect shift point less the difficulty's
+// margin (an expert shifts exactly on it) and fires its NOS once in second gear.
+public class AiDragDriver : MonoBehaviour
+{
+    private CarEngine _carEngine;
+    private bool _nosUsed;
+
+    public UserSettings.DIFFICULTY Difficulty { get; set; } = UserSettings.DIFFICULTY.EXPERT;
+    public bool UseNOS { private get; set; } = true;
+
+    void Start()
+    {
+        Initialize();
+    }
+
+    public void Initialize()
+    {
+        _carEngine = GetComponent<CarEngine>();
+        _nosUsed = false;
+    }
+
+    void Update()
+    {
+        if (!_carEngine.EngineOn || !_carEngine.RaceStarted)
+        {
+            return;
+        }
+
+        ShiftIfNeeded();
+        if (UseNOS && !_nosUsed && _carEngine.Gear == 2 && _carEngine.CarNOS.HasNOS())
+        {
+            _nosUsed = true;
+            _carEngine.ApplyNOS();
+        }
+    }
+
+    public void ShiftIfNeeded()
+    {
+        if (_carEngine.Gear < _carEngine.CarGear.GetTotalGears() && _carEngine.RPM >= _carEngine.PerfectShiftRPM - EarlyShiftRPM())
+        {
+            _carEngine.ShiftUp();
+        }
+    }
+
+    private float EarlyShiftRPM()
+    {
+        switch (Difficulty)
+        {
+            case UserSettings.DIFFICULTY.NOVICE: return Tuning.Instance.DifficultyNoviceShiftRPM;
+            case UserSettings.DIFFICULTY.EASY: return Tuning.Instance.DifficultyEasyShiftRPM;
+            case UserSettings.DIFFICULTY.MEDIUM: return Tuning.Instance.DifficultyMediumShiftRPM;
+            case UserSettings.DIFFICULTY.HARD: return Tuning.Instance.DifficultyHardShiftRPM;
+            default: return 0f;
+        }
+    }
+}

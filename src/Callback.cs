@@ -1,0 +1,2 @@
+// A parameterless completion callback (ChooseCarUI hands its base close to AwardCar as one).
+public delegate void Callback();

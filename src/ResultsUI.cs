@@ -1,0 +1,316 @@
+using System.Collections;
+using UnityEngine;
+
+// The race results screen: what the race paid (XP, respect and cash: the first win pays the full reward, later wins
+// the second one, a loss a share of the XP and the respect penalty), the player's result against the opponent or
+// the target of the race type, the XP bar filling toward the next level, then Next (back to the garage), Restart
+// (after a loss) or Share. The rewards are held in the profile's "result" cache and granted when the screen has
+// played out or is tapped through. Online, race wars and test track results derive from it and bring their own flow.
+public class ResultsUI : MonoBehaviour
+{
+    public enum ResultType
+    {
+        DRAG,
+        DRIFT,
+        DRIFT_LAP,
+        HEIST,
+        WAREHOUSE,
+        LAP,
+        SPEED_TRAP
+    }
+
+    public GameObject _nextButton;
+    public GameObject _restartButton;
+    public GameObject _shareButton;
+    public GameObject _topInfo;
+    public UILabel _levelLabel;
+    public UIFilledSprite _xpBar;
+    public AudioEvent _textFlash;
+    public float _xpBarDuration = 1f;
+
+    protected AudioEmitter _emitter;
+    protected AudioEmitter _generalEmitter;
+    protected GameObject _tournamentXp;
+    protected bool _menuIsSkippable;
+    protected bool _animFinished;
+    protected bool _xpAnimFinished;
+    protected bool _xpAwarded;
+    protected int _xpReward;
+
+    ResultType _resultType;
+    GameObject _vipStamp;
+    int _startXp = -1;
+    int _newXp;
+
+    // Called as the screen opens: a won race counts as won from here on.
+    public void SetParameters(ResultType resultType)
+    {
+        _resultType = resultType;
+        if (RaceManager.Instance.HasPlayerWon())
+        {
+            Profile.Instance.AddRaceWon(Profile.Instance.CurrentRaceId);
+        }
+    }
+
+    void Awake()
+    {
+        _emitter = GetComponent<AudioEmitter>();
+        _generalEmitter = gameObject.AddComponent<AudioEmitter>();
+        SetupVipStamp();
+    }
+
+    void Start()
+    {
+        RaceDB.RaceData race = RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId);
+        Profile profile = Profile.Instance;
+        bool won = RaceManager.Instance.HasPlayerWon();
+        bool wonBefore = profile.TotalWon(race.raceID) > 1;
+
+        int xp = wonBefore ? race.xpReward2 : race.xpReward;
+        if (!won)
+        {
+            xp = Mathf.RoundToInt(xp * Tuning.Instance.LossXpMultiplier);
+        }
+        _xpReward = Mathf.RoundToInt(xp * Tuning.Instance.RaceXpMultiplier);
+        int respect = won ?
+            Mathf.RoundToInt(race.respectReward * Tuning.Instance.GetRespectMultiplier(Tuning.Instance.RespectTableForWin, profile.RespectPoints)) :
+            Mathf.RoundToInt(race.respectPenalty * Tuning.Instance.GetRespectMultiplier(Tuning.Instance.RespectTableForLoss, profile.RespectPoints));
+        int cash = won ? (wonBefore ? race.softReward2 : race.softReward) : 0;
+
+        profile.CacheXp("result", _xpReward);
+        profile.CacheRespect("result", respect);
+        profile.CacheSoftCurrency("result", cash);
+        if (PremiumAccountManager.Instance.IsMember())
+        {
+            profile.CacheXp("result", Mathf.RoundToInt(_xpReward * Tuning.Instance.PremiumAccountXpBonus));
+            DoVipStamp();
+        }
+        _xpAwarded = true;
+
+        EB.UIUtils.SetLabelContents(gameObject, "LabelResult", won ? "ID_UI_PRERESULT_WIN" : "ID_UI_PRERESULT_LOSE");
+        EB.UIUtils.SetLabelContents(gameObject, "LabelXPVal", "+" + EB.Localizer.FormatNumber(_xpReward, true));
+        EB.UIUtils.SetLabelContents(gameObject, "LabelRespectVal", (respect > 0 ? "+" : string.Empty) + EB.Localizer.FormatNumber(respect, true));
+        EB.UIUtils.SetLabelContents(gameObject, "LabelCashVal", "+" + EB.Localizer.FormatNumber(cash, true));
+        EB.UIUtils.SetLabelContents(gameObject, "LabelPlayerVal", PlayerResult());
+        EB.UIUtils.SetLabelContents(gameObject, "LabelOpponentVal", OpponentResult());
+        ShowButton(_restartButton, !won);
+        ShowButton(_shareButton, won && Tuning.Instance.EnableFacebookPhotoShare);
+
+        InitXpBar();
+        _menuIsSkippable = true;
+        StartCoroutine(PlayOut());
+    }
+
+    void Update()
+    {
+        bool pressed = FastGamepad.ActivateButtonPressed();
+        if (!_animFinished && _menuIsSkippable && (pressed || Input.GetMouseButtonDown(0) || Input.touchCount > 0))
+        {
+            FinishAnimations();
+        }
+        else if (_animFinished && pressed && ScreenManager.Instance.GetActivePopup() == null)
+        {
+            OnNextClicked();
+        }
+    }
+
+    IEnumerator PlayOut()
+    {
+        yield return StartCoroutine(AnimateXPBar(0.5));
+        FinishAnimations();
+    }
+
+    void FinishAnimations()
+    {
+        if (_animFinished)
+        {
+            return;
+        }
+        ForceXPBar();
+        Profile.Instance.GrantCachedRewards("result");
+        _animFinished = true;
+    }
+
+    // Race time for the timed types, gates passed for a heist, top speed for a speed trap.
+    string PlayerResult()
+    {
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        switch (_resultType)
+        {
+            case ResultType.HEIST:
+                return player.TotalHeistGatesPassed + "/" + player.TotalHeistGates;
+            case ResultType.SPEED_TRAP:
+                return Mathf.Round(player.SpeedTrapTopSpeed).ToString();
+            default:
+                return player.FinishTime.ToString("0.000");
+        }
+    }
+
+    // The opponent's time in a race against one, else the target: the last gate or lap time, or the trap's speed.
+    string OpponentResult()
+    {
+        PlayerController ai = RaceManager.Instance.AiPlayerController;
+        SequenceVariable_RaceTrack.RaceTrackInfo track = RaceManager.Instance.RaceTrackInfo;
+        switch (_resultType)
+        {
+            case ResultType.SPEED_TRAP:
+                return GameHud.GetTargetSpeedInPreferredUnits().ToString();
+            case ResultType.HEIST:
+            case ResultType.WAREHOUSE:
+            case ResultType.LAP:
+                return track != null && track._heistGateTimeList.Count > 0 ? track._heistGateTimeList[track._heistGateTimeList.Count - 1].ToString("0.000") : "--";
+            default:
+                return ai != null ? ai.FinishTime.ToString("0.000") : "--";
+        }
+    }
+
+    static void ShowButton(GameObject button, bool show)
+    {
+        if (button != null)
+        {
+            NGUITools.SetActive(button, show);
+        }
+    }
+
+    static int LevelForXp(int xp)
+    {
+        Tuning.LevelInfo[] levels = Tuning.Instance.Levels;
+        int level = 1;
+        for (int i = 0; i < levels.Length && xp >= levels[i].XP; i++)
+        {
+            level = i + 1;
+        }
+        return level;
+    }
+
+    // How far the XP is between its level's threshold and the next one (full at the top level).
+    static float LevelProgress(int xp)
+    {
+        Tuning.LevelInfo[] levels = Tuning.Instance.Levels;
+        int level = LevelForXp(xp);
+        int from = levels[level - 1].XP;
+        int to = level < levels.Length ? levels[level].XP : from;
+        return to > from ? (xp - from) / (float)(to - from) : 1f;
+    }
+
+    void ShowXp(int xp)
+    {
+        if (_xpBar != null)
+        {
+            _xpBar.fillAmount = LevelProgress(xp);
+        }
+        if (_levelLabel != null)
+        {
+            _levelLabel.text = LevelForXp(xp).ToString();
+        }
+    }
+
+    protected void InitXpBar()
+    {
+        _startXp = Profile.Instance.XP;
+        ShowXp(_startXp);
+    }
+
+    // The XP the player has once this race's reward is granted.
+    protected void CalculateNewXpAndLevel()
+    {
+        if (_startXp < 0)
+        {
+            _startXp = Profile.Instance.XP;
+        }
+        _newXp = _startXp + _xpReward;
+    }
+
+    protected void ForceXPBar()
+    {
+        CalculateNewXpAndLevel();
+        ShowXp(_newXp);
+        _xpAnimFinished = true;
+    }
+
+    IEnumerator AnimateXPBar(double delay)
+    {
+        if (_xpAnimFinished)
+        {
+            yield break;
+        }
+        yield return new WaitForSeconds((float)delay);
+        CalculateNewXpAndLevel();
+        for (float t = 0f; t < _xpBarDuration && !_xpAnimFinished; t += Time.deltaTime)
+        {
+            ShowXp(Mathf.RoundToInt(Mathf.Lerp(_startXp, _newXp, t / _xpBarDuration)));
+            yield return null;
+        }
+        if (!_xpAnimFinished)
+        {
+            ForceXPBar();
+        }
+    }
+
+    protected void SetupVipStamp()
+    {
+        _vipStamp = EB.Util.GetObjectExactMatch(gameObject, "VipStamp");
+        ShowButton(_vipStamp, false);
+    }
+
+    // Stamps the premium member's XP bonus.
+    protected void DoVipStamp()
+    {
+        if (_vipStamp == null)
+        {
+            return;
+        }
+        NGUITools.SetActive(_vipStamp, true);
+        StampAnimation stamp = _vipStamp.GetComponent<StampAnimation>();
+        if (stamp != null)
+        {
+            stamp.Begin();
+        }
+    }
+
+    // A copy of the label grows to 1.5x and fades out over 0.4 s, with the text flash sound.
+    protected void GlowText(UILabel label)
+    {
+        if (_textFlash != null)
+        {
+            _generalEmitter.Play(_textFlash);
+        }
+        GameObject glow = (GameObject)Instantiate(label.gameObject);
+        glow.transform.parent = label.transform.parent;
+        glow.transform.localPosition = label.transform.localPosition;
+        glow.transform.localScale = label.transform.localScale;
+        TweenScale scale = glow.AddComponent<TweenScale>();
+        scale.from = label.transform.localScale;
+        scale.to = label.transform.localScale * 1.5f;
+        scale.duration = 0.4f;
+        TweenAlpha alpha = glow.AddComponent<TweenAlpha>();
+        alpha.from = 1f;
+        alpha.to = 0f;
+        alpha.duration = 0.4f;
+        alpha.onFinished = tween => Destroy(tween.gameObject);
+    }
+
+    void OnNextClicked()
+    {
+        FinishAnimations();
+        RaceManager.Instance.ResetRace();
+        Setup.Instance.LoadMainScene();
+    }
+
+    void OnRestartClicked()
+    {
+        FinishAnimations();
+        RaceManager.Instance.ResetRace();
+        Setup.Instance.Restart();
+    }
+
+    void OnShareClicked()
+    {
+        ScreenManager.Instance.OpenScreen("PhotoShareUI", false);
+    }
+
+    protected virtual void OnBackClicked()
+    {
+        OnNextClicked();
+    }
+}
