@@ -278,9 +278,10 @@ namespace UnityEngine
 
     public static partial class QualitySettings
     {
-        public static string[] names => new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
+        // The game project's quality levels (its code names "Low" and "High").
+        public static string[] names => new[] { "Low", "High" };
         public static int antiAliasing { get; set; }
-        static int _level = 3;
+        static int _level = 1;
 
         public static void SetQualityLevel(int index, bool applyExpensiveChanges)
         {
