@@ -82,6 +82,7 @@ namespace EB.Sequence.Nodes
         }
     }
 
+    // Sets the game field Member to Value.
     [MenuItem(Path = "Actions/Set Member")]
     public class SetMember : Runtime.Action
     {
@@ -97,21 +98,13 @@ namespace EB.Sequence.Nodes
         [Entry]
         public void Set()
         {
-            MemberInfo m = GameMembers.Find(Member, out object owner);
-            if (m is FieldInfo f)
-            {
-                f.SetValue(owner, GameMembers.Value(Value, f.FieldType));
-            }
-            else
-            {
-                PropertyInfo p = (PropertyInfo)m;
-                p.SetValue(owner, GameMembers.Value(Value, p.PropertyType));
-            }
+            FieldInfo field = (FieldInfo)GameMembers.Find(Member, out object owner);
+            field.SetValue(owner, GameMembers.Value(Value, field.FieldType));
             Out.Invoke();
         }
     }
 
-    // Calls Method with Arguments (comma-separated, each as GameMembers.Value reads it).
+    // Calls Method with Arguments (comma-separated, one per parameter, each as GameMembers.Value reads it).
     [MenuItem(Path = "Actions/Invoke")]
     public class Invoke : Runtime.Action
     {
@@ -133,7 +126,7 @@ namespace EB.Sequence.Nodes
             object[] args = new object[ps.Length];
             for (int i = 0; i < ps.Length; i++)
             {
-                args[i] = i < texts.Length ? GameMembers.Value(texts[i].Trim(), ps[i].ParameterType) : ps[i].DefaultValue;
+                args[i] = GameMembers.Value(texts[i].Trim(), ps[i].ParameterType);
             }
             m.Invoke(owner, args);
             Out.Invoke();
