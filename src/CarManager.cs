@@ -167,6 +167,8 @@ public class CarManager : SubSystem
             {
                 car.recipe.SetUpgrade((CarDB.ENGINE_UPGRADE_CATEGORY)category, upgradeIndex);
                 car.recipe._upgradeTimesList[category] = 0;
+                float eBrake;
+                car.recipe.quartermile = EngineUpgradeDB.SimulateQuarterMileForEngineUpgradeString(car.recipe, CarEngineUpgrade.GetEngineUpgradeStringFromUpgradeList(car.recipe._engineUpgradeList), 0.01f, out eBrake);
                 Profile.Instance.HardCurrencySpent(price, description, xp);
             }
             cb(response.sucessful);

@@ -365,6 +365,9 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
             cb(false);
             return;
         }
+        // The car's PI comes from its quarter-mile time, simulated again for its installed parts.
+        float eBrake;
+        recipe.quartermile = EngineUpgradeDB.SimulateQuarterMileForEngineUpgradeString(recipe, CarEngineUpgrade.GetEngineUpgradeStringFromUpgradeList(recipe._engineUpgradeList), 0.01f, out eBrake);
         car.recipe = recipe;
         CarManager.Instance.SaveCar(car, cb);
     }

@@ -7,6 +7,8 @@ public class PurchaseConfirmUI : PopupScript
     public void SetParam(string title, string subtitle, string desc, string textureName, int softAmount, int hardAmount,
         EB.Action<CALLBACK_BUTTON> callback)
     {
+        // It takes the place of the store's "transaction in progress" overlay.
+        ScreenManager.Instance.HideBlockingOperationUI();
         SetParameters(title, subtitle, desc, POPUP_TYPE.OK, textureName);
         ShowAmount("SoftAmount", softAmount);
         ShowAmount("HardAmount", hardAmount);

@@ -39,10 +39,11 @@ public class TexturePoolManager : MonoBehaviour
         }
     }
 
+    // A null name (nothing was loaded) releases nothing.
     public void ReleaseTexture(string name)
     {
         Entry entry;
-        if (_pool.TryGetValue(name, out entry) && --entry.Count <= 0)
+        if (name != null && _pool.TryGetValue(name, out entry) && --entry.Count <= 0)
         {
             _pool.Remove(name);
         }

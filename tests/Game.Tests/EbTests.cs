@@ -23,6 +23,7 @@ public class EbTests
     [Fact]
     public void TrackDbLoadsTrackDataThroughEbReader()
     {
+        EngineLoop.Reset();
         WithTestData(TrackDB.Initialize);
 
         Assert.Equal("Bundles/environments/runway/runway_half_mile", TrackDB.GetTrackPrefabPath("runway"));

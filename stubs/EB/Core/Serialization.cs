@@ -27,7 +27,7 @@ namespace EB
             }
             try
             {
-                result = (T)Read(json, typeof(T));
+                result = (T)Read(json, typeof(T), result);
                 return true;
             }
             catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException || e is ArgumentException)
@@ -37,7 +37,8 @@ namespace EB
             }
         }
 
-        static object Read(object value, Type type)
+        // An existing object (or array element) given by ref is filled in place, keeping what the data doesn't name.
+        static object Read(object value, Type type, object existing = null)
         {
             if (value == null)
             {
@@ -63,9 +64,10 @@ namespace EB
             {
                 Type element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : typeof(object);
                 IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                IList old = existing as IList;
                 foreach (object item in items)
                 {
-                    list.Add(Read(item, element));
+                    list.Add(Read(item, element, old != null && list.Count < old.Count ? old[list.Count] : null));
                 }
                 if (!type.IsArray)
                 {
@@ -81,7 +83,7 @@ namespace EB
                 {
                     return value;
                 }
-                object target = Activator.CreateInstance(type, true);
+                object target = existing != null && type.IsInstanceOfType(existing) && !type.IsValueType ? existing : Activator.CreateInstance(type, true);
                 Fill(target, table);
                 return target;
             }
@@ -100,7 +102,7 @@ namespace EB
                 string key = tag != null && tag.Tag != null ? tag.Tag : field.Name;
                 if (table.Contains(key))
                 {
-                    field.SetValue(target, Read(table[key], field.FieldType));
+                    field.SetValue(target, Read(table[key], field.FieldType, field.GetValue(target)));
                 }
             }
         }

@@ -18,6 +18,15 @@ namespace EB.Sparx
     {
         private static Hashtable _gameContent;
 
+        // Test hook: the server's calendar runs this many days ahead of the wall clock.
+        public static int DaysAhead;
+
+        // The day number the login rewards count by.
+        internal static int Today()
+        {
+            return EB.Time.Now / 86400 + DaysAhead;
+        }
+
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void AddGameHandlers()
         {
@@ -40,7 +49,7 @@ namespace EB.Sparx
         // The reward list, the consecutive days so far and whether today's is claimed, as ClaimLoginRewards counts.
         private static object GameLoginRewards(Hashtable data, ServerAccount account)
         {
-            int day = EB.Time.Now / 86400;
+            int day = Today();
             bool claimed = Need(account).RewardDay == day;
             int streak = claimed ? account.RewardStreak : account.RewardDay == day - 1 ? account.RewardStreak + 1 : 0;
             return new Hashtable { { "days", Content("loginRewards") }, { "streak", streak }, { "claimed", claimed } };

@@ -83,7 +83,7 @@ namespace EB.Sparx
             { "/events", Events }, { "/leaderboards/report", ReportScore },
             { "/loginrewards/claim", ClaimLoginRewards },
             { "/motd", (d, a) => Content("motd") },
-            { "/messenger/motd", (d, a) => Content("motd") }, { "/messenger/count", MessageCount },
+            { "/messenger/motd", (d, a) => new Hashtable { { "templates", Content("motd") } } }, { "/messenger/count", MessageCount },
             { "/tournaments/latest", LatestTournament }, { "/tournaments/prizecount", TournamentPrizeCount },
             { "/tournaments/report", ReportTournament },
             { "/onlinerace/findcar", FindCar }, { "/racewars/info", RaceWarsInfo }, { "/racewars/reset", RaceWarsReset },

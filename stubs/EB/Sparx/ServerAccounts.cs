@@ -156,7 +156,8 @@ namespace EB.Sparx
             return Content("offers");
         }
 
-        // The store never takes money here: a purchase is paid only after the test hook PayNextPurchase.
+        // The store never takes money here: a purchase is paid only after the test hook PayNextPurchase. An
+        // offer's value is what the player gets, its bonus included.
         private static object PurchaseOffer(Hashtable data, ServerAccount account)
         {
             Need(account);
@@ -172,7 +173,7 @@ namespace EB.Sparx
                     throw new ServerError("ID_SPARX_ERROR_PURCHASE_FAILED");
                 }
                 _paid--;
-                account.Hard += EB.Dot.Integer("value", offer, 0) + EB.Dot.Integer("bonus", offer, 0);
+                account.Hard += EB.Dot.Integer("value", offer, 0);
                 account.Revenue++;
                 return Wallet(data, account);
             }

@@ -71,7 +71,7 @@ namespace EB.Sparx
             return new Hashtable { { "items", items } };
         }
 
-        // The current objective of each category, with the ones completed by this request.
+        // The current objective of each category, with the ones completed by this request (paid now, so not yet "rewarded").
         private static Hashtable ObjectiveList(ServerAccount account, List<string> completed)
         {
             ArrayList list = new ArrayList();
@@ -91,7 +91,7 @@ namespace EB.Sparx
                 int current;
                 account.Objectives.TryGetValue(id, out current);
                 objective["current"] = current;
-                objective["rewarded"] = rewarded;
+                objective["rewarded"] = rewarded && !completed.Contains(id);
                 list.Add(objective);
             }
             return new Hashtable { { "objectives", list } };
@@ -204,7 +204,7 @@ namespace EB.Sparx
         // One claim a day; consecutive days walk through the content's "loginRewards" list.
         private static object ClaimLoginRewards(Hashtable data, ServerAccount account)
         {
-            int day = EB.Time.Now / 86400;
+            int day = Today();
             if (Need(account).RewardDay == day)
             {
                 throw new ServerError("ID_SPARX_ERROR_ALREADY_CLAIMED");

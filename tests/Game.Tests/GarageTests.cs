@@ -1,0 +1,44 @@
+using System.IO;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+// J05: the garage opened through ScreenManager, with its persistent top bar.
+public class GarageTests
+{
+    readonly StringWriter _output = new StringWriter();
+
+    void Run(string line)
+    {
+        Assert.True(Program.Run(line, _output));
+    }
+
+    static string Label(string path)
+    {
+        return Program.FindActive(path).GetComponent<UILabel>().text;
+    }
+
+    [Fact]
+    public void GarageTopBarShowsThePlayersCarAndCurrenciesAndFollowsThem()
+    {
+        EngineLoop.Reset();
+        Server.Reset();
+        EngineLoop.LoadLevel("boot");
+        Run("wait 3");
+        Run("tap LoginTosUI/Button_Accept/Background");
+        Run("wait 3");
+
+        ScreenManager.Instance.OpenScreen("GarageUI");
+        Run("wait 1");
+
+        Profile profile = Profile.Instance;
+        Assert.NotNull(Program.FindActive("GarageUI/Next_btn/Background"));
+        Assert.Equal(CarDB.GetCarMetaData(profile.Recipe.hash).friendlyName, Label("TopBarUI/LabelCarName"));
+        Assert.Equal(EB.Localizer.FormatNumber(profile.HardCurrency, true), Label("TopBarUI/UpperBar/Currency/Hard/LabelHard"));
+        Assert.Equal(EB.Localizer.FormatNumber(profile.SoftCurrency, true), Label("TopBarUI/UpperBar/Currency/Soft/LabelSoft"));
+
+        profile.AddSoftCurrency(500);
+        Run("wait 3");
+        Assert.Equal(EB.Localizer.FormatNumber(profile.SoftCurrency, true), Label("TopBarUI/UpperBar/Currency/Soft/LabelSoft"));
+    }
+}

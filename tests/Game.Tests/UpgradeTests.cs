@@ -1,0 +1,78 @@
+using System;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+public class UpgradeTests
+{
+    static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 900 && !done(); i++)
+        {
+            EngineLoop.Frame();
+        }
+        Assert.True(done());
+    }
+
+    static void Tap(string path)
+    {
+        UICamera.Tap(Program.FindActive(path));
+        EngineLoop.RunFrames(3);
+    }
+
+    // A guest who has finished the tutorial, in the garage with the free car, opens the parts screen as the Parts button does.
+    static CarDB.Recipe OpenPartsScreen(int engineLevel)
+    {
+        EngineLoop.Reset();
+        PlayerPrefs.DeleteAll();
+        Server.Reset();
+        Program.Start();
+        Until(() => ScreenManager.Instance != null && ScreenManager.Instance.IsPopupOpen("LoginTosUI"));
+        Hub.Instance.LoginManager.LoginGuest();
+        Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER") != null);
+        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
+        CarDB.Recipe recipe = Profile.Instance.Recipe;
+        recipe.SetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE, engineLevel);
+        CarSwapper.Instance.SwapCar(recipe);
+        ScreenManager.Instance.OpenScreen("PerformanceUpgradeUI");
+        EngineLoop.RunSeconds(3);
+        return recipe;
+    }
+
+    // Level 4 of the engine (index 3) comes with a delivery time: soft currency pays for it, hard currency delivers it now.
+    [Fact]
+    public void SoftPurchaseIsDeliveredNowForHardCurrency()
+    {
+        CarDB.Recipe recipe = OpenPartsScreen(2);
+        Profile.Instance.AddSoftCurrency(5000);
+        int soft = Profile.Instance.SoftCurrency;
+        int hard = Profile.Instance.HardCurrency;
+
+        Tap("PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+        Tap("ConfirmationPerformanceUI/ButtonOk");
+        Assert.True(ScreenManager.Instance.IsPopupOpen("DeliveryTimeUI"));
+        Assert.Equal(soft - 2000, Profile.Instance.SoftCurrency);
+        Assert.Equal(2, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+        Assert.True(recipe._upgradeTimesList[0] > EB.Time.Now);
+
+        Tap("DeliveryTimeUI/ButtonPay/Background");
+        Until(() => !ScreenManager.Instance.IsPopupOpen("DeliveryTimeUI"));
+        Assert.Equal(hard - 6, Profile.Instance.HardCurrency);
+        Assert.Equal(3, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+        Assert.Equal(0, recipe._upgradeTimesList[0]);
+    }
+
+    [Fact]
+    public void PurchaseWithoutTheCurrencyIsRefused()
+    {
+        CarDB.Recipe recipe = OpenPartsScreen(2);
+        int soft = Profile.Instance.SoftCurrency;
+
+        Tap("PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+        Tap("ConfirmationPerformanceUI/ButtonOk");
+
+        Assert.Equal(soft, Profile.Instance.SoftCurrency);
+        Assert.False(ScreenManager.Instance.IsPopupOpen("DeliveryTimeUI"));
+        Assert.Equal(2, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+    }
+}
