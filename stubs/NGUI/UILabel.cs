@@ -9,10 +9,19 @@ public partial class UILabel : UIWidget
     const float GlyphWidth = 0.5f;
     static readonly Regex ColourCodes = new Regex(@"\[([0-9a-fA-F]{6}|-)\]");
 
+    // The game sets string ids straight into labels; the string tables (EB.Localizer) hook in here to show them translated.
+    public static System.Func<string, string> Localize;
+
     [SerializeField] string _text = "";
     [SerializeField] UIFontBase _font;
     [SerializeField] int _lineWidth;
     [SerializeField] int _maxLineCount;
+
+    // What the label shows: its text, translated when it is a string id.
+    public string processedText
+    {
+        get { return Localize != null ? Localize(_text) : _text; }
+    }
 
     public string text
     {

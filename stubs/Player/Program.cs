@@ -121,7 +121,7 @@ public static class Program
         UITexture texture = t.GetComponent<UITexture>();
         if (label != null && label.enabled)
         {
-            what = "\"" + label.text + "\"";
+            what = "\"" + label.processedText + "\"";
         }
         else if (sprite != null && sprite.enabled)
         {

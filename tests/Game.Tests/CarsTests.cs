@@ -13,7 +13,6 @@ public class CarsTests
     void Run(string line)
     {
         Assert.True(Program.Run(line, _output));
-        File.WriteAllText("/tmp/cars/out-" + System.Threading.Thread.CurrentThread.ManagedThreadId + ".txt", _output.ToString());
     }
 
     // A new guest who has finished the tutorial (so every class tab is open), in the garage.
@@ -51,7 +50,6 @@ public class CarsTests
         Run("wait 1");
         Run("tap ConfirmationUI/ButtonOk");
         Run("wait 2");
-        Run("screen");
     }
 
     [Fact]
@@ -85,7 +83,9 @@ public class CarsTests
         Assert.NotNull(ScreenManager.Instance.GetPopup("StoreCurrencyUI"));
         Assert.Empty(CarManager.Instance.GetCars(CarDB.GetCarMetaData(Dodge).hash, CarClass.CAR_CLASS.TWO));
         Assert.Equal(gold, Profile.Instance.HardCurrency);
-        ScreenManager.Instance.ClosePopup("StoreCurrencyUI");
+        Run("tap StoreCurrencyUI/CloseButton");
+        Run("wait 1");
+        Assert.Null(ScreenManager.Instance.GetPopup("StoreCurrencyUI"));
 
         Hub.Instance.WalletManager.Credit(100, "test");
         Run("wait 1");

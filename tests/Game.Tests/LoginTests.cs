@@ -50,6 +50,9 @@ public class LoginTests
         Assert.Equal("Racer", Hub.Instance.LoginManager.LocalUser.Name);
         Assert.Null(Program.FindActive("LoginNameUI"));
         Assert.NotNull(Program.FindActive("GarageUI"));
+        string screen = Program.DescribeScreen();
+        Assert.Contains("LabelHard  \"25\"", screen);
+        Assert.Contains("LabelSoft  \"1,000\"", screen);
     }
 
     [Fact]

@@ -29,11 +29,10 @@ public class UpgradeTests
         Program.Start();
         Until(() => ScreenManager.Instance != null && ScreenManager.Instance.IsPopupOpen("LoginTosUI"));
         Hub.Instance.LoginManager.LoginGuest();
-        Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER") != null);
+        Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER")?.GetComponentInChildren<CarEngineUpgrade>() != null);
         Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
         CarDB.Recipe recipe = Profile.Instance.Recipe;
         recipe.SetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE, engineLevel);
-        CarSwapper.Instance.SwapCar(recipe);
         ScreenManager.Instance.OpenScreen("PerformanceUpgradeUI");
         EngineLoop.RunSeconds(3);
         return recipe;
@@ -72,7 +71,7 @@ public class UpgradeTests
         Tap("ConfirmationPerformanceUI/ButtonOk");
 
         Assert.Equal(soft, Profile.Instance.SoftCurrency);
-        Assert.False(ScreenManager.Instance.IsPopupOpen("DeliveryTimeUI"));
+        Assert.True(ScreenManager.Instance.IsPopupOpen("StoreCurrencyUI"));
         Assert.Equal(2, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
     }
 }

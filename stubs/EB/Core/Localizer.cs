@@ -50,6 +50,7 @@ namespace EB
                 _strings.Clear();
             }
             Current = language;
+            UILabel.Localize = id => _strings.TryGetValue(id, out string s) ? s : id;
             var asset = UnityEngine.Resources.Load("Strings/" + language, typeof(UnityEngine.TextAsset)) as UnityEngine.TextAsset;
             if (asset == null || !(JSON.Parse(asset.text) is Hashtable table))
             {
