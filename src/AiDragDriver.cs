@@ -23,7 +23,8 @@ public class AiDragDriver : MonoBehaviour
 
     void Update()
     {
-        if (!_carEngine.EngineOn || !_carEngine.RaceStarted)
+        // No shifting while the launch still has the tires spinning (its RPM is the spin's, not the wheels').
+        if (!_carEngine.EngineOn || !_carEngine.RaceStarted || GetComponent<LaunchController>()?.Skidding == true)
         {
             return;
         }

@@ -275,7 +275,7 @@ public class OptionsUI : MonoBehaviour
     {
         // Only a connected hub counts as a persistent account. In any other state the guest layout
         // is used.
-        bool persistent = Hub.Instance.State == HubState.Connected;
+        bool persistent = Hub.Instance.State == HubState.READY;
         EB.Debug.Log("loggedIn: " + persistent);
 
         // When not connected this stays false, so the LoginCreate layout is chosen below.

@@ -594,7 +594,7 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
         _onlineFuelTime = EB.Dot.Integer("oft", data, now);
         ActiveCarId = EB.Dot.String("car", data, string.Empty);
         ActiveRecipeHash = EB.Dot.Integer("recipe", data, CarDB.GetDefaultCarRecipeHash());
-        CurrentMapId = EB.Dot.String("map", data, null);
+        CurrentMapId = EB.Dot.String("map", data, string.Empty);
         CurrentRaceId = EB.Dot.String("race", data, null);
         JustFinishedRaceId = EB.Dot.String("last", data, null);
         _won = EB.Dot.Object("won", data, new Hashtable());

@@ -399,7 +399,7 @@ public class UICameraController : MonoBehaviour
 						// the phase. At 0.5 per second this phase takes half a second.
 						_mainCamera.transform.position = Vector3.Lerp(_startingCameraPosition, new Vector3(0f, 6f, -1f), _progress * 4f);
 						_mainCamera.transform.LookAt(_currentFocus);
-						if (_progress > 0.25f)
+						if (_progress >= 0.25f)
 						{
 							_startingCameraPosition = _mainCamera.transform.position;
 							EB.Debug.Log("UICameraController Update: GO TO MAP");

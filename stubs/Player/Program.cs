@@ -149,44 +149,43 @@ public static class Program
         }
     }
 
-    // An active object by its full path from a root, or else by its name.
+    // An active object by its full path from a root, or else by its name; "PATH#N" picks the Nth of several alike.
     public static GameObject FindActive(string pathOrName)
     {
-        GameObject byName = null;
+        int index = 1;
+        int hash = pathOrName.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(pathOrName.Substring(hash + 1), out index))
+        {
+            pathOrName = pathOrName.Substring(0, hash);
+        }
+        List<GameObject> byPath = new List<GameObject>();
+        List<GameObject> byName = new List<GameObject>();
         foreach (GameObject root in EngineLoop.RootObjects)
         {
-            GameObject found = Find(root.transform, root.name, pathOrName, ref byName);
-            if (found != null)
-            {
-                return found;
-            }
+            Find(root.transform, root.name, pathOrName, byPath, byName);
         }
-        return byName;
+        List<GameObject> found = byPath.Count > 0 ? byPath : byName;
+        return index >= 1 && index <= found.Count ? found[index - 1] : null;
     }
 
-    static GameObject Find(Transform t, string path, string wanted, ref GameObject byName)
+    static void Find(Transform t, string path, string wanted, List<GameObject> byPath, List<GameObject> byName)
     {
         if (!t.gameObject.activeInHierarchy)
         {
-            return null;
+            return;
         }
         if (path == wanted || path.EndsWith("/" + wanted) && wanted.Contains("/"))
         {
-            return t.gameObject;
+            byPath.Add(t.gameObject);
         }
-        if (byName == null && t.name == wanted)
+        else if (t.name == wanted)
         {
-            byName = t.gameObject;
+            byName.Add(t.gameObject);
         }
         for (int i = 0; i < t.childCount; i++)
         {
             Transform child = t.GetChild(i);
-            GameObject found = Find(child, path + "/" + child.name, wanted, ref byName);
-            if (found != null)
-            {
-                return found;
-            }
+            Find(child, path + "/" + child.name, wanted, byPath, byName);
         }
-        return null;
     }
 }

@@ -1,0 +1,94 @@
+using System.IO;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+// J05/J06 the active car in the garage; J11 paint bought from the style screen.
+public class VisualTests
+{
+    readonly StringWriter _output = new StringWriter();
+
+    void Run(string line)
+    {
+        Assert.True(Program.Run(line, _output));
+    }
+
+    static GameObject PlayerCar()
+    {
+        return GameObject.Find("LOCATOR_PLAYER").GetComponentInChildren<CarEngine>().gameObject;
+    }
+
+    void LogIn()
+    {
+        EngineLoop.Reset();
+        Server.Reset();
+        EngineLoop.LoadLevel("boot");
+        Run("wait 3");
+        Run("tap LoginTosUI/Button_Accept/Background");
+        Run("wait 3");
+    }
+
+    // Garage Style button, the Paint category, then the paint's tile.
+    void ChoosePaint(string paint)
+    {
+        ScreenManager.Instance.OpenScreen("GarageUI");
+        Run("wait 1");
+        Run("tap GarageUI/Style_btn/Background");
+        Run("wait 1");
+        Run("tap VisualUpgradeUI/ScrollListPanel(Clone)/contents/ScrollListItem");
+        Run("wait 1");
+        foreach (Transform item in Program.FindActive("VisualUpgradeUI/ScrollListPanel(Clone)/contents").transform)
+        {
+            if (item.GetComponent<ScrollListItemVisualUpgrade>().VisualUpgradeMetadata.visualUpgradeName == paint)
+            {
+                UICamera.Tap(item.gameObject);
+            }
+        }
+        Run("wait 1");
+    }
+
+    [Fact]
+    public void GarageShowsTheActiveCar()
+    {
+        LogIn();
+
+        Assert.Equal(Profile.Instance.Recipe.Name + "(Clone)", PlayerCar().name);
+        Assert.NotNull(PlayerCar().GetComponent<CarCreator>().Composite);
+    }
+
+    [Fact]
+    public void PaintBoughtWithHardCurrencyIsPaidAndPutOnTheCar()
+    {
+        LogIn();
+        int hard = Profile.Instance.HardCurrency;
+        ChoosePaint("vu_paint_red");
+
+        Run("tap VisualUpgradeUI/Right/HardCur_btn");
+        Run("tap ConfirmationUI/ButtonOk");
+        Run("wait 1");
+
+        CarDB.VisualUpgradeMetaData red = CarDB.GetVisualUpgradeMetaData(EB.Hash.StringHash("vu_paint_red"));
+        Assert.Equal(hard - (int)red.visualUpgradeHardCurrency, Profile.Instance.HardCurrency);
+        Assert.Equal(red.Hash, Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY));
+        Assert.True(Profile.ItemOwned(Profile.Instance.Recipe.Name, red));
+        Assert.StartsWith("carpaint_red", Program.FindActive("Body_mesh").GetComponent<MeshRenderer>().sharedMaterial.name);
+    }
+
+    [Fact]
+    public void PaintCostingMoreThanTheWalletIsRefused()
+    {
+        LogIn();
+        int soft = Profile.Instance.SoftCurrency;
+        int stock = Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY);
+        ChoosePaint("vu_paint_black");
+
+        Run("tap VisualUpgradeUI/Right/SoftCur_btn");
+        Run("tap ConfirmationUI/ButtonOk");
+        Run("wait 1");
+
+        Assert.True(CarDB.GetVisualUpgradeMetaData(EB.Hash.StringHash("vu_paint_black")).visualUpgradeSoftCurrency > soft);
+        Assert.Equal(soft, Profile.Instance.SoftCurrency);
+        Assert.Equal(stock, Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY));
+        Assert.NotNull(Program.FindActive("StoreCurrencyUI"));
+    }
+}
