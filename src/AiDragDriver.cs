@@ -6,6 +6,7 @@ public class AiDragDriver : MonoBehaviour
 {
     private CarEngine _carEngine;
     private bool _nosUsed;
+    private bool _armed;
 
     public UserSettings.DIFFICULTY Difficulty { get; set; } = UserSettings.DIFFICULTY.EXPERT;
     public bool UseNOS { private get; set; } = true;
@@ -19,6 +20,7 @@ public class AiDragDriver : MonoBehaviour
     {
         _carEngine = GetComponent<CarEngine>();
         _nosUsed = false;
+        _armed = true;
     }
 
     void Update()
@@ -37,12 +39,15 @@ public class AiDragDriver : MonoBehaviour
         }
     }
 
+    // After a shift the driver waits for the RPM to fall below the new gear's point (the clutch is out until then).
     public void ShiftIfNeeded()
     {
-        if (_carEngine.Gear < _carEngine.CarGear.GetTotalGears() && _carEngine.RPM >= _carEngine.PerfectShiftRPM - EarlyShiftRPM())
+        bool due = _carEngine.RPM >= _carEngine.PerfectShiftRPM - EarlyShiftRPM();
+        if (due && _armed && _carEngine.Gear < _carEngine.CarGear.GetTotalGears())
         {
             _carEngine.ShiftUp();
         }
+        _armed = !due;
     }
 
     private float EarlyShiftRPM()

@@ -67,7 +67,15 @@ public static class Program
                     output.WriteLine("no active object " + arg);
                     break;
                 }
-                UICamera.Tap(go);
+                if (!UnderUIRoot(go.transform) && Camera.main != null)
+                {
+                    // An object of the 3D world: a touch at its point on the screen.
+                    Input.PressMouse(Camera.main.WorldToScreenPoint(go.transform.position));
+                }
+                else
+                {
+                    UICamera.Tap(go);
+                }
                 EngineLoop.Frame();
                 break;
             }
@@ -97,6 +105,18 @@ public static class Program
                 break;
         }
         return true;
+    }
+
+    static bool UnderUIRoot(Transform t)
+    {
+        for (; t != null; t = t.parent)
+        {
+            if (t.GetComponent<UIRoot>() != null)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     public static string DescribeScreen()

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine): Input, answering as a desktop with no touch or mouse presses; keys only as the player presses them.
+// Stand-in for Unity's engine (UnityEngine): Input, answering as a desktop with no touch; keys and mouse presses only as the player makes them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,15 +13,30 @@ namespace UnityEngine
             _pressed.Add(key);
         }
 
+        static Vector3? _press;
+        static bool _mouseDown;
+
+        // A press of the mouse button at a screen point, for the next frame (the Player's tap on a 3D object).
+        public static void PressMouse(Vector3 screenPosition)
+        {
+            _press = screenPosition;
+        }
+
         internal static void BeginFrame()
         {
             _down.Clear();
             _down.UnionWith(_pressed);
             _pressed.Clear();
+            _mouseDown = _press.HasValue;
+            if (_press.HasValue)
+            {
+                mousePosition = _press.Value;
+            }
+            _press = null;
         }
 
         public static int touchCount => 0;
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; private set; }
         public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
 
         public static Touch GetTouch(int index)
@@ -30,8 +45,8 @@ namespace UnityEngine
         }
 
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButton(int button) => button == 0 && _mouseDown;
+        public static bool GetMouseButtonDown(int button) => button == 0 && _mouseDown;
     }
 
     public partial struct Touch

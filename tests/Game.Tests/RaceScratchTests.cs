@@ -6,20 +6,21 @@ using Xunit;
 public class RaceScratchTests
 {
     [Fact]
-    public void Loss()
+    public void Map()
     {
-        var log = new StreamWriter("/tmp/racerun/loss.log") { AutoFlush = true };
+        var log = new StreamWriter("/tmp/racerun/map.log") { AutoFlush = true };
         Console.SetOut(log);
         Console.SetError(log);
-        RaceTests.Probe = () =>
+        AppDomain.CurrentDomain.FirstChanceException += (s, e) => { if (!(e.Exception is System.Reflection.TargetInvocationException)) log.WriteLine("FIRST CHANCE: " + e.Exception.GetType().Name + ": " + e.Exception.Message + "\n" + e.Exception.StackTrace); };
+        var o = new StringWriter();
+        EngineLoop.Reset();
+        EB.Sparx.Server.Reset();
+        EngineLoop.LoadLevel("boot");
+        foreach (string line in "wait 3|tap LoginTosUI/Button_Accept/Background|wait 3|tap SplashUI/Continue_btn|wait 1|type LoginNameUI/Input racer|tap LoginNameUI/Button_OK|wait 1|tap GarageUI/Next_btn/Background|wait 3|tap LOCATOR_MAP/Map/e_story_01/MapIcon|wait 2|tap MapUI/RaceInfo/Race_btn|wait 8".Split('|'))
         {
-            var rm = RaceManager.Instance;
-            if (rm == null || rm.AiCarGameObject == null || Time.frameCount % 15 != 0) return;
-            var a = rm.AiCarGameObject.GetComponent<CarEngine>();
-            var p = rm.LocalPlayerCarEngine;
-            Console.WriteLine($"t={Time.time:0.0} P gear={p.Gear} rpm={p.RPM:0} v={p.Speed:0.0} d={rm.LocalCarController.DistanceTravelled:0} on={p.EngineOn} | A gear={a.Gear} rpm={a.RPM:0} v={a.Speed:0.0} d={rm.AiCarController.DistanceTravelled:0} on={a.EngineOn} st={rm.AiPlayerController.StartShiftQuality} ai={rm.AiPlayerController.IsAI}");
-        };
-        try { new RaceTests().StayingInFirstGearLosesAndPaysNothing(); }
-        finally { log.Flush(); }
+            log.WriteLine("> " + line);
+            Program.Run(line, o);
+        }
+        log.Flush();
     }
 }

@@ -69,10 +69,10 @@ public class RaceTests
         LoadRace();
         WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
         Run("tap HudUI/Launch_btn");
-        CarEngine car = RaceManager.Instance.LocalPlayerCarEngine;
+        UILabel prompt = Program.FindActive("HudUI/FeedbackSmall/Label").GetComponent<UILabel>();
         WaitFor(() =>
         {
-            if (RaceManager.Instance.RaceStarted && car.RPM >= 0.97f * car.PerfectShiftRPM)
+            if (prompt.transform.localScale.x > 0f && prompt.text == "ID_UI_HUD_FEEDBACK_SHIFT_NOW")
             {
                 Run("tap HudUI/Shifter");
             }
@@ -80,7 +80,7 @@ public class RaceTests
         }, 60);
 
         Assert.Equal(PlayerController.START_SHIFT_QUALITY.PERFECT, RaceManager.Instance.LocalPlayerController.StartShiftQuality);
-        Assert.True(car.Gear > 2);
+        Assert.True(RaceManager.Instance.LocalPlayerCarEngine.Gear > 2);
         Assert.Equal(RaceDB.GetRaceDB(Race).softReward, FinishAndCollect());
         Assert.True(Profile.Instance.IsRaceWon(Race));
     }

@@ -49,12 +49,14 @@ namespace EB.Sparx
 
         private WalletListener Listener { get { return Hub.Config.WalletConfig.Listener; } }
 
+        // The store's offers are fetched on connecting, as the wallet's own start does.
         public override void Connect()
         {
             Call("/wallet", null, response =>
             {
                 Async("balance", EB.Dot.Integer("balance", response.hashtable, 0));
                 State = SubSystemState.Connected;
+                FetchOffers();
             });
         }
 
