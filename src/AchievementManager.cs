@@ -3,7 +3,7 @@ using UnityEngine;
 using EB.Sparx;
 
 // Achievements earned by what the player buys: the counts go to the server, which unlocks the
-// achievements they reach; counts made while signed out wait for the sign-in.
+// achievements they reach, reported to the game service; counts made while signed out wait for the sign-in.
 public class AchievementManager : MonoBehaviour
 {
     static readonly Hashtable _counts = new Hashtable { { "eu", 0 }, { "vu", 0 } };
@@ -50,7 +50,15 @@ public class AchievementManager : MonoBehaviour
             }
             foreach (object id in EB.Dot.Array("unlocked", response.hashtable, new ArrayList()))
             {
-                EB.Debug.Log("Achievement unlocked: " + Hub.Instance.Config.GameCenterConfig.AchievementPrefix + id);
+                string achievement = Hub.Instance.Config.GameCenterConfig.AchievementPrefix + id;
+                EB.Debug.Log("Achievement unlocked: " + achievement);
+                Social.ReportProgress(achievement, 100.0, delegate(bool reported)
+                {
+                    if (reported)
+                    {
+                        GameCenterChallengeManager.Instance.OnAchievementPosted((string)id);
+                    }
+                });
             }
         });
     }

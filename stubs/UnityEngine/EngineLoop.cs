@@ -146,6 +146,7 @@ namespace UnityEngine
             Resources.ClearCache();
             Time.Reset();
             Random.Reset();
+            Social.Reset();
         }
 
         static bool Runnable(MonoBehaviour mb)

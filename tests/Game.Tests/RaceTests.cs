@@ -15,14 +15,11 @@ public class RaceTests
         Assert.True(Program.Run(line, _output));
     }
 
-    public static Action Probe = () => { };
-
     static void WaitFor(Func<bool> done, float seconds)
     {
         for (int i = 0; i < seconds * 30 && !done(); i++)
         {
             EngineLoop.Frame();
-            Probe();
         }
         Assert.True(done(), "timed out");
     }

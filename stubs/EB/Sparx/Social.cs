@@ -56,6 +56,8 @@ namespace EB.Sparx
         public void ShowAchievementsUI()
         {
             EB.Debug.Log("Sparx: achievements of the local player");
+            UnityEngine.Social.LoadAchievements(achievements => Array.ForEach(achievements, a =>
+                EB.Debug.Log("Sparx: " + a.id + (a.completed ? " achieved" : " " + a.percentCompleted + "%"))));
         }
 
         public void DisplayGcChallengeUI()

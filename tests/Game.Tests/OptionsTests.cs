@@ -1,0 +1,145 @@
+using System.IO;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+// J40/J41/J03/J48/J21: the options screen from the garage, logging out, the quit question and the level-up popup.
+public class OptionsTests
+{
+    readonly StringWriter _output = new StringWriter();
+
+    void Run(string line)
+    {
+        Assert.True(Program.Run(line, _output));
+    }
+
+    // A new player on a fresh device, past the tutorial (so it does not start), who has let the start-up popups go.
+    void EnterGarage()
+    {
+        EngineLoop.Reset();
+        Server.Reset();
+        PlayerPrefs.DeleteAll();
+        EngineLoop.LoadLevel("boot");
+        Run("wait 3");
+        Run("tap LoginTosUI/Button_Accept/Background");
+        Run("wait 3");
+        Run("tap SplashUI/Continue_btn");
+        Run("wait 1");
+        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
+        Run("type LoginNameUI/Input racer");
+        Run("tap LoginNameUI/Button_OK");
+        Run("wait 1");
+        CloseStartUpPopupsUntil(null);
+        Assert.Same(ScreenManager.Instance.GetScreen("GarageUI"), ScreenManager.Instance.GetActiveScreen());
+    }
+
+    void CloseStartUpPopupsUntil(string popup)
+    {
+        for (int i = 0; i < 10 && ScreenManager.Instance.PopupOpen && ScreenManager.Instance.GetActivePopup().name != popup; i++)
+        {
+            ScreenManager.Instance.ClosePopup();
+            Run("wait 1");
+        }
+    }
+
+    void OpenOptions()
+    {
+        Run("tap GarageUI/Options_btn/Background");
+        Run("wait 2");
+        Assert.NotNull(Program.FindActive("OptionsUI"));
+    }
+
+    [Fact]
+    public void UnitsAndMusicChangedInOptionsAreKeptWhenTheyOpenAgain()
+    {
+        EnterGarage();
+        OpenOptions();
+        bool imperial = EB.Options.UseImperial;
+
+        Run("tap OptionsUI/TopBox/ButtonUnits");
+        Program.FindActive("OptionsUI/TopBox/MusicSlider").GetComponent<UISlider>().sliderValue = 0f;
+        Run("tap TopBarUI/BackButton/Background");
+        Run("wait 1");
+        Assert.Null(Program.FindActive("OptionsUI"));
+
+        OpenOptions();
+        Assert.Equal(!imperial, EB.Options.UseImperial);
+        Assert.Equal(0f, AudioControl.MusicLevel);
+        Assert.Equal(0f, Program.FindActive("OptionsUI/TopBox/MusicSlider").GetComponent<UISlider>().sliderValue);
+        Assert.NotNull(Program.FindActive("OptionsUI/TopBox/MusicSlider/NoSoundIcon"));
+        string locator = imperial ? "LocatorMetric" : "LocatorImperial";
+        Assert.Equal(Program.FindActive("OptionsUI/TopBox/ButtonUnits/" + locator).transform.localPosition,
+            Program.FindActive("OptionsUI/TopBox/ButtonUnits/ToggleIcon").transform.localPosition);
+
+        // The language list opens from here and closes again on the language already in use.
+        Run("tap OptionsUI/TopBox/ButtonLanguage");
+        Run("tap SelectLanguageUI/Continue_btn");
+        Run("wait 1");
+        Assert.Null(Program.FindActive("SelectLanguageUI"));
+        Assert.NotNull(Program.FindActive("OptionsUI"));
+        PlayerPrefs.DeleteAll();
+    }
+
+    [Fact]
+    public void LoggingOutFromOptionsReturnsToTheLoginFlow()
+    {
+        EnterGarage();
+        OpenOptions();
+        Run("tap OptionsUI/ButtonCreate");
+        Run("type LoginCreateUI/Slider/Input_Email racer@example.com");
+        Run("type LoginCreateUI/Slider/Input_Password secret12");
+        Run("type LoginCreateUI/Slider/Input_PasswordRepeat secret12");
+        Run("tap LoginCreateUI/ButtonLogin/Background");
+        Run("wait 5");
+        CloseStartUpPopupsUntil(null);
+        OpenOptions();
+        Assert.Equal("racer@example.com", Program.FindActive("OptionsUI/PrivetorId").GetComponent<UILabel>().text);
+
+        Run("tap OptionsUI/AccountButtons/ButtonLogout");
+        Run("wait 1");
+        Assert.Equal(LoginState.OUT, Hub.Instance.LoginManager.LoginState);
+        Assert.NotNull(Program.FindActive("OptionsUI/AccountButtons/ButtonLogin"));
+        Assert.Null(Program.FindActive("OptionsUI/AccountButtons/ButtonLogout"));
+
+        // Leaving the options signed out logs in again as a guest and asks the new player's name.
+        Run("back");
+        Run("wait 5");
+        Assert.Equal(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+        Assert.True(Hub.Instance.LoginManager.LocalUser.IsGuest);
+        Assert.NotNull(Program.FindActive("LoginNameUI"));
+    }
+
+    [Fact]
+    public void BackAtTheGarageAsksToQuit()
+    {
+        EnterGarage();
+
+        Run("back");
+        Assert.NotNull(Program.FindActive("BackConfirmationUI"));
+        Run("tap BackConfirmationUI/ButtonCancel");
+        Assert.Null(Program.FindActive("BackConfirmationUI"));
+        Assert.NotNull(Program.FindActive("GarageUI"));
+    }
+
+    [Fact]
+    public void GainingALevelShowsTheLevelUpPopupWithItsReward()
+    {
+        EnterGarage();
+        int gold = Profile.Instance.HardCurrency;
+        int tokens = Hub.Instance.InventoryManager.GetCount("ct");
+
+        // Back in the garage with a level gained (as after a race), the start-up popups come again.
+        Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
+        Setup.Instance.LoadMainScene();
+        Run("wait 3");
+        CloseStartUpPopupsUntil("LevelUpUI");
+        Assert.Equal("2", Program.FindActive("LevelUpUI/LevelCircle/LabelLevel").GetComponent<UILabel>().text);
+        Assert.Equal(gold + Tuning.Instance.Levels[1].Reward, Profile.Instance.HardCurrency);
+        Assert.Equal(tokens + Tuning.Instance.Levels[1].CarTokenReward, Hub.Instance.InventoryManager.GetCount("ct"));
+        Run("wait 3");
+        Run("tap LevelUpUI/ButtonClaim");
+        Run("wait 1");
+        Assert.Null(Program.FindActive("LevelUpUI"));
+        Assert.Equal(0, Profile.Instance.NumOfLevelUpPopups);
+    }
+}

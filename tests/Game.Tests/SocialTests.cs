@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+// J42-J45: the garage's game-service, challenges, Facebook and camera buttons for a signed-in guest.
+public class SocialTests
+{
+    static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 900 && !done(); i++)
+        {
+            EngineLoop.Frame();
+        }
+        Assert.True(done());
+    }
+
+    static void Tap(string path)
+    {
+        UICamera.Tap(Program.FindActive(path));
+        EngineLoop.RunFrames(3);
+    }
+
+    // A new guest, through the terms, the splash and the name prompt into the garage.
+    static void EnterGarage()
+    {
+        EngineLoop.Reset();
+        PlayerPrefs.DeleteAll();
+        Server.Reset();
+        EngineLoop.LoadLevel("boot");
+        foreach (string line in new[] { "wait 3", "tap LoginTosUI/Button_Accept/Background", "wait 3", "tap SplashUI/Continue_btn",
+            "wait 1", "type LoginNameUI/Input racer", "tap LoginNameUI/Button_OK", "wait 3" })
+        {
+            Assert.True(Program.Run(line, TextWriter.Null));
+        }
+        Assert.True(ScreenManager.Instance.IsScreenOpen("GarageUI"));
+    }
+
+    // The first engine upgrade unlocks ACH_FIRST_UPGRADE on the server; it is reported to the game service,
+    // whose achievements screen (the garage's Achievements button) lists it as achieved.
+    [Fact]
+    public void FirstUpgradeIsReportedAsAchieved()
+    {
+        EnterGarage();
+        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
+        ScreenManager.Instance.OpenScreen("PerformanceUpgradeUI");
+        EngineLoop.RunSeconds(3);
+        Tap("PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+        Tap("ConfirmationPerformanceUI/ButtonOk");
+        EngineLoop.RunSeconds(1);
+        ScreenManager.Instance.CloseScreen();
+        EngineLoop.RunSeconds(2);
+
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            Tap("Gamecenter_options/Achievements_btn/Background");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("ACH_FIRST_UPGRADE achieved", log.ToString());
+    }
+
+    // With no friends on the local player, the inbox opens the challenges popup with its no-challenges label.
+    [Fact]
+    public void InboxShowsNoChallenges()
+    {
+        EnterGarage();
+        Tap("GarageUI/Inbox_btn");
+
+        Assert.True(ScreenManager.Instance.IsPopupOpen("GameCenterChallengeActiveChallengesUI"));
+        Assert.NotNull(Program.FindActive("GameCenterChallengeActiveChallengesUI/LabelNoChallenges"));
+        Assert.Equal(0, Program.FindActive("GameCenterChallengeActiveChallengesUI/Grid").transform.childCount);
+
+        Tap("GameCenterChallengeActiveChallengesUI/ButtonOK/Background");
+        Assert.False(ScreenManager.Instance.IsPopupOpen("GameCenterChallengeActiveChallengesUI"));
+    }
+
+    // Facebook signs the local player in and links the same account; the game signs in again and returns to the garage.
+    [Fact]
+    public void FacebookConnectLinksTheAccount()
+    {
+        EnterGarage();
+        string id = Hub.Instance.LoginManager.LocalUserId.Value.ToString();
+        int hard = Profile.Instance.HardCurrency;
+
+        Tap("GarageUI/Facebook_btn");
+        Until(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"));
+        EngineLoop.RunSeconds(2);
+
+        Assert.NotEqual(string.Empty, Hub.Instance.LoginManager.LocalUser.FacebookId);
+        Assert.Equal(id, Hub.Instance.LoginManager.LocalUserId.Value.ToString());
+        Assert.Equal(hard, Profile.Instance.HardCurrency);
+        Assert.Null(Program.FindActive("BlockingOperationUI"));
+    }
+
+    // Photo mode after Facebook connect: the share composes the photo into the share screen; the post answers
+    // as a Facebook without network does, with the game's Facebook error.
+    [Fact]
+    public void PhotoShareShowsTheFacebookError()
+    {
+        EnterGarage();
+        Tap("GarageUI/Facebook_btn");
+        Until(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"));
+        EngineLoop.RunSeconds(2);
+
+        Tap("GarageUI/Camera_btn");
+        Tap("CameraUI/ButtonShare");
+        Until(() => ScreenManager.Instance.IsScreenOpen("PhotoShareUI"));
+        Assert.NotNull(Program.FindActive("PhotoShareUI/Texture").GetComponent<UITexture>().mainTexture);
+
+        Assert.True(Program.Run("type PhotoShareUI/Input my car", TextWriter.Null));
+        Tap("PhotoShareUI/ButtonShare");
+        Assert.Contains(EB.Localizer.GetString("ID_SPARX_ERROR_FACEBOOK"), Program.DescribeScreen());
+        Assert.True(ScreenManager.Instance.IsScreenOpen("PhotoShareUI"));
+    }
+}
