@@ -18,17 +18,7 @@ public class CarsTests
     // A new guest who has finished the tutorial (so every class tab is open), in the garage.
     void LogInToGarage()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 3");
+        Play.ToGarage();
         Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
     }
 

@@ -20,17 +20,7 @@ public class DailyTests
 
     void EnterGarageAsNewPlayer()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 1");
+        Play.ToGarage();
         Assert.NotNull(Program.FindActive("GarageUI"));
     }
 

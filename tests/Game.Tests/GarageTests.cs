@@ -21,12 +21,7 @@ public class GarageTests
     [Fact]
     public void GarageTopBarShowsThePlayersCarAndCurrenciesAndFollowsThem()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
+        Play.AcceptTerms();
 
         ScreenManager.Instance.OpenScreen("GarageUI");
         Run("wait 1");

@@ -16,10 +16,7 @@ public class LoginTests
     // A fresh device and server: the new player is shown the terms of service.
     void BootAsNewPlayer()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
+        Play.NewPlayer();
     }
 
     // Accepting the terms signs the new player in as a guest; the main scene then shows the splash.

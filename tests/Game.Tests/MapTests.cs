@@ -24,17 +24,7 @@ public class MapTests
     // A new guest in the garage (optionally having won the given races), then Next and the flight to the map.
     void OpenMapFromGarage(params string[] racesWon)
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 2");
+        Play.ToGarage();
         Assert.NotNull(Program.FindActive("GarageUI"));
         foreach (string race in racesWon)
         {

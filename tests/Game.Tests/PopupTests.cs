@@ -21,17 +21,7 @@ public class PopupTests
     // A new guest in the garage who has finished the tutorial, so the start-up popups may show.
     void LogInToGarage()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 3");
+        Play.ToGarage();
         Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
         Run("wait 1");
     }

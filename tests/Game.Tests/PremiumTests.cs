@@ -5,15 +5,6 @@ using Xunit;
 
 public class PremiumTests
 {
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 900 && !done(); i++)
-        {
-            EngineLoop.Frame();
-        }
-        Assert.True(done());
-    }
-
     static void Tap(string path)
     {
         UICamera.Tap(Program.FindActive(path));
@@ -27,9 +18,9 @@ public class PremiumTests
         PlayerPrefs.DeleteAll();
         Server.Reset();
         Program.Start();
-        Until(() => ScreenManager.Instance != null && ScreenManager.Instance.IsPopupOpen("LoginTosUI"));
+        Play.Until(() => ScreenManager.Instance != null && ScreenManager.Instance.IsPopupOpen("LoginTosUI"));
         Hub.Instance.LoginManager.LoginGuest();
-        Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER")?.GetComponentInChildren<CarEngineUpgrade>() != null);
+        Play.Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER")?.GetComponentInChildren<CarEngineUpgrade>() != null);
         Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
     }
 
@@ -91,5 +82,27 @@ public class PremiumTests
         Assert.Equal(CarClass.CAR_CLASS.TWO, recipe.CarClass);
         Assert.Equal("car_attribute_dodge_challenger_srt8", recipe.PrestigeCar);
         Assert.Equal(-1, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+    }
+
+    // After the last story race of class 1 the player picks one of class 2's used cars: it is saved to the
+    // account, becomes the active car and the awarded popup names it.
+    [Fact]
+    public void ClassUnlockChoiceGivesTheChosenCar()
+    {
+        LogIn();
+        Profile.Instance.AddRaceWon("e_story_09");
+        GameObject choose = ScreenManager.Instance.OpenPopup("ChooseCarUI", true);
+        EngineLoop.RunSeconds(2);
+
+        UICamera.Tap(EB.Util.GetObjectExactMatch(choose, "MyCar_CarItem[1]"));
+        EngineLoop.RunSeconds(1);
+        Tap("ChooseCarUI/ButtonOk/bg_active");
+        EngineLoop.RunSeconds(2);
+
+        const string used = "car_attribute_dodge_challenger_srt8_used";
+        Assert.Contains(CarManager.Instance.OwnedCars, car => car.recipe.Name == used);
+        Assert.Equal(used, Profile.Instance.Recipe.Name);
+        Assert.True(ScreenManager.Instance.IsPopupOpen("CarAwardedUI"));
+        Assert.True(UnlocksManager.Instance.IsUnlocked("class_1"));
     }
 }

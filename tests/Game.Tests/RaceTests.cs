@@ -27,17 +27,7 @@ public class RaceTests
     // A new guest in the garage picks the race; MapUI.LoadRace closes the screens and raises the loading event.
     void LoadRace()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 1");
+        Play.ToGarage();
         Assert.NotNull(Program.FindActive("GarageUI"));
 
         Profile.Instance.CurrentRaceId = Race;

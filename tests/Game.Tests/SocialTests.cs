@@ -7,15 +7,6 @@ using Xunit;
 // J42-J45: the garage's game-service, challenges, Facebook and camera buttons for a signed-in guest.
 public class SocialTests
 {
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 900 && !done(); i++)
-        {
-            EngineLoop.Frame();
-        }
-        Assert.True(done());
-    }
-
     static void Tap(string path)
     {
         UICamera.Tap(Program.FindActive(path));
@@ -90,7 +81,7 @@ public class SocialTests
         int hard = Profile.Instance.HardCurrency;
 
         Tap("GarageUI/Facebook_btn");
-        Until(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"));
+        Play.Until(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"));
         EngineLoop.RunSeconds(2);
 
         Assert.NotEqual(string.Empty, Hub.Instance.LoginManager.LocalUser.FacebookId);
@@ -106,12 +97,12 @@ public class SocialTests
     {
         EnterGarage();
         Tap("GarageUI/Facebook_btn");
-        Until(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"));
+        Play.Until(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"));
         EngineLoop.RunSeconds(2);
 
         Tap("GarageUI/Camera_btn");
         Tap("CameraUI/ButtonShare");
-        Until(() => ScreenManager.Instance.IsScreenOpen("PhotoShareUI"));
+        Play.Until(() => ScreenManager.Instance.IsScreenOpen("PhotoShareUI"));
         Assert.NotNull(Program.FindActive("PhotoShareUI/Texture").GetComponent<UITexture>().mainTexture);
 
         Assert.True(Program.Run("type PhotoShareUI/Input my car", TextWriter.Null));

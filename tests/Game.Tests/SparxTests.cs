@@ -12,19 +12,10 @@ public class SparxTests
         EngineLoop.Reset();
         Server.Reset();
         EngineLoop.LoadLevel("boot");
-        Until(() => Program.FindActive("LoginTosUI/Button_Accept/Background") != null);
+        Play.Until(() => Program.FindActive("LoginTosUI/Button_Accept/Background") != null);
         Program.Run("wait 1", Console.Out);
         Program.Run("tap LoginTosUI/Button_Accept/Background", Console.Out);
-        Until(() => Hub.Instance.State == HubState.READY && CarTokenManager.Instance.GotTokenInfo);
-    }
-
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 3000 && !done(); i++)
-        {
-            EngineLoop.Frame();
-        }
-        Assert.True(done());
+        Play.Until(() => Hub.Instance.State == HubState.READY && CarTokenManager.Instance.GotTokenInfo);
     }
 
     [Fact]
@@ -33,11 +24,11 @@ public class SparxTests
         Boot();
         bool? paid = null;
         WalletListener.Instance.Debit(30, "test", 0, ok => paid = ok);
-        Until(() => paid.HasValue);
+        Play.Until(() => paid.HasValue);
         Assert.False(paid.Value);
         paid = null;
         WalletListener.Instance.Debit(20, "test", 0, ok => paid = ok);
-        Until(() => paid.HasValue);
+        Play.Until(() => paid.HasValue);
         Assert.True(paid.Value);
         Assert.Equal(5, Profile.Instance.HardCurrency);
     }
@@ -49,7 +40,7 @@ public class SparxTests
         int soft = Profile.Instance.SoftCurrency;
         Hub.Instance.InventoryManager.AddItem("coins", 250);
         Hub.Instance.InventoryManager.Async("sync", null);
-        Until(() => Profile.Instance.SoftCurrency == soft + 250 && Hub.Instance.InventoryManager.GetCount("coins") == 0);
+        Play.Until(() => Profile.Instance.SoftCurrency == soft + 250 && Hub.Instance.InventoryManager.GetCount("coins") == 0);
     }
 
     [Fact]
@@ -58,15 +49,15 @@ public class SparxTests
         Boot();
         string error = null, carId = null;
         CarTokenManager.Instance.BuyCar("car_attribute_honda_civic_euro2012", (e, id) => { error = e; carId = id; });
-        Until(() => error != null || carId != null);
+        Play.Until(() => error != null || carId != null);
         Assert.Null(carId);
         Hub.Instance.InventoryManager.AddItem("ct", 10);
         error = null;
         CarTokenManager.Instance.BuyCar("car_attribute_honda_civic_euro2012", (e, id) => { error = e; carId = id; });
-        Until(() => error != null || carId != null);
+        Play.Until(() => error != null || carId != null);
         Assert.NotNull(carId);
         CarManager.Instance.RefreshCars();
-        Until(() => CarManager.Instance.OwnedCars.Exists(car => car.carId == carId));
+        Play.Until(() => CarManager.Instance.OwnedCars.Exists(car => car.carId == carId));
         Assert.Equal(0, Hub.Instance.InventoryManager.GetCount("ct"));
     }
 }

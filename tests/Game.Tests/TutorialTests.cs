@@ -16,17 +16,7 @@ public class TutorialTests
     [Fact]
     public void NewPlayerIsWalkedFromTheGarageWelcomeThroughPartsUpgradeAndMapToTheFirstRace()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 3");
+        Play.ToGarage();
 
         Assert.NotNull(Program.FindActive("GarageUI"));
         Assert.Equal(1, TutorialManager.Instance.CurrentTutorialId);

@@ -5,15 +5,6 @@ using Xunit;
 
 public class UpgradeTests
 {
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 900 && !done(); i++)
-        {
-            EngineLoop.Frame();
-        }
-        Assert.True(done());
-    }
-
     static void Tap(string path)
     {
         UICamera.Tap(Program.FindActive(path));
@@ -27,9 +18,9 @@ public class UpgradeTests
         PlayerPrefs.DeleteAll();
         Server.Reset();
         Program.Start();
-        Until(() => ScreenManager.Instance != null && ScreenManager.Instance.IsPopupOpen("LoginTosUI"));
+        Play.Until(() => ScreenManager.Instance != null && ScreenManager.Instance.IsPopupOpen("LoginTosUI"));
         Hub.Instance.LoginManager.LoginGuest();
-        Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER")?.GetComponentInChildren<CarEngineUpgrade>() != null);
+        Play.Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER")?.GetComponentInChildren<CarEngineUpgrade>() != null);
         Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
         CarDB.Recipe recipe = Profile.Instance.Recipe;
         recipe.SetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE, engineLevel);
@@ -55,7 +46,7 @@ public class UpgradeTests
         Assert.True(recipe._upgradeTimesList[0] > EB.Time.Now);
 
         Tap("DeliveryTimeUI/ButtonPay/Background");
-        Until(() => !ScreenManager.Instance.IsPopupOpen("DeliveryTimeUI"));
+        Play.Until(() => !ScreenManager.Instance.IsPopupOpen("DeliveryTimeUI"));
         Assert.Equal(hard - 6, Profile.Instance.HardCurrency);
         Assert.Equal(3, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
         Assert.Equal(0, recipe._upgradeTimesList[0]);

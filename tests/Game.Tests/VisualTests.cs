@@ -20,12 +20,7 @@ public class VisualTests
 
     void LogIn()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
+        Play.AcceptTerms();
     }
 
     // Garage Style button, the Paint category, then the paint's tile.

@@ -69,19 +69,23 @@ namespace EB.Sequence.Nodes
             return value;
         }
 
-        // The method of Type.Method taking arity parameters, and the object to call it on.
-        internal static MethodInfo Method(string path, int arity, object target, out object owner)
+        // The member Type.Member (with an arity, the method taking that many parameters) and the object holding it.
+        internal static MemberInfo Member(string path, int arity, object target, out object owner)
         {
             Type type = Split(path, out string[] parts, out int first);
-            MethodInfo m = (MethodInfo)Array.Find(type.GetMember(parts[first], Any), x => x is MethodInfo mi && mi.GetParameters().Length == arity);
+            MemberInfo[] found = type.GetMember(parts[first], Any);
+            MemberInfo m = arity < 0 ? found[0] : Array.Find(found, x => x is MethodInfo mi && mi.GetParameters().Length == arity);
             owner = Owner(type, m, target);
             return m;
         }
 
-        // "$" for the linked variable's value, "@Type.Member..." for a game value, else a literal of the wanted type.
+        // "$" for the linked variable's value, "@Type.Member..." for a game value (optionally "+N"), else a literal
+        // of the wanted type.
         internal static object Value(string text, Type type, Runtime.Variable variable)
         {
-            object value = text == "$" ? variable.Value : text.StartsWith("@") ? Read(text.Substring(1)) : text;
+            int plus = text.IndexOf('+');
+            object value = text == "$" ? variable.Value : !text.StartsWith("@") ? text : plus < 0 ? Read(text.Substring(1))
+                : Convert.ToInt32(Read(text.Substring(1, plus - 1))) + int.Parse(text.Substring(plus + 1), CultureInfo.InvariantCulture);
             if (value is string s && type != typeof(string) && type != typeof(object))
             {
                 return type.IsEnum ? Enum.Parse(type, s, true) : Convert.ChangeType(s, type, CultureInfo.InvariantCulture);
@@ -117,7 +121,7 @@ namespace EB.Sequence.Nodes
         public void Run()
         {
             string[] texts = Arguments.Length > 0 ? Arguments.Split(',') : new string[0];
-            MethodInfo m = GameValues.Method(Method, texts.Length, Target.Value, out object owner);
+            var m = (MethodInfo)GameValues.Member(Method, texts.Length, Target.Value, out object owner);
             ParameterInfo[] ps = m.GetParameters();
             object[] args = new object[ps.Length];
             for (int i = 0; i < ps.Length; i++)

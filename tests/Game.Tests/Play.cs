@@ -1,0 +1,51 @@
+using System.IO;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+// The Player's path that the job tests share: a fresh device and account, the terms, the splash, the name, the garage.
+static class Play
+{
+    public static void Run(string line)
+    {
+        Assert.True(Program.Run(line, TextWriter.Null));
+    }
+
+    // Runs frames until done, or fails.
+    public static void Until(System.Func<bool> done)
+    {
+        for (int i = 0; i < 900 && !done(); i++)
+        {
+            EngineLoop.Frame();
+        }
+        Assert.True(done());
+    }
+
+    // A new player at the terms of service.
+    public static void NewPlayer()
+    {
+        EngineLoop.Reset();
+        Server.Reset();
+        EngineLoop.LoadLevel("boot");
+        Run("wait 3");
+    }
+
+    // A new player who accepted the terms: signed in as a guest.
+    public static void AcceptTerms()
+    {
+        NewPlayer();
+        Run("tap LoginTosUI/Button_Accept/Background");
+        Run("wait 3");
+    }
+
+    // A new guest who tapped through the splash and chose a name: in the garage.
+    public static void ToGarage()
+    {
+        AcceptTerms();
+        Run("tap SplashUI/Continue_btn");
+        Run("wait 1");
+        Run("type LoginNameUI/Input racer");
+        Run("tap LoginNameUI/Button_OK");
+        Run("wait 3");
+    }
+}
