@@ -21,10 +21,17 @@ public class MapTests
         return Program.FindActive(path).GetComponent<UILabel>().text;
     }
 
-    // A new guest in the garage (optionally having won the given races), then Next and the flight to the map.
+    // A new guest past the tutorial (so the map takes taps) in the garage (optionally having won the given races),
+    // then Next and the flight to the map.
     void OpenMapFromGarage(params string[] racesWon)
     {
-        Play.ToGarage();
+        Play.AcceptTerms();
+        Run("tap SplashUI/Continue_btn");
+        Run("wait 1");
+        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
+        Run("type LoginNameUI/Input racer");
+        Run("tap LoginNameUI/Button_OK");
+        Run("wait 3");
         Assert.NotNull(Program.FindActive("GarageUI"));
         foreach (string race in racesWon)
         {
@@ -46,6 +53,11 @@ public class MapTests
         Assert.Equal("e_story_01", Profile.Instance.CurrentRaceId);
         Assert.Equal(RaceDB.GetRaceDB("e_story_01").title, Label("MapUI/RaceInfo/Description"));
         Assert.Equal("ID_UI_MAP_RACE", Label("MapUI/RaceInfo/Race_btn/Label"));
+        Run("tap LOCATOR_MAP/Map/e_ladder/MapIcon");
+        Run("wait 2");
+        Assert.Equal(RaceDB.GetRaceDB("e_drag_ladder_01").title, Label("MapUI/RaceInfo/Description"));
+        Run("tap LOCATOR_MAP/Map/e_story_01/MapIcon");
+        Run("wait 2");
 
         var probe = new GameObject("MapProbe").AddComponent<Sequence>();
         probe.Graph = "Sequences/map_track_loading";

@@ -92,4 +92,14 @@ public class PopupTests
         Run("wait 1");
         Assert.Null(Program.FindActive("SaleUI"));
     }
+
+    // The garage's sale banner opens the sale popup when tapped.
+    [Fact]
+    public void TheGaragesSaleBannerOpensTheSalePopup()
+    {
+        LogInToGarage();
+        Run("tap GarageUI/Banners/BannerSale");
+        Run("wait 1");
+        Assert.Equal("WEEKEND SALE", Label("SaleUI/LabelPopupTitle"));
+    }
 }
