@@ -179,7 +179,10 @@ public class CarDB
         public bool visualUpgradeCustomizable;
 
         public string hashName { get { return visualUpgradeName; } }
-        public int Hash { get { return EB.Hash.StringHash(visualUpgradeName); } }
+        // Data gives the hash outright for items the game's code names only by hash (the holiday decals).
+        [EB.Serializable(Tag = "hash")]
+        public int visualUpgradeHash;
+        public int Hash { get { return visualUpgradeHash != 0 ? visualUpgradeHash : EB.Hash.StringHash(visualUpgradeName); } }
         public VISUAL_UPGRADE_CATEGORY VisualUpgradeCategory { get { return (VISUAL_UPGRADE_CATEGORY)visualUpgradeCategory; } }
     }
 

@@ -36,4 +36,20 @@ public class GarageTests
         Run("wait 3");
         Assert.Equal(EB.Localizer.FormatNumber(profile.SoftCurrency, true), Label("TopBarUI/UpperBar/Currency/Soft/LabelSoft"));
     }
+
+    // Once the tutorial is done, the next garage gives the active car the two holiday decals, once.
+    [Fact]
+    public void GarageAfterTheTutorialGrantsTheHolidayDecalsOnce()
+    {
+        Play.ToGarage();
+        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
+        Setup.Instance.LoadMainScene();
+        Run("wait 6");
+
+        Assert.True(UnlocksManager.Instance.IsUnlocked("hol_dec"));
+        foreach (CarDB.VisualUpgradeMetaData decal in CarDB.GetVisualUpgradeMetaDataList(CarDB.VISUAL_UPGRADE_CATEGORY.DECAL_HOOD))
+        {
+            Assert.True(Profile.ItemOwned(Profile.Instance.Recipe.Name, decal));
+        }
+    }
 }
