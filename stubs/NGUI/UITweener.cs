@@ -35,8 +35,6 @@ public abstract partial class UITweener : MonoBehaviour
     float _factor;
     float _direction = 1f;
 
-    public float tweenFactor => _factor;
-
     float Now => ignoreTimeScale ? Time.realtimeSinceStartup : Time.time;
 
     void Start()

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal bool _activeSelf = true;
         internal bool _inScene;
         internal bool _dontDestroy;
-        internal int _serial;
 
         public GameObject() : this("New Game Object")
         {

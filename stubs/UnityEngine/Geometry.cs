@@ -78,11 +78,6 @@ namespace UnityEngine
             this.origin = origin;
             this.direction = direction.normalized;
         }
-
-        internal Vector3 GetPoint(float distance)
-        {
-            return origin + direction * distance;
-        }
     }
 
     public partial struct RaycastHit

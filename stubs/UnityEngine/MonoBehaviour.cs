@@ -58,11 +58,6 @@ namespace UnityEngine
             Scheduler.AddInvoke(this, methodName, time, -1f);
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            Scheduler.AddInvoke(this, methodName, time, repeatRate);
-        }
-
         public void CancelInvoke()
         {
             Scheduler.CancelInvoke(this, null);
