@@ -25,13 +25,7 @@ public class MapTests
     // then Next and the flight to the map.
     void OpenMapFromGarage(params string[] racesWon)
     {
-        Play.AcceptTerms();
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
-        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 3");
+        Play.ToGarage(true);
         Assert.NotNull(Program.FindActive("GarageUI"));
         foreach (string race in racesWon)
         {

@@ -16,19 +16,7 @@ public class OptionsTests
     // A new player on a fresh device, past the tutorial (so it does not start), who has let the start-up popups go.
     void EnterGarage()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        PlayerPrefs.DeleteAll();
-        EngineLoop.LoadLevel("boot");
-        Run("wait 3");
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
-        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 1");
+        Play.ToGarage(true);
         CloseStartUpPopupsUntil(null);
         Assert.Same(ScreenManager.Instance.GetScreen("GarageUI"), ScreenManager.Instance.GetActiveScreen());
     }

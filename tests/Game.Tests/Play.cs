@@ -21,10 +21,11 @@ static class Play
         Assert.True(done());
     }
 
-    // A new player at the terms of service.
+    // A new player on a fresh device, at the terms of service.
     public static void NewPlayer()
     {
         EngineLoop.Reset();
+        PlayerPrefs.DeleteAll();
         Server.Reset();
         EngineLoop.LoadLevel("boot");
         Run("wait 3");
@@ -39,11 +40,16 @@ static class Play
     }
 
     // A new guest who tapped through the splash and chose a name: in the garage.
-    public static void ToGarage()
+    public static void ToGarage(bool pastTutorial = false)
     {
         AcceptTerms();
         Run("tap SplashUI/Continue_btn");
         Run("wait 1");
+        if (pastTutorial)
+        {
+            // Before the name step, so the tutorial does not start in the garage.
+            Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
+        }
         Run("type LoginNameUI/Input racer");
         Run("tap LoginNameUI/Button_OK");
         Run("wait 3");

@@ -16,15 +16,7 @@ public class SocialTests
     // A new guest, through the terms, the splash and the name prompt into the garage.
     static void EnterGarage()
     {
-        EngineLoop.Reset();
-        PlayerPrefs.DeleteAll();
-        Server.Reset();
-        EngineLoop.LoadLevel("boot");
-        foreach (string line in new[] { "wait 3", "tap LoginTosUI/Button_Accept/Background", "wait 3", "tap SplashUI/Continue_btn",
-            "wait 1", "type LoginNameUI/Input racer", "tap LoginNameUI/Button_OK", "wait 3" })
-        {
-            Assert.True(Program.Run(line, TextWriter.Null));
-        }
+        Play.ToGarage();
         Assert.True(ScreenManager.Instance.IsScreenOpen("GarageUI"));
     }
 
