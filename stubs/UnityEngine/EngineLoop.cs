@@ -154,22 +154,16 @@ namespace UnityEngine
             return !mb._destroyed && mb._awoken && mb.enabled && mb._gameObject.activeInHierarchy;
         }
 
+        // As Unity's delayed start-up calls: one pass a frame over the behaviours due before it began; what a Start
+        // creates starts on the next frame.
         static void RunStarts()
         {
-            for (int pass = 0; pass < 16; pass++)
+            foreach (MonoBehaviour mb in _behaviours.FindAll(mb => !mb._started && Runnable(mb)))
             {
-                List<MonoBehaviour> due = _behaviours.FindAll(mb => !mb._started && Runnable(mb));
-                if (due.Count == 0)
+                if (!mb._started && Runnable(mb))
                 {
-                    return;
-                }
-                foreach (MonoBehaviour mb in due)
-                {
-                    if (!mb._started && Runnable(mb))
-                    {
-                        mb._started = true;
-                        Messages.CallLifecycle(mb, "Start");
-                    }
+                    mb._started = true;
+                    Messages.CallLifecycle(mb, "Start");
                 }
             }
         }

@@ -1,19 +1,11 @@
 using System;
-using System.IO;
-using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J13/J20: a drag race run by the master sequence from the race-loading event, to the results and back to the garage.
+// J13/J20: drag races run by the master sequence from the map, to the results and back to the garage.
 public class RaceTests
 {
     const string Race = "e_story_01";
-    readonly StringWriter _output = new StringWriter();
-
-    void Run(string line)
-    {
-        Assert.True(Program.Run(line, _output));
-    }
 
     static void WaitFor(Func<bool> done, float seconds)
     {
@@ -24,28 +16,59 @@ public class RaceTests
         Assert.True(done(), "timed out");
     }
 
-    // A new guest in the garage picks the race; MapUI.LoadRace closes the screens and raises the loading event.
-    void LoadRace()
+    // A new guest past the tutorial in the garage, the start-up popups let go as a player does (the flash sale
+    // turned down, so it no longer keeps the garage from going on to the map after a race).
+    static void EnterGarage()
     {
-        Play.ToGarage();
-        Assert.NotNull(Program.FindActive("GarageUI"));
+        Play.ToGarage(true);
+        Play.Run("tap MotdPopupUI/CloseButton/Background");
+        Play.Run("wait 1");
+        Play.Run("tap DailyRewardUI/ButtonOk");
+        Play.Run("wait 3");
+        Play.Run("tap DailyRewardUI/CollectPopup/Continue_btn");
+        Play.Run("tap DailyRewardUI/ButtonOk");
+        Play.Run("wait 1");
+        Play.Run("tap FlashSaleUI/BotHolder/Cancel_btn");
+        Play.Run("tap ConfirmationUI/ButtonCancel");
+        Play.Run("wait 1");
+        Assert.False(ScreenManager.Instance.PopupOpen);
+    }
 
-        Profile.Instance.CurrentRaceId = Race;
-        ScreenManager.Instance.CloseAllScreens();
-        EB.Sequence.Component.Activate(null, "OnRaceTrackLoading", typeof(SequenceEvent_GameEvent));
-        WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 10);
+    // From the map on screen: the race icon, then Race, to the countdown.
+    static void PickOnMap(string icon)
+    {
+        Play.Run("tap LOCATOR_MAP/Map/" + icon + "/MapIcon");
+        Play.Run("wait 2");
+        Play.Run("tap MapUI/RaceInfo/Race_btn");
+        WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
+    }
+
+    // Launches on GO and shifts at each prompt until the player's car has finished.
+    static void Drive()
+    {
+        WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
+        Play.Run("tap HudUI/Launch_btn");
+        UILabel prompt = Program.FindActive("HudUI/FeedbackSmall/Label").GetComponent<UILabel>();
+        WaitFor(() =>
+        {
+            if (prompt.transform.localScale.x > 0f && prompt.text == "ID_UI_HUD_FEEDBACK_SHIFT_NOW")
+            {
+                Play.Run("tap HudUI/Shifter");
+            }
+            return RaceManager.Instance.LocalPlayerController.RaceState == PlayerController.RACE_STATE.FINISHED;
+        }, 60);
     }
 
     // The results open on their own after the pre-results stamp; the reward is granted once they have played out.
-    int FinishAndCollect()
+    static int FinishAndCollect()
     {
         int soft = Profile.Instance.SoftCurrency;
         WaitFor(() => Program.FindActive("PreResultsUI") != null, 60);
         WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 15);
-        Run("wait 3");
+        Play.Run("wait 3");
         int paid = Profile.Instance.SoftCurrency - soft;
-        Run("tap ResultsUI/Next_btn");
-        Run("wait 3");
+        Play.Run("tap ResultsUI/Next_btn");
+        Play.Run("wait 3");
         Assert.NotNull(Program.FindActive("GarageUI"));
         return paid;
     }
@@ -53,18 +76,11 @@ public class RaceTests
     [Fact]
     public void LaunchingOnGoAndShiftingOnTimeWinsAndPaysTheRaceReward()
     {
-        LoadRace();
-        WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
-        Run("tap HudUI/Launch_btn");
-        UILabel prompt = Program.FindActive("HudUI/FeedbackSmall/Label").GetComponent<UILabel>();
-        WaitFor(() =>
-        {
-            if (prompt.transform.localScale.x > 0f && prompt.text == "ID_UI_HUD_FEEDBACK_SHIFT_NOW")
-            {
-                Run("tap HudUI/Shifter");
-            }
-            return RaceManager.Instance.LocalPlayerController.RaceState == PlayerController.RACE_STATE.FINISHED;
-        }, 60);
+        EnterGarage();
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap(Race);
+        Drive();
 
         Assert.Equal(PlayerController.START_SHIFT_QUALITY.PERFECT, RaceManager.Instance.LocalPlayerController.StartShiftQuality);
         Assert.True(RaceManager.Instance.LocalPlayerCarEngine.Gear > 2);
@@ -75,9 +91,31 @@ public class RaceTests
     [Fact]
     public void StayingInFirstGearLosesAndPaysNothing()
     {
-        LoadRace();
+        EnterGarage();
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap(Race);
         Assert.Equal(0, FinishAndCollect());
         Assert.False(RaceManager.Instance.HasPlayerWon());
         Assert.False(Profile.Instance.IsRaceWon(Race));
+    }
+
+    // After a race the garage goes on to the map by itself; the race picked there is the one that runs and pays.
+    [Fact]
+    public void TheSecondRaceOfASessionIsTheOneChosenOnTheMap()
+    {
+        EnterGarage();
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap("e_ladder");
+        Drive();
+        FinishAndCollect();
+        Play.Run("wait 6");
+        Assert.True(ScreenManager.Instance.IsScreenOpen("MapUI"));
+
+        PickOnMap(Race);
+        Assert.Equal(Race, RaceManager.Instance.RaceData.raceID);
+        Drive();
+        Assert.Equal(RaceDB.GetRaceDB(Race).softReward, FinishAndCollect());
     }
 }

@@ -77,13 +77,6 @@ namespace EB.Sequence
                 (node as Runtime.Variable)?.Init();
             }
             _running.Add(this);
-            foreach (Node node in _nodes.ToArray())
-            {
-                if (node is Nodes.OnStart start)
-                {
-                    start.Out.Invoke();
-                }
-            }
         }
 
         internal void Run(Runtime.Action action)

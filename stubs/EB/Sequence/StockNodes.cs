@@ -1,17 +1,8 @@
-// Replacement for the studio's EB framework: the sequence runtime's own small nodes (start, wait, call, log, named object).
+// Replacement for the studio's EB framework: the sequence runtime's own small nodes (wait, call, log, named object).
 using UnityEngine;
 
 namespace EB.Sequence.Nodes
 {
-    [MenuItem(Path = "Events/On Start")]
-    public class OnStart : Runtime.Event
-    {
-        public override bool CheckActivate(GameObject instigator, object target)
-        {
-            return false;
-        }
-    }
-
     [MenuItem(Path = "Actions/Wait")]
     public class Wait : Runtime.Action
     {
