@@ -283,7 +283,7 @@ public class FuelInventoryPurchase : MonoBehaviour
 					{
 						ScreenManager.Instance.HideBlockingOperationUI();
 						
-						if (result == InventoryListener.PurchaseResult.Success)
+						if (result == InventoryListener.PurchaseResult.Ok)
 						{
 							ReportTelemetry(price, _xp, _count);
 						}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
-// using KART; (a namespace of another version; names nothing here)
 using EB.Sparx;
 
 public class GachaRewardsUI : MonoBehaviour

@@ -138,7 +138,7 @@ public class InventoryListener : MonoBehaviour, EB.Sparx.InventoryListener
 		}
 	}
 	
-	public enum PurchaseResult { Ok, Failed, Success = Ok, PurchaseSucceeded = Ok }
+	public enum PurchaseResult { Ok, Failed }
 
 	public static Coroutine PurchaseHard(Hashtable items, string src, int cost, int xp, EB.Action<PurchaseResult> callback)
 	{

@@ -84,7 +84,7 @@ public class LaunchController : MonoBehaviour
 
             // stop skidding immediately if it's a perfect start
             _carEngine.ForceToggleSkidding(false);
-            // The wheelie animation plays only for an expert AI in sports car or speed trap races
+            // The wheelie animation plays only for an expert AI in drag or speed trap races
             // whose car's friendly name is in the '&'-separated tuning list and whose object name
             // contains "ff6" or "ff4".
             if (_playerController.IsAI)

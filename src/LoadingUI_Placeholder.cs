@@ -32,7 +32,7 @@ public class LoadingUI_Placeholder : MonoBehaviour
 		
 		if (RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType == RaceDB.RACE_TYPE.DRAG)
 		{
-			// Sprint races hide the drift tip; its slide-in is still started but acts on an
+			// Drag races hide the drift tip; its slide-in is still started but acts on an
 			// inactive object.
 			NGUITools.SetActive(_driftTip, false);
 		}

@@ -14,7 +14,6 @@ public class ShowMOTD : PopupShowConditions
 		{
 			return true;
 		}
-		SkipThisPopup = true;
 		return false;
 	}
 }

@@ -196,7 +196,7 @@ public class PremiumAccountUI : PopupScript
 		// for every result.
 		PremiumAccountManager.Instance.BuyMembership(EB.SafeAction.Wrap<InventoryListener.PurchaseResult>(this, (result) =>
         {
-			if(result == InventoryListener.PurchaseResult.PurchaseSucceeded)
+			if(result == InventoryListener.PurchaseResult.Ok)
 			{
 				DisplayPurchaseConfirm();
 			}

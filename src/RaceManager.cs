@@ -276,8 +276,7 @@ public class RaceManager : MonoBehaviour
 		FPSHUD.Instance.ToggleCaptureAverageRaceFps(true);
 		if(RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId).RaceType != RaceDB.RACE_TYPE.DRAG)
 		{
-			// Removes the blur layer from the camera named "DC" for every race type except time
-			// trial.
+			// Removes the blur layer from the camera named "DC" for every race type except drag.
 			int bit = 1 << LayerMask.NameToLayer("blur");
 			GameObject.Find("DC").camera.cullingMask &= ~bit;
 		}

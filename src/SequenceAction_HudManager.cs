@@ -642,7 +642,7 @@ public class SequenceAction_HudManager : Action
 					_gameHud.SetFeedback("ID_UI_HUD_FEEDBACK_PERFECT_LAUNCH", _gameHud._perfect, 1f, (int)(Tuning.Instance.StartBonusPerfect * Tuning.Instance.SkillBonusCarClassMultiplier[(int)RaceManager.Instance.PlayerCarRecipe.CarClass]), false);
 					
 					ObjectivesManager.Instance.LogObjectiveAction(ObjectivesManager.ObjectiveRequirementType.PERFECT_LAUNCH);
-					// The wheelie plays only on a perfect launch in a regular race. The car's name
+					// The wheelie plays only on a perfect launch in a drag race. The car's name
 					// must match an entry in the '&'-separated tuning list, and the engine upgrade
 					// must be at least 4.
 					if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG)
