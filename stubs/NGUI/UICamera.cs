@@ -59,9 +59,19 @@ public partial class UICamera : MonoBehaviour
         }
     }
 
-    // A tap on the object's collider, as a touch that goes down and up on it without moving:
+    // A tap on the object's collider, as a touch that goes down and up at its point without moving:
     // it is pressed, selected, released and clicked. Needs an active object with an enabled collider.
     public static void Tap(GameObject go)
+    {
+        if (go != null)
+        {
+            Drag(go, go.transform.position, go.transform.position);
+        }
+    }
+
+    // A touch that goes down on the object's collider at one world point, moves to another and goes up: it is
+    // pressed, selected, dragged and released, each with lastHit at the touch's point; one that does not move is clicked.
+    public static void Drag(GameObject go, Vector3 from, Vector3 to)
     {
         Collider col = go != null && go.activeInHierarchy ? go.GetComponent<Collider>() : null;
         if (col == null || !col.enabled)
@@ -70,10 +80,19 @@ public partial class UICamera : MonoBehaviour
         }
         currentTouch = GetTouch(-1);
         currentTouch.current = hoveredObject = go;
+        lastHit.point = from;
         Notify(go, "OnPress", true);
         selectedObject = go;
+        if (from != to)
+        {
+            lastHit.point = to;
+            Notify(go, "OnDrag", new Vector2(to.x - from.x, to.y - from.y));
+        }
         Notify(go, "OnPress", false);
-        Notify(go, "OnClick", null);
+        if (from == to)
+        {
+            Notify(go, "OnClick", null);
+        }
         currentTouch = null;
     }
 

@@ -79,6 +79,21 @@ public static class Program
                 EngineLoop.Frame();
                 break;
             }
+            case "drag":
+            {
+                // PATH FROM TO: FROM and TO are places across the object's collider, 0 at its left edge, 1 at its right.
+                string[] words = arg.Split(' ');
+                GameObject go = words.Length > 2 ? FindActive(string.Join(" ", words, 0, words.Length - 2)) : null;
+                BoxCollider box = go != null ? go.GetComponent<BoxCollider>() : null;
+                if (box == null)
+                {
+                    output.WriteLine("no collider " + arg);
+                    break;
+                }
+                UICamera.Drag(go, Across(box, words[words.Length - 2]), Across(box, words[words.Length - 1]));
+                EngineLoop.Frame();
+                break;
+            }
             case "type":
             {
                 int split = arg.IndexOf(' ');
@@ -101,10 +116,16 @@ public static class Program
             case "quit":
                 return false;
             default:
-                output.WriteLine("commands: frames N, wait S, screen, tap PATH, type PATH TEXT, back, quit");
+                output.WriteLine("commands: frames N, wait S, screen, tap PATH, drag PATH FROM TO, type PATH TEXT, back, quit");
                 break;
         }
         return true;
+    }
+
+    static Vector3 Across(BoxCollider box, string place)
+    {
+        float x = (float.Parse(place, System.Globalization.CultureInfo.InvariantCulture) - 0.5f) * box.size.x;
+        return box.transform.TransformPoint(box.center + new Vector3(x, 0, 0));
     }
 
     static bool UnderUIRoot(Transform t)
@@ -139,7 +160,12 @@ public static class Program
         UILabel label = t.GetComponent<UILabel>();
         UISprite sprite = t.GetComponent<UISprite>();
         UITexture texture = t.GetComponent<UITexture>();
-        if (label != null && label.enabled)
+        UISlider slider = t.GetComponent<UISlider>();
+        if (slider != null)
+        {
+            what = "slider " + slider.sliderValue.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+        }
+        else if (label != null && label.enabled)
         {
             what = "\"" + label.processedText + "\"";
         }

@@ -84,6 +84,7 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public float distance { get; internal set; }
+        public Vector3 point { get; set; }
     }
 
     public partial struct Plane

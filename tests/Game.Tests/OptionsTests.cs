@@ -1,9 +1,12 @@
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J40/J41/J03/J48/J21: the options screen from the garage, logging out, the quit question and the level-up popup.
+// J40/J41/J03/J48/J21: the options screen from the garage, logging out, a lost session, a new version, the quit question
+// and the level-up popup.
 public class OptionsTests
 {
     readonly StringWriter _output = new StringWriter();
@@ -45,7 +48,7 @@ public class OptionsTests
         bool imperial = EB.Options.UseImperial;
 
         Run("tap OptionsUI/TopBox/ButtonUnits");
-        Program.FindActive("OptionsUI/TopBox/MusicSlider").GetComponent<UISlider>().sliderValue = 0f;
+        Run("drag OptionsUI/TopBox/MusicSlider 0.8 0");
         Run("tap TopBarUI/BackButton/Background");
         Run("wait 1");
         Assert.Null(Program.FindActive("OptionsUI"));
@@ -95,6 +98,58 @@ public class OptionsTests
         Assert.Equal(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
         Assert.True(Hub.Instance.LoginManager.LocalUser.IsGuest);
         Assert.NotNull(Program.FindActive("LoginNameUI"));
+    }
+
+    static string Label(string path)
+    {
+        return Program.FindActive(path).GetComponent<UILabel>().processedText;
+    }
+
+    // The server's state removed while in the garage: the next call finds the session lost, the listener shows the
+    // error, and its OK logs in again, as a new guest of the server that lost the account.
+    [Fact]
+    public void ALostSessionShowsTheErrorAndLogsInAgain()
+    {
+        EnterGarage();
+        File.Delete(Server.StateFile);
+
+        Play.Run("tap TopBarUI/AddButton/Background");
+        Play.Run("wait 1");
+        Assert.Equal(LoginState.OUT, Hub.Instance.LoginManager.LoginState);
+        Assert.Equal(EB.Localizer.GetString("ID_SPARX_ERROR_SESSION_LOST"), Label("ErrorUI/LabelDesc"));
+
+        Play.Run("tap ErrorUI/ButtonOk/Background");
+        Play.Run("wait 5");
+        Assert.Equal(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+        Assert.NotNull(Program.FindActive("LoginNameUI"));
+        Assert.Null(Program.FindActive("StoreCurrencyUI"));
+    }
+
+    // A client older than the minimum version the server's content names is refused at login with the new-version
+    // prompt, whose OK opens the update's address and tries again.
+    [Fact]
+    public void AnOldClientIsAskedForTheNewVersion()
+    {
+        Play.NewPlayer();
+        Hashtable content = (Hashtable)typeof(Server).GetField("_content", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Hashtable client = (Hashtable)content["client"];
+        client["minVersion"] = "9.0.0";
+        try
+        {
+            Play.Run("tap LoginTosUI/Button_Accept/Background");
+            Play.Run("wait 2");
+            Assert.Equal(EB.Localizer.GetString("ID_UI_NEW_BUILD_TITLE"), Label("ConfirmationUI/LabelPopupTitle"));
+            Assert.NotEqual(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+
+            Play.Run("tap ConfirmationUI/ButtonOk");
+            Play.Run("wait 2");
+            Assert.NotNull(Program.FindActive("ConfirmationUI"));
+            Assert.NotEqual(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+        }
+        finally
+        {
+            client["minVersion"] = "1.0.0";
+        }
     }
 
     [Fact]

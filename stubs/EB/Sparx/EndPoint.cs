@@ -45,6 +45,15 @@ namespace EB.Sparx
         {
             yield return null;
             Response response = Server.Handle(request);
+            // A session the server no longer knows disconnects the client once; that session's answers go no further.
+            if (response.error == Server.LostSession)
+            {
+                if (request.Session == Hub.Instance.ApiEndPoint.Session)
+                {
+                    Hub.Instance.LoginManager.Disconnect(false, response.error);
+                }
+                yield break;
+            }
             foreach (object[] push in response.Pushes)
             {
                 SubSystem target = (string)push[0] == "wallet" ? (SubSystem)Hub.Instance.WalletManager : Hub.Instance.InventoryManager;

@@ -143,11 +143,17 @@ namespace EB.Sparx
 
         public void Logout()
         {
-            Hub.DisconnectAll(true);
-            Hub.ApiEndPoint.Session = null;
             PlayerPrefs.SetString("sparx-user", string.Empty);
+            Disconnect(true, null);
+        }
+
+        // Signed out by the player (a logout) or by the server, with its error.
+        internal void Disconnect(bool isLogout, string error)
+        {
+            Hub.DisconnectAll(isLogout);
+            Hub.ApiEndPoint.Session = null;
             LoginState = LoginState.OUT;
-            Listener.OnDisconnected(null);
+            Listener.OnDisconnected(error);
         }
 
         public void Upgrade()
@@ -196,15 +202,22 @@ namespace EB.Sparx
             Listener.ShowLoginScreen(LoginScreenFlags.InvalidCredentials, null, error);
         }
 
+        // The server refuses a client older than the version its content asks for, naming where to get the new one.
         private void SignIn(string path, Hashtable data, EB.Action<string> failed)
         {
             Listener.EnableInput(false);
+            data["version"] = EB.Version.GetVersion();
             Call(path, data, response =>
             {
                 Listener.EnableInput(true);
                 if (response.sucessful)
                 {
                     EB.Coroutines.Run(SignedIn(response.hashtable));
+                }
+                else if (response.error == Server.NewVersion)
+                {
+                    LoginState = LoginState.OUT;
+                    Listener.OnNewVersionRequired(EB.Dot.String("url", response.hashtable, string.Empty));
                 }
                 else
                 {

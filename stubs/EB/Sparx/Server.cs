@@ -56,6 +56,7 @@ namespace EB.Sparx
         public delegate object Handler(Hashtable data, ServerAccount account);
 
         public static string StateFile = "SparxServer.json";
+        internal const string LostSession = "ID_SPARX_ERROR_SESSION_LOST", NewVersion = "ID_SPARX_ERROR_NEW_VERSION";
 
         private static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true };
         private static ServerState _state;
@@ -110,7 +111,8 @@ namespace EB.Sparx
 
         internal static Response Handle(Request request)
         {
-            if (_state == null)
+            // The state file removed while the game runs is a server that has lost every account and session.
+            if (_state == null || !File.Exists(StateFile))
             {
                 _state = File.Exists(StateFile) ? JsonSerializer.Deserialize<ServerState>(File.ReadAllText(StateFile), Json) : new ServerState();
             }
@@ -120,9 +122,15 @@ namespace EB.Sparx
                 return new Response(null, "ID_SPARX_ERROR_NOT_FOUND");
             }
             ServerAccount account = null;
-            if (request.Session != null)
+            if (request.Session != null && !_state.Accounts.TryGetValue(request.Session, out account))
             {
-                _state.Accounts.TryGetValue(request.Session, out account);
+                return new Response(null, LostSession);
+            }
+            // A login from a client older than the content's minimum version is refused with the address of the update.
+            Hashtable client = (Hashtable)Content("client");
+            if (request.Path.StartsWith("/login/") && new System.Version(Str(request.Data, "version")) < new System.Version(Str(client, "minVersion")))
+            {
+                return new Response(client, NewVersion);
             }
             int hard = account != null ? account.Hard : 0;
             string items = account != null ? JsonSerializer.Serialize(account.Items) : null;
