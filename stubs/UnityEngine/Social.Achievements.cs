@@ -42,6 +42,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             _achievements.Clear();
+            _localUser = new LocalUser();
         }
 
         public static void LoadAchievements(Action<IAchievement[]> callback)

@@ -1,5 +1,7 @@
-// Stand-in for Unity's engine (UnityEngine): Social and the SocialPlatforms interfaces, with the local player signed in and no other players or achievements known.
+// Stand-in for Unity's engine (UnityEngine): Social and the SocialPlatforms interfaces. The game service's stand-in signs the
+// local player in and tells the other players it knows (the local player's friends) and the game's achievements.
 using System;
+using System.Linq;
 
 namespace UnityEngine.SocialPlatforms
 {
@@ -23,12 +25,46 @@ namespace UnityEngine.SocialPlatforms
         string achievedDescription { get; }
     }
 
+    // A player of the game service; no picture.
+    public sealed class UserProfile : IUserProfile
+    {
+        public UserProfile(string id, string userName)
+        {
+            this.id = id;
+            this.userName = userName;
+        }
+
+        public string userName { get; }
+        public string id { get; }
+        public Texture2D image => null;
+    }
+
+    // The player on this device: signed in once the game service signs a player in.
     internal sealed class LocalUser : ILocalUser
     {
-        public string userName => "Player";
-        public string id => "local";
+        internal IUserProfile Player = new UserProfile("local", "Player");
+        internal bool SignedIn;
+
+        public string userName => Player.userName;
+        public string id => Player.id;
         public Texture2D image => null;
-        public bool authenticated => true;
+        public bool authenticated => SignedIn;
+    }
+
+    // One of the game's achievements as the game service describes it; no picture.
+    public sealed class AchievementDescription : IAchievementDescription
+    {
+        public AchievementDescription(string id, string title, string achievedDescription)
+        {
+            this.id = id;
+            this.title = title;
+            this.achievedDescription = achievedDescription;
+        }
+
+        public string id { get; }
+        public string title { get; }
+        public Texture2D image => null;
+        public string achievedDescription { get; }
     }
 }
 
@@ -38,18 +74,28 @@ namespace UnityEngine
 
     public static partial class Social
     {
-        static readonly LocalUser _localUser = new LocalUser();
+        static LocalUser _localUser = new LocalUser();
+        static IUserProfile[] _friends = new IUserProfile[0];
+        static IAchievementDescription[] _descriptions = new IAchievementDescription[0];
 
         public static ILocalUser localUser => _localUser;
 
+        // The game service's sign-in: the local player, the other players it knows and the game's achievements.
+        public static void SignIn(IUserProfile player, IUserProfile[] friends, IAchievementDescription[] achievements)
+        {
+            _localUser = new LocalUser { Player = player, SignedIn = true };
+            _friends = friends;
+            _descriptions = achievements;
+        }
+
         public static void LoadUsers(string[] userIDs, Action<IUserProfile[]> callback)
         {
-            callback(Array.FindAll(new IUserProfile[] { _localUser }, u => Array.IndexOf(userIDs, u.id) >= 0));
+            callback(_friends.Prepend(_localUser).Where(u => Array.IndexOf(userIDs, u.id) >= 0).ToArray());
         }
 
         public static void LoadAchievementDescriptions(Action<IAchievementDescription[]> callback)
         {
-            callback(new IAchievementDescription[0]);
+            callback(_descriptions);
         }
     }
 }

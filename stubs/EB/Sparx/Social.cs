@@ -1,14 +1,18 @@
-// Stand-in for the EB.Sparx client/game server: Game Center / Play Games and Facebook, signing in a local player.
+// Stand-in for the EB.Sparx client/game server: Game Center / Play Games and Facebook, signing in a local player; the game
+// service's friends, leaderboards and challenges are the server's.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 
 namespace EB.Sparx
 {
+    // The game service signs in the account's player, whose friends are the other accounts of the server.
     public partial class GameCenterManager : SubSystem
     {
         private GameCenterConfig Config { get { return Hub.Config.GameCenterConfig; } }
+        private ArrayList _friends = new ArrayList();
 
         public override void Connect()
         {
@@ -16,35 +20,69 @@ namespace EB.Sparx
             {
                 Config.PlayGamesSilentAuthenticate(ok => EB.Debug.Log("Sparx: local game services player signed in: " + ok));
             }
-            State = SubSystemState.Connected;
+            State = SubSystemState.Connecting;
+            Call("/gameservice/players", null, response =>
+            {
+                _friends = EB.Dot.Array("friends", response.hashtable, new ArrayList());
+                List<IAchievementDescription> achievements = new List<IAchievementDescription>();
+                foreach (Hashtable a in EB.Dot.Array("achievements", response.hashtable, new ArrayList()))
+                {
+                    achievements.Add(new AchievementDescription(Config.AchievementPrefix + EB.Dot.String("id", a, ""), EB.Dot.String("title", a, ""), EB.Dot.String("desc", a, "")));
+                }
+                UnityEngine.Social.SignIn(Profile(EB.Dot.Object("player", response.hashtable, null)),
+                    Array.ConvertAll(_friends.ToArray(), f => Profile((Hashtable)f)), achievements.ToArray());
+                State = SubSystemState.Connected;
+            });
         }
 
-        // The local player has no friends here, so there are no challenges to receive or send.
+        private static IUserProfile Profile(Hashtable player)
+        {
+            return new UserProfile(EB.Dot.String("id", player, ""), EB.Dot.String("name", player, ""));
+        }
+
         public void GetActiveChallenges(EB.Action<object> callback)
         {
-            EB.Coroutines.NextFrame(() => callback(new Hashtable { { "challenges", new ArrayList() } }));
+            Call("/gameservice/challenges", null, response => callback(response.hashtable));
+        }
+
+        // The friends who may be challenged: all of them; with none, there is no challenge to offer.
+        private void Challengeable(string key, object id, EB.Action<object> callback)
+        {
+            ArrayList players = new ArrayList();
+            foreach (Hashtable friend in _friends)
+            {
+                players.Add(EB.Dot.String("id", friend, ""));
+            }
+            EB.Coroutines.NextFrame(() => callback(players.Count > 0 ? new Hashtable { { key, id }, { "players", players } } : null));
         }
 
         public void StartScoreChallengeFlow(int leaderboard, int score, string message, EB.Action<object> callback)
         {
-            EB.Coroutines.NextFrame(() => callback(null));
+            Challengeable("lbCategory", Config.LeaderboardPrefix + leaderboard, callback);
         }
 
         public void StartAchievementChallengeFlow(string achievement, string message, EB.Action<object> callback)
         {
-            EB.Coroutines.NextFrame(() => callback(null));
+            Challengeable("achievementName", achievement, callback);
         }
 
         public void DeclineChallenge(string challenger, string id)
         {
+            Call("/gameservice/decline", new Hashtable { { "issuer", challenger }, { "identifier", id } }, null);
         }
 
         public void IssueChallengeAchievement(string achievement, string players, string message)
         {
+            Call("/gameservice/challenge", new Hashtable { { "type", "achievement" }, { "identifier", achievement }, { "players", players }, { "message", message } }, null);
         }
 
         public void IssueChallengeScore(string category, string players, string message)
         {
+            Call("/gameservice/challenge", new Hashtable
+            {
+                { "type", "score" }, { "identifier", category }, { "leaderboard", category.Substring(Config.LeaderboardPrefix.Length) },
+                { "players", players }, { "message", message },
+            }, null);
         }
 
         public void GetLeaderboardTitle(int leaderboard, EB.Action<string, string> callback)
@@ -62,12 +100,23 @@ namespace EB.Sparx
 
         public void DisplayGcChallengeUI()
         {
-            EB.Debug.Log("Sparx: no challenges for the local player");
+            GetActiveChallenges(res => EB.Debug.Log("Sparx: challenges of the local player: " + EB.Dot.Array("challenges", res, new ArrayList()).Count));
         }
 
+        // Each leaderboard with its players ranked by the scores the game reported.
         public void ShowLeaderboardUI()
         {
-            EB.Debug.Log("Sparx: leaderboards of the local player");
+            Call("/leaderboards", null, response =>
+            {
+                foreach (DictionaryEntry board in EB.Dot.Object("boards", response.hashtable, new Hashtable()))
+                {
+                    EB.Debug.Log("Sparx: leaderboard " + Config.LeaderboardPrefix + board.Key);
+                    foreach (Hashtable entry in (ArrayList)board.Value)
+                    {
+                        EB.Debug.Log("Sparx: " + EB.Dot.Integer("rank", entry, 0) + ". " + EB.Dot.String("name", entry, "") + " " + EB.Dot.Integer("score", entry, 0));
+                    }
+                }
+            });
         }
     }
 
