@@ -105,6 +105,23 @@ public class OptionsTests
         return Program.FindActive(path).GetComponent<UILabel>().processedText;
     }
 
+    // A second language chosen from the options reloads the garage with its string table.
+    [Fact]
+    public void ChoosingFrenchInTheOptionsTranslatesTheLabels()
+    {
+        EnterGarage();
+        OpenOptions();
+        Assert.Equal("Guest", Label("OptionsUI/PrivetorId"));
+
+        Play.Run("tap OptionsUI/TopBox/ButtonLanguage");
+        Play.Run("tap SelectLanguageUI/FRENCH");
+        Play.Run("tap SelectLanguageUI/Continue_btn");
+        Play.Run("wait 3");
+        OpenOptions();
+        Assert.Equal(EB.Language.FRENCH, Profile.Instance.Language);
+        Assert.Equal("Invité", Label("OptionsUI/PrivetorId"));
+    }
+
     // The server's state removed while in the garage: the next call finds the session lost, the listener shows the
     // error, and its OK logs in again, as a new guest of the server that lost the account.
     [Fact]
