@@ -21,28 +21,32 @@ static class Play
         Assert.True(done());
     }
 
-    // A new player on a fresh device, at the terms of service.
-    public static void NewPlayer()
+    // A new player on a fresh device, at the terms of service; the server forgets its accounts unless the new
+    // player joins those of other devices.
+    public static void NewPlayer(bool sameServer = false)
     {
         EngineLoop.Reset();
         PlayerPrefs.DeleteAll();
-        Server.Reset();
+        if (!sameServer)
+        {
+            Server.Reset();
+        }
         EngineLoop.LoadLevel("boot");
         Run("wait 3");
     }
 
     // A new player who accepted the terms: signed in as a guest.
-    public static void AcceptTerms()
+    public static void AcceptTerms(bool sameServer = false)
     {
-        NewPlayer();
+        NewPlayer(sameServer);
         Run("tap LoginTosUI/Button_Accept/Background");
         Run("wait 3");
     }
 
     // A new guest who tapped through the splash and chose a name: in the garage.
-    public static void ToGarage(bool pastTutorial = false)
+    public static void ToGarage(bool pastTutorial = false, bool sameServer = false)
     {
-        AcceptTerms();
+        AcceptTerms(sameServer);
         Run("tap SplashUI/Continue_btn");
         Run("wait 1");
         if (pastTutorial)

@@ -49,19 +49,44 @@ public class SocialTests
         Assert.Contains("ACH_FIRST_UPGRADE achieved", log.ToString());
     }
 
-    // With no friends on the local player, the inbox opens the challenges popup with its no-challenges label.
+    // The inbox of a player with no challenges shows its no-challenges label. A second device's new player, whose
+    // friend the first player is, is offered to challenge friends on the first upgrade; the challenge sent is in the
+    // first player's inbox when that device plays again.
     [Fact]
-    public void InboxShowsNoChallenges()
+    public void AChallengeSentFromAnotherAccountIsInTheInbox()
     {
         EnterGarage();
+        string first = Hub.Instance.LoginManager.LocalUserId.Value.ToString();
         Tap("GarageUI/Inbox_btn");
-
-        Assert.True(ScreenManager.Instance.IsPopupOpen("GameCenterChallengeActiveChallengesUI"));
         Assert.NotNull(Program.FindActive("GameCenterChallengeActiveChallengesUI/LabelNoChallenges"));
         Assert.Equal(0, Program.FindActive("GameCenterChallengeActiveChallengesUI/Grid").transform.childCount);
-
         Tap("GameCenterChallengeActiveChallengesUI/ButtonOK/Background");
         Assert.False(ScreenManager.Instance.IsPopupOpen("GameCenterChallengeActiveChallengesUI"));
+
+        Play.ToGarage(false, true);
+        foreach (string step in new[] { "TutorialUI(Clone)", "GarageUI/Parts_btn/Background", "PerformanceUpgradeUI/FadePanels/Purchase/Free_btn" })
+        {
+            Play.Run("tap " + step);
+            Play.Run("wait 3");
+        }
+        Play.Run("tap GameCenterChallengePopupUI/ButtonChallenge/Background");
+        Play.Run("tap GameCenterChallengeSelectFriendsUI/Grid/GameCenterChallengeFriendItem(Clone)");
+        Play.Run("tap GameCenterChallengeSelectFriendsUI/ButtonChallenge/Background");
+        Play.Run("wait 1");
+        Assert.False(ScreenManager.Instance.IsPopupOpen("GameCenterChallengeSelectFriendsUI"));
+
+        EngineLoop.Reset();
+        PlayerPrefs.DeleteAll();
+        PlayerPrefs.SetString("sparx-user", first);
+        EngineLoop.LoadLevel("boot");
+        Play.Run("wait 3");
+        Play.Run("tap SplashUI/Continue_btn");
+        Play.Run("wait 3");
+        Tap("GarageUI/Inbox_btn");
+        Assert.Null(Program.FindActive("GameCenterChallengeActiveChallengesUI/LabelNoChallenges"));
+        Assert.Equal("First upgrade", Program.FindActive("GameCenterChallengeActiveChallengesUI/Grid/GameCenterChallengeChallengerItem(Clone)/LabelTitle").GetComponent<UILabel>().text);
+        Assert.Equal(EB.Localizer.Format("ID_UI_GAMECENTERCHALLENGE_SCORE_CHALLENGER_DESC", "Racer", EB.Localizer.GetString("ID_UI_GAMECENTERCHALLENGE_DEFAULT_MSG_ACHIEVEMENT")),
+            Program.FindActive("GameCenterChallengeActiveChallengesUI/Grid/GameCenterChallengeChallengerItem(Clone)/LabelDesc").GetComponent<UILabel>().processedText);
     }
 
     // Facebook signs the local player in and links the same account; the game signs in again and returns to the garage.
