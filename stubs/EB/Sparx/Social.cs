@@ -20,7 +20,6 @@ namespace EB.Sparx
             {
                 Config.PlayGamesSilentAuthenticate(ok => EB.Debug.Log("Sparx: local game services player signed in: " + ok));
             }
-            State = SubSystemState.Connecting;
             Call("/gameservice/players", null, response =>
             {
                 _friends = EB.Dot.Array("friends", response.hashtable, new ArrayList());
