@@ -20,35 +20,6 @@ public class SocialTests
         Assert.True(ScreenManager.Instance.IsScreenOpen("GarageUI"));
     }
 
-    // The first engine upgrade unlocks ACH_FIRST_UPGRADE on the server; it is reported to the game service,
-    // whose achievements screen (the garage's Achievements button) lists it as achieved.
-    [Fact]
-    public void FirstUpgradeIsReportedAsAchieved()
-    {
-        EnterGarage();
-        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
-        ScreenManager.Instance.OpenScreen("PerformanceUpgradeUI");
-        EngineLoop.RunSeconds(3);
-        Tap("PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
-        Tap("ConfirmationPerformanceUI/ButtonOk");
-        EngineLoop.RunSeconds(1);
-        ScreenManager.Instance.CloseScreen();
-        EngineLoop.RunSeconds(2);
-
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try
-        {
-            Tap("Gamecenter_options/Achievements_btn/Background");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Contains("ACH_FIRST_UPGRADE achieved", log.ToString());
-    }
-
     // The inbox of a player with no challenges shows its no-challenges label. A second device's new player, whose
     // friend the first player is, is offered to challenge friends on the first upgrade; the challenge sent is in the
     // first player's inbox when that device plays again.

@@ -62,11 +62,15 @@ namespace EB.Sparx
 
     public interface ISaveLoadInterface
     {
+        string Key { get; }
+        bool PostLoadSaveRequired { get; }
         IEnumerator Save(Id userId, Hashtable data);
         IEnumerator Load(Id userId, Hashtable data);
+        IEnumerator PostLoad(Id userId);
     }
 
-    // Each client's data is kept by the server under the client's class name.
+    // Each client's data is kept by the server under the client's key; once all are loaded each gets its PostLoad,
+    // and is saved again if it asks to be.
     public partial class SaveLoadManager : SubSystem
     {
         private readonly List<ISaveLoadInterface> _clients = new List<ISaveLoadInterface>();
@@ -116,12 +120,24 @@ namespace EB.Sparx
                     yield return loading.Current;
                 }
             }
+            foreach (ISaveLoadInterface client in _clients.ToArray())
+            {
+                IEnumerator postLoading = client.PostLoad(Hub.LoginManager.LocalUserId);
+                while (postLoading.MoveNext())
+                {
+                    yield return postLoading.Current;
+                }
+                if (client.PostLoadSaveRequired)
+                {
+                    Save(client);
+                }
+            }
             State = SubSystemState.Completed;
         }
 
         private IEnumerator Load(ISaveLoadInterface client)
         {
-            IEnumerator loading = client.Load(Hub.LoginManager.LocalUserId, EB.Dot.Object(client.GetType().Name, _saves, new Hashtable()));
+            IEnumerator loading = client.Load(Hub.LoginManager.LocalUserId, EB.Dot.Object(client.Key, _saves, new Hashtable()));
             while (loading.MoveNext())
             {
                 yield return loading.Current;
@@ -139,9 +155,9 @@ namespace EB.Sparx
             }
             if (_saves != null)
             {
-                _saves[client.GetType().Name] = data;
+                _saves[client.Key] = data;
             }
-            Call("/saves/save", new Hashtable { { "name", client.GetType().Name }, { "data", data } }, null);
+            Call("/saves/save", new Hashtable { { "name", client.Key }, { "data", data } }, null);
         }
     }
 }

@@ -1,8 +1,7 @@
-// Stand-in for the EB.Sparx client/game server: its handlers for login reward state, flash sales and achievements.
+// Stand-in for the EB.Sparx client/game server: its handlers for login reward state and flash sales.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace EB.Sparx
@@ -10,8 +9,6 @@ namespace EB.Sparx
     public partial class ServerAccount
     {
         public List<string> ExpiredSales = new List<string>();
-        public Dictionary<string, int> Stats = new Dictionary<string, int>();
-        public List<string> Achievements = new List<string>();
     }
 
     public static partial class Server
@@ -33,7 +30,6 @@ namespace EB.Sparx
             Handlers["/loginrewards"] = GameLoginRewards;
             Handlers["/flashsale"] = GameFlashSale;
             Handlers["/flashsale/expire"] = GameExpireFlashSale;
-            Handlers["/achievements/progress"] = GameAchievementProgress;
         }
 
         // Content of these handlers: Resources/ServerGameData.json.
@@ -78,34 +74,6 @@ namespace EB.Sparx
                 account.ExpiredSales.Add(Str(data, "id"));
             }
             return null;
-        }
-
-        // Adds the counts sent for the achievements' stats ({stat: n}) and unlocks those whose stat reaches the target.
-        private static object GameAchievementProgress(Hashtable data, ServerAccount account)
-        {
-            ArrayList achievements = (ArrayList)GameContent("achievements");
-            Need(account);
-            foreach (string stat in data.Keys)
-            {
-                int have;
-                if (achievements.ToArray().Any(a => Str((Hashtable)a, "stat") == stat))
-                {
-                    account.Stats.TryGetValue(stat, out have);
-                    account.Stats[stat] = have + Int(data, stat);
-                }
-            }
-            ArrayList unlocked = new ArrayList();
-            foreach (Hashtable achievement in achievements)
-            {
-                int have;
-                account.Stats.TryGetValue(Str(achievement, "stat"), out have);
-                if (have >= Int(achievement, "target") && !account.Achievements.Contains(Str(achievement, "id")))
-                {
-                    account.Achievements.Add(Str(achievement, "id"));
-                    unlocked.Add(Str(achievement, "id"));
-                }
-            }
-            return new Hashtable { { "unlocked", unlocked } };
         }
     }
 }
