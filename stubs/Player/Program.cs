@@ -67,10 +67,17 @@ public static class Program
                     output.WriteLine("no active object " + arg);
                     break;
                 }
-                if (!UnderUIRoot(go.transform) && Camera.main != null)
+                Transform uiRoot = UIRootOf(go.transform);
+                Collider collider = go.GetComponent<Collider>();
+                if (uiRoot == null && Camera.main != null)
                 {
                     // An object of the 3D world: a touch at its point on the screen.
                     Input.PressMouse(Camera.main.WorldToScreenPoint(go.transform.position));
+                }
+                else if (uiRoot != null && (collider == null || !collider.enabled))
+                {
+                    // A part of the UI that takes no tap: a touch on the screen at its point.
+                    Input.PressMouse(uiRoot.GetComponentInChildren<Camera>().WorldToScreenPoint(go.transform.position));
                 }
                 else
                 {
@@ -128,16 +135,16 @@ public static class Program
         return box.transform.TransformPoint(box.center + new Vector3(x, 0, 0));
     }
 
-    static bool UnderUIRoot(Transform t)
+    static Transform UIRootOf(Transform t)
     {
         for (; t != null; t = t.parent)
         {
             if (t.GetComponent<UIRoot>() != null)
             {
-                return true;
+                return t;
             }
         }
-        return false;
+        return null;
     }
 
     public static string DescribeScreen()
