@@ -118,4 +118,32 @@ public class RaceTests
         Drive();
         Assert.Equal(RaceDB.GetRaceDB(Race).softReward, FinishAndCollect());
     }
+
+    // The back key mid-race pauses it: the race clock and the cars stand still until Resume counts the race back in.
+    [Fact]
+    public void PausingStopsTheRaceUntilItIsResumed()
+    {
+        EnterGarage();
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap(Race);
+        WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
+        Play.Run("tap HudUI/Launch_btn");
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        CarController car = RaceManager.Instance.LocalCarController;
+        WaitFor(() => player.TotalRaceTime > 1f, 5);
+
+        Play.Run("back");
+        float time = player.TotalRaceTime;
+        float distance = car.DistanceTravelled;
+        Play.Run("wait 2");
+        Assert.Equal(time, player.TotalRaceTime);
+        Assert.Equal(distance, car.DistanceTravelled);
+
+        Play.Run("tap PauseUI/Resume_btn");
+        Assert.Null(Program.FindActive("PauseUI"));
+        Play.Run("wait 4");
+        Assert.True(player.TotalRaceTime > time);
+        Assert.True(car.DistanceTravelled > distance);
+    }
 }
