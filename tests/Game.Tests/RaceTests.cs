@@ -88,14 +88,22 @@ public class RaceTests
         Assert.True(Profile.Instance.IsRaceWon(Race));
     }
 
+    // Staying at the red line in first gear blows the manifold: the engine dies, the lose banner plays out instead of
+    // the pre-results stamp, and the results pay nothing.
     [Fact]
-    public void StayingInFirstGearLosesAndPaysNothing()
+    public void StayingInFirstGearBlowsTheManifoldLosesAndPaysNothing()
     {
         EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
         PickOnMap(Race);
-        Assert.Equal(0, FinishAndCollect());
+        int soft = Profile.Instance.SoftCurrency;
+        WaitFor(() => Program.FindActive("BlownManifoldUILose") != null, 30);
+        Assert.False(RaceManager.Instance.LocalPlayerCarEngine.EngineOn);
+        WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 15);
+        Play.Run("wait 3");
+        Assert.Null(Program.FindActive("PreResultsUI"));
+        Assert.Equal(soft, Profile.Instance.SoftCurrency);
         Assert.False(RaceManager.Instance.HasPlayerWon());
         Assert.False(Profile.Instance.IsRaceWon(Race));
     }
