@@ -154,4 +154,22 @@ public class RaceTests
         Assert.True(player.TotalRaceTime > time);
         Assert.True(car.DistanceTravelled > distance);
     }
+
+    // Restart on a lost race's results runs the same race again straight away, for another unit of fuel.
+    [Fact]
+    public void RestartingALostRaceRunsTheSameRaceAgain()
+    {
+        EnterGarage();
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap("e_ladder");
+        WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
+        int fuel = Profile.Instance.Energy;
+
+        Play.Run("tap ResultsUI/Restart_btn");
+        WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
+        Assert.Null(Program.FindActive("GarageUI"));
+        Assert.Equal("e_drag_ladder_01", RaceManager.Instance.RaceData.raceID);
+        Assert.Equal(fuel - 1, Profile.Instance.Energy);
+    }
 }
