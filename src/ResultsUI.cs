@@ -2,10 +2,11 @@ using System.Collections;
 using UnityEngine;
 
 // The race results screen: what the race paid (XP, respect and cash: the first win pays the full reward, later wins
-// the second one, a loss a share of the XP and the respect penalty), the player's result against the opponent or
-// the target of the race type, the XP bar filling toward the next level, then Next (back to the garage), Restart
-// (after a loss) or Share. The rewards are held in the profile's "result" cache and granted when the screen has
-// played out or is tapped through. Online, race wars and test track results derive from it and bring their own flow.
+// the second one, a loss a share of the XP and the respect penalty; the skill bonuses the HUD showed on top), the
+// player's result against the opponent or the target of the race type, the XP bar filling toward the next level, then
+// Next (back to the garage), Restart (after a loss) or Share. The rewards are held in the profile's "result" cache and
+// granted when the screen has played out or is tapped through. Online, race wars and test track results derive from
+// it and bring their own flow.
 public class ResultsUI : MonoBehaviour
 {
     public enum ResultType
@@ -75,7 +76,7 @@ public class ResultsUI : MonoBehaviour
         int respect = won ?
             Mathf.RoundToInt(race.respectReward * Tuning.Instance.GetRespectMultiplier(Tuning.Instance.RespectTableForWin, profile.RespectPoints)) :
             Mathf.RoundToInt(race.respectPenalty * Tuning.Instance.GetRespectMultiplier(Tuning.Instance.RespectTableForLoss, profile.RespectPoints));
-        int cash = won ? (wonBefore ? race.softReward2 : race.softReward) : 0;
+        int cash = (won ? (wonBefore ? race.softReward2 : race.softReward) : 0) + SkillBonus();
 
         profile.CacheXp("result", _xpReward);
         profile.CacheRespect("result", respect);
@@ -129,6 +130,26 @@ public class ResultsUI : MonoBehaviour
         ForceXPBar();
         Profile.Instance.GrantCachedRewards("result");
         _animFinished = true;
+    }
+
+    // The skill bonuses the HUD showed as they were earned: the launch, each perfect or great shift, and the drifts.
+    static int SkillBonus()
+    {
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        int bonus = player.NumShiftPerfect * Economy.GetShiftBonusCashPerfect() + player.NumShiftGreat * Economy.GetShiftBonusCashGreat();
+        if (player.StartShiftQuality == PlayerController.START_SHIFT_QUALITY.PERFECT)
+        {
+            bonus += Economy.GetStartBonusCashPerfect();
+        }
+        else if (player.StartShiftQuality == PlayerController.START_SHIFT_QUALITY.GREAT)
+        {
+            bonus += Economy.GetStartBonusCashGreat();
+        }
+        foreach (object drift in player.DriftBonuses)
+        {
+            bonus += (int)System.Convert.ToSingle(drift);
+        }
+        return bonus;
     }
 
     // Race time for the timed types, gates passed for a heist, top speed for a speed trap.

@@ -59,6 +59,13 @@ public class RaceTests
         }, 60);
     }
 
+    // The bonus cash of a perfect launch and of the perfect and great shifts, as the HUD shows it.
+    static int SkillBonus()
+    {
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        return Economy.GetStartBonusCashPerfect() + player.NumShiftPerfect * Economy.GetShiftBonusCashPerfect() + player.NumShiftGreat * Economy.GetShiftBonusCashGreat();
+    }
+
     // The results open on their own after the pre-results stamp; the reward is granted once they have played out.
     static int FinishAndCollect()
     {
@@ -73,8 +80,10 @@ public class RaceTests
         return paid;
     }
 
+    // The results pay the race's reward and the skill bonuses the HUD showed: the perfect launch and each perfect or
+    // great shift.
     [Fact]
-    public void LaunchingOnGoAndShiftingOnTimeWinsAndPaysTheRaceReward()
+    public void LaunchingOnGoAndShiftingOnTimeWinsAndPaysTheRaceRewardAndSkillBonuses()
     {
         EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
@@ -84,7 +93,8 @@ public class RaceTests
 
         Assert.Equal(PlayerController.START_SHIFT_QUALITY.PERFECT, RaceManager.Instance.LocalPlayerController.StartShiftQuality);
         Assert.True(RaceManager.Instance.LocalPlayerCarEngine.Gear > 2);
-        Assert.Equal(RaceDB.GetRaceDB(Race).softReward, FinishAndCollect());
+        Assert.True(SkillBonus() > Economy.GetStartBonusCashPerfect());
+        Assert.Equal(RaceDB.GetRaceDB(Race).softReward + SkillBonus(), FinishAndCollect());
         Assert.True(Profile.Instance.IsRaceWon(Race));
     }
 
@@ -124,7 +134,7 @@ public class RaceTests
         PickOnMap(Race);
         Assert.Equal(Race, RaceManager.Instance.RaceData.raceID);
         Drive();
-        Assert.Equal(RaceDB.GetRaceDB(Race).softReward, FinishAndCollect());
+        Assert.Equal(RaceDB.GetRaceDB(Race).softReward + SkillBonus(), FinishAndCollect());
     }
 
     // The back key mid-race pauses it: the race clock and the cars stand still until Resume counts the race back in.
