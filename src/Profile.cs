@@ -481,6 +481,12 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
         Save();
     }
 
+    public void AddRaceLost(string raceId)
+    {
+        _lost[raceId] = TotalLost(raceId) + 1;
+        Save();
+    }
+
     // A class's story is complete once its last story race is won.
     public MapManager.Class GetLastCompletedStoryClass()
     {

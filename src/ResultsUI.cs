@@ -43,13 +43,17 @@ public class ResultsUI : MonoBehaviour
     int _startXp = -1;
     int _newXp;
 
-    // Called as the screen opens: a won race counts as won from here on.
+    // Called as the screen opens: the race counts as won or lost from here on.
     public void SetParameters(ResultType resultType)
     {
         _resultType = resultType;
         if (RaceManager.Instance.HasPlayerWon())
         {
             Profile.Instance.AddRaceWon(Profile.Instance.CurrentRaceId);
+        }
+        else
+        {
+            Profile.Instance.AddRaceLost(Profile.Instance.CurrentRaceId);
         }
     }
 
@@ -323,6 +327,12 @@ public class ResultsUI : MonoBehaviour
         FinishAnimations();
         RaceManager.Instance.ResetRace();
         Setup.Instance.Restart();
+    }
+
+    // Leaving the results takes down what was opened over them, such as the story popup after the race.
+    void OnCloseScreen()
+    {
+        ScreenManager.Instance.CloseAllPopups();
     }
 
     void OnShareClicked()
