@@ -74,7 +74,7 @@ public class DailyRewardManager : MonoBehaviour
 
     void Update()
     {
-        bool loggedIn = Hub.Instance != null && Hub.Instance.LoginManager.LoginState == LoginState.LoggedIn;
+        bool loggedIn = Hub.Instance != null && Hub.Instance.LoginManager.LoginState == LoginState.Finished;
         if (loggedIn && !_loaded && !_loading)
         {
             Refresh();

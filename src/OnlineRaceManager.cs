@@ -6,8 +6,8 @@ using EB.Sparx;
 
 // Online races: a win streak per race class (capped per class), a timer after which the streak
 // runs out, the streak bonus, the online opponent's car (asked of the server) and what the
-// player's cars won online while the player was away. The streak state is kept in PlayerPrefs.
-public class OnlineRaceManager : MonoBehaviour
+// player's cars won online while the player was away. The streak state is kept with the account (its saves).
+public class OnlineRaceManager : MonoBehaviour, ISaveLoadInterface
 {
     public enum RACE_STATE
     {
@@ -29,8 +29,6 @@ public class OnlineRaceManager : MonoBehaviour
         public int RewardedCurrency;
         public int RewardedRespect;
     }
-
-    const string PrefsKey = "onlinerace";
 
     int[] _streaks = new int[(int)MapManager.Class.SPECIAL + 1];
     RACE_STATE _raceState = RACE_STATE.INVALID;
@@ -63,23 +61,40 @@ public class OnlineRaceManager : MonoBehaviour
     void Awake()
     {
         Instance = this;
-        Hashtable data = EB.JSON.Parse(PlayerPrefs.GetString(PrefsKey, "{}")) as Hashtable;
-        ArrayList streaks = EB.Dot.Array("streaks", data, new ArrayList());
-        for (int i = 0; i < streaks.Count && i < _streaks.Length; i++)
-        {
-            _streaks[i] = Convert.ToInt32(streaks[i]);
-        }
-        _raceState = (RACE_STATE)EB.Dot.Integer("state", data, 0);
-        OnlineExpiryTime = EB.Dot.Integer("expiry", data, 0);
+        Hub.Instance.SaveLoadManager.Register(this);
     }
 
     void Save()
     {
-        Hashtable data = new Hashtable();
+        Hub.Instance.SaveLoadManager.Save(this);
+    }
+
+    public string Key { get { return "onlinerace"; } }
+    public bool PostLoadSaveRequired { get { return false; } }
+
+    public IEnumerator Save(Id userId, Hashtable data)
+    {
         data["streaks"] = new ArrayList(_streaks);
         data["state"] = (int)_raceState;
         data["expiry"] = OnlineExpiryTime;
-        PlayerPrefs.SetString(PrefsKey, EB.JSON.Stringify(data));
+        yield break;
+    }
+
+    public IEnumerator Load(Id userId, Hashtable data)
+    {
+        ArrayList streaks = EB.Dot.Array("streaks", data, new ArrayList());
+        for (int i = 0; i < _streaks.Length; i++)
+        {
+            _streaks[i] = i < streaks.Count ? Convert.ToInt32(streaks[i]) : 0;
+        }
+        _raceState = (RACE_STATE)EB.Dot.Integer("state", data, 0);
+        OnlineExpiryTime = EB.Dot.Integer("expiry", data, 0);
+        yield break;
+    }
+
+    public IEnumerator PostLoad(Id userId)
+    {
+        yield break;
     }
 
     public int GetOnlineRaceTotalStreak()

@@ -437,7 +437,7 @@ public class OptionsUI : MonoBehaviour
         // runs.
         ScreenManager.Instance.BroadcastMessage("ToggleEnableBackButton", false);
                
-        bool isLoggedIn = (Hub.Instance.LoginManager.LoginState == LoginState.LoggedIn);
+        bool isLoggedIn = (Hub.Instance.LoginManager.LoginState == LoginState.Finished);
 
         if (!isLoggedIn)
         {

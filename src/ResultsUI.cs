@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 // The race results screen: what the race paid (XP, respect and cash: the first win pays the full reward, later wins
@@ -38,22 +39,77 @@ public class ResultsUI : MonoBehaviour
     protected bool _xpAwarded;
     protected int _xpReward;
 
+    // The results screen of each race mode that has one of its own; the other modes show this one.
+    static readonly Dictionary<RaceDB.RACE_MODE, string> ModeScreens = new Dictionary<RaceDB.RACE_MODE, string>
+    {
+        { RaceDB.RACE_MODE.ONLINE, "OnlineResultsUI" },
+    };
+
     ResultType _resultType;
     GameObject _vipStamp;
     int _startXp = -1;
     int _newXp;
+    int _respect;
+    int _cash;
 
-    // Called as the screen opens: the race counts as won or lost from here on.
+    // The view that opens as "ResultsUI" for the race just run.
+    public static string ScreenForRace()
+    {
+        string screen;
+        return ModeScreens.TryGetValue(RaceManager.Instance.RaceData.raceMode, out screen) ? screen : "ResultsUI";
+    }
+
+    // Called as the screen opens, whichever mode's it is: the race counts as won or lost from here on, and what it pays
+    // is held in the "result" cache (a mode's own screen adds its bonuses). That screen's Next and Restart go on as here.
     public void SetParameters(ResultType resultType)
     {
         _resultType = resultType;
-        if (RaceManager.Instance.HasPlayerWon())
+        RaceDB.RaceData race = RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId);
+        Profile profile = Profile.Instance;
+        bool won = RaceManager.Instance.HasPlayerWon();
+        if (won)
         {
-            Profile.Instance.AddRaceWon(Profile.Instance.CurrentRaceId);
+            profile.AddRaceWon(race.raceID);
         }
         else
         {
-            Profile.Instance.AddRaceLost(Profile.Instance.CurrentRaceId);
+            profile.AddRaceLost(race.raceID);
+        }
+        bool wonBefore = profile.TotalWon(race.raceID) > 1;
+
+        int xp = wonBefore ? race.xpReward2 : race.xpReward;
+        if (!won)
+        {
+            xp = Mathf.RoundToInt(xp * Tuning.Instance.LossXpMultiplier);
+        }
+        _xpReward = Mathf.RoundToInt(xp * Tuning.Instance.RaceXpMultiplier);
+        _respect = won ?
+            Mathf.RoundToInt(race.respectReward * Tuning.Instance.GetRespectMultiplier(Tuning.Instance.RespectTableForWin, profile.RespectPoints)) :
+            Mathf.RoundToInt(race.respectPenalty * Tuning.Instance.GetRespectMultiplier(Tuning.Instance.RespectTableForLoss, profile.RespectPoints));
+        _cash = (won ? (wonBefore ? race.softReward2 : race.softReward) : 0) + SkillBonus();
+
+        profile.CacheXp("result", _xpReward);
+        profile.CacheRespect("result", _respect);
+        profile.CacheSoftCurrency("result", _cash);
+        if (PremiumAccountManager.Instance.IsMember())
+        {
+            profile.CacheXp("result", Mathf.RoundToInt(_xpReward * Tuning.Instance.PremiumAccountXpBonus));
+        }
+
+        OnlineResultsUI online = this as OnlineResultsUI;
+        if (online != null)
+        {
+            online.Callback = action =>
+            {
+                if (action == OnlineResultsUI.ONLINE_RESULT_ACTION.RESTART)
+                {
+                    OnRestartClicked();
+                }
+                else
+                {
+                    OnNextClicked();
+                }
+            };
         }
     }
 
@@ -66,36 +122,17 @@ public class ResultsUI : MonoBehaviour
 
     void Start()
     {
-        RaceDB.RaceData race = RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId);
-        Profile profile = Profile.Instance;
         bool won = RaceManager.Instance.HasPlayerWon();
-        bool wonBefore = profile.TotalWon(race.raceID) > 1;
-
-        int xp = wonBefore ? race.xpReward2 : race.xpReward;
-        if (!won)
-        {
-            xp = Mathf.RoundToInt(xp * Tuning.Instance.LossXpMultiplier);
-        }
-        _xpReward = Mathf.RoundToInt(xp * Tuning.Instance.RaceXpMultiplier);
-        int respect = won ?
-            Mathf.RoundToInt(race.respectReward * Tuning.Instance.GetRespectMultiplier(Tuning.Instance.RespectTableForWin, profile.RespectPoints)) :
-            Mathf.RoundToInt(race.respectPenalty * Tuning.Instance.GetRespectMultiplier(Tuning.Instance.RespectTableForLoss, profile.RespectPoints));
-        int cash = (won ? (wonBefore ? race.softReward2 : race.softReward) : 0) + SkillBonus();
-
-        profile.CacheXp("result", _xpReward);
-        profile.CacheRespect("result", respect);
-        profile.CacheSoftCurrency("result", cash);
         if (PremiumAccountManager.Instance.IsMember())
         {
-            profile.CacheXp("result", Mathf.RoundToInt(_xpReward * Tuning.Instance.PremiumAccountXpBonus));
             DoVipStamp();
         }
         _xpAwarded = true;
 
         EB.UIUtils.SetLabelContents(gameObject, "LabelResult", won ? "ID_UI_PRERESULT_WIN" : "ID_UI_PRERESULT_LOSE");
         EB.UIUtils.SetLabelContents(gameObject, "LabelXPVal", "+" + EB.Localizer.FormatNumber(_xpReward, true));
-        EB.UIUtils.SetLabelContents(gameObject, "LabelRespectVal", (respect > 0 ? "+" : string.Empty) + EB.Localizer.FormatNumber(respect, true));
-        EB.UIUtils.SetLabelContents(gameObject, "LabelCashVal", "+" + EB.Localizer.FormatNumber(cash, true));
+        EB.UIUtils.SetLabelContents(gameObject, "LabelRespectVal", (_respect > 0 ? "+" : string.Empty) + EB.Localizer.FormatNumber(_respect, true));
+        EB.UIUtils.SetLabelContents(gameObject, "LabelCashVal", "+" + EB.Localizer.FormatNumber(_cash, true));
         EB.UIUtils.SetLabelContents(gameObject, "LabelPlayerVal", PlayerResult());
         EB.UIUtils.SetLabelContents(gameObject, "LabelOpponentVal", OpponentResult());
         ShowButton(_restartButton, !won);

@@ -71,9 +71,10 @@ public class ScreenManager : MonoBehaviour
         }
     }
 
+    // The race's results open as "ResultsUI" from the view of the race mode's results screen.
     GameObject Open(string name)
     {
-        GameObject view = (GameObject)Resources.Load("UI/" + name);
+        GameObject view = (GameObject)Resources.Load("UI/" + (name == "ResultsUI" ? ResultsUI.ScreenForRace() : name));
         if (view == null)
         {
             throw new System.ArgumentException("ScreenManager: no view UI/" + name);

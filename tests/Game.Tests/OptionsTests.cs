@@ -95,7 +95,7 @@ public class OptionsTests
         // Leaving the options signed out logs in again as a guest and asks the new player's name.
         Run("back");
         Run("wait 5");
-        Assert.Equal(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+        Assert.Equal(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
         Assert.True(Hub.Instance.LoginManager.LocalUser.IsGuest);
         Assert.NotNull(Program.FindActive("LoginNameUI"));
     }
@@ -137,7 +137,7 @@ public class OptionsTests
 
         Play.Run("tap ErrorUI/ButtonOk/Background");
         Play.Run("wait 5");
-        Assert.Equal(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+        Assert.Equal(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
         Assert.NotNull(Program.FindActive("LoginNameUI"));
         Assert.Null(Program.FindActive("StoreCurrencyUI"));
     }
@@ -156,12 +156,12 @@ public class OptionsTests
             Play.Run("tap LoginTosUI/Button_Accept/Background");
             Play.Run("wait 2");
             Assert.Equal(EB.Localizer.GetString("ID_UI_NEW_BUILD_TITLE"), Label("ConfirmationUI/LabelPopupTitle"));
-            Assert.NotEqual(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+            Assert.NotEqual(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
 
             Play.Run("tap ConfirmationUI/ButtonOk");
             Play.Run("wait 2");
             Assert.NotNull(Program.FindActive("ConfirmationUI"));
-            Assert.NotEqual(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+            Assert.NotEqual(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
         }
         finally
         {

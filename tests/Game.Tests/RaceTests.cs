@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 using Xunit;
 
-// J13/J20: drag races run by the master sequence from the map, to the results and back to the garage.
+// J13/J20/J22: drag races run by the master sequence from the map, to the results and back to the garage; online races
+// against another account's car.
 public class RaceTests
 {
     const string Race = "e_story_01";
@@ -18,9 +19,9 @@ public class RaceTests
 
     // A new guest past the tutorial in the garage, the start-up popups let go as a player does (the flash sale
     // turned down, so it no longer keeps the garage from going on to the map after a race).
-    static void EnterGarage()
+    static void EnterGarage(bool sameServer = false)
     {
-        Play.ToGarage(true);
+        Play.ToGarage(true, sameServer);
         Play.Run("tap MotdPopupUI/CloseButton/Background");
         Play.Run("wait 1");
         Play.Run("tap DailyRewardUI/ButtonOk");
@@ -181,5 +182,57 @@ public class RaceTests
         Assert.Null(Program.FindActive("GarageUI"));
         Assert.Equal("e_drag_ladder_01", RaceManager.Instance.RaceData.raceID);
         Assert.Equal(fuel - 1, Profile.Instance.Energy);
+    }
+
+    // The other player's car is the opponent. A win adds to the streak, and the streak's bonus to the race's XP; a loss
+    // ends the streak when the next online race is asked for.
+    [Fact]
+    public void AnOnlineWinGrowsTheStreakAndItsXpBonusAndALossEndsIt()
+    {
+        Play.ToGarage(true);
+        EnterGarage(true);
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap("e_online_01");
+        Assert.Same(CarManager.Instance.OnlinePlayerRecord.recipe, RaceManager.Instance.AiCarRecipe);
+        int xp = Profile.Instance.XP;
+        Drive();
+        FinishAndCollect();
+        Assert.Equal(1, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
+        Assert.Equal(120, Profile.Instance.XP - xp);
+
+        Play.Run("wait 6");
+        Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
+        Play.Run("wait 2");
+        Assert.Equal("+40%", Program.FindActive("MapUI/RaceInfo/RewardOnline/Bonus").GetComponent<UILabel>().text);
+        PickOnMap("e_online_01");
+        xp = Profile.Instance.XP;
+        FinishAndCollect();
+        Assert.Equal(12, Profile.Instance.XP - xp);
+
+        Play.Run("wait 6");
+        Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
+        Play.Run("wait 2");
+        Play.Run("tap MapUI/RaceInfo/Race_btn");
+        Play.Run("wait 1");
+        Assert.Equal("1", Program.FindActive("StreakEndedUI/LabelStreakValue").GetComponent<UILabel>().text);
+        Play.Run("tap StreakEndedUI/ButtonDecline");
+        Assert.Equal(0, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
+    }
+
+    // With no other account on the server there is no opponent: the race is refused before any fuel is spent.
+    [Fact]
+    public void AnOnlineRaceWithNoOtherPlayerIsRefused()
+    {
+        EnterGarage();
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
+        Play.Run("wait 2");
+        int fuel = Profile.Instance.OnlineFuel;
+        Play.Run("tap MapUI/RaceInfo/Race_btn");
+        Play.Run("wait 2");
+        Assert.Equal(EB.Localizer.GetString("ID_UI_ERROR_ONLINE_RECIPE"), EB.Util.GetObjectExactMatch(ScreenManager.Instance.GetPopup("ErrorUI"), "LabelDesc").GetComponent<UILabel>().text);
+        Assert.Equal(fuel, Profile.Instance.OnlineFuel);
     }
 }

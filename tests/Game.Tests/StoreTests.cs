@@ -16,7 +16,7 @@ public class StoreTests
         }
         Hub.Instance.LoginManager.LoginGuest();
         EngineLoop.RunSeconds(5);
-        Assert.Equal(LoginState.LoggedIn, Hub.Instance.LoginManager.LoginState);
+        Assert.Equal(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
     }
 
     static void Tap(GameObject root, string name)

@@ -190,7 +190,7 @@ namespace EB.Sparx
 
         private void Failed(string error)
         {
-            if (LoginState != LoginState.LoggedIn)
+            if (LoginState != LoginState.Finished)
             {
                 LoginState = LoginState.OUT;
             }
@@ -226,7 +226,8 @@ namespace EB.Sparx
             });
         }
 
-        // Switching accounts disconnects the previous one; then every subsystem connects before the listener hears of it.
+        // Switching accounts disconnects the previous one. Signed in, the account is LoggedIn while every subsystem
+        // connects; then the login has Finished and the listener hears of it.
         private IEnumerator SignedIn(Hashtable data)
         {
             if (Hub.State != HubState.Connecting)
@@ -248,6 +249,7 @@ namespace EB.Sparx
             {
                 yield return connecting.Current;
             }
+            LoginState = LoginState.Finished;
             Listener.CloseLoginScreen();
             Listener.OnLoggedIn();
             if (Hub.Config.LoginConfig.RequireName && !LocalUser.HasName)

@@ -7,7 +7,7 @@ namespace EB.Sparx
 {
     public static partial class Server
     {
-        // Other racers' cars ({_id, name, recipe, class, user}): every other account's, then the content's "racers".
+        // Other racers' cars ({_id, name, recipe, class, user}): every other account's; none while the server holds one account.
         private static ArrayList Racers(ServerAccount account)
         {
             ArrayList racers = new ArrayList();
@@ -21,7 +21,6 @@ namespace EB.Sparx
                     racers.Add(racer);
                 }
             }
-            racers.AddRange((ArrayList)Content("racers"));
             return racers;
         }
 
