@@ -184,8 +184,8 @@ public class RaceTests
         Assert.Equal(fuel - 1, Profile.Instance.Energy);
     }
 
-    // The other player's car is the opponent. A win adds to the streak, and the streak's bonus to the race's XP; a loss
-    // ends the streak when the next online race is asked for.
+    // The other player's car is the opponent. A win adds to the streak, and the streak's bonus to the race's XP; after a
+    // loss, racing again asks whether the streak ends.
     [Fact]
     public void AnOnlineWinGrowsTheStreakAndItsXpBonusAndALossEndsIt()
     {
@@ -204,20 +204,15 @@ public class RaceTests
         Play.Run("wait 6");
         Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
         Play.Run("wait 2");
-        Assert.Equal("+40%", Program.FindActive("MapUI/RaceInfo/RewardOnline/Bonus").GetComponent<UILabel>().text);
+        Assert.Equal(EB.Localizer.Format("ID_UI_MAP_ONLINE_BONUS", 40), Program.FindActive("MapUI/RaceInfo/RewardOnline/Bonus").GetComponent<UILabel>().text);
         PickOnMap("e_online_01");
         xp = Profile.Instance.XP;
-        FinishAndCollect();
-        Assert.Equal(12, Profile.Instance.XP - xp);
-
-        Play.Run("wait 6");
-        Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
-        Play.Run("wait 2");
-        Play.Run("tap MapUI/RaceInfo/Race_btn");
-        Play.Run("wait 1");
+        WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
+        Play.Run("tap ResultsUI/Restart_btn");
         Assert.Equal("1", Program.FindActive("StreakEndedUI/LabelStreakValue").GetComponent<UILabel>().text);
         Play.Run("tap StreakEndedUI/ButtonDecline");
         Assert.Equal(0, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
+        Assert.Equal(12, Profile.Instance.XP - xp);
     }
 
     // With no other account on the server there is no opponent: the race is refused before any fuel is spent.
