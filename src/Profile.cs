@@ -484,6 +484,7 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
     public void AddRaceLost(string raceId)
     {
         _lost[raceId] = TotalLost(raceId) + 1;
+        JustFinishedRaceId = raceId;
         Save();
     }
 

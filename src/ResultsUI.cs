@@ -363,7 +363,11 @@ public class ResultsUI : MonoBehaviour
     {
         FinishAnimations();
         RaceManager.Instance.ResetRace();
-        Setup.Instance.Restart();
+        // After a loss the user guide may first suggest an upgrade; turning it down goes on with the restart.
+        if (!UserGuideManager.Instance.StartGuideOnLossRestart(Setup.Instance.Restart))
+        {
+            Setup.Instance.Restart();
+        }
     }
 
     // Leaving the results takes down what was opened over them, such as the story popup after the race.

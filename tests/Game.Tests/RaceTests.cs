@@ -100,9 +100,10 @@ public class RaceTests
     }
 
     // Staying at the red line in first gear blows the manifold: the engine dies, the lose banner plays out instead of
-    // the pre-results stamp, and the results pay nothing.
+    // the pre-results stamp, and the results pay nothing. Back in the garage the user guide (J39) suggests the engine,
+    // and its button opens that upgrade.
     [Fact]
-    public void StayingInFirstGearBlowsTheManifoldLosesAndPaysNothing()
+    public void StayingInFirstGearBlowsTheManifoldLosesPaysNothingAndTheGuideSuggestsAnUpgrade()
     {
         EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
@@ -117,6 +118,13 @@ public class RaceTests
         Assert.Equal(soft, Profile.Instance.SoftCurrency);
         Assert.False(RaceManager.Instance.HasPlayerWon());
         Assert.False(Profile.Instance.IsRaceWon(Race));
+
+        Play.Run("tap ResultsUI/Next_btn");
+        Play.Run("wait 3");
+        Assert.Contains("drag races", Program.FindActive("UserGuideUpgradeUI/LabelDesc").GetComponent<UILabel>().text);
+        Play.Run("tap UserGuideUpgradeUI/ButtonOk");
+        Play.Run("wait 2");
+        Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Program.FindActive("PerformanceUpgradeUI/TopInfo/LabelTitle").GetComponent<UILabel>().text);
     }
 
     // After a race the garage goes on to the map by itself; the race picked there is the one that runs and pays.
@@ -166,7 +174,8 @@ public class RaceTests
         Assert.True(car.DistanceTravelled > distance);
     }
 
-    // Restart on a lost race's results runs the same race again straight away, for another unit of fuel.
+    // Restart on a lost race's results runs the same race again straight away, for another unit of fuel, once the
+    // user guide's upgrade suggestion for the first loss is turned down.
     [Fact]
     public void RestartingALostRaceRunsTheSameRaceAgain()
     {
@@ -178,6 +187,7 @@ public class RaceTests
         int fuel = Profile.Instance.Energy;
 
         Play.Run("tap ResultsUI/Restart_btn");
+        Play.Run("tap UserGuideUpgradeUI/ButtonCancel");
         WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
         Assert.Null(Program.FindActive("GarageUI"));
         Assert.Equal("e_drag_ladder_01", RaceManager.Instance.RaceData.raceID);
