@@ -69,7 +69,8 @@ namespace UnityEngine
 
     public static partial class SystemInfo
     {
-        public static string deviceModel => "Desktop";
+        // A desktop, unless the setting DEVICE_MODEL (an environment variable) names a phone's model to try.
+        public static string deviceModel => Environment.GetEnvironmentVariable("DEVICE_MODEL") ?? "Desktop";
         public static string graphicsDeviceName => "Stand-in Graphics";
         public static string processorType => "x86_64";
 
