@@ -16,7 +16,7 @@ public class CurrencyRedeemerTranslator : RedeemerTranslator
 
     public string GetLabel(RedeemerItem item)
     {
-        return IsHard(item) ? "ID_UI_GACHAINFO_GOLD" : "ID_UI_GACHAINFO_COINS";
+        return EB.Localizer.GetString(IsHard(item) ? "ID_UI_GACHAINFO_GOLD" : "ID_UI_GACHAINFO_COINS");
     }
 
     public string GetTextureName(RedeemerItem item, bool large)

@@ -29,7 +29,7 @@ namespace EB.Sparx
         public Color Colour;
         public int EndTime;
         public PayoutBanner Banner;
-        public int SecondsRemaining { get { return Math.Max(0, EndTime - EB.Time.Now); } }
+        public int SecondsRemaining { get { return EndTime - EB.Time.Now; } }
 
         internal static Color ToColour(object rgba)
         {
