@@ -83,26 +83,4 @@ public class PremiumTests
         Assert.Equal("car_attribute_dodge_challenger_srt8", recipe.PrestigeCar);
         Assert.Equal(-1, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
     }
-
-    // After the last story race of class 1 the player picks one of class 2's used cars: it is saved to the
-    // account, becomes the active car and the awarded popup names it.
-    [Fact]
-    public void ClassUnlockChoiceGivesTheChosenCar()
-    {
-        LogIn();
-        Profile.Instance.AddRaceWon("e_story_09");
-        GameObject choose = ScreenManager.Instance.OpenPopup("ChooseCarUI", true);
-        EngineLoop.RunSeconds(2);
-
-        UICamera.Tap(EB.Util.GetObjectExactMatch(choose, "MyCar_CarItem[1]"));
-        EngineLoop.RunSeconds(1);
-        Tap("ChooseCarUI/ButtonOk/bg_active");
-        EngineLoop.RunSeconds(2);
-
-        const string used = "car_attribute_dodge_challenger_srt8_used";
-        Assert.Contains(CarManager.Instance.OwnedCars, car => car.recipe.Name == used);
-        Assert.Equal(used, Profile.Instance.Recipe.Name);
-        Assert.True(ScreenManager.Instance.IsPopupOpen("CarAwardedUI"));
-        Assert.True(UnlocksManager.Instance.IsUnlocked("class_1"));
-    }
 }

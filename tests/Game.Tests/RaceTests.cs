@@ -240,4 +240,38 @@ public class RaceTests
         Assert.Equal(EB.Localizer.GetString("ID_UI_ERROR_ONLINE_RECIPE"), EB.Util.GetObjectExactMatch(ScreenManager.Instance.GetPopup("ErrorUI"), "LabelDesc").GetComponent<UILabel>().text);
         Assert.Equal(fuel, Profile.Instance.OnlineFuel);
     }
+
+    // J37: winning the last story race of class 1 (the others marked won, as their race types are not all playable
+    // here) unlocks class 2; the map then offers class 2's used cars, and the chosen one is the player's.
+    [Fact]
+    public void CompletingClassOneLetsThePlayerChooseARewardCar()
+    {
+        EnterGarage();
+        for (int i = 1; i <= 8; i++)
+        {
+            Profile.Instance.AddRaceWon("e_story_0" + i);
+        }
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap(Race);
+        Assert.Equal("e_story_09", RaceManager.Instance.RaceData.raceID);
+        Drive();
+        FinishAndCollect();
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+
+        Play.Run("tap ChooseCarUI/Draggable Panel/Grid/MyCar_CarItem[1]");
+        Play.Run("wait 2");
+        Play.Run("tap ChooseCarUI/ButtonOk/bg_active");
+        Play.Run("wait 3");
+        const string used = "car_attribute_dodge_challenger_srt8_used";
+        Assert.Contains(CarManager.Instance.OwnedCars, car => car.recipe.Name == used);
+        Assert.Equal(used, Profile.Instance.Recipe.Name);
+        Assert.True(UnlocksManager.Instance.IsUnlocked("class_2"));
+        Play.Run("tap CarAwardedUI/ButtonYes/Background");
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Assert.NotNull(Program.FindActive("MapUI"));
+        Assert.False(ScreenManager.Instance.IsPopupOpen("ChooseCarUI"));
+    }
 }

@@ -6,12 +6,16 @@ using System.Reflection;
 
 namespace EB.Sequence.Nodes
 {
-    // Fires True when the game value Member reads as Value (compared as text), else False.
+    // Fires True when the game value Member (with Arguments, the method called with them as Call does) reads as Value
+    // (compared as text), else False.
     [MenuItem(Path = "Conditions/Compare")]
     public class Compare : Runtime.Action
     {
         [Property]
         public string Member = string.Empty;
+
+        [Property]
+        public string Arguments = string.Empty;
 
         [Property]
         public string Value = string.Empty;
@@ -25,7 +29,8 @@ namespace EB.Sequence.Nodes
         [Entry]
         public void Check()
         {
-            bool equal = string.Equals(Convert.ToString(GameValues.Read(Member), CultureInfo.InvariantCulture), Value, StringComparison.OrdinalIgnoreCase);
+            object read = Arguments.Length > 0 ? GameValues.Invoke(Member, Arguments, null, Runtime.Variable.Null) : GameValues.Read(Member);
+            bool equal = string.Equals(Convert.ToString(read, CultureInfo.InvariantCulture), Value, StringComparison.OrdinalIgnoreCase);
             (equal ? True : False).Invoke();
         }
     }

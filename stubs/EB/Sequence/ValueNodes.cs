@@ -79,6 +79,20 @@ namespace EB.Sequence.Nodes
             return m;
         }
 
+        // Calls method with arguments (comma-separated, read as Value reads them) on target, as Member finds it.
+        internal static object Invoke(string method, string arguments, object target, Runtime.Variable variable)
+        {
+            string[] texts = arguments.Length > 0 ? arguments.Split(',') : new string[0];
+            var m = (MethodInfo)Member(method, texts.Length, target, out object owner);
+            ParameterInfo[] ps = m.GetParameters();
+            object[] args = new object[ps.Length];
+            for (int i = 0; i < ps.Length; i++)
+            {
+                args[i] = Value(texts[i].Trim(), ps[i].ParameterType, variable);
+            }
+            return m.Invoke(owner, args);
+        }
+
         // "$" for the linked variable's value, "@Type.Member..." for a game value (optionally "+N"), else a literal
         // of the wanted type.
         internal static object Value(string text, Type type, Runtime.Variable variable)
@@ -120,15 +134,7 @@ namespace EB.Sequence.Nodes
         [Entry]
         public void Run()
         {
-            string[] texts = Arguments.Length > 0 ? Arguments.Split(',') : new string[0];
-            var m = (MethodInfo)GameValues.Member(Method, texts.Length, Target.Value, out object owner);
-            ParameterInfo[] ps = m.GetParameters();
-            object[] args = new object[ps.Length];
-            for (int i = 0; i < ps.Length; i++)
-            {
-                args[i] = GameValues.Value(texts[i].Trim(), ps[i].ParameterType, Argument);
-            }
-            Result.Value = m.Invoke(owner, args);
+            Result.Value = GameValues.Invoke(Method, Arguments, Target.Value, Argument);
             Out.Invoke();
         }
     }
