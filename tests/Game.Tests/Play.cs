@@ -43,16 +43,17 @@ static class Play
         Run("wait 3");
     }
 
-    // A new guest who tapped through the splash and chose a name: in the garage.
-    public static void ToGarage(bool pastTutorial = false, bool sameServer = false)
+    // A new guest who tapped through the splash and chose a name: in the garage, with the tutorial done up to step
+    // tutorialDone (all of it when pastTutorial).
+    public static void ToGarage(bool pastTutorial = false, bool sameServer = false, int tutorialDone = 0)
     {
         AcceptTerms(sameServer);
         Run("tap SplashUI/Continue_btn");
         Run("wait 1");
-        if (pastTutorial)
+        if (pastTutorial || tutorialDone > 0)
         {
-            // Before the name step, so the tutorial does not start in the garage.
-            Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
+            // Before the name step, so the tutorial starts in the garage after that step.
+            Profile.Instance.LastCompletedTutorialId = pastTutorial ? TutorialManager.TOTAL_TUTORIALS : tutorialDone;
         }
         Run("type LoginNameUI/Input racer");
         Run("tap LoginNameUI/Button_OK");

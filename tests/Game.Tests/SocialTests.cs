@@ -34,8 +34,8 @@ public class SocialTests
         Tap("GameCenterChallengeActiveChallengesUI/ButtonOK/Background");
         Assert.False(ScreenManager.Instance.IsPopupOpen("GameCenterChallengeActiveChallengesUI"));
 
-        Play.ToGarage(false, true);
-        foreach (string step in new[] { "TutorialUI(Clone)", "GarageUI/Parts_btn/Background", "PerformanceUpgradeUI/FadePanels/Purchase/Free_btn" })
+        Play.ToGarage(false, true, 10);
+        foreach (string step in new[] { "GarageUI/Parts_btn/Background", "PerformanceUpgradeUI/FadePanels/Purchase/Free_btn" })
         {
             Play.Run("tap " + step);
             Play.Run("wait 3");

@@ -1,36 +1,71 @@
-using System.IO;
-using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J38: a new player reaching the garage is shown the tutorial; taps and the events each step waits for advance it.
+// J38: the tutorial's steps as TutorialManager numbers them, each shown where it takes place and done by what its
+// arrow points at.
 public class TutorialTests
 {
-    readonly StringWriter _output = new StringWriter();
-
-    void Run(string line)
+    static string Message()
     {
-        Assert.True(Program.Run(line, _output));
+        return Program.FindActive("TutorialUI(Clone)/Tutorial_Message/Dialogue/Dialogue_MSG").GetComponent<UILabel>().text;
     }
 
+    // A new player's first step is tutorial_01: a tap on the garage's welcome starts it; in the race the launch is
+    // taught with its arrow, then shifting (the gear's arrow; the shifter comes on) and the nitrous.
     [Fact]
-    public void NewPlayerIsWalkedFromTheGarageWelcomeThroughPartsUpgradeAndMapToTheFirstRace()
+    public void TheFirstTutorialRaceTeachesLaunchShiftAndNitrousStepByStep()
     {
         Play.ToGarage();
-
-        Assert.NotNull(Program.FindActive("GarageUI"));
         Assert.Equal(1, TutorialManager.Instance.CurrentTutorialId);
-        Assert.Contains("Welcome to the garage, Racer!", Program.FindActive("TutorialUI(Clone)/Tutorial_Message/Dialogue/Dialogue_MSG").GetComponent<UILabel>().text);
+        Assert.Contains("first race", Message());
 
-        Run("tap TutorialUI(Clone)");
-        Run("wait 3");
+        Play.Run("tap TutorialUI(Clone)");
+        Play.Until(() => Program.FindActive("HudUI/TutorialUI(Clone)") != null);
+        Assert.Equal("tutorial_01", RaceManager.Instance.RaceData.raceID);
+        Assert.NotNull(Program.FindActive("HudUI/TutorialUI(Clone)/Perfect_RPM_Arrow"));
+        Play.Until(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO");
+        Play.Run("tap HudUI/Launch_btn");
+        Play.Run("wait 1");
+        Assert.Equal(1, Profile.Instance.LastCompletedTutorialId);
+        Assert.NotNull(Program.FindActive("HudUI/TutorialUI(Clone)/Gear_Arrow"));
+
+        Play.Until(() => Program.FindActive("HudUI/FeedbackSmall/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_SHIFT_NOW");
+        Play.Run("tap HudUI/Shifter");
+        Play.Run("wait 1");
+        Assert.Equal(2, Profile.Instance.LastCompletedTutorialId);
+        Assert.NotNull(Program.FindActive("HudUI/TutorialUI(Clone)/NOS_Arrow"));
+        Play.Run("tap HudUI/NOS_btn");
+        Play.Run("wait 1");
+        Assert.Equal(3, Profile.Instance.LastCompletedTutorialId);
+        Assert.Null(Program.FindActive("HudUI/TutorialUI(Clone)"));
+    }
+
+    // From Parts on (steps 12 and 13 skipped), each garage step's arrow points at what ends it, to the first race.
+    // Style, tapped on the way, can be left again.
+    [Fact]
+    public void TheGarageStepsWalkFromPartsThroughTheFreeUpgradeAndMapToTheFirstRace()
+    {
+        Play.ToGarage(tutorialDone: 10);
         Assert.Equal(11, TutorialManager.Instance.CurrentTutorialId);
-        Assert.Contains("Tap Parts", Program.FindActive("TutorialUI(Clone)/Tutorial_Message/Dialogue/Dialogue_MSG").GetComponent<UILabel>().text);
-        foreach (string step in new[] { "GarageUI/Parts_btn/Background", "PerformanceUpgradeUI/FadePanels/Purchase/Free_btn",
-            "TopBarUI/BackButton/Background", "GarageUI/Next_btn/Background", "MapUI/RaceInfo/Race_btn" })
+        Assert.Contains("Tap Parts", Message());
+        Play.Run("tap GarageUI/Style_btn/Background");
+        Play.Run("wait 2");
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 2");
+        Assert.False(ScreenManager.Instance.IsScreenOpen("VisualUpgradeUI"));
+
+        string[,] steps = {
+            { "GarageUI/Parts_btn/Arrow", "GarageUI/Parts_btn/Background" },
+            { "PerformanceUpgradeUI/FadePanels/Purchase/Free_btn/Arrow", "PerformanceUpgradeUI/FadePanels/Purchase/Free_btn" },
+            { "TopBarUI/BackButton/Arrow", "TopBarUI/BackButton/Background" },
+            { "GarageUI/Next_btn/Arrow", "GarageUI/Next_btn/Background" },
+            { "MapUI/RaceInfo/Race_btn/Arrow", "MapUI/RaceInfo/Race_btn" } };
+        for (int i = 0; i < steps.GetLength(0); i++)
         {
-            Run("tap " + step);
-            Run("wait 4");
+            Assert.NotNull(Program.FindActive(steps[i, 0]));
+            Play.Run("tap " + steps[i, 1]);
+            Play.Run("wait 4");
+            Assert.Null(Program.FindActive(steps[i, 0]));
         }
         Assert.Equal(TutorialManager.TOTAL_TUTORIALS, Profile.Instance.LastCompletedTutorialId);
         Assert.True(TutorialManager.Instance.IsTutorialCompleted());
