@@ -40,6 +40,21 @@ public class TutorialTests
         Assert.Null(Program.FindActive("HudUI/TutorialUI(Clone)"));
     }
 
+    // Lost, the second tutorial race is tried again: back in the garage its step is still to do.
+    [Fact]
+    public void ALostSecondTutorialRaceIsTriedAgain()
+    {
+        Play.ToGarage(tutorialDone: 4);
+        Play.Run("tap TutorialUI(Clone)");
+        Play.Until(() => Program.FindActive("HudUI/Countdown/Label") != null);
+        Assert.Equal("tutorial_02", RaceManager.Instance.RaceData.raceID);
+        Play.Until(() => Program.FindActive("ResultsUI/Next_btn") != null);
+        Play.Run("tap ResultsUI/Next_btn");
+        Play.Run("wait 4");
+        Assert.Equal(5, TutorialManager.Instance.CurrentTutorialId);
+        Assert.Equal("Try again!", Message());
+    }
+
     // From Parts on (steps 12 and 13 skipped), each garage step's arrow points at what ends it, to the first race.
     // Style, tapped on the way, can be left again.
     [Fact]
