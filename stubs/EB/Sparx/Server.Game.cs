@@ -18,10 +18,16 @@ namespace EB.Sparx
         // Test hook: the server's calendar runs this many days ahead of the wall clock.
         public static int DaysAhead;
 
+        // The server's clock, in Unix seconds.
+        internal static int Now()
+        {
+            return EB.Time.Now + DaysAhead * 86400;
+        }
+
         // The day number the login rewards count by.
         internal static int Today()
         {
-            return EB.Time.Now / 86400 + DaysAhead;
+            return Now() / 86400;
         }
 
         [System.Runtime.CompilerServices.ModuleInitializer]

@@ -30,7 +30,7 @@ namespace EB.Sparx
     {
         public string Id, Name = "", Email = "", Password = "", FacebookId = "";
         public bool Guest = true;
-        public int Cohort, Revenue, Hard, Xp, Picks, RewardDay, RewardStreak, TournamentScore, Streak, EventPoints;
+        public int Cohort, Revenue, Hard, Xp, Picks, RewardDay, RewardStreak, Streak, EventPoints, MessagesRead;
         public string RaceWarsEvent = "";
         public bool RaceWarsRaced;
         public Dictionary<string, int> Items = new Dictionary<string, int>();
@@ -39,6 +39,7 @@ namespace EB.Sparx
         public Dictionary<string, int> Objectives = new Dictionary<string, int>();
         public List<string> Rewarded = new List<string>();
         public List<ServerPrize> Prizes = new List<ServerPrize>();
+        public List<string> Messages = new List<string>();
         public Dictionary<string, int> Scores = new Dictionary<string, int>();
     }
 

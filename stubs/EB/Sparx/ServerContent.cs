@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace EB.Sparx
@@ -175,19 +176,34 @@ namespace EB.Sparx
             return Prizes(data, account);
         }
 
-        // Events rank the local player alone, by the tournament score it reported.
+        // The tournament's current run and the one before it, each with the accounts that scored in it, ranked.
         private static object Events(Hashtable data, ServerAccount account)
         {
-            ArrayList events = (ArrayList)Content("events");
-            foreach (Hashtable e in events)
+            ArrayList events = new ArrayList();
+            Hashtable content = (Hashtable)Content("tournament");
+            int current = TournamentRun(content);
+            for (int run = current - 1; content != null && run <= current; run++)
             {
-                Hashtable local = new Hashtable
+                Hashtable e = Tournament(content, run);
+                ArrayList contenders = new ArrayList();
+                foreach (ServerAccount other in _state.Accounts.Values)
                 {
-                    { "uid", Need(account).Id }, { "name", account.Name }, { "fb", account.FacebookId },
-                    { "score", account.TournamentScore }, { "rank", 1 }, { "local", true },
-                };
-                e["contenders"] = new ArrayList { local };
-                e["state"] = Int(e, "start") > EB.Time.Now ? "Upcoming" : Int(e, "end") < EB.Time.Now ? "Ended" : "Active";
+                    int score;
+                    if (other.Scores.TryGetValue("trn:" + run, out score))
+                    {
+                        contenders.Add(new Hashtable
+                        {
+                            { "uid", other.Id }, { "name", other.Name }, { "fb", other.FacebookId }, { "score", score },
+                            { "rank", TournamentRank(other, run) }, { "local", other == account },
+                        });
+                    }
+                }
+                e["start"] = e["starts"];
+                e["end"] = e["ends"];
+                e["state"] = Int(e, "ends") <= Now() ? "Ended" : "Active";
+                e["contenders"] = contenders;
+                e["ranges"] = new ArrayList { new Hashtable { { "min", e["min"] }, { "max", e["max"] }, { "prizes", e["rewards"] } } };
+                events.Add(e);
             }
             return new Hashtable { { "events", events } };
         }
@@ -222,33 +238,76 @@ namespace EB.Sparx
 
         private static object MessageCount(Hashtable data, ServerAccount account)
         {
-            return Unclaimed(Need(account));
+            return Need(account).Messages.Count - account.MessagesRead;
         }
 
-        // The content's tournament with the local player's score; once it has ended, its prizes go to the player.
+        // The content's tournament runs again every "every" seconds from "start"; run n is its own tournament (id_n).
+        private static int TournamentRun(Hashtable content)
+        {
+            return content == null ? 0 : (Now() - Int(content, "start")) / Math.Max(1, Int(content, "every"));
+        }
+
+        private static Hashtable Tournament(Hashtable content, int run)
+        {
+            Hashtable tournament = (Hashtable)Copy(content);
+            tournament["id"] = Str(content, "id") + "_" + run;
+            tournament["starts"] = Int(content, "start") + run * Math.Max(1, Int(content, "every"));
+            tournament["ends"] = Int(tournament, "starts") + Math.Max(1, Int(content, "every"));
+            return tournament;
+        }
+
+        // One place after each account that scored more in the run; -1 with no score.
+        private static int TournamentRank(ServerAccount account, int run)
+        {
+            int score, other;
+            if (!account.Scores.TryGetValue("trn:" + run, out score) || score <= 0)
+            {
+                return -1;
+            }
+            return 1 + _state.Accounts.Values.Count(a => a.Scores.TryGetValue("trn:" + run, out other) && other > score);
+        }
+
+        // The running tournament with the player's score and rank. The player hears of each run as it starts; once a run
+        // the player scored in has ended, a message gives the player's rank, and a rank within the prize range ("min"
+        // to "max") brings the run's rewards as a prize.
         private static Hashtable LatestTournament(Hashtable data, ServerAccount account)
         {
-            Hashtable tournament = (Hashtable)Content("tournament");
-            if (tournament == null)
+            Hashtable content = (Hashtable)Content("tournament");
+            if (content == null)
             {
                 return null;
             }
             Need(account);
-            bool ended = Int(tournament, "ends") <= EB.Time.Now;
-            string prized = "prize:" + Str(tournament, "id");
-            if (ended && account.TournamentScore > 0 && !account.Scores.ContainsKey(prized))
+            int current = TournamentRun(content);
+            foreach (string key in account.Scores.Keys.Where(k => k.StartsWith("trn:")).ToList())
             {
-                account.Scores[prized] = 1;
-                account.Prizes.Add(new ServerPrize
+                int run = int.Parse(key.Substring(4));
+                if (run < current && !account.Scores.ContainsKey("prize:" + run))
                 {
-                    Reason = "1", From = Str(tournament, "name"), Received = EB.Time.Now,
-                    Items = EB.JSON.Stringify(EB.Dot.Array("rewards", tournament, new ArrayList())),
-                });
+                    int rank = account.Scores["prize:" + run] = TournamentRank(account, run);
+                    account.Messages.Add(Str(content, "name") + ": you placed #" + rank);
+                    if (rank >= Int(content, "min") && rank <= Int(content, "max"))
+                    {
+                        account.Prizes.Add(new ServerPrize
+                        {
+                            Reason = rank.ToString(), From = Str(content, "name"), Received = Now(),
+                            Items = EB.JSON.Stringify(EB.Dot.Array("rewards", content, new ArrayList())),
+                        });
+                    }
+                }
             }
-            tournament["score"] = account.TournamentScore;
-            tournament["rank"] = account.TournamentScore > 0 ? 1 : -1;
-            tournament["ended"] = ended;
+            Hashtable tournament = Tournament(content, current);
+            if (!account.Scores.ContainsKey("seen:" + current))
+            {
+                account.Scores["seen:" + current] = 1;
+                account.Messages.Add(Str(content, "name") + ": " + Str(content, "message"));
+            }
+            int score;
+            account.Scores.TryGetValue("trn:" + current, out score);
+            tournament["score"] = score;
+            tournament["rank"] = TournamentRank(account, current);
             tournament["prizes"] = Unclaimed(account);
+            tournament["messages"] = account.Messages.Count - account.MessagesRead;
             return tournament;
         }
 
@@ -257,11 +316,21 @@ namespace EB.Sparx
             return new Hashtable { { "prizes", Unclaimed(Need(account)) } };
         }
 
+        // A report adds to the player's score in the running tournament what it ranks by (its "score" key, e.g. "ep", the
+        // test track's event points); the answer says what counted.
         private static object ReportTournament(Hashtable data, ServerAccount account)
         {
-            int xp = Int(EB.Dot.Object("scores", data, new Hashtable()), "xp");
-            Need(account).TournamentScore += Math.Max(0, xp);
-            return new Hashtable { { "reports", new ArrayList { new Hashtable { { "type", "xp" }, { "score", xp } } } } };
+            Hashtable content = (Hashtable)Content("tournament") ?? new Hashtable();
+            string key = Str(content, "score");
+            int points = Math.Max(0, Int(EB.Dot.Object("scores", data, new Hashtable()), key));
+            if (points > 0)
+            {
+                int score;
+                string run = "trn:" + TournamentRun(content);
+                Need(account).Scores.TryGetValue(run, out score);
+                account.Scores[run] = score + points;
+            }
+            return new Hashtable { { "reports", new ArrayList { new Hashtable { { "type", key }, { "score", points } } } } };
         }
     }
 }
