@@ -43,6 +43,7 @@ public class ResultsUI : MonoBehaviour
     static readonly Dictionary<RaceDB.RACE_MODE, string> ModeScreens = new Dictionary<RaceDB.RACE_MODE, string>
     {
         { RaceDB.RACE_MODE.ONLINE, "OnlineResultsUI" },
+        { RaceDB.RACE_MODE.TEST_TRACK, "TestTrackResultsUI" },
     };
 
     ResultType _resultType;
@@ -110,6 +111,11 @@ public class ResultsUI : MonoBehaviour
                     OnNextClicked();
                 }
             };
+        }
+        TestTrackResultsUI testTrack = this as TestTrackResultsUI;
+        if (testTrack != null)
+        {
+            testTrack.Callback = action => OnNextClicked();
         }
     }
 

@@ -2,10 +2,12 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Test track progress per car (races completed in the circuit), saved with the account under
-// "tournamentcars". A car that completes the circuit earns its class's payout box once.
+// Test track progress per car (races completed in the circuit) in the running test track event, saved with the
+// account under "tournamentcars". A car that completes the circuit earns its class's payout box once; each new
+// event starts every car afresh.
 public class TournamentCarUseTracker : MonoBehaviour, EB.Sparx.ISaveLoadInterface
 {
+    string _event = string.Empty;
     Hashtable _progress = new Hashtable();
     ArrayList _paid = new ArrayList();
     List<string> _saving = new List<string>();
@@ -20,7 +22,7 @@ public class TournamentCarUseTracker : MonoBehaviour, EB.Sparx.ISaveLoadInterfac
 
     public int GetCarProgress(string carId)
     {
-        return EB.Dot.Integer(carId, _progress, 0);
+        return TournamentManager.Instance.IsEventTestTrack(_event) ? EB.Dot.Integer(carId, _progress, 0) : 0;
     }
 
     public bool IsCarComplete(string carId)
@@ -30,9 +32,27 @@ public class TournamentCarUseTracker : MonoBehaviour, EB.Sparx.ISaveLoadInterfac
 
     public void SetCarProgress(string carId, int progress)
     {
+        if (!TournamentManager.Instance.IsEventTestTrack(_event))
+        {
+            _event = TournamentManager.Instance.Latest.id;
+            _progress.Clear();
+            _paid.Clear();
+        }
         _progress[carId] = progress;
         _paid.Remove(carId);
         StartCoroutine(SaveProgress(carId));
+    }
+
+    // A finished test track race: the car's progress goes one race on, and the race's event points count toward the
+    // running tournament, whose total is fetched again for the results.
+    public void CountRace()
+    {
+        string carId = Profile.Instance.ActiveCarId;
+        int progress = GetCarProgress(carId);
+        int points = TournamentManager.Instance.GetEPForTestTrack(RaceDB.GetClass(Profile.Instance.CurrentRaceId), progress);
+        SetCarProgress(carId, progress + 1);
+        TournamentManager.Instance.Report(new Hashtable { { "ep", points } }, new Hashtable { { "raceid", Profile.Instance.CurrentRaceId } }, new Hashtable());
+        TournamentManager.Instance.Fetch(true, null);
     }
 
     IEnumerator SaveProgress(string carId)
@@ -69,6 +89,7 @@ public class TournamentCarUseTracker : MonoBehaviour, EB.Sparx.ISaveLoadInterfac
 
     public IEnumerator Save(EB.Sparx.Id userId, Hashtable data)
     {
+        data["event"] = _event;
         data["progress"] = _progress;
         data["paid"] = _paid;
         yield break;
@@ -76,6 +97,7 @@ public class TournamentCarUseTracker : MonoBehaviour, EB.Sparx.ISaveLoadInterfac
 
     public IEnumerator Load(EB.Sparx.Id userId, Hashtable data)
     {
+        _event = EB.Dot.String("event", data, string.Empty);
         _progress = EB.Dot.Object("progress", data, new Hashtable());
         _paid = EB.Dot.Array("paid", data, new ArrayList());
         yield break;

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // J13/J20/J22: drag races run by the master sequence from the map, to the results and back to the garage; online races
-// against another account's car.
+// against another account's car. J27: test track races.
 public class RaceTests
 {
     const string Race = "e_story_01";
@@ -273,5 +273,32 @@ public class RaceTests
         Play.Run("wait 6");
         Assert.NotNull(Program.FindActive("MapUI"));
         Assert.False(ScreenManager.Instance.IsPopupOpen("ChooseCarUI"));
+    }
+
+    // A test track race counts toward the car's six trials and the running tournament: the results show the race's event
+    // points on the player's total, and the car's sixth race opens the payout, which spins the class's trials box.
+    [Fact]
+    public void TheSixthTestTrackRaceOfACarOpensThePayoutWithItsPrize()
+    {
+        EnterGarage();
+        string car = Profile.Instance.ActiveCarId;
+        TournamentCarUseTracker.Instance.SetCarProgress(car, 5);
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap("e_trial_ONE");
+        Drive();
+        Func<GameObject> won = () => Program.FindActive("TestTrackPayoutUI/MiddleBox/WonLabel");
+        WaitFor(() => won() != null && won().GetComponent<UILabel>().text != "", 60);
+        Assert.NotNull(ScreenManager.Instance.GetScreen("ResultsUI").GetComponent<TestTrackResultsUI>());
+        Assert.Equal("+6", Program.FindActive("ResultsUI/BottomBox/LabelEPVal").GetComponent<UILabel>().text);
+        Assert.Equal("6", Program.FindActive("ResultsUI/BottomBox/LabelTotalEPVal").GetComponent<UILabel>().text);
+        Assert.Equal(6, TournamentCarUseTracker.Instance.GetCarProgress(car));
+        Assert.Equal("", TournamentCarUseTracker.Instance.GetPrizeForCarProgress(car, false));
+
+        Play.Run("tap TestTrackPayoutUI/Next_btn");
+        Play.Run("wait 2");
+        Play.Run("tap ResultsUI/Next_btn");
+        Play.Run("wait 3");
+        Assert.NotNull(Program.FindActive("GarageUI"));
     }
 }

@@ -38,7 +38,7 @@ namespace EB.Sparx
             switch (Str(data, "payment"))
             {
                 case "token":
-                    Use(account, Str(box, "token"), Math.Max(1, Int(EB.Dot.Object("tokens", box, new Hashtable()), "cost")));
+                    Use(account, Str(box, "token"), EB.Dot.Integer("tokens.cost", box, 1));
                     break;
                 case "hc":
                     Spend(account, Int(hard, "sale") > 0 ? Int(hard, "sale") : Int(hard, "cost"));
