@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -34,7 +35,7 @@ public class ScreenManager : MonoBehaviour
     GameObject _blocking;
     LoadingUI _loading;
     bool _loadingOn;
-    string _webPopupUrl;
+    GameObject _webView;
 
     public bool PopupOpen
     {
@@ -60,8 +61,13 @@ public class ScreenManager : MonoBehaviour
         {
             OpenPopup(_queue.Dequeue());
         }
-        // The device's back key goes to the top popup, else the top screen, unless input is blocked.
-        if (Input.GetKeyDown(KeyCode.Escape) && _blocking == null && !_loadingOn)
+        // The device's back key closes the web view, else goes to the top popup, else the top screen, unless input is
+        // blocked.
+        if (Input.GetKeyDown(KeyCode.Escape) && _webView != null)
+        {
+            CloseWebView();
+        }
+        else if (Input.GetKeyDown(KeyCode.Escape) && _blocking == null && !_loadingOn)
         {
             GameObject top = _popups.Count > 0 ? GetActivePopup() : GetActiveScreen();
             if (top != null)
@@ -343,24 +349,50 @@ public class ScreenManager : MonoBehaviour
         return _loadingOn;
     }
 
-    // There is no web view here: the page the game asks for is only logged.
+    // The device's web view is a host, not here: a page shows as the label "WebView" with the address and title that the
+    // server's content gives it, over the UI or inside the popup that opens it. The back key closes the web view.
     public static void OpenWebView(PageType page, bool fullScreen)
     {
-        EB.Debug.Log("Web view " + page + (fullScreen ? " (full screen)" : "") + " is not available");
+        Instance.ShowWebPage(page.ToString(), Instance.gameObject);
     }
 
     public void OpenWebPopup(PopupType type, float x, float y, float width, float height, string url)
     {
-        _webPopupUrl = url;
-        EB.Debug.Log("Web popup " + type + " " + url + " at " + x + "," + y + " size " + width + "x" + height + " is not available");
+        ShowWebPage(type.ToString(), GetActivePopup());
     }
 
+    // A popup's page goes with the popup.
     public void CloseWebPopup()
     {
-        if (_webPopupUrl != null)
+    }
+
+    void ShowWebPage(string page, GameObject parent)
+    {
+        EB.Sparx.EndPoint endpoint = EB.Sparx.Hub.Instance.ApiEndPoint;
+        EB.Sparx.Request request = endpoint.Get("/webview");
+        request.AddData("page", page);
+        endpoint.Service(request, response =>
         {
-            EB.Debug.Log("Web popup " + _webPopupUrl + " closed");
-            _webPopupUrl = null;
+            if (response.sucessful && parent != null)
+            {
+                CloseWebView();
+                GameObject view = new GameObject("WebView");
+                view.transform.parent = parent.transform;
+                Hashtable shown = response.hashtable;
+                view.AddComponent<UILabel>().text = EB.Dot.String("url", shown, "") + "  " + EB.Dot.String("title", shown, "");
+                _webView = parent == gameObject ? view : null;
+            }
+        });
+    }
+
+    // The screens hear that the web view closed.
+    void CloseWebView()
+    {
+        if (_webView != null)
+        {
+            Destroy(_webView);
+            _webView = null;
+            BroadcastMessage("OnWebViewClosed", SendMessageOptions.DontRequireReceiver);
         }
     }
 }

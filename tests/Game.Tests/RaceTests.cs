@@ -1,9 +1,11 @@
 using System;
+using System.Collections;
+using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
 // J13/J20/J22: drag races run by the master sequence from the map, to the results and back to the garage; online races
-// against another account's car. J27: test track races.
+// against another account's car. J27/J28: test track races and the tournament's prizes.
 public class RaceTests
 {
     const string Race = "e_story_01";
@@ -300,5 +302,42 @@ public class RaceTests
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 3");
         Assert.NotNull(Program.FindActive("GarageUI"));
+    }
+
+    // Once the tournament run the player scored in has ended, the player's rank among the server's accounts brings its
+    // prize: the garage tray counts it, and its icon opens the prizes page, which the back key closes.
+    [Fact]
+    public void AnEndedTournamentsPrizeReachesTheGarageTray()
+    {
+        Play.ToGarage(true);
+        TournamentManager.Instance.Report(new Hashtable { { "ep", 10 } }, new Hashtable(), new Hashtable());
+        Play.Run("wait 1");
+        EnterGarage(true);
+        TournamentManager.Instance.Report(new Hashtable { { "ep", 4 } }, new Hashtable(), new Hashtable());
+        Play.Run("wait 1");
+        Assert.Empty(Hub.Instance.PrizesManager.Prizes);
+        try
+        {
+            Server.DaysAhead = 7;
+            Play.Run("tap GarageUI/TrayMenu_btn/Tray_menu/Tournment_btn/Tournment_icon");
+            Play.Run("wait 1");
+            Assert.Contains("Test track trials", Program.FindActive("UI Root (2D)/WebView").GetComponent<UILabel>().text);
+            Play.Run("back");
+            Play.Run("wait 1");
+            Assert.Null(Program.FindActive("UI Root (2D)/WebView"));
+            Assert.NotNull(Program.FindActive("GarageUI"));
+            Assert.Equal("2", Hub.Instance.PrizesManager.Prizes[0].Reason);
+            const string prize = "GarageUI/TrayMenu_btn/Tray_menu/Prize_btn/";
+            Assert.Equal("2", Program.FindActive(prize + "PrizeBadgeHolder/Badge_Label").GetComponent<UILabel>().text);
+            Assert.True(Program.FindActive(prize + "Prize_icon").GetComponent<Collider>().enabled);
+
+            Play.Run("tap " + prize + "Prize_icon");
+            Play.Run("wait 1");
+            Assert.Contains("Your prizes", Program.FindActive("UI Root (2D)/WebView").GetComponent<UILabel>().text);
+        }
+        finally
+        {
+            Server.DaysAhead = 0;
+        }
     }
 }

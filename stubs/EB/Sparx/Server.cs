@@ -89,7 +89,7 @@ namespace EB.Sparx
             { "/motd", (d, a) => Content("motd") },
             { "/messenger/motd", (d, a) => new Hashtable { { "templates", Content("motd") } } }, { "/messenger/count", MessageCount },
             { "/tournaments/latest", LatestTournament }, { "/tournaments/prizecount", TournamentPrizeCount },
-            { "/tournaments/report", ReportTournament },
+            { "/tournaments/report", ReportTournament }, { "/webview", WebPage },
             { "/onlinerace/findcar", FindCar }, { "/racewars/info", RaceWarsInfo }, { "/racewars/reset", RaceWarsReset },
             { "/racewars/result", RaceWarsResult }, { "/racewars/opponents", RaceWarsOpponents },
         };

@@ -332,5 +332,22 @@ namespace EB.Sparx
             }
             return new Hashtable { { "reports", new ArrayList { new Hashtable { { "type", key }, { "score", points } } } } };
         }
+
+        // A page of the device's web view: its address and title from the content's "pages"; the messages page shows the
+        // player's messages, which are read from then on.
+        private static object WebPage(Hashtable data, ServerAccount account)
+        {
+            Hashtable page = EB.Dot.Object(Str(data, "page"), (Hashtable)Content("pages"), null);
+            if (page == null)
+            {
+                throw new ServerError("ID_SPARX_ERROR_NOT_FOUND");
+            }
+            if (Str(data, "page") == "Messages")
+            {
+                Need(account).MessagesRead = account.Messages.Count;
+            }
+            page["url"] = Str(page, "url") + Need(account).Id;
+            return page;
+        }
     }
 }
