@@ -2,7 +2,8 @@ using UnityEngine;
 
 // Drives an AI car through drift corners: when the car enters a corner's drift zone it presses for the turn at
 // the entry its difficulty reaches (Tuning's percent for novice to hard, an expert always at 100), judged like
-// the player's press: above 87.5 percent is a perfect entry, below it an early one.
+// the player's press: above 87.5 percent is a perfect entry, below it an early one. Its car's collider carries the
+// AI tag, by which the corners and the track's triggers tell it from the player's car.
 public class AiDriftDriver : MonoBehaviour
 {
     private const float PERFECT_ENTRY_PERCENT = 87.5f;
@@ -15,6 +16,7 @@ public class AiDriftDriver : MonoBehaviour
     void Start()
     {
         _playerController = GetComponent<PlayerController>();
+        EB.Util.GetObjectExactMatch(gameObject, "Collider").tag = "AI";
     }
 
     void Update()

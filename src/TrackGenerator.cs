@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Builds the track of the race about to run: loads the track's pieces (TrackDB path of the race's track code)
-// under itself, then walks the pieces in order to total the player's and the AI's driving lengths, place each
-// heist gate at the distance where its piece ends and give every drift corner its turn curves; the result goes
-// to RaceManager with the race's target times.
+// Builds the track of the race about to run: lays the track's pieces (TrackDB path of the race's track code) each
+// as an object of its own, as a corner's triggers find it at their root, then walks the pieces in order to total
+// the player's and the AI's driving lengths, place each heist gate at the distance where its piece ends and give
+// every drift corner its turn curves, the last one marked as the last; the result goes to RaceManager with the
+// race's target times.
 public class TrackGenerator : MonoBehaviour
 {
     public CornerAnimationCurves _cornerCurves;
@@ -13,10 +14,13 @@ public class TrackGenerator : MonoBehaviour
     {
         RaceDB.RaceData race = RaceDB.GetRaceDB(Profile.Instance.CurrentRaceId);
         GameObject track = EB.Assets.Load<GameObject>(TrackDB.GetTrackPrefabPath(race.trackCode));
+        List<TrackPieceData> pieces = new List<TrackPieceData>();
         if (track != null)
         {
-            GameObject pieces = (GameObject)Instantiate(track);
-            pieces.transform.parent = transform;
+            foreach (Transform piece in track.transform)
+            {
+                pieces.Add(((GameObject)Instantiate(piece.gameObject)).GetComponent<TrackPieceData>());
+            }
         }
         if (_cornerCurves == null)
         {
@@ -25,7 +29,8 @@ public class TrackGenerator : MonoBehaviour
 
         SequenceVariable_RaceTrack.RaceTrackInfo info = new SequenceVariable_RaceTrack.RaceTrackInfo();
         List<GateHeist> gates = new List<GateHeist>();
-        foreach (TrackPieceData piece in GetComponentsInChildren<TrackPieceData>())
+        TJunctionDrift lastCorner = null;
+        foreach (TrackPieceData piece in pieces)
         {
             info._totalTrackLength += piece.Length;
             info._totalTrackLengthAI += piece.AILength;
@@ -38,7 +43,12 @@ public class TrackGenerator : MonoBehaviour
             if (corner != null)
             {
                 corner.CornerCurves = _cornerCurves;
+                lastCorner = corner;
             }
+        }
+        if (lastCorner != null)
+        {
+            lastCorner.IsLastCorner = true;
         }
         if (race.heistGateTimes != null)
         {

@@ -101,6 +101,20 @@ public static class Program
                 EngineLoop.Frame();
                 break;
             }
+            case "press":
+            case "release":
+            {
+                // A touch that goes down on the object and stays, or that lifts from it: OnPress(true) / OnPress(false).
+                GameObject go = FindActive(arg);
+                if (go == null || go.GetComponent<Collider>() == null)
+                {
+                    output.WriteLine("no active object with a collider " + arg);
+                    break;
+                }
+                UICamera.Notify(go, "OnPress", parts[0] == "press");
+                EngineLoop.Frame();
+                break;
+            }
             case "type":
             {
                 int split = arg.IndexOf(' ');
@@ -123,7 +137,7 @@ public static class Program
             case "quit":
                 return false;
             default:
-                output.WriteLine("commands: frames N, wait S, screen, tap PATH, drag PATH FROM TO, type PATH TEXT, back, quit");
+                output.WriteLine("commands: frames N, wait S, screen, tap PATH, drag PATH FROM TO, press PATH, release PATH, type PATH TEXT, back, quit");
                 break;
         }
         return true;

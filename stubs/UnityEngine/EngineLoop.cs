@@ -79,6 +79,7 @@ namespace UnityEngine
                 if (Time.timeScale > 0f)
                 {
                     Each("FixedUpdate");
+                    Physics.Step();
                     Scheduler.Run(Scheduler.Wait.FixedUpdate);
                 }
                 Each("Update");

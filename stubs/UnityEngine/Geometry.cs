@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine (UnityEngine): Rect, Bounds, Ray, RaycastHit, Plane, GeometryUtility, Physics.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -65,6 +66,18 @@ namespace UnityEngine
         {
             Encapsulate(bounds.min);
             Encapsulate(bounds.max);
+        }
+
+        // Local bounds of an object carried into the world: the box around their corners through its transform.
+        internal static Bounds InWorld(Transform t, Bounds local)
+        {
+            var b = new Bounds(t.TransformPoint(local.center), Vector3.zero);
+            Vector3 e = local.extents;
+            for (int i = 0; i < 8; i++)
+            {
+                b.Encapsulate(t.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+            }
+            return b;
         }
     }
 
@@ -141,6 +154,56 @@ namespace UnityEngine
 
     public static partial class Physics
     {
+        static HashSet<(Collider, Collider)> _contacts = new HashSet<(Collider, Collider)>();
+
+        // The contacts that begin in a physics step, as Unity reports them after FixedUpdate: a box collider that
+        // belongs to a rigidbody (on its object or above) comes to overlap another box collider by their world
+        // bounds. With a trigger on either side both objects get OnTriggerEnter(the other collider); two solid
+        // colliders, one of them moved by physics (not kinematic), get OnCollisionEnter(the contact). Nothing is
+        // pushed or falls.
+        internal static void Step()
+        {
+            var boxes = new List<(BoxCollider box, Bounds bounds, Rigidbody body)>();
+            foreach (GameObject go in EngineLoop.AllObjects())
+            {
+                if (go.activeInHierarchy && go.GetComponent<BoxCollider>() is BoxCollider box && box.enabled)
+                {
+                    Transform t = go.transform;
+                    while (t != null && t.GetComponent<Rigidbody>() == null)
+                    {
+                        t = t.parent;
+                    }
+                    boxes.Add((box, Bounds.InWorld(go.transform, new Bounds(box.center, box.size)), t != null ? t.GetComponent<Rigidbody>() : null));
+                }
+            }
+            var touching = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < boxes.Count; i++)
+            {
+                for (int j = 0; j < boxes.Count; j++)
+                {
+                    var (a, b) = (boxes[i], boxes[j]);
+                    bool trigger = a.box.isTrigger || b.box.isTrigger;
+                    if (a.body == null || a.body == b.body || b.body != null && j < i || !Overlap(a.bounds, b.bounds)
+                        || !trigger && a.body.isKinematic && (b.body == null || b.body.isKinematic))
+                    {
+                        continue;
+                    }
+                    touching.Add((a.box, b.box));
+                    if (!_contacts.Contains((a.box, b.box)))
+                    {
+                        a.box.gameObject.SendMessage(trigger ? "OnTriggerEnter" : "OnCollisionEnter", trigger ? (object)b.box : new Collision { collider = b.box }, SendMessageOptions.DontRequireReceiver);
+                        b.box.gameObject.SendMessage(trigger ? "OnTriggerEnter" : "OnCollisionEnter", trigger ? (object)a.box : new Collision { collider = a.box }, SendMessageOptions.DontRequireReceiver);
+                    }
+                }
+            }
+            _contacts = touching;
+        }
+
+        static bool Overlap(Bounds a, Bounds b)
+        {
+            return a.min.x <= b.max.x && b.min.x <= a.max.x && a.min.y <= b.max.y && b.min.y <= a.max.y && a.min.z <= b.max.z && b.min.z <= a.max.z;
+        }
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
         {
             hitInfo = default(RaycastHit);

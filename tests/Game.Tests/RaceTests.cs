@@ -46,8 +46,9 @@ public class RaceTests
         WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
     }
 
-    // Launches on GO and shifts at each prompt until the player's car has finished.
-    static void Drive()
+    // Launches on GO and shifts at each prompt until the player's car has finished; each frame the player may also do
+    // what each does.
+    static void Drive(Action each = null)
     {
         WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
         Play.Run("tap HudUI/Launch_btn");
@@ -58,6 +59,7 @@ public class RaceTests
             {
                 Play.Run("tap HudUI/Shifter");
             }
+            each?.Invoke();
             return RaceManager.Instance.LocalPlayerController.RaceState == PlayerController.RACE_STATE.FINISHED;
         }, 60);
     }
@@ -127,6 +129,42 @@ public class RaceTests
         Play.Run("tap UserGuideUpgradeUI/ButtonOk");
         Play.Run("wait 2");
         Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Program.FindActive("PerformanceUpgradeUI/TopInfo/LabelTitle").GetComponent<UILabel>().text);
+    }
+
+    // J14: the story's drift race. The first corner is drifted as its entrance lights up and let go as the car
+    // comes out of the turn: a perfect entry and exit, a boost and a bonus; the second corner is left alone: a
+    // missed corner, no boost, no bonus.
+    [Fact]
+    public void APerfectDriftExitEarnsABoostAndABonusThatAMissedCornerDoesNot()
+    {
+        EnterGarage();
+        Profile.Instance.AddRaceWon("e_story_01");
+        Profile.Instance.AddRaceWon("e_story_02");
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap(Race);
+        Assert.Equal("e_story_03", RaceManager.Instance.RaceData.raceID);
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        int corner = 0;
+        Drive(() =>
+        {
+            if (corner == 0 && player.DriftState == PlayerController.DRIFT_STATE.ENTERING_HIGHLIGHTED_ZONE)
+            {
+                Play.Run("press HudUI/EBrake");
+                corner++;
+            }
+            else if (corner == 1 && player.DriftTotalTurnProgress > 85f)
+            {
+                Play.Run("release HudUI/EBrake");
+                corner++;
+            }
+        });
+
+        Assert.Equal(1, player.NumDriftPerfect);
+        Assert.Equal(1, player.NumDriftBoost);
+        Assert.Equal(2, player.DriftBonuses.Count);
+        Assert.True(System.Convert.ToSingle(player.DriftBonuses[0]) > 0f);
+        Assert.Equal(0f, System.Convert.ToSingle(player.DriftBonuses[1]));
     }
 
     // After a race the garage goes on to the map by itself; the race picked there is the one that runs and pays.
