@@ -4,8 +4,9 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J13/J20/J22: drag races run by the master sequence from the map, to the results and back to the garage; online races
-// against another account's car. J27/J28: test track races and the tournament's prizes.
+// J13/J14/J15/J20/J22: drag, drift, heist, warehouse, lap and speed-trap races run by the master sequence from the map,
+// to the results and back to the garage; online races against another account's car. J27/J28: test track races and the
+// tournament's prizes.
 public class RaceTests
 {
     const string Race = "e_story_01";
@@ -62,6 +63,32 @@ public class RaceTests
             each?.Invoke();
             return RaceManager.Instance.LocalPlayerController.RaceState == PlayerController.RACE_STATE.FINISHED;
         }, 60);
+    }
+
+    // Launches on GO and shifts up every two thirds of a second, far before the engine comes near the red line,
+    // until the player's car has finished.
+    static void DriveShiftingEarly()
+    {
+        int frame = 0;
+        Drive(() =>
+        {
+            if (++frame % 20 == 0 && RaceManager.Instance.LocalPlayerCarEngine.Gear < 5)
+            {
+                Play.Run("tap HudUI/Shifter");
+            }
+        });
+    }
+
+    // The races won before the one to run, and the map's icon that runs it.
+    static void PickAfter(string icon, params string[] won)
+    {
+        foreach (string race in won)
+        {
+            Profile.Instance.AddRaceWon(race);
+        }
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        PickOnMap(icon);
     }
 
     // The bonus cash of a perfect launch and of the perfect and great shifts, as the HUD shows it.
@@ -165,6 +192,78 @@ public class RaceTests
         Assert.Equal(2, player.DriftBonuses.Count);
         Assert.True(System.Convert.ToSingle(player.DriftBonuses[0]) > 0f);
         Assert.Equal(0f, System.Convert.ToSingle(player.DriftBonuses[1]));
+    }
+
+    // J15: the heist's gates have cumulative target times. Shifting far too early, the car reaches the first gate
+    // late and the second one's time runs out: that gate turns red and the heist ends there, lost with one gate of
+    // three.
+    [Fact]
+    public void AGateMissedLosesTheHeist()
+    {
+        EnterGarage();
+        PickAfter(Race, "e_story_01", "e_story_02", "e_story_03", "e_story_04");
+        Assert.Equal("e_story_05", RaceManager.Instance.RaceData.raceID);
+        DriveShiftingEarly();
+
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        Assert.Equal(1, player.TotalHeistGatesPassed);
+        Assert.Equal(3, player.TotalHeistGates);
+        Assert.Equal(Color.green, Program.FindActive("HudUI/TopBar_Heist/Progress/Gate0").GetComponent<UISprite>().color);
+        Assert.Equal(Color.red, Program.FindActive("HudUI/TopBar_Heist/Progress/Gate1").GetComponent<UISprite>().color);
+        WaitFor(() => Program.FindActive("PreResultsUI") != null, 10);
+        Play.Run("frames 1");
+        Assert.Equal("ID_UI_PRERESULT_HEIST_LOSE", Program.FindActive("PreResultsUI/Message/Label").GetComponent<UILabel>().text);
+        Assert.False(RaceManager.Instance.HasPlayerWon());
+    }
+
+    // The warehouse run is against its target time alone: shifting far too early it comes in over the target.
+    [Fact]
+    public void AWarehouseRunOverItsTargetTimeLoses()
+    {
+        EnterGarage();
+        PickAfter(Race, "e_story_01", "e_story_02", "e_story_03", "e_story_04", "e_story_05", "e_story_06", "e_story_07");
+        Assert.Equal("e_story_08", RaceManager.Instance.RaceData.raceID);
+        Assert.Null(RaceManager.Instance.AiPlayerController);
+        DriveShiftingEarly();
+
+        Assert.True(RaceManager.Instance.LocalPlayerController.FinishTime > RaceManager.Instance.RaceData.heistGateTimes[0]);
+        Assert.False(RaceManager.Instance.HasPlayerWon());
+        WaitFor(() => Program.FindActive("PreResultsUI") != null, 10);
+        Play.Run("frames 1");
+        Assert.Equal("ID_UI_PRERESULT_WH_LOSE", Program.FindActive("PreResultsUI/Message/Result_Label").GetComponent<UILabel>().text);
+    }
+
+    // A lap race ends on the lap line after its last lap, lost when the race took longer than the last lap's time.
+    [Fact]
+    public void ALapRaceOverItsTimeLoses()
+    {
+        EnterGarage();
+        PickAfter("e_ladder", "e_drag_ladder_01", "e_drag_ladder_02", "e_drift_ladder_01");
+        Assert.Equal("e_lap_ladder_01", RaceManager.Instance.RaceData.raceID);
+        DriveShiftingEarly();
+
+        float[] laps = RaceManager.Instance.RaceData.heistGateTimes;
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        Assert.Equal(laps.Length, player.CurrentLap);
+        Assert.True(player.TotalRaceTime > laps[laps.Length - 1]);
+        Assert.False(RaceManager.Instance.HasPlayerWon());
+    }
+
+    // The speed trap takes the car's speed where it passes the trap; below the race's target speed it loses.
+    [Fact]
+    public void ASpeedBelowTheTargetLosesTheSpeedTrap()
+    {
+        EnterGarage();
+        PickAfter("e_ladder", "e_drag_ladder_01", "e_drag_ladder_02", "e_drift_ladder_01", "e_lap_ladder_01");
+        Assert.Equal("e_speed_trap_ladder_01", RaceManager.Instance.RaceData.raceID);
+        DriveShiftingEarly();
+
+        float speed = RaceManager.Instance.LocalPlayerController.SpeedTrapTopSpeed;
+        Assert.True(speed > 0f && speed < GameHud.GetTargetSpeedInPreferredUnits());
+        Assert.False(RaceManager.Instance.HasPlayerWon());
+        WaitFor(() => Program.FindActive("ResultsUI/LabelPlayerVal") != null, 30);
+        Play.Run("frames 1");
+        Assert.Equal(Mathf.Round(speed).ToString(), Program.FindActive("ResultsUI/LabelPlayerVal").GetComponent<UILabel>().text);
     }
 
     // After a race the garage goes on to the map by itself; the race picked there is the one that runs and pays.

@@ -7,7 +7,7 @@ using System.Reflection;
 namespace EB.Sequence.Nodes
 {
     // Fires True when the game value Member (with Arguments, the method called with them as Call does) reads as Value
-    // (compared as text), else False.
+    // (a literal or "@..." game value, compared as text), else False.
     [MenuItem(Path = "Conditions/Compare")]
     public class Compare : Runtime.Action
     {
@@ -30,12 +30,14 @@ namespace EB.Sequence.Nodes
         public void Check()
         {
             object read = Arguments.Length > 0 ? GameValues.Invoke(Member, Arguments, null, Runtime.Variable.Null) : GameValues.Read(Member);
-            bool equal = string.Equals(Convert.ToString(read, CultureInfo.InvariantCulture), Value, StringComparison.OrdinalIgnoreCase);
+            string value = Convert.ToString(GameValues.Value(Value, typeof(string), Runtime.Variable.Null), CultureInfo.InvariantCulture);
+            bool equal = string.Equals(Convert.ToString(read, CultureInfo.InvariantCulture), value, StringComparison.OrdinalIgnoreCase);
             (equal ? True : False).Invoke();
         }
     }
 
-    // Sets the game field Member to Value.
+    // Sets the game field Member to Value (as GameValues.Value reads it), on Target's component of the field's class
+    // when Target holds a GameObject.
     [MenuItem(Path = "Actions/Set Member")]
     public class SetMember : Runtime.Action
     {
@@ -45,13 +47,16 @@ namespace EB.Sequence.Nodes
         [Property]
         public string Value = string.Empty;
 
+        [Variable]
+        public Runtime.Variable Target = Runtime.Variable.Null;
+
         [Trigger]
         public Runtime.Trigger Out = new Runtime.Trigger();
 
         [Entry]
         public void Set()
         {
-            var field = (FieldInfo)GameValues.Member(Member, -1, null, out object owner);
+            var field = (FieldInfo)GameValues.Member(Member, -1, Target.Value, out object owner);
             field.SetValue(owner, GameValues.Value(Value, field.FieldType, Runtime.Variable.Null));
             Out.Invoke();
         }
