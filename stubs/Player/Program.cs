@@ -105,10 +105,12 @@ public static class Program
             case "release":
             {
                 // A touch that goes down on the object and stays, or that lifts from it: OnPress(true) / OnPress(false).
+                // As a tap, it needs an enabled collider.
                 GameObject go = FindActive(arg);
-                if (go == null || go.GetComponent<Collider>() == null)
+                Collider collider = go != null ? go.GetComponent<Collider>() : null;
+                if (collider == null || !collider.enabled)
                 {
-                    output.WriteLine("no active object with a collider " + arg);
+                    output.WriteLine("no active object with an enabled collider " + arg);
                     break;
                 }
                 UICamera.Notify(go, "OnPress", parts[0] == "press");
