@@ -19,10 +19,13 @@ public class CarManager : SubSystem
         public string carId = string.Empty;
         public CarDB.Recipe recipe;
         public float quartermile;
+        // Another racer's car names its owner ("uid", "user"); the player's own cars leave them empty.
+        public string ownerId = string.Empty;
+        public string ownerName = string.Empty;
 
         public Hashtable ToHashtable()
         {
-            return new Hashtable { { "_id", carId }, { "name", CarDB.TrimCarNamePrefix(recipe.Name) }, { "recipe", recipe.ToHashtable() } };
+            return new Hashtable { { "_id", carId }, { "name", CarDB.TrimCarNamePrefix(recipe.Name) }, { "recipe", recipe.ToHashtable() }, { "uid", ownerId }, { "user", ownerName } };
         }
     }
 

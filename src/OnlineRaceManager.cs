@@ -198,6 +198,8 @@ public class OnlineRaceManager : MonoBehaviour, ISaveLoadInterface
         record.carId = EB.Dot.String("_id", car, string.Empty);
         record.recipe = recipe != null ? new CarDB.Recipe(recipe) : CarDB.GetRecipe(name);
         record.quartermile = record.recipe.quartermile;
+        record.ownerId = EB.Dot.String("uid", car, string.Empty);
+        record.ownerName = EB.Dot.String("user", car, string.Empty);
         return record;
     }
 

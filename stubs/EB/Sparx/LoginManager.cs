@@ -263,13 +263,18 @@ namespace EB.Sparx
     {
         internal readonly Dictionary<long, User> Known = new Dictionary<long, User>();
 
-        // A user the server has told of, else the one described by the given data.
+        // A user the server has told of, else the one described by the given data (a racer's car names its owner as
+        // "uid" and "user").
         public User GetUser(Hashtable data)
         {
             User user;
             long id;
             long.TryParse(EB.Dot.String("uid", data, "0"), out id);
-            return Known.TryGetValue(id, out user) ? user : data != null ? new User(data) : null;
+            if (Known.TryGetValue(id, out user) || data == null)
+            {
+                return user;
+            }
+            return new User(data.ContainsKey("user") ? new Hashtable { { "id", id.ToString() }, { "name", data["user"] } } : data);
         }
     }
 

@@ -7,7 +7,7 @@ namespace EB.Sparx
 {
     public static partial class Server
     {
-        // Other racers' cars ({_id, name, recipe, class, user}): every other account's; none while the server holds one account.
+        // Other racers' cars ({_id, name, recipe, class, uid, user}): every other account's; none while the server holds one account.
         private static ArrayList Racers(ServerAccount account)
         {
             ArrayList racers = new ArrayList();
@@ -17,6 +17,7 @@ namespace EB.Sparx
                 {
                     Hashtable racer = CarTable(car);
                     racer["class"] = EB.Dot.Integer("recipe.c", racer, 0);
+                    racer["uid"] = other.Id;
                     racer["user"] = other.Name;
                     racers.Add(racer);
                 }
@@ -24,23 +25,29 @@ namespace EB.Sparx
             return racers;
         }
 
-        private static object FindCar(Hashtable data, ServerAccount account)
+        // The other racers' cars of the asked class.
+        private static ArrayList Racers(Hashtable data, ServerAccount account)
         {
-            ArrayList cars = Racers(Need(account));
             ArrayList matching = new ArrayList();
-            foreach (Hashtable car in cars)
+            foreach (Hashtable car in Racers(Need(account)))
             {
                 if (Int(car, "class") == Int(data, "class"))
                 {
                     matching.Add(car);
                 }
             }
+            return matching;
+        }
+
+        private static object FindCar(Hashtable data, ServerAccount account)
+        {
+            ArrayList matching = Racers(data, account);
             return new Hashtable { { "car", matching.Count > 0 ? matching[new System.Random(account.Picks++).Next(matching.Count)] : null } };
         }
 
         private static object RaceWarsOpponents(Hashtable data, ServerAccount account)
         {
-            ArrayList racers = Racers(Need(account));
+            ArrayList racers = Racers(data, account);
             return new Hashtable { { "cars", racers.GetRange(0, Math.Min(racers.Count, Math.Max(0, Int(data, "count")))) } };
         }
 
@@ -56,9 +63,20 @@ namespace EB.Sparx
             }
             info["streak"] = account.Streak;
             info["points"] = account.EventPoints;
-            info["rank"] = account.EventPoints > 0 ? 1 : 0;
+            info["rank"] = account.EventPoints > 0 ? Rank(account) : 0;
             info["fte"] = account.RaceWarsRaced;
             return info;
+        }
+
+        // One more than the number of the event's other racers with more points.
+        private static int Rank(ServerAccount account)
+        {
+            int rank = 1;
+            foreach (ServerAccount other in _state.Accounts.Values)
+            {
+                rank += other.RaceWarsEvent == account.RaceWarsEvent && other.EventPoints > account.EventPoints ? 1 : 0;
+            }
+            return rank;
         }
 
         private static object RaceWarsReset(Hashtable data, ServerAccount account)
