@@ -372,7 +372,13 @@ public class RaceWarsManager : MonoBehaviour
         }
         if (info.currOpponents.Count == 0)
         {
-            ScreenManager.Instance.ShowError("ID_SPARX_ERROR_UNKNOWN", null);
+            // As the challenge popup does with no opponent: the challenge counts as shown, and the error closes it.
+            info.wasChallengeDisplayed = true;
+            if (info.challengeDisplayedTime == 0)
+            {
+                info.SetChallengeDisplayedTimeNow();
+            }
+            ScreenManager.Instance.ShowError("ID_SPARX_ERROR_UNKNOWN", button => ScreenManager.Instance.BroadcastMessage("OnRaceWarsChallengeClosed", SendMessageOptions.DontRequireReceiver));
             yield break;
         }
         EB.Sequence.Component.Activate(gameObject, "OnChallengeClicked", typeof(SequenceEvent_GameEvent));

@@ -44,6 +44,7 @@ public class ResultsUI : MonoBehaviour
     {
         { RaceDB.RACE_MODE.ONLINE, "OnlineResultsUI" },
         { RaceDB.RACE_MODE.TEST_TRACK, "TestTrackResultsUI" },
+        { RaceDB.RACE_MODE.RACE_WARS, "RaceWarsResultsUI" },
     };
 
     ResultType _resultType;
@@ -116,6 +117,11 @@ public class ResultsUI : MonoBehaviour
         if (testTrack != null)
         {
             testTrack.Callback = action => OnNextClicked();
+        }
+        RaceWarsResultsUI raceWars = this as RaceWarsResultsUI;
+        if (raceWars != null)
+        {
+            raceWars.Callback = action => OnNextClicked();
         }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using EB.Sparx;
 using UnityEngine;
@@ -58,5 +59,59 @@ static class Play
         Run("type LoginNameUI/Input racer");
         Run("tap LoginNameUI/Button_OK");
         Run("wait 3");
+    }
+
+    public static void WaitFor(Func<bool> done, float seconds)
+    {
+        for (int i = 0; i < seconds * 30 && !done(); i++)
+        {
+            EngineLoop.Frame();
+        }
+        Assert.True(done(), "timed out");
+    }
+
+    // A new guest past the tutorial in the garage, the start-up popups let go as a player does (the flash sale
+    // turned down, so it no longer keeps the garage from going on to the map after a race).
+    public static void EnterGarage(bool sameServer = false)
+    {
+        ToGarage(true, sameServer);
+        Run("tap MotdPopupUI/CloseButton/Background");
+        Run("wait 1");
+        Run("tap DailyRewardUI/ButtonOk");
+        Run("wait 3");
+        Run("tap DailyRewardUI/CollectPopup/Continue_btn");
+        Run("tap DailyRewardUI/ButtonOk");
+        Run("wait 1");
+        Run("tap FlashSaleUI/BotHolder/Cancel_btn");
+        Run("tap ConfirmationUI/ButtonCancel");
+        Run("wait 1");
+        Assert.False(ScreenManager.Instance.PopupOpen);
+    }
+
+    // From the map on screen: the race icon, then Race, to the countdown.
+    public static void PickOnMap(string icon)
+    {
+        Run("tap LOCATOR_MAP/Map/" + icon + "/MapIcon");
+        Run("wait 2");
+        Run("tap MapUI/RaceInfo/Race_btn");
+        WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
+    }
+
+    // Launches on GO and shifts at each prompt until the player's car has finished; each frame the player may also do
+    // what each does.
+    public static void Drive(Action each = null)
+    {
+        WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
+        Run("tap HudUI/Launch_btn");
+        UILabel prompt = Program.FindActive("HudUI/FeedbackSmall/Label").GetComponent<UILabel>();
+        WaitFor(() =>
+        {
+            if (prompt.transform.localScale.x > 0f && prompt.text == "ID_UI_HUD_FEEDBACK_SHIFT_NOW")
+            {
+                Run("tap HudUI/Shifter");
+            }
+            each?.Invoke();
+            return RaceManager.Instance.LocalPlayerController.RaceState == PlayerController.RACE_STATE.FINISHED;
+        }, 60);
     }
 }

@@ -11,66 +11,12 @@ public class RaceTests
 {
     const string Race = "e_story_01";
 
-    static void WaitFor(Func<bool> done, float seconds)
-    {
-        for (int i = 0; i < seconds * 30 && !done(); i++)
-        {
-            EngineLoop.Frame();
-        }
-        Assert.True(done(), "timed out");
-    }
-
-    // A new guest past the tutorial in the garage, the start-up popups let go as a player does (the flash sale
-    // turned down, so it no longer keeps the garage from going on to the map after a race).
-    static void EnterGarage(bool sameServer = false)
-    {
-        Play.ToGarage(true, sameServer);
-        Play.Run("tap MotdPopupUI/CloseButton/Background");
-        Play.Run("wait 1");
-        Play.Run("tap DailyRewardUI/ButtonOk");
-        Play.Run("wait 3");
-        Play.Run("tap DailyRewardUI/CollectPopup/Continue_btn");
-        Play.Run("tap DailyRewardUI/ButtonOk");
-        Play.Run("wait 1");
-        Play.Run("tap FlashSaleUI/BotHolder/Cancel_btn");
-        Play.Run("tap ConfirmationUI/ButtonCancel");
-        Play.Run("wait 1");
-        Assert.False(ScreenManager.Instance.PopupOpen);
-    }
-
-    // From the map on screen: the race icon, then Race, to the countdown.
-    static void PickOnMap(string icon)
-    {
-        Play.Run("tap LOCATOR_MAP/Map/" + icon + "/MapIcon");
-        Play.Run("wait 2");
-        Play.Run("tap MapUI/RaceInfo/Race_btn");
-        WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
-    }
-
-    // Launches on GO and shifts at each prompt until the player's car has finished; each frame the player may also do
-    // what each does.
-    static void Drive(Action each = null)
-    {
-        WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
-        Play.Run("tap HudUI/Launch_btn");
-        UILabel prompt = Program.FindActive("HudUI/FeedbackSmall/Label").GetComponent<UILabel>();
-        WaitFor(() =>
-        {
-            if (prompt.transform.localScale.x > 0f && prompt.text == "ID_UI_HUD_FEEDBACK_SHIFT_NOW")
-            {
-                Play.Run("tap HudUI/Shifter");
-            }
-            each?.Invoke();
-            return RaceManager.Instance.LocalPlayerController.RaceState == PlayerController.RACE_STATE.FINISHED;
-        }, 60);
-    }
-
     // Launches on GO and shifts up every two thirds of a second, far before the engine comes near the red line,
     // until the player's car has finished.
     static void DriveShiftingEarly()
     {
         int frame = 0;
-        Drive(() =>
+        Play.Drive(() =>
         {
             if (++frame % 20 == 0 && RaceManager.Instance.LocalPlayerCarEngine.Gear < 5)
             {
@@ -88,7 +34,7 @@ public class RaceTests
         }
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap(icon);
+        Play.PickOnMap(icon);
     }
 
     // The bonus cash of a perfect launch and of the perfect and great shifts, as the HUD shows it.
@@ -102,8 +48,8 @@ public class RaceTests
     static int FinishAndCollect()
     {
         int soft = Profile.Instance.SoftCurrency;
-        WaitFor(() => Program.FindActive("PreResultsUI") != null, 60);
-        WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 15);
+        Play.WaitFor(() => Program.FindActive("PreResultsUI") != null, 60);
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 15);
         Play.Run("wait 3");
         int paid = Profile.Instance.SoftCurrency - soft;
         Play.Run("tap ResultsUI/Next_btn");
@@ -117,11 +63,11 @@ public class RaceTests
     [Fact]
     public void LaunchingOnGoAndShiftingOnTimeWinsAndPaysTheRaceRewardAndSkillBonuses()
     {
-        EnterGarage();
+        Play.EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap(Race);
-        Drive();
+        Play.PickOnMap(Race);
+        Play.Drive();
 
         Assert.Equal(PlayerController.START_SHIFT_QUALITY.PERFECT, RaceManager.Instance.LocalPlayerController.StartShiftQuality);
         Assert.True(RaceManager.Instance.LocalPlayerCarEngine.Gear > 2);
@@ -136,14 +82,14 @@ public class RaceTests
     [Fact]
     public void StayingInFirstGearBlowsTheManifoldLosesPaysNothingAndTheGuideSuggestsAnUpgrade()
     {
-        EnterGarage();
+        Play.EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap(Race);
+        Play.PickOnMap(Race);
         int soft = Profile.Instance.SoftCurrency;
-        WaitFor(() => Program.FindActive("BlownManifoldUILose") != null, 30);
+        Play.WaitFor(() => Program.FindActive("BlownManifoldUILose") != null, 30);
         Assert.False(RaceManager.Instance.LocalPlayerCarEngine.EngineOn);
-        WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 15);
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 15);
         Play.Run("wait 3");
         Assert.Null(Program.FindActive("PreResultsUI"));
         Assert.Equal(soft, Profile.Instance.SoftCurrency);
@@ -164,16 +110,16 @@ public class RaceTests
     [Fact]
     public void APerfectDriftExitEarnsABoostAndABonusThatAMissedCornerDoesNot()
     {
-        EnterGarage();
+        Play.EnterGarage();
         Profile.Instance.AddRaceWon("e_story_01");
         Profile.Instance.AddRaceWon("e_story_02");
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap(Race);
+        Play.PickOnMap(Race);
         Assert.Equal("e_story_03", RaceManager.Instance.RaceData.raceID);
         PlayerController player = RaceManager.Instance.LocalPlayerController;
         int corner = 0;
-        Drive(() =>
+        Play.Drive(() =>
         {
             if (corner == 0 && player.DriftState == PlayerController.DRIFT_STATE.ENTERING_HIGHLIGHTED_ZONE)
             {
@@ -200,7 +146,7 @@ public class RaceTests
     [Fact]
     public void AGateMissedLosesTheHeist()
     {
-        EnterGarage();
+        Play.EnterGarage();
         PickAfter(Race, "e_story_01", "e_story_02", "e_story_03", "e_story_04");
         Assert.Equal("e_story_05", RaceManager.Instance.RaceData.raceID);
         DriveShiftingEarly();
@@ -210,7 +156,7 @@ public class RaceTests
         Assert.Equal(3, player.TotalHeistGates);
         Assert.Equal(Color.green, Program.FindActive("HudUI/TopBar_Heist/Progress/Gate0").GetComponent<UISprite>().color);
         Assert.Equal(Color.red, Program.FindActive("HudUI/TopBar_Heist/Progress/Gate1").GetComponent<UISprite>().color);
-        WaitFor(() => Program.FindActive("PreResultsUI") != null, 10);
+        Play.WaitFor(() => Program.FindActive("PreResultsUI") != null, 10);
         Play.Run("frames 1");
         Assert.Equal("ID_UI_PRERESULT_HEIST_LOSE", Program.FindActive("PreResultsUI/Message/Label").GetComponent<UILabel>().text);
         Assert.False(RaceManager.Instance.HasPlayerWon());
@@ -220,7 +166,7 @@ public class RaceTests
     [Fact]
     public void AWarehouseRunOverItsTargetTimeLoses()
     {
-        EnterGarage();
+        Play.EnterGarage();
         PickAfter(Race, "e_story_01", "e_story_02", "e_story_03", "e_story_04", "e_story_05", "e_story_06", "e_story_07");
         Assert.Equal("e_story_08", RaceManager.Instance.RaceData.raceID);
         Assert.Null(RaceManager.Instance.AiPlayerController);
@@ -228,7 +174,7 @@ public class RaceTests
 
         Assert.True(RaceManager.Instance.LocalPlayerController.FinishTime > RaceManager.Instance.RaceData.heistGateTimes[0]);
         Assert.False(RaceManager.Instance.HasPlayerWon());
-        WaitFor(() => Program.FindActive("PreResultsUI") != null, 10);
+        Play.WaitFor(() => Program.FindActive("PreResultsUI") != null, 10);
         Play.Run("frames 1");
         Assert.Equal("ID_UI_PRERESULT_WH_LOSE", Program.FindActive("PreResultsUI/Message/Result_Label").GetComponent<UILabel>().text);
     }
@@ -237,7 +183,7 @@ public class RaceTests
     [Fact]
     public void ALapRaceOverItsTimeLoses()
     {
-        EnterGarage();
+        Play.EnterGarage();
         PickAfter("e_ladder", "e_drag_ladder_01", "e_drag_ladder_02", "e_drift_ladder_01");
         Assert.Equal("e_lap_ladder_01", RaceManager.Instance.RaceData.raceID);
         DriveShiftingEarly();
@@ -253,7 +199,7 @@ public class RaceTests
     [Fact]
     public void ASpeedBelowTheTargetLosesTheSpeedTrap()
     {
-        EnterGarage();
+        Play.EnterGarage();
         PickAfter("e_ladder", "e_drag_ladder_01", "e_drag_ladder_02", "e_drift_ladder_01", "e_lap_ladder_01");
         Assert.Equal("e_speed_trap_ladder_01", RaceManager.Instance.RaceData.raceID);
         DriveShiftingEarly();
@@ -261,7 +207,7 @@ public class RaceTests
         float speed = RaceManager.Instance.LocalPlayerController.SpeedTrapTopSpeed;
         Assert.True(speed > 0f && speed < GameHud.GetTargetSpeedInPreferredUnits());
         Assert.False(RaceManager.Instance.HasPlayerWon());
-        WaitFor(() => Program.FindActive("ResultsUI/LabelPlayerVal") != null, 30);
+        Play.WaitFor(() => Program.FindActive("ResultsUI/LabelPlayerVal") != null, 30);
         Play.Run("frames 1");
         Assert.Equal(Mathf.Round(speed).ToString(), Program.FindActive("ResultsUI/LabelPlayerVal").GetComponent<UILabel>().text);
     }
@@ -270,18 +216,18 @@ public class RaceTests
     [Fact]
     public void TheSecondRaceOfASessionIsTheOneChosenOnTheMap()
     {
-        EnterGarage();
+        Play.EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap("e_ladder");
-        Drive();
+        Play.PickOnMap("e_ladder");
+        Play.Drive();
         FinishAndCollect();
         Play.Run("wait 6");
         Assert.True(ScreenManager.Instance.IsScreenOpen("MapUI"));
 
-        PickOnMap(Race);
+        Play.PickOnMap(Race);
         Assert.Equal(Race, RaceManager.Instance.RaceData.raceID);
-        Drive();
+        Play.Drive();
         Assert.Equal(RaceDB.GetRaceDB(Race).softReward + SkillBonus(), FinishAndCollect());
     }
 
@@ -289,15 +235,15 @@ public class RaceTests
     [Fact]
     public void PausingStopsTheRaceUntilItIsResumed()
     {
-        EnterGarage();
+        Play.EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap(Race);
-        WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
+        Play.PickOnMap(Race);
+        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
         Play.Run("tap HudUI/Launch_btn");
         PlayerController player = RaceManager.Instance.LocalPlayerController;
         CarController car = RaceManager.Instance.LocalCarController;
-        WaitFor(() => player.TotalRaceTime > 1f, 5);
+        Play.WaitFor(() => player.TotalRaceTime > 1f, 5);
 
         Play.Run("back");
         float time = player.TotalRaceTime;
@@ -318,16 +264,16 @@ public class RaceTests
     [Fact]
     public void RestartingALostRaceRunsTheSameRaceAgain()
     {
-        EnterGarage();
+        Play.EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap("e_ladder");
-        WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
+        Play.PickOnMap("e_ladder");
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
         int fuel = Profile.Instance.Energy;
 
         Play.Run("tap ResultsUI/Restart_btn");
         Play.Run("tap UserGuideUpgradeUI/ButtonCancel");
-        WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
+        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
         Assert.Null(Program.FindActive("GarageUI"));
         Assert.Equal("e_drag_ladder_01", RaceManager.Instance.RaceData.raceID);
         Assert.Equal(fuel - 1, Profile.Instance.Energy);
@@ -339,13 +285,13 @@ public class RaceTests
     public void AnOnlineWinGrowsTheStreakAndItsXpBonusAndALossEndsIt()
     {
         Play.ToGarage(true);
-        EnterGarage(true);
+        Play.EnterGarage(true);
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap("e_online_01");
+        Play.PickOnMap("e_online_01");
         Assert.Same(CarManager.Instance.OnlinePlayerRecord.recipe, RaceManager.Instance.AiCarRecipe);
         int xp = Profile.Instance.XP;
-        Drive();
+        Play.Drive();
         FinishAndCollect();
         Assert.Equal(1, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
         Assert.Equal(120, Profile.Instance.XP - xp);
@@ -354,9 +300,9 @@ public class RaceTests
         Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
         Play.Run("wait 2");
         Assert.Equal(EB.Localizer.Format("ID_UI_MAP_ONLINE_BONUS", 40), Program.FindActive("MapUI/RaceInfo/RewardOnline/Bonus").GetComponent<UILabel>().text);
-        PickOnMap("e_online_01");
+        Play.PickOnMap("e_online_01");
         xp = Profile.Instance.XP;
-        WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
         Play.Run("tap ResultsUI/Restart_btn");
         Assert.Equal("1", Program.FindActive("StreakEndedUI/LabelStreakValue").GetComponent<UILabel>().text);
         Play.Run("tap StreakEndedUI/ButtonDecline");
@@ -368,7 +314,7 @@ public class RaceTests
     [Fact]
     public void AnOnlineRaceWithNoOtherPlayerIsRefused()
     {
-        EnterGarage();
+        Play.EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
         Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
@@ -385,16 +331,16 @@ public class RaceTests
     [Fact]
     public void CompletingClassOneLetsThePlayerChooseARewardCar()
     {
-        EnterGarage();
+        Play.EnterGarage();
         for (int i = 1; i <= 8; i++)
         {
             Profile.Instance.AddRaceWon("e_story_0" + i);
         }
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap(Race);
+        Play.PickOnMap(Race);
         Assert.Equal("e_story_09", RaceManager.Instance.RaceData.raceID);
-        Drive();
+        Play.Drive();
         FinishAndCollect();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
@@ -419,15 +365,15 @@ public class RaceTests
     [Fact]
     public void TheSixthTestTrackRaceOfACarOpensThePayoutWithItsPrize()
     {
-        EnterGarage();
+        Play.EnterGarage();
         string car = Profile.Instance.ActiveCarId;
         TournamentCarUseTracker.Instance.SetCarProgress(car, 5);
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        PickOnMap("e_trial_ONE");
-        Drive();
+        Play.PickOnMap("e_trial_ONE");
+        Play.Drive();
         Func<GameObject> won = () => Program.FindActive("TestTrackPayoutUI/MiddleBox/WonLabel");
-        WaitFor(() => won() != null && won().GetComponent<UILabel>().text != "", 60);
+        Play.WaitFor(() => won() != null && won().GetComponent<UILabel>().text != "", 60);
         Assert.NotNull(ScreenManager.Instance.GetScreen("ResultsUI").GetComponent<TestTrackResultsUI>());
         Assert.Equal("+6", Program.FindActive("ResultsUI/BottomBox/LabelEPVal").GetComponent<UILabel>().text);
         Assert.Equal("6", Program.FindActive("ResultsUI/BottomBox/LabelTotalEPVal").GetComponent<UILabel>().text);
@@ -449,7 +395,7 @@ public class RaceTests
         Play.ToGarage(true);
         TournamentManager.Instance.Report(new Hashtable { { "ep", 10 } }, new Hashtable(), new Hashtable());
         Play.Run("wait 1");
-        EnterGarage(true);
+        Play.EnterGarage(true);
         TournamentManager.Instance.Report(new Hashtable { { "ep", 4 } }, new Hashtable(), new Hashtable());
         Play.Run("wait 1");
         Assert.Empty(Hub.Instance.PrizesManager.Prizes);

@@ -28,8 +28,10 @@ namespace EB.Sequence.Nodes
             {
                 return true;
             }
+            _left = 0f;
             Out.Invoke();
-            return false;
+            // Begun again from its own Out: it waits once more.
+            return _left > 0f;
         }
     }
 

@@ -1,0 +1,44 @@
+using UnityEngine;
+using Xunit;
+
+// J25/J26: the race wars challenge against another player's car, and the boss pink-slip race.
+public class RaceWarsTests
+{
+    static readonly string[] StoryTo06 = { "e_story_01", "e_story_02", "e_story_03", "e_story_04", "e_story_05", "e_story_06" };
+
+    static string Label(string path)
+    {
+        return Program.FindActive(path).GetComponent<UILabel>().text;
+    }
+
+    // Past e_story_06, the map's first-time flow brings up the challenge against the other player's car; won, the race
+    // wars results show the streak and the event points the opponent was worth, and the server ranks the player.
+    [Fact]
+    public void AChallengeFromTheMapIsRacedAgainstTheOtherPlayersCarToTheRaceWarsResults()
+    {
+        Play.ToGarage(true);
+        Play.EnterGarage(true);
+        foreach (string race in StoryTo06)
+        {
+            Profile.Instance.AddRaceWon(race);
+        }
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.WaitFor(() => Program.FindActive("RaceWarsChallengePopupUI") != null, 15);
+        int points = RaceWarsManager.Instance.CurrentOpponent.eventPointScore;
+        Play.Run("wait 3");
+        Play.Run("tap RaceWarsChallengePopupUI/RaceButton/Button_Race");
+        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
+        Assert.Same(RaceWarsManager.Instance.CurrentOpponent.carRecord.recipe, RaceManager.Instance.AiCarRecipe);
+        Play.Drive();
+
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Slider/Next_btn") != null, 60);
+        Assert.NotNull(Program.FindActive("ResultsUI").GetComponent<RaceWarsResultsUI>());
+        Play.Run("wait 5");
+        Assert.Equal("1", Label("ResultsUI/Slider/StreakVal_Label"));
+        Assert.Equal(points.ToString(), Label("ResultsUI/Slider/TotalEvPointsVal_Label"));
+        Assert.Equal(1, RaceWarsManager.Instance.PlayerInfo.rank);
+        Play.Run("tap ResultsUI/Slider/Next_btn");
+        Play.Run("wait 3");
+        Assert.NotNull(Program.FindActive("GarageUI"));
+    }
+}
