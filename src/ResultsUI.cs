@@ -78,6 +78,10 @@ public class ResultsUI : MonoBehaviour
             profile.AddRaceLost(race.raceID);
         }
         bool wonBefore = profile.TotalWon(race.raceID) > 1;
+        if (won && race.rewardAiCar && !wonBefore)
+        {
+            AwardAiCar(CarDB.GetCarMetaData(race.AiCarPrefabName));
+        }
 
         int xp = wonBefore ? race.xpReward2 : race.xpReward;
         if (!won)
@@ -123,6 +127,23 @@ public class ResultsUI : MonoBehaviour
         {
             raceWars.Callback = action => OnNextClicked();
         }
+    }
+
+    // A race that rewards the AI's car (the boss's pink slip) gives it on the first win: the car joins the garage, and
+    // CarAwardedUI tells of it over the results.
+    static void AwardAiCar(CarDB.CarMetaData car)
+    {
+        CarManager.CarRecord record = new CarManager.CarRecord();
+        record.recipe = CarDB.GetRecipe(car);
+        record.recipe.quartermile = EngineUpgradeDB.GetEngineUpgradeMetaData(record.recipe.Name, CarEngineUpgrade.StockEngineUpgradeIndexString).quarterMile;
+        record.quartermile = record.recipe.quartermile;
+        CarManager.Instance.SaveCar(record, saved =>
+        {
+            if (saved)
+            {
+                ScreenManager.Instance.OpenPopup("CarAwardedUI", true).GetComponent<CarAwardedUI>().SetParams(car);
+            }
+        });
     }
 
     void Awake()

@@ -41,4 +41,44 @@ public class RaceWarsTests
         Play.Run("wait 3");
         Assert.NotNull(Program.FindActive("GarageUI"));
     }
+
+    // Past e_story_09, with a class-2 car as the class reward gives one (set up through CarManager as ChooseCarUI does),
+    // the boss race PinkSlipUI names is on the class-2 map with its time limit; the bet taken and the race won, the
+    // boss's car joins the garage and CarAwardedUI says so.
+    [Fact]
+    public void AWonPinkSlipRaceAwardsTheBossCar()
+    {
+        Play.EnterGarage();
+        foreach (string race in StoryTo06)
+        {
+            Profile.Instance.AddRaceWon(race);
+        }
+        Profile.Instance.AddRaceWon("e_story_07");
+        Profile.Instance.AddRaceWon("e_story_08");
+        Profile.Instance.AddRaceWon("e_story_09");
+        CarDB.CarMetaData classTwo = CarDB.GetCarMetaData("car_attribute_dodge_challenger_srt8_used");
+        CarManager.CarRecord record = new CarManager.CarRecord();
+        record.recipe = CarDB.GetRecipe(classTwo);
+        CarManager.Instance.SaveCar(record, saved => Profile.Instance.SetActiveRecipe(classTwo.hash, record.carId));
+        Play.Run("wait 1");
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 8");
+        Play.Run("tap ErrorUI/ButtonOk/Background");
+        Assert.True(Profile.Instance.GetBossPinkSlipExpiryTime(MapManager.Class.TWO) > EB.Time.Now);
+
+        Play.Run("tap LOCATOR_MAP/Map/d_boss_pink_slip_01/MapIcon");
+        Play.Run("wait 2");
+        Play.Run("tap MapUI/RaceInfo/Race_btn");
+        Play.Run("wait 2");
+        string boss = RaceDB.GetRaceDB("d_boss_pink_slip_01").AiCarPrefabName;
+        Assert.Equal(CarDB.GetCarMetaData(boss).friendlyName, Label("PinkSlipUI/LabelCarName"));
+        Play.Run("tap PinkSlipUI/ButtonYes/Background");
+        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
+        Assert.Equal(boss, RaceManager.Instance.AiCarRecipe.Name);
+        Play.Drive();
+
+        Play.WaitFor(() => Program.FindActive("CarAwardedUI") != null, 60);
+        Play.Run("wait 1");
+        Assert.Contains(CarManager.Instance.OwnedCars, car => car.recipe.Name == boss);
+    }
 }
