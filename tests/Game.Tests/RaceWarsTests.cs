@@ -4,8 +4,6 @@ using Xunit;
 // J25/J26: the race wars challenge against another player's car, and the boss pink-slip race.
 public class RaceWarsTests
 {
-    static readonly string[] StoryTo06 = { "e_story_01", "e_story_02", "e_story_03", "e_story_04", "e_story_05", "e_story_06" };
-
     static string Label(string path)
     {
         return Program.FindActive(path).GetComponent<UILabel>().text;
@@ -18,9 +16,9 @@ public class RaceWarsTests
     {
         Play.ToGarage(true);
         Play.EnterGarage(true);
-        foreach (string race in StoryTo06)
+        for (int i = 1; i <= 6; i++)
         {
-            Profile.Instance.AddRaceWon(race);
+            Profile.Instance.AddRaceWon("e_story_0" + i);
         }
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.WaitFor(() => Program.FindActive("RaceWarsChallengePopupUI") != null, 15);
@@ -42,28 +40,25 @@ public class RaceWarsTests
         Assert.NotNull(Program.FindActive("GarageUI"));
     }
 
-    // Past e_story_09, with a class-2 car as the class reward gives one (set up through CarManager as ChooseCarUI does),
-    // the boss race PinkSlipUI names is on the class-2 map with its time limit; the bet taken and the race won, the
-    // boss's car joins the garage and CarAwardedUI says so.
+    // Past e_story_09 (class 2's reward car chosen), the boss race PinkSlipUI names is on the class-2 map with its time
+    // limit; the bet taken and the race won, the boss's car joins the garage and CarAwardedUI says so.
     [Fact]
     public void AWonPinkSlipRaceAwardsTheBossCar()
     {
         Play.EnterGarage();
-        foreach (string race in StoryTo06)
+        for (int i = 1; i <= 9; i++)
         {
-            Profile.Instance.AddRaceWon(race);
+            Profile.Instance.AddRaceWon("e_story_0" + i);
         }
-        Profile.Instance.AddRaceWon("e_story_07");
-        Profile.Instance.AddRaceWon("e_story_08");
-        Profile.Instance.AddRaceWon("e_story_09");
-        CarDB.CarMetaData classTwo = CarDB.GetCarMetaData("car_attribute_dodge_challenger_srt8_used");
-        CarManager.CarRecord record = new CarManager.CarRecord();
-        record.recipe = CarDB.GetRecipe(classTwo);
-        CarManager.Instance.SaveCar(record, saved => Profile.Instance.SetActiveRecipe(classTwo.hash, record.carId));
-        Play.Run("wait 1");
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.Run("tap ChooseCarUI/Draggable Panel/Grid/MyCar_CarItem[1]");
+        Play.Run("wait 2");
+        Play.Run("tap ChooseCarUI/ButtonOk/bg_active");
+        Play.Run("wait 3");
+        Play.Run("tap CarAwardedUI/ButtonYes/Background");
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 8");
-        Play.Run("tap ErrorUI/ButtonOk/Background");
         Assert.True(Profile.Instance.GetBossPinkSlipExpiryTime(MapManager.Class.TWO) > EB.Time.Now);
 
         Play.Run("tap LOCATOR_MAP/Map/d_boss_pink_slip_01/MapIcon");
