@@ -114,4 +114,22 @@ static class Play
             return RaceManager.Instance.LocalPlayerController.RaceState == PlayerController.RACE_STATE.FINISHED;
         }, 60);
     }
+
+    // Class 1's story races up to the given one marked won, as a test sets up the races whose types can't all be played.
+    public static void MarkStoryWon(int last)
+    {
+        for (int i = 1; i <= last; i++)
+        {
+            Profile.Instance.AddRaceWon("e_story_0" + i);
+        }
+    }
+
+    // On the class unlock's ChooseCarUI: the first reward car chosen and confirmed.
+    public static void ChooseRewardCar()
+    {
+        Run("tap ChooseCarUI/Draggable Panel/Grid/MyCar_CarItem[1]");
+        Run("wait 2");
+        Run("tap ChooseCarUI/ButtonOk/bg_active");
+        Run("wait 3");
+    }
 }

@@ -332,10 +332,7 @@ public class RaceTests
     public void CompletingClassOneLetsThePlayerChooseARewardCar()
     {
         Play.EnterGarage();
-        for (int i = 1; i <= 8; i++)
-        {
-            Profile.Instance.AddRaceWon("e_story_0" + i);
-        }
+        Play.MarkStoryWon(8);
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
         Play.PickOnMap(Race);
@@ -345,10 +342,7 @@ public class RaceTests
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
 
-        Play.Run("tap ChooseCarUI/Draggable Panel/Grid/MyCar_CarItem[1]");
-        Play.Run("wait 2");
-        Play.Run("tap ChooseCarUI/ButtonOk/bg_active");
-        Play.Run("wait 3");
+        Play.ChooseRewardCar();
         const string used = "car_attribute_dodge_challenger_srt8_used";
         Assert.Contains(CarManager.Instance.OwnedCars, car => car.recipe.Name == used);
         Assert.Equal(used, Profile.Instance.Recipe.Name);

@@ -16,10 +16,7 @@ public class RaceWarsTests
     {
         Play.ToGarage(true);
         Play.EnterGarage(true);
-        for (int i = 1; i <= 6; i++)
-        {
-            Profile.Instance.AddRaceWon("e_story_0" + i);
-        }
+        Play.MarkStoryWon(6);
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.WaitFor(() => Program.FindActive("RaceWarsChallengePopupUI") != null, 15);
         int points = RaceWarsManager.Instance.CurrentOpponent.eventPointScore;
@@ -46,16 +43,10 @@ public class RaceWarsTests
     public void AWonPinkSlipRaceAwardsTheBossCar()
     {
         Play.EnterGarage();
-        for (int i = 1; i <= 9; i++)
-        {
-            Profile.Instance.AddRaceWon("e_story_0" + i);
-        }
+        Play.MarkStoryWon(9);
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        Play.Run("tap ChooseCarUI/Draggable Panel/Grid/MyCar_CarItem[1]");
-        Play.Run("wait 2");
-        Play.Run("tap ChooseCarUI/ButtonOk/bg_active");
-        Play.Run("wait 3");
+        Play.ChooseRewardCar();
         Play.Run("tap CarAwardedUI/ButtonYes/Background");
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 8");
