@@ -54,7 +54,8 @@ public class TutorialManager : MonoBehaviour
         get{ return _currentActiveTutorial; }
     }
 
-    // The race tutorial steps that teach shifting and NOS.
+    // The steps of the first tutorial race (tutorial_01 runs steps 1 to 3, GetTutorialRaceId) that teach shifting and
+    // nitrous, after the launch of step 1; the tutorial graph runs them so.
     public static class TUTORIAL_ID
     {
         public const int SHIFT = 2;
