@@ -19,8 +19,6 @@ public class EBGamepad : MonoBehaviour
     public enum EB_GAMEPAD_BUTTON
     {
         BUTTON_A,
-        BUTTON_B,
-        BUTTON_X,
         BUTTON_Y
     }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using EB.Sparx;
 
 // The server's flash sale: discounts (percent) on some cars for a short time. It comes with the
-// connection and after a race report; once the player has seen it, it is expired on the server.
+// connection; once the player has seen it, it is expired on the server.
 public class FlashSaleManager : SubSystem, IRaceReporingClient
 {
     public class FlashSale
@@ -35,16 +35,6 @@ public class FlashSaleManager : SubSystem, IRaceReporingClient
 
     public FlashSale ActiveSale { get; private set; }
 
-    public string DataLookup
-    {
-        get { return "flashsale"; }
-    }
-
-    public bool IsReportingComplete
-    {
-        get { return true; }
-    }
-
     public override void Initialize(Config config)
     {
         Instance = this;
@@ -63,14 +53,6 @@ public class FlashSaleManager : SubSystem, IRaceReporingClient
     public override void Disconnect(bool isLogout)
     {
         ActiveSale = new FlashSale(null);
-    }
-
-    public void OnReportingData(string error, Hashtable data)
-    {
-        if (error == null && data != null)
-        {
-            ActiveSale = new FlashSale(data);
-        }
     }
 
     public void ExpireFlashSale(string saleId)

@@ -1,9 +1,5 @@
-using System.Collections;
-
-// A system that takes its part of the server's answer to a race report, found under DataLookup.
+// A system that Setup registers with RaceReportingManager to take its part of the server's answer to a race report.
+// Nothing in this version reports a race through the manager, so the interface asks for nothing.
 public interface IRaceReporingClient
 {
-    string DataLookup { get; }
-    bool IsReportingComplete { get; }
-    void OnReportingData(string error, Hashtable data);
 }

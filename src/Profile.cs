@@ -637,20 +637,4 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
     }
 
     #endregion
-
-    #region race reporting
-
-    public string DataLookup { get { return "profile"; } }
-    public bool IsReportingComplete { get { return true; } }
-
-    // The server's answer to a race report carries the XP the race earned.
-    public void OnReportingData(string error, Hashtable data)
-    {
-        if (string.IsNullOrEmpty(error) && data != null)
-        {
-            UpdateXP(EB.Dot.Integer("xp.oldXp", data, 0), EB.Dot.Integer("xp.newXp", data, 0));
-        }
-    }
-
-    #endregion
 }
