@@ -141,19 +141,21 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
 
     public int XP { get { return _xp; } }
 
-    // The level is the last entry of Tuning's level table whose XP has been reached.
     public int Level
     {
-        get
+        get { return LevelForXp(_xp); }
+    }
+
+    // The level of an XP total: the last entry of Tuning's level table whose XP has been reached.
+    public static int LevelForXp(int xp)
+    {
+        Tuning.LevelInfo[] levels = Tuning.Instance.Levels;
+        int level = 1;
+        for (int i = 0; i < levels.Length && xp >= levels[i].XP; i++)
         {
-            Tuning.LevelInfo[] levels = Tuning.Instance.Levels;
-            int level = 1;
-            for (int i = 0; i < levels.Length && _xp >= levels[i].XP; i++)
-            {
-                level = i + 1;
-            }
-            return level;
+            level = i + 1;
         }
+        return level;
     }
 
     // Each level gained queues a level-up popup.

@@ -267,22 +267,11 @@ public class ResultsUI : MonoBehaviour
         }
     }
 
-    static int LevelForXp(int xp)
-    {
-        Tuning.LevelInfo[] levels = Tuning.Instance.Levels;
-        int level = 1;
-        for (int i = 0; i < levels.Length && xp >= levels[i].XP; i++)
-        {
-            level = i + 1;
-        }
-        return level;
-    }
-
     // How far the XP is between its level's threshold and the next one (full at the top level).
     static float LevelProgress(int xp)
     {
         Tuning.LevelInfo[] levels = Tuning.Instance.Levels;
-        int level = LevelForXp(xp);
+        int level = Profile.LevelForXp(xp);
         int from = levels[level - 1].XP;
         int to = level < levels.Length ? levels[level].XP : from;
         return to > from ? (xp - from) / (float)(to - from) : 1f;
@@ -296,7 +285,7 @@ public class ResultsUI : MonoBehaviour
         }
         if (_levelLabel != null)
         {
-            _levelLabel.text = LevelForXp(xp).ToString();
+            _levelLabel.text = Profile.LevelForXp(xp).ToString();
         }
     }
 
