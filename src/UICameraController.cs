@@ -331,7 +331,7 @@ public class UICameraController : MonoBehaviour
 					_mainCamera.camera.fov = Mathf.Lerp(_mainCamera.camera.fov, _targetFOV, _progress);
 					_mainCamera.transform.position = Vector3.Lerp(_mainCamera.transform.position, _targetPosition, _progress);
 					_mainCamera.transform.LookAt(_currentFocus);
-					if (_progress > 1f)
+					if (_progress >= 1f)
 					{
 						ProgressComplete();
 					}
@@ -353,7 +353,7 @@ public class UICameraController : MonoBehaviour
 							}
 						}
 					}
-					if (_progress > 1f)
+					if (_progress >= 1f)
 					{
 						EB.Debug.Log("UICameraController Update: MapUI.Instance.LoadRace");
 						if (MapUI.Instance != null)
@@ -429,7 +429,7 @@ public class UICameraController : MonoBehaviour
 						_mainCamera.transform.position = Vector3.Lerp(_startingCameraPosition, mapCameraTarget, (_progress - 0.25f) / 0.75f);
 						_mainCamera.transform.eulerAngles = new Vector3(45f, 0f, 0f);
 						_mainCamera.camera.fov = Mathf.Lerp(_mainCamera.camera.fov, _targetFOV, (_progress - 0.25f) / 0.75f);
-						if (_progress > 1f)
+						if (_progress >= 1f)
 						{
 							ProgressComplete();
 							EB.Debug.Log("UICameraController Update: UpdateMapUI");
@@ -504,7 +504,7 @@ public class UICameraController : MonoBehaviour
 					// only 0.25.
 					_currentFocus.position = Vector3.Lerp(_currentFocus.position, _targetFocus, _progress * _progress);
 					ProcessInput();
-					if (_progress > 1f)
+					if (_progress >= 1f)
 					{
 						ProgressComplete();
 						EB.Debug.Log("UICameraController Update: MAP SELECTION MADE");
@@ -548,7 +548,7 @@ public class UICameraController : MonoBehaviour
 						_mainCamera.transform.localPosition = Vector3.Lerp(_mainCamera.transform.localPosition, _targetPosition, _progress);
 						_currentFocus.transform.position = Vector3.Lerp(_currentFocus.transform.position, _targetFocus, _progress);
 						_mainCamera.transform.LookAt(_currentFocus.position + new Vector3(0f, (!(_mainCamera.transform.localPosition.y < 1.5f)) ? 0f : (Mathf.Clamp01(Mathf.Pow(1f - _mainCamera.transform.localPosition.y / 1.5f, 2f)) * 0.5f)));
-						if (_progress > 1f)
+						if (_progress >= 1f)
 						{
 							ProgressComplete();
 							EB.Debug.Log("UICameraController Update: CAMERA MODE SELECTION");
@@ -561,7 +561,7 @@ public class UICameraController : MonoBehaviour
 						_mainCamera.camera.fov = Mathf.Lerp(_mainCamera.camera.fov, _targetFOV, _progress);
 						_mainCamera.transform.position = Vector3.Lerp(_mainCamera.transform.position, _targetPosition, _progress);
 						_mainCamera.transform.eulerAngles = new Vector3(45f, 0f, 0f);
-						if (_progress > 1f)
+						if (_progress >= 1f)
 						{
 							ProgressComplete();
 							EB.Debug.Log("UICameraController Update: MAP SELECTION");
