@@ -48,12 +48,12 @@ public class SparxTests
     {
         Boot();
         string error = null, carId = null;
-        CarTokenManager.Instance.BuyCar("car_attribute_honda_civic_euro2012", (e, id) => { error = e; carId = id; });
+        CarTokenManager.Instance.BuyCar("car_attribute_bmw_m3_e30", (e, id) => { error = e; carId = id; });
         Play.Until(() => error != null || carId != null);
         Assert.Null(carId);
-        Hub.Instance.InventoryManager.AddItem("ct", 10);
+        Hub.Instance.InventoryManager.AddItem("ct", 15);
         error = null;
-        CarTokenManager.Instance.BuyCar("car_attribute_honda_civic_euro2012", (e, id) => { error = e; carId = id; });
+        CarTokenManager.Instance.BuyCar("car_attribute_bmw_m3_e30", (e, id) => { error = e; carId = id; });
         Play.Until(() => error != null || carId != null);
         Assert.NotNull(carId);
         CarManager.Instance.RefreshCars();
