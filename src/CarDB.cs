@@ -117,9 +117,10 @@ public class CarDB
             set { _friendlyName = value; }
         }
 
+        // The padding tile of an empty class has no car, so no token price.
         CarTokenManager.TokenInfo TokenInfo
         {
-            get { return CarTokenManager.Instance != null ? CarTokenManager.Instance.GetCarTokenInfo(name) : CarTokenManager.TokenInfo.Empty; }
+            get { return CarTokenManager.Instance != null && name != null ? CarTokenManager.Instance.GetCarTokenInfo(name) : CarTokenManager.TokenInfo.Empty; }
         }
 
         public int carTokenBuyPrice { get { return TokenInfo.buyPrice; } }
@@ -267,6 +268,13 @@ public class CarDB
         public Recipe Clone()
         {
             return new Recipe(ToHashtable());
+        }
+
+        // The quarter-mile time the simulation gives this build (EngineUpgradeDB); the PI follows from it.
+        public float SimulateQuarterMile()
+        {
+            float eBrake;
+            return EngineUpgradeDB.SimulateQuarterMileForEngineUpgradeString(this, CarEngineUpgrade.GetEngineUpgradeStringFromUpgradeList(_engineUpgradeList), 0.01f, out eBrake);
         }
 
         public int GetUpgrade(ENGINE_UPGRADE_CATEGORY category)
@@ -502,10 +510,13 @@ public class CarDB
         return string.IsNullOrEmpty(carName) ? string.Empty : "Bundles/cars/" + carName;
     }
 
-    // A stock recipe: no engine upgrades and the car's default visual upgrades.
+    // A stock recipe: no engine upgrades, the car's default visual upgrades and the stock time of
+    // the upgrade table (simulated, see EngineUpgradeDB).
     public static Recipe GetRecipe(CarMetaData md)
     {
         Recipe recipe = new Recipe(md.name, (CarClass.CAR_CLASS)md.carClass);
+        EngineUpgradeDB.EngineUpgradeMetaData stock = EngineUpgradeDB.GetEngineUpgradeMetaData(md.name, CarEngineUpgrade.StockEngineUpgradeIndexString);
+        recipe.quartermile = stock != null ? stock.quarterMile : 0f;
         foreach (VISUAL_UPGRADE_CATEGORY category in Enum.GetValues(typeof(VISUAL_UPGRADE_CATEGORY)))
         {
             VisualUpgradeMetaData visualUpgrade = GetVisualUpgradeMetaData(GetVisualUpgradeHashFromString(_defaultVisualUpgrades[md.hash], category));

@@ -163,18 +163,25 @@ public class CarManager : SubSystem
             cb(false);
             return;
         }
-        Hashtable data = new Hashtable { { "carId", car.carId }, { "recipe", car.recipe.ToHashtable() }, { "category", category }, { "index", upgradeIndex }, { "price", price } };
+        // The server keeps the time the simulation gives the upgraded car.
+        CarDB.Recipe upgraded = car.recipe.Clone();
+        upgraded.SetUpgrade((CarDB.ENGINE_UPGRADE_CATEGORY)category, upgradeIndex);
+        float quartermile = upgraded.SimulateQuarterMile();
+        Hashtable data = new Hashtable { { "carId", car.carId }, { "recipe", car.recipe.ToHashtable() }, { "category", category }, { "index", upgradeIndex }, { "price", price }, { "qm", quartermile } };
         Send("/cars/partUpgrade", data, response =>
         {
             if (response.sucessful)
             {
                 car.recipe.SetUpgrade((CarDB.ENGINE_UPGRADE_CATEGORY)category, upgradeIndex);
                 car.recipe._upgradeTimesList[category] = 0;
-                float eBrake;
-                car.recipe.quartermile = EngineUpgradeDB.SimulateQuarterMileForEngineUpgradeString(car.recipe, CarEngineUpgrade.GetEngineUpgradeStringFromUpgradeList(car.recipe._engineUpgradeList), 0.01f, out eBrake);
+                car.recipe.quartermile = quartermile;
                 Profile.Instance.HardCurrencySpent(price, description, xp);
             }
             cb(response.sucessful);
+            if (response.sucessful)
+            {
+                Profile.RecipeChanged(car.recipe);
+            }
         });
     }
 
@@ -215,7 +222,11 @@ public class CarManager : SubSystem
 
     void Prestige(CarRecord car, string prestigeCar, int carClass, int price, EB.Action<bool> cb)
     {
-        Hashtable data = new Hashtable { { "carId", car.carId }, { "recipe", car.recipe.ToHashtable() }, { "prestige", prestigeCar }, { "carClass", carClass }, { "price", price } };
+        CarDB.Recipe prestiged = car.recipe.Clone();
+        prestiged.ResetAllEngineUpgrades();
+        prestiged.PrestigeCar = prestigeCar;
+        float quartermile = prestiged.SimulateQuarterMile();
+        Hashtable data = new Hashtable { { "carId", car.carId }, { "recipe", car.recipe.ToHashtable() }, { "prestige", prestigeCar }, { "carClass", carClass }, { "price", price }, { "qm", quartermile } };
         Send("/cars/prestige", data, response =>
         {
             if (response.sucessful)
@@ -223,8 +234,13 @@ public class CarManager : SubSystem
                 car.recipe.ResetAllEngineUpgrades();
                 car.recipe.PrestigeCar = prestigeCar;
                 car.recipe.CarClass = (CarClass.CAR_CLASS)carClass;
+                car.recipe.quartermile = quartermile;
             }
             cb(response.sucessful);
+            if (response.sucessful)
+            {
+                Profile.RecipeChanged(car.recipe);
+            }
         });
     }
 

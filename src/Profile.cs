@@ -357,6 +357,13 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
         ActiveCarId = carId;
         _recipe = null;
         Save();
+        RecipeChanged(Recipe);
+    }
+
+    // The top bar and the parts screen follow the active car and its build.
+    public static void RecipeChanged(CarDB.Recipe recipe)
+    {
+        ScreenManager.Instance.BroadcastMessage("OnRecipeChange", recipe, SendMessageOptions.DontRequireReceiver);
     }
 
     public void SaveActiveRecipe(CarDB.Recipe recipe, EB.Action<bool> cb)
@@ -368,10 +375,13 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
             return;
         }
         // The car's PI comes from its quarter-mile time, simulated again for its installed parts.
-        float eBrake;
-        recipe.quartermile = EngineUpgradeDB.SimulateQuarterMileForEngineUpgradeString(recipe, CarEngineUpgrade.GetEngineUpgradeStringFromUpgradeList(recipe._engineUpgradeList), 0.01f, out eBrake);
+        recipe.quartermile = recipe.SimulateQuarterMile();
         car.recipe = recipe;
-        CarManager.Instance.SaveCar(car, cb);
+        CarManager.Instance.SaveCar(car, success =>
+        {
+            RecipeChanged(recipe);
+            cb(success);
+        });
     }
 
     public CarDB.Recipe GetRecipe(string carId, int recipeHash)

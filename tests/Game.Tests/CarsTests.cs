@@ -59,6 +59,9 @@ public class CarsTests
         Assert.Null(Program.FindActive("MyCarsUI"));
         Assert.Null(Program.FindActive("CarDetailsUI"));
         Assert.NotNull(Program.FindActive("LOCATOR_PLAYER/" + Dodge + "(Clone)"));
+        Assert.Equal(CarDB.GetCarMetaData(Dodge).friendlyName, Play.Label("TopBarUI/LabelCarName"));
+        Assert.Equal("2", Play.Label("TopBarUI/LowerBarOnlineFuel/LabelClass"));
+        Assert.Equal(CarStatsDisplayHelper.Instance.GetStockPI(Dodge).ToString(), Play.Label("TopBarUI/LowerBarOnlineFuel/LabelPerf"));
     }
 
     [Fact]

@@ -12,6 +12,11 @@ static class Play
         Assert.True(Program.Run(line, TextWriter.Null));
     }
 
+    public static string Label(string path)
+    {
+        return Program.FindActive(path).GetComponent<UILabel>().text;
+    }
+
     // Runs frames until done, or fails.
     public static void Until(System.Func<bool> done)
     {
@@ -131,5 +136,15 @@ static class Play
         Run("wait 2");
         Run("tap ChooseCarUI/ButtonOk/bg_active");
         Run("wait 3");
+    }
+
+    // Lets the start-up popups go (message of the day, daily reward, ...), one by one as their close buttons do.
+    public static void ClosePopups()
+    {
+        for (int i = 0; i < 10 && ScreenManager.Instance.PopupOpen; i++)
+        {
+            ScreenManager.Instance.ClosePopup();
+            Run("wait 1");
+        }
     }
 }

@@ -65,4 +65,28 @@ public class UpgradeTests
         Assert.True(ScreenManager.Instance.IsPopupOpen("StoreCurrencyUI"));
         Assert.Equal(2, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
     }
+
+    // A part bought with hard currency raises the PI on the top bar, and the server keeps the car's new time:
+    // after a relaunch the car has the same PI.
+    [Fact]
+    public void HardCurrencyPartRaisesThePiAndKeepsItAfterARelaunch()
+    {
+        Play.ToGarage(true);
+        int stock = CarStatsDisplayHelper.Instance.GetPIFromRecipe(Profile.Instance.Recipe);
+        Play.ClosePopups();
+        Play.Run("tap GarageUI/Parts_btn/Background");
+        Play.Run("wait 5");
+        Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/HardCur_btn");
+        Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
+        Play.Run("wait 1");
+        int pi = CarStatsDisplayHelper.Instance.GetPIFromRecipe(Profile.Instance.Recipe);
+        Assert.Equal(0, Profile.Instance.Recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+        Assert.True(pi > stock);
+        Assert.Equal(pi.ToString(), Play.Label("TopBarUI/LowerBarOnlineFuel/LabelPerf"));
+
+        EngineLoop.Reset();
+        EngineLoop.LoadLevel("boot");
+        Play.Run("wait 3");
+        Assert.Equal(pi, CarStatsDisplayHelper.Instance.GetPIFromRecipe(Profile.Instance.Recipe));
+    }
 }

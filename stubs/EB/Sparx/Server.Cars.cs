@@ -25,7 +25,8 @@ namespace EB.Sparx
             return car.Recipe != null ? (Hashtable)EB.JSON.Parse(car.Recipe) : EB.Dot.Object("recipe", data, new Hashtable());
         }
 
-        // Installs the next level of one part ("eu": a level per category, -1 stock) for hard currency.
+        // Installs the next level of one part ("eu": a level per category, -1 stock) for hard currency;
+        // the game sends the car's new quarter-mile time ("qm").
         private static object PartUpgrade(Hashtable data, ServerAccount account)
         {
             ServerCar car;
@@ -46,11 +47,13 @@ namespace EB.Sparx
             }
             recipe["eu"] = levels;
             recipe["ut"] = times;
+            recipe["qm"] = data["qm"];
             car.Recipe = EB.JSON.Stringify(recipe);
             return new Hashtable { { "car", CarTable(car) } };
         }
 
-        // Moves the car to another class ("c") as its prestige car ("p"), every part back to stock.
+        // Moves the car to another class ("c") as its prestige car ("p"), every part back to stock, at
+        // the quarter-mile time the game sends ("qm").
         private static object PrestigeCar(Hashtable data, ServerAccount account)
         {
             ServerCar car;
@@ -70,6 +73,7 @@ namespace EB.Sparx
             recipe["ut"] = times;
             recipe["p"] = Str(data, "prestige");
             recipe["c"] = Int(data, "carClass");
+            recipe["qm"] = data["qm"];
             car.Recipe = EB.JSON.Stringify(recipe);
             return new Hashtable { { "car", CarTable(car) } };
         }
