@@ -89,5 +89,6 @@ public class CarsTests
         Assert.Equal(gold + 100 - CarDB.GetCarMetaData(Dodge).hardCost, Profile.Instance.HardCurrency);
         Assert.NotNull(ScreenManager.Instance.GetPopup("CarPurchasedUI"));
         Assert.Null(Program.FindActive("MyCarsUI"));
+        Assert.Null(Program.FindActive("CarDetailsUI"));
     }
 }
