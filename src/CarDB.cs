@@ -333,22 +333,31 @@ public class CarDB
         }
 
         // Parts whose delivery time has come are installed: the level goes up by one and the
-        // timer is cleared. The active car's recipe is then saved through the profile.
+        // timer is cleared. The active car's recipe is then saved through the profile, and the
+        // delivered-part panel announces its parts.
         public void savingUpgrades(EB.Action<bool> cb)
         {
-            bool changed = false;
+            List<int> delivered = new List<int>();
             for (int i = 0; i < _upgradeTimesList.Length; i++)
             {
                 if (_upgradeTimesList[i] > 0 && _upgradeTimesList[i] <= EB.Time.Now)
                 {
                     _engineUpgradeList[i]++;
                     _upgradeTimesList[i] = 0;
-                    changed = true;
+                    delivered.Add(i);
                 }
             }
-            if (changed && Profile.Instance != null && Profile.Instance.Recipe == this)
+            if (delivered.Count > 0 && Profile.Instance != null && Profile.Instance.Recipe == this)
             {
                 Profile.Instance.SaveActiveRecipe(this, cb);
+                GameObject panel = ScreenManager.Instance.FindScreen("ItemDeliveredPanelUI", true);
+                foreach (int i in delivered)
+                {
+                    if (panel != null)
+                    {
+                        panel.GetComponent<ItemDeliveredPanelUI>().ShowDelivered((ENGINE_UPGRADE_CATEGORY)i, _engineUpgradeList[i] + 1);
+                    }
+                }
             }
             else
             {

@@ -89,4 +89,37 @@ public class UpgradeTests
         Play.Run("wait 3");
         Assert.Equal(pi, CarStatsDisplayHelper.Instance.GetPIFromRecipe(Profile.Instance.Recipe));
     }
+
+    // A part bought with soft currency that comes with a delivery time (the engine's fourth level) is installed
+    // once the time has come, and the delivered-part panel announces it in the garage.
+    [Fact]
+    public void DeliveredPartIsInstalledAndAnnouncedInTheGarage()
+    {
+        Play.ToGarage(true);
+        Play.ClosePopups();
+        Profile.Instance.AddSoftCurrency(5000);
+        Play.Run("tap GarageUI/Parts_btn/Background");
+        Play.Run("wait 5");
+        for (int level = 0; level < 4; level++)
+        {
+            Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+            Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
+            Play.Run("wait 1");
+        }
+        Play.Run("tap DeliveryTimeUI/ButtonOk/Background");
+        Play.Run("wait 1");
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 3590");
+        Assert.Equal(2, Profile.Instance.Recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+
+        const string Item = "ItemDeliveredPanelUI/List/contents/ScrollListItem/";
+        Play.Until(() => Program.FindActive(Item + "LabelName") != null);
+        Assert.Equal(3, Profile.Instance.Recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+        Assert.True(ScreenManager.Instance.FindScreen("ItemDeliveredPanelUI", true).GetComponent<ItemDeliveredPanelUI>().DeliveryInProgress);
+        Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Play.Label(Item + "LabelName"));
+        Assert.Equal("3", Play.Label(Item + "LabelPreviousLevel"));
+        Assert.Equal("4", Play.Label(Item + "LabelLevel"));
+        Play.Run("wait 5");
+        Assert.Null(Program.FindActive(Item + "LabelName"));
+    }
 }
