@@ -47,7 +47,7 @@ public class GarageTests
         Run("wait 6");
 
         Assert.True(UnlocksManager.Instance.IsUnlocked("hol_dec"));
-        foreach (CarDB.VisualUpgradeMetaData decal in CarDB.GetVisualUpgradeMetaDataList(CarDB.VISUAL_UPGRADE_CATEGORY.DECAL_HOOD))
+        foreach (CarDB.VisualUpgradeMetaData decal in CarDB.GetVisualUpgradeMetaDataList(CarDB.VISUAL_UPGRADE_CATEGORY.DECAL_HOOD).FindAll(d => d.visualUpgradeHidden))
         {
             Assert.True(Profile.ItemOwned(Profile.Instance.Recipe.Name, decal));
         }

@@ -86,4 +86,43 @@ public class VisualTests
         Assert.Equal(stock, Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY));
         Assert.NotNull(Program.FindActive("StoreCurrencyUI"));
     }
+
+    // Rims bought in a paint from the rim paint bar, then a spoiler; the top bar's Back leaves each category for the list.
+    [Fact]
+    public void RimsInAPaintAndASpoilerAreFittedAndBackLeavesTheCategory()
+    {
+        const string List = "VisualUpgradeUI/ScrollListPanel(Clone)/contents/ScrollListItem";
+        Play.ToGarage(true);
+        Play.ClosePopups();
+        Profile.Instance.AddSoftCurrency(1000);
+        Play.Run("tap GarageUI/Style_btn/Background");
+        Play.Run("wait 2");
+        Play.Run("tap " + List + "#7");
+        Play.Run("wait 2");
+        Play.Run("tap " + List + "#1");
+        Play.Run("wait 2");
+        Play.Run("tap VisualUpgradeUI/RimPaintBar/contents/visualUpgradeRimPaintItem#2");
+        Play.Run("wait 2");
+        Play.Run("tap VisualUpgradeUI/Right/SoftCur_btn");
+        Play.Run("tap ConfirmationUI/ButtonOk");
+        Play.Run("wait 2");
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 2");
+        Play.Run("tap " + List + "#6");
+        Play.Run("wait 2");
+        Play.Run("tap " + List + "#2");
+        Play.Run("wait 2");
+        Play.Run("tap VisualUpgradeUI/Right/SoftCur_btn");
+        Play.Run("tap ConfirmationUI/ButtonOk");
+        Play.Run("wait 2");
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 2");
+
+        CarDB.Recipe recipe = Profile.Instance.Recipe;
+        Assert.Equal(EB.Hash.StringHash("vu_rim_sport"), recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.RIM));
+        Assert.Equal(EB.Hash.StringHash("vu_rim_paint_black"), recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.RIM_MATERIAL));
+        Assert.Equal(EB.Hash.StringHash("vu_spoiler_ducktail"), recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.SPOILER));
+        Assert.NotNull(Program.FindActive("LOCATOR_PLAYER/" + recipe.Name + "(Clone)/Model/Body/Spoiler/spoiler_ducktail(Clone)"));
+        Assert.Equal(9, Program.FindActive("VisualUpgradeUI/ScrollListPanel(Clone)/contents").transform.childCount);
+    }
 }
