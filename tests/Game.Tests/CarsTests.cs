@@ -91,4 +91,25 @@ public class CarsTests
         Assert.Null(Program.FindActive("MyCarsUI"));
         Assert.Null(Program.FindActive("CarDetailsUI"));
     }
+
+    // A car with no coin or gold price that comes out of prize boxes (the Honda) is listed once owned.
+    [Fact]
+    public void AnOwnedPrizeBoxCarIsListedInItsClass()
+    {
+        const string Honda = "car_attribute_honda_civic_euro2012";
+        LogInToGarage();
+        CarManager.Instance.SaveCar(new CarManager.CarRecord { recipe = CarDB.GetRecipe(Honda) }, ok => { });
+        Run("wait 1");
+
+        Run("tap GarageUI/Cars_btn/Background");
+        Run("wait 2");
+        Run("tap MyCarsUI/tierButton1");
+        Run("wait 2");
+        bool listed = false;
+        foreach (Transform item in Program.FindActive("MyCarsUI/Draggable Panel/MyCarsClassItem(Clone)/Grid").transform)
+        {
+            listed |= item.Find("Label").GetComponent<UILabel>().text == CarDB.GetCarMetaData(Honda).friendlyName;
+        }
+        Assert.True(listed);
+    }
 }

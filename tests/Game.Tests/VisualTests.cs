@@ -97,26 +97,22 @@ public class VisualTests
         Profile.Instance.AddSoftCurrency(1000);
         Play.Run("tap GarageUI/Style_btn/Background");
         Play.Run("wait 2");
-        Play.Run("tap " + List + "#7");
-        Play.Run("wait 2");
-        Play.Run("tap " + List + "#1");
-        Play.Run("wait 2");
-        Play.Run("tap VisualUpgradeUI/RimPaintBar/contents/visualUpgradeRimPaintItem#2");
-        Play.Run("wait 2");
-        Play.Run("tap VisualUpgradeUI/Right/SoftCur_btn");
-        Play.Run("tap ConfirmationUI/ButtonOk");
-        Play.Run("wait 2");
-        Play.Run("tap TopBarUI/BackButton/Background");
-        Play.Run("wait 2");
-        Play.Run("tap " + List + "#6");
-        Play.Run("wait 2");
-        Play.Run("tap " + List + "#2");
-        Play.Run("wait 2");
-        Play.Run("tap VisualUpgradeUI/Right/SoftCur_btn");
-        Play.Run("tap ConfirmationUI/ButtonOk");
-        Play.Run("wait 2");
-        Play.Run("tap TopBarUI/BackButton/Background");
-        Play.Run("wait 2");
+        // The category's tile, one of its items (and a rim paint), bought with soft currency, then Back.
+        void Fit(params string[] taps)
+        {
+            foreach (string tap in taps)
+            {
+                Play.Run("tap " + tap);
+                Play.Run("wait 2");
+            }
+            Play.Run("tap VisualUpgradeUI/Right/SoftCur_btn");
+            Play.Run("tap ConfirmationUI/ButtonOk");
+            Play.Run("wait 2");
+            Play.Run("tap TopBarUI/BackButton/Background");
+            Play.Run("wait 2");
+        }
+        Fit(List + "#7", List + "#1", "VisualUpgradeUI/RimPaintBar/contents/visualUpgradeRimPaintItem#2");
+        Fit(List + "#6", List + "#2");
 
         CarDB.Recipe recipe = Profile.Instance.Recipe;
         Assert.Equal(EB.Hash.StringHash("vu_rim_sport"), recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.RIM));
