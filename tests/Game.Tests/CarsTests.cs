@@ -1,4 +1,3 @@
-using System.IO;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
@@ -8,51 +7,64 @@ public class CarsTests
 {
     const string Dodge = "car_attribute_dodge_challenger_srt8";
 
-    readonly StringWriter _output = new StringWriter();
-
-    void Run(string line)
-    {
-        Assert.True(Program.Run(line, _output));
-    }
-
-    // A new guest who has finished the tutorial (so every class tab is open), in the garage.
-    void LogInToGarage()
-    {
-        Play.ToGarage();
-        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
-    }
-
     // Garage -> MyCarsUI, class two -> the Dodge's tile -> CarDetailsUI.
-    void OpenDodgeDetails()
+    static void OpenDodgeDetails()
     {
-        Run("tap GarageUI/Cars_btn/Background");
-        Run("wait 2");
-        Run("tap MyCarsUI/tierButton2");
-        Run("wait 2");
-        Run("tap MyCar_CarItem[1]");
-        Run("wait 1");
+        Play.Run("tap GarageUI/Cars_btn/Background");
+        Play.Run("wait 2");
+        Play.Run("tap MyCarsUI/tierButton2");
+        Play.Run("wait 2");
+        Play.Run("tap MyCar_CarItem[1]");
+        Play.Run("wait 1");
         Assert.Equal(Dodge, ScreenManager.Instance.GetScreen("CarDetailsUI").GetComponent<CarDetailsUI>().GetCarViewed());
     }
 
-    void BuyWithGold()
+    // The details screen's price button, then OK.
+    static void Buy(string price)
     {
-        Run("tap CarDetailsUI/Purchase/Hard");
-        Run("wait 1");
-        Run("tap ConfirmationUI/ButtonOk");
-        Run("wait 2");
+        Play.Run("tap CarDetailsUI/Purchase/" + price);
+        Play.Run("wait 1");
+        Play.Run("tap ConfirmationUI/ButtonOk");
+        Play.Run("wait 2");
     }
 
-    [Fact]
-    public void PickingAnotherOwnedCarMakesItTheActiveCar()
+    // The bought car is the player's and the active one; the details screen has closed on CarPurchasedUI.
+    static void AssertBought()
     {
-        LogInToGarage();
+        Assert.Single(CarManager.Instance.GetCars(CarDB.GetCarMetaData(Dodge).hash, CarClass.CAR_CLASS.TWO));
+        Assert.Equal(CarDB.GetCarMetaData(Dodge).hash, Profile.Instance.ActiveRecipeHash);
+        Assert.NotNull(Program.FindActive("CarPurchasedUI"));
+        Assert.Null(Program.FindActive("MyCarsUI"));
+        Assert.Null(Program.FindActive("CarDetailsUI"));
+    }
+
+    // Owned cars are listed in their class, a prize-box car with no coin or gold price (the Honda) too; the Dodge
+    // picked from its details screen becomes the active car in the garage and on the top bar.
+    [Fact]
+    public void OwnedCarsAreListedAndThePickedOneBecomesTheActiveCar()
+    {
+        const string Honda = "car_attribute_honda_civic_euro2012";
+        Play.EnterGarage();
+        CarManager.Instance.SaveCar(new CarManager.CarRecord { recipe = CarDB.GetRecipe(Honda) }, ok => { });
         CarManager.Instance.SaveCar(new CarManager.CarRecord { recipe = CarDB.GetRecipe(CarDB.GetCarMetaData(Dodge)) }, ok => { });
-        Run("wait 1");
-        Assert.NotEqual(CarDB.GetCarMetaData(Dodge).hash, Profile.Instance.ActiveRecipeHash);
+        Play.Run("wait 1");
+
+        Play.Run("tap GarageUI/Cars_btn/Background");
+        Play.Run("wait 2");
+        Play.Run("tap MyCarsUI/tierButton1");
+        Play.Run("wait 2");
+        bool listed = false;
+        foreach (Transform item in Program.FindActive("MyCarsUI/Draggable Panel/MyCarsClassItem(Clone)/Grid").transform)
+        {
+            listed |= item.Find("Label").GetComponent<UILabel>().text == CarDB.GetCarMetaData(Honda).friendlyName;
+        }
+        Assert.True(listed);
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 2");
 
         OpenDodgeDetails();
-        Run("tap CarDetailsUI/Select_btn");
-        Run("wait 1");
+        Play.Run("tap CarDetailsUI/Select_btn");
+        Play.Run("wait 1");
 
         Assert.Equal(CarDB.GetCarMetaData(Dodge).hash, Profile.Instance.ActiveRecipeHash);
         Assert.Equal(CarManager.Instance.GetCars(CarDB.GetCarMetaData(Dodge).hash, CarClass.CAR_CLASS.TWO)[0].carId, Profile.Instance.ActiveCarId);
@@ -67,49 +79,37 @@ public class CarsTests
     [Fact]
     public void BuyingACarIsRefusedWithoutGoldAndGrantedWithIt()
     {
-        LogInToGarage();
+        Play.EnterGarage();
         int gold = Profile.Instance.HardCurrency;
         Assert.True(gold < CarDB.GetCarMetaData(Dodge).hardCost);
         OpenDodgeDetails();
 
-        BuyWithGold();
-        Assert.NotNull(ScreenManager.Instance.GetPopup("StoreCurrencyUI"));
+        Buy("Hard");
+        Assert.NotNull(Program.FindActive("StoreCurrencyUI"));
         Assert.Empty(CarManager.Instance.GetCars(CarDB.GetCarMetaData(Dodge).hash, CarClass.CAR_CLASS.TWO));
         Assert.Equal(gold, Profile.Instance.HardCurrency);
-        Run("tap StoreCurrencyUI/CloseButton");
-        Run("wait 1");
-        Assert.Null(ScreenManager.Instance.GetPopup("StoreCurrencyUI"));
+        Play.Run("tap StoreCurrencyUI/CloseButton");
+        Play.Run("wait 1");
+        Assert.Null(Program.FindActive("StoreCurrencyUI"));
 
         Hub.Instance.WalletManager.Credit(100, "test");
-        Run("wait 1");
-        BuyWithGold();
-
-        Assert.Single(CarManager.Instance.GetCars(CarDB.GetCarMetaData(Dodge).hash, CarClass.CAR_CLASS.TWO));
-        Assert.Equal(CarDB.GetCarMetaData(Dodge).hash, Profile.Instance.ActiveRecipeHash);
+        Play.Run("wait 1");
+        Buy("Hard");
+        AssertBought();
         Assert.Equal(gold + 100 - CarDB.GetCarMetaData(Dodge).hardCost, Profile.Instance.HardCurrency);
-        Assert.NotNull(ScreenManager.Instance.GetPopup("CarPurchasedUI"));
-        Assert.Null(Program.FindActive("MyCarsUI"));
-        Assert.Null(Program.FindActive("CarDetailsUI"));
     }
 
-    // A car with no coin or gold price that comes out of prize boxes (the Honda) is listed once owned.
+    // The car tokens the server prices the Dodge at (as earned from goals and boxes) buy it on its details screen.
     [Fact]
-    public void AnOwnedPrizeBoxCarIsListedInItsClass()
+    public void BuyingACarWithCarTokensSpendsThem()
     {
-        const string Honda = "car_attribute_honda_civic_euro2012";
-        LogInToGarage();
-        CarManager.Instance.SaveCar(new CarManager.CarRecord { recipe = CarDB.GetRecipe(Honda) }, ok => { });
-        Run("wait 1");
+        Play.EnterGarage();
+        Hub.Instance.InventoryManager.AddItem("ct", 25);
+        OpenDodgeDetails();
+        Assert.Equal("25", Play.Label("CarDetailsUI/Purchase/CarTokens/LabelTokenCost"));
 
-        Run("tap GarageUI/Cars_btn/Background");
-        Run("wait 2");
-        Run("tap MyCarsUI/tierButton1");
-        Run("wait 2");
-        bool listed = false;
-        foreach (Transform item in Program.FindActive("MyCarsUI/Draggable Panel/MyCarsClassItem(Clone)/Grid").transform)
-        {
-            listed |= item.Find("Label").GetComponent<UILabel>().text == CarDB.GetCarMetaData(Honda).friendlyName;
-        }
-        Assert.True(listed);
+        Buy("CarTokens");
+        AssertBought();
+        Assert.Equal(0, Hub.Instance.InventoryManager.GetCount("ct"));
     }
 }

@@ -1,66 +1,38 @@
-using System.IO;
 using EB.Sparx;
-using UnityEngine;
 using Xunit;
 
-// J29/J30: the daily login reward popup and the daily goals, from the garage.
+// J29/J30: the daily login reward and the daily goals, from the garage.
 public class DailyTests
 {
-    readonly StringWriter _output = new StringWriter();
-
-    void Run(string line)
-    {
-        Assert.True(Program.Run(line, _output));
-    }
-
-    static string Label(string path)
-    {
-        return Program.FindActive(path).GetComponent<UILabel>().text;
-    }
-
-    void EnterGarageAsNewPlayer()
-    {
-        Play.ToGarage();
-        Assert.NotNull(Program.FindActive("GarageUI"));
-    }
-
+    // The first day's coins are collected from the start-up popup and shown on the top bar; the same day the tray's
+    // reward has nothing more to give, and the next day it gives the second day's reward.
     [Fact]
     public void LoginRewardIsCollectedOnceADayAndTheNextDaysComesTheNextDay()
     {
-        EnterGarageAsNewPlayer();
+        Play.EnterGarage();
+        Assert.Equal("1,250", Play.Label("TopBarUI/UpperBar/Currency/Soft/LabelSoft"));
         int coins = Profile.Instance.SoftCurrency;
 
-        Run("tap GarageUI/TrayMenu_btn/Tray_menu/LoginReward_btn/LoginReward_icon");
-        Run("wait 1");
-        Assert.Equal(EB.Localizer.Format("ID_UI_DAILY_REWARD_TITLE", 1), Label("DailyRewardUI/LabelPopupTitle"));
-        Run("tap DailyRewardUI/ButtonOk");
-        Run("wait 3");
-        Assert.Equal(coins + 250, Profile.Instance.SoftCurrency);
-        Run("tap DailyRewardUI/CollectPopup/Continue_btn");
-        Run("tap DailyRewardUI/ButtonOk");
-        Run("wait 1");
-        Assert.Null(Program.FindActive("DailyRewardUI"));
-
         // The same day there is nothing more to collect; midnight passes while the popup is open.
-        Run("tap GarageUI/TrayMenu_btn/Tray_menu/LoginReward_btn/LoginReward_icon");
-        Run("wait 1");
-        Assert.Equal("ID_UI_CONTINUE", Label("DailyRewardUI/ButtonOk/LabelBtnOk"));
+        Play.Run("tap GarageUI/TrayMenu_btn/Tray_menu/LoginReward_btn/LoginReward_icon");
+        Play.Run("wait 1");
+        Assert.Equal("ID_UI_CONTINUE", Play.Label("DailyRewardUI/ButtonOk/LabelBtnOk"));
         int fuel = Hub.Instance.InventoryManager.GetCount("fuel");
         try
         {
             Server.DaysAhead = 1;
-            Run("tap DailyRewardUI/ButtonOk");
-            Run("wait 1");
+            Play.Run("tap DailyRewardUI/ButtonOk");
+            Play.Run("wait 1");
             Assert.Null(Program.FindActive("DailyRewardUI"));
-            Assert.Equal(coins + 250, Profile.Instance.SoftCurrency);
+            Assert.Equal(coins, Profile.Instance.SoftCurrency);
 
-            Run("tap GarageUI/TrayMenu_btn/Tray_menu/LoginReward_btn/LoginReward_icon");
-            Run("wait 1");
-            Assert.Equal(EB.Localizer.Format("ID_UI_DAILY_REWARD_TITLE", 2), Label("DailyRewardUI/LabelPopupTitle"));
-            Run("tap DailyRewardUI/ButtonOk");
-            Run("wait 3");
+            Play.Run("tap GarageUI/TrayMenu_btn/Tray_menu/LoginReward_btn/LoginReward_icon");
+            Play.Run("wait 1");
+            Assert.Equal(EB.Localizer.Format("ID_UI_DAILY_REWARD_TITLE", 2), Play.Label("DailyRewardUI/LabelPopupTitle"));
+            Play.Run("tap DailyRewardUI/ButtonOk");
+            Play.Run("wait 3");
             Assert.Equal(fuel + 1, Hub.Instance.InventoryManager.GetCount("fuel"));
-            Assert.Equal(coins + 250, Profile.Instance.SoftCurrency);
+            Assert.Equal(coins, Profile.Instance.SoftCurrency);
         }
         finally
         {
@@ -68,33 +40,42 @@ public class DailyTests
         }
     }
 
-    [Fact]
-    public void UpgradesReportedByTheGameShowGoalProgressThenTheCompletedGoalPaysItsReward()
+    // An engine part bought on the Parts screen, then Back, and the daily goals screen from the garage.
+    static void UpgradeAndOpenTheGoals()
     {
-        EnterGarageAsNewPlayer();
-        ObjectivesManager goals = ObjectivesManager.Instance;
+        Play.Run("tap GarageUI/Parts_btn/Background");
+        Play.Run("wait 3");
+        Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+        Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
+        Play.Run("wait 1");
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 2");
+        Play.Run("tap GarageUI/DailyGoal_btn/Background");
+        Play.Run("wait 4");
+    }
+
+    // The goal of two performance upgrades shows its progress after the first; the second completes it, and the
+    // daily goals screen shows it complete with its reward paid.
+    [Fact]
+    public void UpgradesShowGoalProgressThenTheCompletedGoalPaysItsReward()
+    {
+        Play.EnterGarage();
         int tokens = Hub.Instance.InventoryManager.GetCount("ct");
 
-        // One performance upgrade installed, reported as the upgrade screen does; the garage shows the progress.
-        goals.LogObjectiveAction(ObjectivesManager.ObjectiveRequirementType.PERFORMANCE_UPGRADE, true);
-        goals.Report();
-        Run("wait 1");
-        Program.FindActive("GoalProgressPanelUI").GetComponent<GoalProgressPanel>().ShowProgress();
-        Run("wait 1");
-        Assert.Equal("ID_UI_DAILY_GOALS_PU_TITLE", Label("GoalProgressPanelUI/Item0/ItemName"));
-        Assert.Equal("[3AB1EA]1[-] /2", Label("GoalProgressPanelUI/Item0/ProgressLabel"));
+        UpgradeAndOpenTheGoals();
+        Assert.Equal("ID_UI_DAILY_GOALS_PU_TITLE", Play.Label("DailyGoalUI/Goal1/GoalView/GoalTitle/Name"));
+        Assert.Equal("[3AB1EA]1[-] /2", Play.Label("DailyGoalUI/Goal1/GoalView/ProgressLabel"));
+        Assert.Null(Program.FindActive("DailyGoalUI/Goal1/GoalView/CompleteFlag"));
+        Play.Run("tap DailyGoalUI/Next_btn");
+        Play.Run("wait 1");
 
-        // The second completes the goal; the daily goals screen shows it complete and collects its reward.
-        goals.LogObjectiveAction(ObjectivesManager.ObjectiveRequirementType.PERFORMANCE_UPGRADE, true);
-        goals.Report();
-        Run("wait 5");
-        Run("tap GarageUI/DailyGoal_btn/Background");
-        Run("wait 4");
+        Profile.Instance.AddSoftCurrency(1000);
+        UpgradeAndOpenTheGoals();
         Assert.NotNull(Program.FindActive("DailyGoalUI/Goal1/GoalView/CompleteFlag"));
-        Assert.Equal("[80BD00]2[-] /2", Label("DailyGoalUI/Goal1/GoalView/ProgressLabel"));
+        Assert.Equal("[80BD00]2[-] /2", Play.Label("DailyGoalUI/Goal1/GoalView/ProgressLabel"));
         Assert.Equal(tokens + 5, Hub.Instance.InventoryManager.GetCount("ct"));
-        Run("tap DailyGoalUI/Next_btn");
-        Run("wait 1");
+        Play.Run("tap DailyGoalUI/Next_btn");
+        Play.Run("wait 1");
         Assert.Null(Program.FindActive("DailyGoalUI"));
     }
 }

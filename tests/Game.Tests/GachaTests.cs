@@ -1,48 +1,42 @@
-using System.IO;
-using EB;
 using EB.Sparx;
-using UnityEngine;
 using Xunit;
 
+// J31: the prize boxes from the garage's box button.
 public class GachaTests
 {
+    const string Box = "NewGachaUI/Tab_Holder/GachaTab(Clone)/DraggablePanel/Grid/{0}(Clone)/Holder_Global/Panel_Button";
+
     // A new player opens the boxes from the garage, buys the event box with coins and reveals its prize; then
-    // the bonus tab's dearest box is refused for want of gold.
+    // the bonus tab's dearest box (the gold box) is refused for want of gold.
     [Fact]
     public void PickingABoxSpendsItsPriceAndGrantsTheRevealedPrize()
     {
-        EngineLoop.Reset();
-        Server.Reset();
-        Program.Start();
-        foreach (string line in new[] { "wait 5", "tap Button_Accept/Background", "wait 3", "tap Continue_btn", "wait 5",
-            "type Input Bob", "tap Button_OK", "wait 5", "tap Gacha_btn/Background", "wait 3" })
-        {
-            Program.Run(line, TextWriter.Null);
-        }
-        NewGachaUI gacha = ScreenManager.Instance.GetActiveScreen().GetComponent<NewGachaUI>();
-        GachaBoxObject box = gacha.ActiveTab.Boxes[0];
+        Play.EnterGarage();
+        Play.Run("tap GarageUI/Gacha_btn/Background");
+        Play.Run("wait 3");
+        string eventBox = string.Format(Box, "GachaEventBox");
+        int price = int.Parse(Play.Label(eventBox + "/Amount"));
         int soft = Profile.Instance.SoftCurrency;
 
-        UICamera.Tap(Util.GetObjectExactMatch(box.gameObject, "Panel_Button"));
-        EngineLoop.RunSeconds(6);
-        GameObject rewards = ScreenManager.Instance.GetActivePopup();
-        RedeemerItem prize = rewards.GetComponentInChildren<GachaRewardItem>()._info;
-        UICamera.Tap(Util.GetObjectExactMatch(rewards, "Label_Collect"));
-        EngineLoop.RunSeconds(4);
-        UICamera.Tap(Util.GetObjectExactMatch(rewards, "Button_Continue"));
-        EngineLoop.RunSeconds(2);
-
-        Assert.Equal(soft - box._box.SoftCurrency.Cost, Profile.Instance.SoftCurrency);
+        Play.Run("tap " + eventBox);
+        Play.Run("wait 6");
+        RedeemerItem prize = Program.FindActive("GachaRewardsUI").GetComponentInChildren<GachaRewardItem>()._info;
+        Play.Run("tap GachaRewardsUI/Holder_Description/Label_Collect");
+        Play.Run("wait 4");
+        Play.Run("tap GachaRewardsUI/Button_Continue");
+        Play.Run("wait 2");
+        Assert.Equal(soft - price, Profile.Instance.SoftCurrency);
         Assert.Equal(prize.Quantity, Hub.Instance.InventoryManager.GetCount(prize.Data));
-        Assert.Null(ScreenManager.Instance.GetActivePopup());
+        Assert.False(ScreenManager.Instance.PopupOpen);
 
-        UICamera.Tap(Util.GetObjectExactMatch(gacha.gameObject, "Tab_Bonus"));
+        Play.Run("tap NewGachaUI/Panel_TabSelector/Tab_Bonus");
+        Play.Run("wait 1");
+        string bonusBox = string.Format(Box, "GachaBonusBox");
         int hard = Profile.Instance.HardCurrency;
-        GachaBoxObject dear = gacha.ActiveTab.Boxes.Find(b => b._box.HardCurrency.Cost > hard);
-        UICamera.Tap(Util.GetObjectExactMatch(dear.gameObject, "Panel_Button"));
-        EngineLoop.RunSeconds(3);
-
+        Assert.True(int.Parse(Play.Label(bonusBox + "/Amount#2")) > hard);
+        Play.Run("tap " + bonusBox + "#2");
+        Play.Run("wait 3");
         Assert.Equal(hard, Profile.Instance.HardCurrency);
-        Assert.False(ScreenManager.Instance.IsPopupOpen("GachaRewardsUI"));
+        Assert.Null(Program.FindActive("GachaRewardsUI"));
     }
 }

@@ -1,65 +1,55 @@
-using System.IO;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J02/J04 through the Player's path: boot, the login screens, the splash and the name prompt.
+// J02/J04/J05 through the Player's path: boot, the login screens, the splash, the name prompt and the garage.
 public class LoginTests
 {
-    readonly StringWriter _output = new StringWriter();
-
-    void Run(string line)
-    {
-        Assert.True(Program.Run(line, _output));
-    }
-
-    // A fresh device and server: the new player is shown the terms of service.
-    void BootAsNewPlayer()
+    // Accepting the terms signs the new player in as a guest; the main scene then shows the splash.
+    static void AcceptTermsAndTapThroughSplash()
     {
         Play.NewPlayer();
-    }
-
-    // Accepting the terms signs the new player in as a guest; the main scene then shows the splash.
-    void AcceptTermsAndTapThroughSplash()
-    {
         Assert.NotNull(Program.FindActive("LoginTosUI"));
-        Run("tap LoginTosUI/Button_Accept/Background");
-        Run("wait 3");
+        Play.Run("tap LoginTosUI/Button_Accept/Background");
+        Play.Run("wait 3");
         Assert.Null(Program.FindActive("LoginTosUI"));
         Assert.True(Hub.Instance.LoginManager.LocalUser.IsGuest);
         Assert.NotNull(Program.FindActive("SplashUI"));
 
-        Run("tap SplashUI/Continue_btn");
-        Run("wait 1");
+        Play.Run("tap SplashUI/Continue_btn");
+        Play.Run("wait 1");
         Assert.Null(Program.FindActive("SplashUI"));
     }
 
+    // The garage shows the player's car, and the top bar its name and the new player's currencies.
     [Fact]
     public void NewPlayerAcceptsTermsPlaysAsGuestAndLandsInTheGarage()
     {
-        BootAsNewPlayer();
         AcceptTermsAndTapThroughSplash();
 
-        Run("type LoginNameUI/Input racer");
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 1");
+        Play.Run("type LoginNameUI/Input racer");
+        Play.Run("tap LoginNameUI/Button_OK");
+        Play.Run("wait 1");
 
         Assert.Equal("Racer", Hub.Instance.LoginManager.LocalUser.Name);
         Assert.Null(Program.FindActive("LoginNameUI"));
-        Assert.NotNull(Program.FindActive("GarageUI"));
-        string screen = Program.DescribeScreen();
-        Assert.Contains("LabelHard  \"25\"", screen);
-        Assert.Contains("LabelSoft  \"1,000\"", screen);
+        Assert.NotNull(Program.FindActive("GarageUI/Next_btn/Background"));
+        CarDB.Recipe recipe = Profile.Instance.Recipe;
+        GameObject car = GameObject.Find("LOCATOR_PLAYER").GetComponentInChildren<CarEngine>().gameObject;
+        Assert.Equal(recipe.Name + "(Clone)", car.name);
+        Assert.NotNull(car.GetComponent<CarCreator>().Composite);
+        Assert.Equal(CarDB.GetCarMetaData(recipe.hash).friendlyName, Play.Label("TopBarUI/LabelCarName"));
+        Assert.Equal("25", Play.Label("TopBarUI/UpperBar/Currency/Hard/LabelHard"));
+        Assert.Equal("1,000", Play.Label("TopBarUI/UpperBar/Currency/Soft/LabelSoft"));
     }
 
     [Fact]
     public void EmptyNameIsRefusedWithAnError()
     {
-        BootAsNewPlayer();
         AcceptTermsAndTapThroughSplash();
 
-        Run("tap LoginNameUI/Button_OK");
-        Run("wait 1");
+        Play.Run("tap LoginNameUI/Button_OK");
+        Play.Run("wait 1");
 
         Assert.False(Hub.Instance.LoginManager.LocalUser.HasName);
         Assert.NotNull(Program.FindActive("LoginNameUI"));

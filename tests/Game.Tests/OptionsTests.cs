@@ -9,48 +9,24 @@ using Xunit;
 // and the level-up popup.
 public class OptionsTests
 {
-    readonly StringWriter _output = new StringWriter();
-
-    void Run(string line)
+    static void OpenOptions()
     {
-        Assert.True(Program.Run(line, _output));
-    }
-
-    // A new player on a fresh device, past the tutorial (so it does not start), who has let the start-up popups go.
-    void EnterGarage()
-    {
-        Play.ToGarage(true);
-        CloseStartUpPopupsUntil(null);
-        Assert.Same(ScreenManager.Instance.GetScreen("GarageUI"), ScreenManager.Instance.GetActiveScreen());
-    }
-
-    void CloseStartUpPopupsUntil(string popup)
-    {
-        for (int i = 0; i < 10 && ScreenManager.Instance.PopupOpen && ScreenManager.Instance.GetActivePopup().name != popup; i++)
-        {
-            ScreenManager.Instance.ClosePopup();
-            Run("wait 1");
-        }
-    }
-
-    void OpenOptions()
-    {
-        Run("tap GarageUI/Options_btn/Background");
-        Run("wait 2");
+        Play.Run("tap GarageUI/Options_btn/Background");
+        Play.Run("wait 2");
         Assert.NotNull(Program.FindActive("OptionsUI"));
     }
 
     [Fact]
     public void UnitsAndMusicChangedInOptionsAreKeptWhenTheyOpenAgain()
     {
-        EnterGarage();
+        Play.EnterGarage();
         OpenOptions();
         bool imperial = EB.Options.UseImperial;
 
-        Run("tap OptionsUI/TopBox/ButtonUnits");
-        Run("drag OptionsUI/TopBox/MusicSlider 0.8 0");
-        Run("tap TopBarUI/BackButton/Background");
-        Run("wait 1");
+        Play.Run("tap OptionsUI/TopBox/ButtonUnits");
+        Play.Run("drag OptionsUI/TopBox/MusicSlider 0.8 0");
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 1");
         Assert.Null(Program.FindActive("OptionsUI"));
 
         OpenOptions();
@@ -63,9 +39,9 @@ public class OptionsTests
             Program.FindActive("OptionsUI/TopBox/ButtonUnits/ToggleIcon").transform.localPosition);
 
         // The language list opens from here and closes again on the language already in use.
-        Run("tap OptionsUI/TopBox/ButtonLanguage");
-        Run("tap SelectLanguageUI/Continue_btn");
-        Run("wait 1");
+        Play.Run("tap OptionsUI/TopBox/ButtonLanguage");
+        Play.Run("tap SelectLanguageUI/Continue_btn");
+        Play.Run("wait 1");
         Assert.Null(Program.FindActive("SelectLanguageUI"));
         Assert.NotNull(Program.FindActive("OptionsUI"));
         PlayerPrefs.DeleteAll();
@@ -74,44 +50,39 @@ public class OptionsTests
     [Fact]
     public void LoggingOutFromOptionsReturnsToTheLoginFlow()
     {
-        EnterGarage();
+        Play.EnterGarage();
         OpenOptions();
-        Run("tap OptionsUI/ButtonCreate");
-        Run("type LoginCreateUI/Slider/Input_Email racer@example.com");
-        Run("type LoginCreateUI/Slider/Input_Password secret12");
-        Run("type LoginCreateUI/Slider/Input_PasswordRepeat secret12");
-        Run("tap LoginCreateUI/ButtonLogin/Background");
-        Run("wait 5");
-        CloseStartUpPopupsUntil(null);
+        Play.Run("tap OptionsUI/ButtonCreate");
+        Play.Run("type LoginCreateUI/Slider/Input_Email racer@example.com");
+        Play.Run("type LoginCreateUI/Slider/Input_Password secret12");
+        Play.Run("type LoginCreateUI/Slider/Input_PasswordRepeat secret12");
+        Play.Run("tap LoginCreateUI/ButtonLogin/Background");
+        Play.Run("wait 5");
+        Play.ClosePopups();
         OpenOptions();
-        Assert.Equal("racer@example.com", Program.FindActive("OptionsUI/PrivetorId").GetComponent<UILabel>().text);
+        Assert.Equal("racer@example.com", Play.Label("OptionsUI/PrivetorId"));
 
-        Run("tap OptionsUI/AccountButtons/ButtonLogout");
-        Run("wait 1");
+        Play.Run("tap OptionsUI/AccountButtons/ButtonLogout");
+        Play.Run("wait 1");
         Assert.Equal(LoginState.OUT, Hub.Instance.LoginManager.LoginState);
         Assert.NotNull(Program.FindActive("OptionsUI/AccountButtons/ButtonLogin"));
         Assert.Null(Program.FindActive("OptionsUI/AccountButtons/ButtonLogout"));
 
         // Leaving the options signed out logs in again as a guest and asks the new player's name.
-        Run("back");
-        Run("wait 5");
+        Play.Run("back");
+        Play.Run("wait 5");
         Assert.Equal(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
         Assert.True(Hub.Instance.LoginManager.LocalUser.IsGuest);
         Assert.NotNull(Program.FindActive("LoginNameUI"));
-    }
-
-    static string Label(string path)
-    {
-        return Program.FindActive(path).GetComponent<UILabel>().processedText;
     }
 
     // A second language chosen from the options reloads the garage with its string table.
     [Fact]
     public void ChoosingFrenchInTheOptionsTranslatesTheLabels()
     {
-        EnterGarage();
+        Play.EnterGarage();
         OpenOptions();
-        Assert.Equal("Guest", Label("OptionsUI/PrivetorId"));
+        Assert.Equal("Guest", Play.Shown("OptionsUI/PrivetorId"));
 
         Play.Run("tap OptionsUI/TopBox/ButtonLanguage");
         Play.Run("tap SelectLanguageUI/FRENCH");
@@ -119,7 +90,7 @@ public class OptionsTests
         Play.Run("wait 3");
         OpenOptions();
         Assert.Equal(EB.Language.FRENCH, Profile.Instance.Language);
-        Assert.Equal("Invité", Label("OptionsUI/PrivetorId"));
+        Assert.Equal("Invité", Play.Shown("OptionsUI/PrivetorId"));
     }
 
     // The server's state removed while in the garage: the next call finds the session lost, the listener shows the
@@ -127,13 +98,13 @@ public class OptionsTests
     [Fact]
     public void ALostSessionShowsTheErrorAndLogsInAgain()
     {
-        EnterGarage();
+        Play.EnterGarage();
         File.Delete(Server.StateFile);
 
         Play.Run("tap TopBarUI/AddButton/Background");
         Play.Run("wait 1");
         Assert.Equal(LoginState.OUT, Hub.Instance.LoginManager.LoginState);
-        Assert.Equal(EB.Localizer.GetString("ID_SPARX_ERROR_SESSION_LOST"), Label("ErrorUI/LabelDesc"));
+        Assert.Equal(EB.Localizer.GetString("ID_SPARX_ERROR_SESSION_LOST"), Play.Shown("ErrorUI/LabelDesc"));
 
         Play.Run("tap ErrorUI/ButtonOk/Background");
         Play.Run("wait 5");
@@ -155,7 +126,7 @@ public class OptionsTests
         {
             Play.Run("tap LoginTosUI/Button_Accept/Background");
             Play.Run("wait 2");
-            Assert.Equal(EB.Localizer.GetString("ID_UI_NEW_BUILD_TITLE"), Label("ConfirmationUI/LabelPopupTitle"));
+            Assert.Equal(EB.Localizer.GetString("ID_UI_NEW_BUILD_TITLE"), Play.Shown("ConfirmationUI/LabelPopupTitle"));
             Assert.NotEqual(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
 
             Play.Run("tap ConfirmationUI/ButtonOk");
@@ -172,11 +143,11 @@ public class OptionsTests
     [Fact]
     public void BackAtTheGarageAsksToQuit()
     {
-        EnterGarage();
+        Play.EnterGarage();
 
-        Run("back");
+        Play.Run("back");
         Assert.NotNull(Program.FindActive("BackConfirmationUI"));
-        Run("tap BackConfirmationUI/ButtonCancel");
+        Play.Run("tap BackConfirmationUI/ButtonCancel");
         Assert.Null(Program.FindActive("BackConfirmationUI"));
         Assert.NotNull(Program.FindActive("GarageUI"));
     }
@@ -184,21 +155,24 @@ public class OptionsTests
     [Fact]
     public void GainingALevelShowsTheLevelUpPopupWithItsReward()
     {
-        EnterGarage();
+        Play.EnterGarage();
         int gold = Profile.Instance.HardCurrency;
         int tokens = Hub.Instance.InventoryManager.GetCount("ct");
 
-        // Back in the garage with a level gained (as after a race), the start-up popups come again.
+        // The game started again with a level gained (as after a race): the start-up popups come again, the level up
+        // among them.
         Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
-        Setup.Instance.LoadMainScene();
-        Run("wait 3");
-        CloseStartUpPopupsUntil("LevelUpUI");
-        Assert.Equal("2", Program.FindActive("LevelUpUI/LevelCircle/LabelLevel").GetComponent<UILabel>().text);
+        Play.Run("wait 2");
+        Play.Relaunch();
+        Play.Run("tap SplashUI/Continue_btn");
+        Play.Run("wait 3");
+        Play.ClosePopups("LevelUpUI");
+        Assert.Equal("2", Play.Label("LevelUpUI/LevelCircle/LabelLevel"));
         Assert.Equal(gold + Tuning.Instance.Levels[1].Reward, Profile.Instance.HardCurrency);
         Assert.Equal(tokens + Tuning.Instance.Levels[1].CarTokenReward, Hub.Instance.InventoryManager.GetCount("ct"));
-        Run("wait 3");
-        Run("tap LevelUpUI/ButtonClaim");
-        Run("wait 1");
+        Play.Run("wait 3");
+        Play.Run("tap LevelUpUI/ButtonClaim");
+        Play.Run("wait 1");
         Assert.Null(Program.FindActive("LevelUpUI"));
         Assert.Equal(0, Profile.Instance.NumOfLevelUpPopups);
     }

@@ -7,24 +7,23 @@ using Xunit;
 // The Player's path that the job tests share: a fresh device and account, the terms, the splash, the name, the garage.
 static class Play
 {
+    // One of the Player's commands; a tap or a text on something that is not on screen fails.
     public static void Run(string line)
     {
-        Assert.True(Program.Run(line, TextWriter.Null));
+        StringWriter output = new StringWriter();
+        Assert.True(Program.Run(line, output));
+        Assert.True(output.ToString() == "", line + ": " + output);
     }
 
+    // A label's text, and what it shows: the text translated when it is a string id.
     public static string Label(string path)
     {
         return Program.FindActive(path).GetComponent<UILabel>().text;
     }
 
-    // Runs frames until done, or fails.
-    public static void Until(System.Func<bool> done)
+    public static string Shown(string path)
     {
-        for (int i = 0; i < 900 && !done(); i++)
-        {
-            EngineLoop.Frame();
-        }
-        Assert.True(done());
+        return Program.FindActive(path).GetComponent<UILabel>().processedText;
     }
 
     // A new player on a fresh device, at the terms of service; the server forgets its accounts unless the new
@@ -37,6 +36,13 @@ static class Play
         {
             Server.Reset();
         }
+        Relaunch();
+    }
+
+    // The game started again on the same device, as the Player starts it.
+    public static void Relaunch()
+    {
+        EngineLoop.Reset();
         EngineLoop.LoadLevel("boot");
         Run("wait 3");
     }
@@ -66,6 +72,7 @@ static class Play
         Run("wait 3");
     }
 
+    // Runs frames until done, or fails after the given simulated seconds.
     public static void WaitFor(Func<bool> done, float seconds)
     {
         for (int i = 0; i < seconds * 30 && !done(); i++)
@@ -75,22 +82,42 @@ static class Play
         Assert.True(done(), "timed out");
     }
 
-    // A new guest past the tutorial in the garage, the start-up popups let go as a player does (the flash sale
-    // turned down, so it no longer keeps the garage from going on to the map after a race).
+    // A new guest past the tutorial in the garage, the start-up popups let go.
     public static void EnterGarage(bool sameServer = false)
     {
         ToGarage(true, sameServer);
-        Run("tap MotdPopupUI/CloseButton/Background");
-        Run("wait 1");
-        Run("tap DailyRewardUI/ButtonOk");
-        Run("wait 3");
-        Run("tap DailyRewardUI/CollectPopup/Continue_btn");
-        Run("tap DailyRewardUI/ButtonOk");
-        Run("wait 1");
-        Run("tap FlashSaleUI/BotHolder/Cancel_btn");
-        Run("tap ConfirmationUI/ButtonCancel");
-        Run("wait 1");
+        ClosePopups();
         Assert.False(ScreenManager.Instance.PopupOpen);
+    }
+
+    // Lets the start-up popups go one by one, up to the given one, each through its own buttons as a player does: the
+    // message of the day closed, the daily reward collected, the flash sale turned down (so it no longer keeps the
+    // garage from going on to the map after a race).
+    public static void ClosePopups(string until = null)
+    {
+        for (int i = 0; i < 10 && ScreenManager.Instance.PopupOpen && ScreenManager.Instance.GetActivePopup().name != until; i++)
+        {
+            switch (ScreenManager.Instance.GetActivePopup().name)
+            {
+                case "MotdPopupUI":
+                    Run("tap MotdPopupUI/CloseButton/Background");
+                    break;
+                case "DailyRewardUI":
+                    Run("tap DailyRewardUI/ButtonOk");
+                    Run("wait 3");
+                    Run("tap DailyRewardUI/CollectPopup/Continue_btn");
+                    Run("tap DailyRewardUI/ButtonOk");
+                    break;
+                case "FlashSaleUI":
+                    Run("tap FlashSaleUI/BotHolder/Cancel_btn");
+                    Run("tap ConfirmationUI/ButtonCancel");
+                    break;
+                default:
+                    Assert.Fail("no way to close " + ScreenManager.Instance.GetActivePopup().name);
+                    break;
+            }
+            Run("wait 1");
+        }
     }
 
     // From the map on screen: the race icon, then Race, to the countdown.
@@ -106,7 +133,7 @@ static class Play
     // what each does.
     public static void Drive(Action each = null)
     {
-        WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
+        WaitFor(() => Label("HudUI/Countdown/Label") == "ID_UI_HUD_FEEDBACK_GO", 10);
         Run("tap HudUI/Launch_btn");
         UILabel prompt = Program.FindActive("HudUI/FeedbackSmall/Label").GetComponent<UILabel>();
         WaitFor(() =>
@@ -136,15 +163,5 @@ static class Play
         Run("wait 2");
         Run("tap ChooseCarUI/ButtonOk/bg_active");
         Run("wait 3");
-    }
-
-    // Lets the start-up popups go (message of the day, daily reward, ...), one by one as their close buttons do.
-    public static void ClosePopups()
-    {
-        for (int i = 0; i < 10 && ScreenManager.Instance.PopupOpen; i++)
-        {
-            ScreenManager.Instance.ClosePopup();
-            Run("wait 1");
-        }
     }
 }

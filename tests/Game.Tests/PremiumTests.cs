@@ -3,45 +3,30 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
+// J36 the premium membership from the fuel screen's banner; J10 a car promoted from the parts screen.
 public class PremiumTests
 {
-    static void Tap(string path)
-    {
-        UICamera.Tap(Program.FindActive(path));
-        EngineLoop.RunSeconds(1);
-    }
-
-    // A guest who has finished the tutorial, in the garage with the free car.
-    static void LogIn()
-    {
-        EngineLoop.Reset();
-        PlayerPrefs.DeleteAll();
-        Server.Reset();
-        Program.Start();
-        Play.Until(() => ScreenManager.Instance != null && ScreenManager.Instance.IsPopupOpen("LoginTosUI"));
-        Hub.Instance.LoginManager.LoginGuest();
-        Play.Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER")?.GetComponentInChildren<CarEngineUpgrade>() != null);
-        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
-    }
-
     // Joining from the fuel screen's banner goes to the store: unpaid it is refused; paid, the membership
     // starts and its fuel benefit fills the tank.
     [Fact]
     public void MembershipIsRefusedUnpaidAndGrantedOnceTheStorePays()
     {
-        LogIn();
+        Play.EnterGarage();
         Profile.Instance.UseEnergy(Profile.Instance.Energy, "e_drag_ladder_01", false, false);
-        ScreenManager.Instance.OpenScreen("FuelInventoryUI");
-        EngineLoop.RunSeconds(1);
-        Tap("FuelInventoryUI/BannerPremiumAccount");
-        Assert.True(ScreenManager.Instance.IsPopupOpen("PremiumAccountUI"));
+        Play.Run("tap TopBarUI/LowerBarOnlineFuel/NosData");
+        Play.Run("wait 1");
+        Play.Run("tap FuelInventoryUI/BannerPremiumAccount");
+        Play.Run("wait 1");
+        Assert.NotNull(Program.FindActive("PremiumAccountUI"));
 
-        Tap("PremiumAccountUI/ButtonJoin/Background");
+        Play.Run("tap PremiumAccountUI/ButtonJoin/Background");
+        Play.Run("wait 1");
         Assert.False(PremiumAccountManager.Instance.IsMember());
         Assert.Equal(0, Profile.Instance.Energy);
 
         Server.PayNextPurchase();
-        Tap("PremiumAccountUI/ButtonJoin/Background");
+        Play.Run("tap PremiumAccountUI/ButtonJoin/Background");
+        Play.Run("wait 1");
         Assert.True(PremiumAccountManager.Instance.IsMember());
         Assert.Equal(Profile.Instance.EnergyMax, Profile.Instance.Energy);
         Assert.NotNull(Program.FindActive("PremiumAccountUI/ButtonOk/Background"));
@@ -53,7 +38,7 @@ public class PremiumTests
     [Fact]
     public void FullyUpgradedCarIsPromotedForCurrency()
     {
-        LogIn();
+        Play.EnterGarage();
         Profile.Instance.AddRaceWon("e_story_09");
         CarDB.Recipe recipe = Profile.Instance.Recipe;
         CarEngineUpgrade upgrades = GameObject.Find("LOCATOR_PLAYER").GetComponentInChildren<CarEngineUpgrade>();
@@ -61,23 +46,27 @@ public class PremiumTests
         {
             recipe.SetUpgrade(category, upgrades.TotalUpgrades(category) - 1);
         }
-        ScreenManager.Instance.OpenScreen("PerformanceUpgradeUI");
-        EngineLoop.RunSeconds(3);
+        Play.Run("tap GarageUI/Parts_btn/Background");
+        Play.Run("wait 3");
         int soft = Profile.Instance.SoftCurrency;
+        void Promote()
+        {
+            Play.Run("tap PerformanceUpgradeUI/FadePanels/Prestige_btn");
+            Play.Run("wait 1");
+            Play.Run("tap PrestigeUI/ButtonCancel");
+            Play.Run("wait 1");
+            Play.Run("tap ConfirmationUI/ButtonOk");
+            Play.Run("wait 2");
+        }
 
-        Tap("PerformanceUpgradeUI/FadePanels/Prestige_btn");
-        Tap("PrestigeUI/ButtonCancel");
-        Tap("ConfirmationUI/ButtonOk");
-        Assert.True(ScreenManager.Instance.IsPopupOpen("StoreCurrencyUI"));
+        Promote();
+        Assert.NotNull(Program.FindActive("StoreCurrencyUI"));
         Assert.Equal(CarClass.CAR_CLASS.ONE, recipe.CarClass);
-        ScreenManager.Instance.ClosePopup("StoreCurrencyUI");
-        EngineLoop.RunSeconds(1);
+        Play.Run("tap StoreCurrencyUI/CloseButton");
+        Play.Run("wait 1");
 
         Profile.Instance.AddSoftCurrency(20000);
-        Tap("PerformanceUpgradeUI/FadePanels/Prestige_btn");
-        Tap("PrestigeUI/ButtonCancel");
-        Tap("ConfirmationUI/ButtonOk");
-        EngineLoop.RunSeconds(2);
+        Promote();
         Assert.Equal(soft, Profile.Instance.SoftCurrency);
         Assert.Equal(CarClass.CAR_CLASS.TWO, recipe.CarClass);
         Assert.Equal("car_attribute_dodge_challenger_srt8", recipe.PrestigeCar);

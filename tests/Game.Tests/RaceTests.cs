@@ -1,12 +1,13 @@
 using System;
 using System.Collections;
+using System.Linq;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J13/J14/J15/J20/J22: drag, drift, heist, warehouse, lap and speed-trap races run by the master sequence from the map,
-// to the results and back to the garage; online races against another account's car. J27/J28: test track races and the
-// tournament's prizes.
+// J12/J13/J14/J15/J20/J22/J37: the map; drag, drift, heist, warehouse, lap and speed-trap races run by the master sequence
+// from it, to the results and back to the garage; online races against another account's car; the class unlock. J27/J28:
+// test track races and the tournament's prizes.
 public class RaceTests
 {
     const string Race = "e_story_01";
@@ -58,15 +59,34 @@ public class RaceTests
         return paid;
     }
 
-    // The results pay the race's reward and the skill bonuses the HUD showed: the perfect launch and each perfect or
-    // great shift.
+    // J12: the garage's Next shows class 1's races on the map, the race info following the icon picked; the race picked
+    // runs for a unit of fuel. The results pay the race's reward and the skill bonuses the HUD showed: the perfect
+    // launch and each perfect or great shift.
     [Fact]
     public void LaunchingOnGoAndShiftingOnTimeWinsAndPaysTheRaceRewardAndSkillBonuses()
     {
         Play.EnterGarage();
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
-        Play.PickOnMap(Race);
+        Assert.NotNull(Program.FindActive("LOCATOR_MAP/Map/e_ladder/MapIcon/Title"));
+        Assert.Null(Program.FindActive("LOCATOR_MAP/Map/d_story_01/MapIcon/Title"));
+        Assert.Equal(RaceDB.GetRaceDB(Race).title, Play.Label("MapUI/RaceInfo/Description"));
+        Play.Run("tap LOCATOR_MAP/Map/e_ladder/MapIcon");
+        Play.Run("wait 2");
+        Assert.Equal(RaceDB.GetRaceDB("e_drag_ladder_01").title, Play.Label("MapUI/RaceInfo/Description"));
+        int fuel = Profile.Instance.Energy;
+        Play.Run("tap LOCATOR_MAP/Map/" + Race + "/MapIcon");
+        Play.Run("wait 2");
+        Play.Run("tap MapUI/RaceInfo/Race_btn");
+        Play.Run("frames 30");
+        Assert.Equal(fuel - 1, Profile.Instance.Energy);
+        // J19/J18: the track loads behind the loading screen and its tip; the race's story popup greets the player.
+        Assert.Contains(Play.Label("LoadingUI/Label_Tip"), Enumerable.Range(0, 45).Select(i => EB.Localizer.GetString("ID_UI_TIP_" + i.ToString("00"))));
+        const string Story = "StoryPopupUI/StoryPopupSmallItem(Clone)/AnchorLeft/DialogueAnchor/Dialogue/Text";
+        Play.WaitFor(() => Program.FindActive(Story) != null && Play.Shown(Story) != "", 10);
+        Assert.Equal(EB.Localizer.Format("ID_UI_STORY_E_STORY_01_SA", "Racer"), Play.Shown(Story));
+        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
+        Assert.Equal(Race, RaceManager.Instance.RaceData.raceID);
         Play.Drive();
 
         Assert.Equal(PlayerController.START_SHIFT_QUALITY.PERFECT, RaceManager.Instance.LocalPlayerController.StartShiftQuality);
@@ -98,10 +118,10 @@ public class RaceTests
 
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 3");
-        Assert.Contains("drag races", Program.FindActive("UserGuideUpgradeUI/LabelDesc").GetComponent<UILabel>().text);
+        Assert.Contains("drag races", Play.Label("UserGuideUpgradeUI/LabelDesc"));
         Play.Run("tap UserGuideUpgradeUI/ButtonOk");
         Play.Run("wait 2");
-        Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Program.FindActive("PerformanceUpgradeUI/TopInfo/LabelTitle").GetComponent<UILabel>().text);
+        Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Play.Label("PerformanceUpgradeUI/TopInfo/LabelTitle"));
     }
 
     // J14: the story's drift race. The first corner is drifted as its entrance lights up and let go as the car
@@ -158,7 +178,7 @@ public class RaceTests
         Assert.Equal(Color.red, Program.FindActive("HudUI/TopBar_Heist/Progress/Gate1").GetComponent<UISprite>().color);
         Play.WaitFor(() => Program.FindActive("PreResultsUI") != null, 10);
         Play.Run("frames 1");
-        Assert.Equal("ID_UI_PRERESULT_HEIST_LOSE", Program.FindActive("PreResultsUI/Message/Label").GetComponent<UILabel>().text);
+        Assert.Equal("ID_UI_PRERESULT_HEIST_LOSE", Play.Label("PreResultsUI/Message/Label"));
         Assert.False(RaceManager.Instance.HasPlayerWon());
     }
 
@@ -176,7 +196,7 @@ public class RaceTests
         Assert.False(RaceManager.Instance.HasPlayerWon());
         Play.WaitFor(() => Program.FindActive("PreResultsUI") != null, 10);
         Play.Run("frames 1");
-        Assert.Equal("ID_UI_PRERESULT_WH_LOSE", Program.FindActive("PreResultsUI/Message/Result_Label").GetComponent<UILabel>().text);
+        Assert.Equal("ID_UI_PRERESULT_WH_LOSE", Play.Label("PreResultsUI/Message/Result_Label"));
     }
 
     // A lap race ends on the lap line after its last lap, lost when the race took longer than the last lap's time.
@@ -209,7 +229,7 @@ public class RaceTests
         Assert.False(RaceManager.Instance.HasPlayerWon());
         Play.WaitFor(() => Program.FindActive("ResultsUI/LabelPlayerVal") != null, 30);
         Play.Run("frames 1");
-        Assert.Equal(Mathf.Round(speed).ToString(), Program.FindActive("ResultsUI/LabelPlayerVal").GetComponent<UILabel>().text);
+        Assert.Equal(Mathf.Round(speed).ToString(), Play.Label("ResultsUI/LabelPlayerVal"));
     }
 
     // After a race the garage goes on to the map by itself; the race picked there is the one that runs and pays.
@@ -239,7 +259,7 @@ public class RaceTests
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
         Play.PickOnMap(Race);
-        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO", 10);
+        Play.WaitFor(() => Play.Label("HudUI/Countdown/Label") == "ID_UI_HUD_FEEDBACK_GO", 10);
         Play.Run("tap HudUI/Launch_btn");
         PlayerController player = RaceManager.Instance.LocalPlayerController;
         CarController car = RaceManager.Instance.LocalCarController;
@@ -299,12 +319,12 @@ public class RaceTests
         Play.Run("wait 6");
         Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
         Play.Run("wait 2");
-        Assert.Equal(EB.Localizer.Format("ID_UI_MAP_ONLINE_BONUS", 40), Program.FindActive("MapUI/RaceInfo/RewardOnline/Bonus").GetComponent<UILabel>().text);
+        Assert.Equal(EB.Localizer.Format("ID_UI_MAP_ONLINE_BONUS", 40), Play.Label("MapUI/RaceInfo/RewardOnline/Bonus"));
         Play.PickOnMap("e_online_01");
         xp = Profile.Instance.XP;
         Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
         Play.Run("tap ResultsUI/Restart_btn");
-        Assert.Equal("1", Program.FindActive("StreakEndedUI/LabelStreakValue").GetComponent<UILabel>().text);
+        Assert.Equal("1", Play.Label("StreakEndedUI/LabelStreakValue"));
         Play.Run("tap StreakEndedUI/ButtonDecline");
         Assert.Equal(0, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
         Assert.Equal(12, Profile.Instance.XP - xp);
@@ -322,7 +342,7 @@ public class RaceTests
         int fuel = Profile.Instance.OnlineFuel;
         Play.Run("tap MapUI/RaceInfo/Race_btn");
         Play.Run("wait 2");
-        Assert.Equal(EB.Localizer.GetString("ID_UI_ERROR_ONLINE_RECIPE"), EB.Util.GetObjectExactMatch(ScreenManager.Instance.GetPopup("ErrorUI"), "LabelDesc").GetComponent<UILabel>().text);
+        Assert.Equal(EB.Localizer.GetString("ID_UI_ERROR_ONLINE_RECIPE"), Play.Label("ErrorUI/LabelDesc"));
         Assert.Equal(fuel, Profile.Instance.OnlineFuel);
     }
 
@@ -352,6 +372,18 @@ public class RaceTests
         Play.Run("wait 6");
         Assert.NotNull(Program.FindActive("MapUI"));
         Assert.False(ScreenManager.Instance.IsPopupOpen("ChooseCarUI"));
+
+        // J12: class 1's races refuse the class 2 car, before any fuel is spent.
+        int fuel = Profile.Instance.Energy;
+        Play.Run("tap MapUI/MapTopBarUI/PreviousClassButton");
+        Play.Run("wait 3");
+        Play.Run("tap LOCATOR_MAP/Map/e_ladder/MapIcon");
+        Play.Run("wait 2");
+        Play.Run("tap MapUI/RaceInfo/Race_btn");
+        Play.Run("wait 1");
+        Assert.Equal(EB.Localizer.Format("ID_UI_MAP_CAR_REQUIRED_DESC", 1), Play.Label("ConfirmationUI/LabelDesc"));
+        Assert.Equal(fuel, Profile.Instance.Energy);
+        Assert.True(ScreenManager.Instance.IsScreenOpen("MapUI"));
     }
 
     // A test track race counts toward the car's six trials and the running tournament: the results show the race's event
@@ -369,8 +401,8 @@ public class RaceTests
         Func<GameObject> won = () => Program.FindActive("TestTrackPayoutUI/MiddleBox/WonLabel");
         Play.WaitFor(() => won() != null && won().GetComponent<UILabel>().text != "", 60);
         Assert.NotNull(ScreenManager.Instance.GetScreen("ResultsUI").GetComponent<TestTrackResultsUI>());
-        Assert.Equal("+6", Program.FindActive("ResultsUI/BottomBox/LabelEPVal").GetComponent<UILabel>().text);
-        Assert.Equal("6", Program.FindActive("ResultsUI/BottomBox/LabelTotalEPVal").GetComponent<UILabel>().text);
+        Assert.Equal("+6", Play.Label("ResultsUI/BottomBox/LabelEPVal"));
+        Assert.Equal("6", Play.Label("ResultsUI/BottomBox/LabelTotalEPVal"));
         Assert.Equal(6, TournamentCarUseTracker.Instance.GetCarProgress(car));
         Assert.Equal("", TournamentCarUseTracker.Instance.GetPrizeForCarProgress(car, false));
 
@@ -398,19 +430,19 @@ public class RaceTests
             Server.DaysAhead = 7;
             Play.Run("tap GarageUI/TrayMenu_btn/Tray_menu/Tournment_btn/Tournment_icon");
             Play.Run("wait 1");
-            Assert.Contains("Test track trials", Program.FindActive("UI Root (2D)/WebView").GetComponent<UILabel>().text);
+            Assert.Contains("Test track trials", Play.Label("UI Root (2D)/WebView"));
             Play.Run("back");
             Play.Run("wait 1");
             Assert.Null(Program.FindActive("UI Root (2D)/WebView"));
             Assert.NotNull(Program.FindActive("GarageUI"));
             Assert.Equal("2", Hub.Instance.PrizesManager.Prizes[0].Reason);
             const string prize = "GarageUI/TrayMenu_btn/Tray_menu/Prize_btn/";
-            Assert.Equal("2", Program.FindActive(prize + "PrizeBadgeHolder/Badge_Label").GetComponent<UILabel>().text);
+            Assert.Equal("2", Play.Label(prize + "PrizeBadgeHolder/Badge_Label"));
             Assert.True(Program.FindActive(prize + "Prize_icon").GetComponent<Collider>().enabled);
 
             Play.Run("tap " + prize + "Prize_icon");
             Play.Run("wait 1");
-            Assert.Contains("Your prizes", Program.FindActive("UI Root (2D)/WebView").GetComponent<UILabel>().text);
+            Assert.Contains("Your prizes", Play.Label("UI Root (2D)/WebView"));
         }
         finally
         {

@@ -1,14 +1,8 @@
-using UnityEngine;
 using Xunit;
 
 // J25/J26: the race wars challenge against another player's car, and the boss pink-slip race.
 public class RaceWarsTests
 {
-    static string Label(string path)
-    {
-        return Program.FindActive(path).GetComponent<UILabel>().text;
-    }
-
     // Past e_story_06, the map's first-time flow brings up the challenge against the other player's car; won, the race
     // wars results show the streak and the event points the opponent was worth, and the server ranks the player.
     [Fact]
@@ -29,8 +23,8 @@ public class RaceWarsTests
         Play.WaitFor(() => Program.FindActive("ResultsUI/Slider/Next_btn") != null, 60);
         Assert.NotNull(Program.FindActive("ResultsUI").GetComponent<RaceWarsResultsUI>());
         Play.Run("wait 5");
-        Assert.Equal("1", Label("ResultsUI/Slider/StreakVal_Label"));
-        Assert.Equal(points.ToString(), Label("ResultsUI/Slider/TotalEvPointsVal_Label"));
+        Assert.Equal("1", Play.Label("ResultsUI/Slider/StreakVal_Label"));
+        Assert.Equal(points.ToString(), Play.Label("ResultsUI/Slider/TotalEvPointsVal_Label"));
         Assert.Equal(1, RaceWarsManager.Instance.PlayerInfo.rank);
         Play.Run("tap ResultsUI/Slider/Next_btn");
         Play.Run("wait 3");
@@ -57,7 +51,7 @@ public class RaceWarsTests
         Play.Run("tap MapUI/RaceInfo/Race_btn");
         Play.Run("wait 2");
         string boss = RaceDB.GetRaceDB("d_boss_pink_slip_01").AiCarPrefabName;
-        Assert.Equal(CarDB.GetCarMetaData(boss).friendlyName, Label("PinkSlipUI/LabelCarName"));
+        Assert.Equal(CarDB.GetCarMetaData(boss).friendlyName, Play.Label("PinkSlipUI/LabelCarName"));
         Play.Run("tap PinkSlipUI/ButtonYes/Background");
         Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
         Assert.Equal(boss, RaceManager.Instance.AiCarRecipe.Name);

@@ -1,38 +1,25 @@
-using System;
-using System.IO;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J42-J45: the garage's game-service, challenges, Facebook and camera buttons for a signed-in guest.
+// J42-J45: the garage's challenges inbox, Facebook and camera buttons for a signed-in guest.
 public class SocialTests
 {
-    static void Tap(string path)
-    {
-        UICamera.Tap(Program.FindActive(path));
-        EngineLoop.RunFrames(3);
-    }
-
-    // A new guest, through the terms, the splash and the name prompt into the garage.
-    static void EnterGarage()
-    {
-        Play.ToGarage();
-        Assert.True(ScreenManager.Instance.IsScreenOpen("GarageUI"));
-    }
-
     // The inbox of a player with no challenges shows its no-challenges label. A second device's new player, whose
     // friend the first player is, is offered to challenge friends on the first upgrade; the challenge sent is in the
     // first player's inbox when that device plays again.
     [Fact]
     public void AChallengeSentFromAnotherAccountIsInTheInbox()
     {
-        EnterGarage();
+        Play.EnterGarage();
         string first = Hub.Instance.LoginManager.LocalUserId.Value.ToString();
-        Tap("GarageUI/Inbox_btn");
+        Play.Run("tap GarageUI/Inbox_btn");
+        Play.Run("frames 3");
         Assert.NotNull(Program.FindActive("GameCenterChallengeActiveChallengesUI/LabelNoChallenges"));
         Assert.Equal(0, Program.FindActive("GameCenterChallengeActiveChallengesUI/Grid").transform.childCount);
-        Tap("GameCenterChallengeActiveChallengesUI/ButtonOK/Background");
-        Assert.False(ScreenManager.Instance.IsPopupOpen("GameCenterChallengeActiveChallengesUI"));
+        Play.Run("tap GameCenterChallengeActiveChallengesUI/ButtonOK/Background");
+        Play.Run("frames 3");
+        Assert.Null(Program.FindActive("GameCenterChallengeActiveChallengesUI"));
 
         Play.ToGarage(false, true, 10);
         foreach (string step in new[] { "GarageUI/Parts_btn/Background", "PerformanceUpgradeUI/FadePanels/Purchase/Free_btn" })
@@ -44,57 +31,50 @@ public class SocialTests
         Play.Run("tap GameCenterChallengeSelectFriendsUI/Grid/GameCenterChallengeFriendItem(Clone)");
         Play.Run("tap GameCenterChallengeSelectFriendsUI/ButtonChallenge/Background");
         Play.Run("wait 1");
-        Assert.False(ScreenManager.Instance.IsPopupOpen("GameCenterChallengeSelectFriendsUI"));
+        Assert.Null(Program.FindActive("GameCenterChallengeSelectFriendsUI"));
 
-        EngineLoop.Reset();
+        // The first device again, which remembers its player.
         PlayerPrefs.DeleteAll();
         PlayerPrefs.SetString("sparx-user", first);
-        EngineLoop.LoadLevel("boot");
-        Play.Run("wait 3");
+        Play.Relaunch();
         Play.Run("tap SplashUI/Continue_btn");
         Play.Run("wait 3");
-        Tap("GarageUI/Inbox_btn");
+        Play.ClosePopups();
+        Play.Run("tap GarageUI/Inbox_btn");
+        Play.Run("frames 3");
         Assert.Null(Program.FindActive("GameCenterChallengeActiveChallengesUI/LabelNoChallenges"));
-        Assert.Equal("First upgrade", Program.FindActive("GameCenterChallengeActiveChallengesUI/Grid/GameCenterChallengeChallengerItem(Clone)/LabelTitle").GetComponent<UILabel>().text);
+        const string Item = "GameCenterChallengeActiveChallengesUI/Grid/GameCenterChallengeChallengerItem(Clone)/";
+        Assert.Equal("First upgrade", Play.Label(Item + "LabelTitle"));
         Assert.Equal(EB.Localizer.Format("ID_UI_GAMECENTERCHALLENGE_SCORE_CHALLENGER_DESC", "Racer", EB.Localizer.GetString("ID_UI_GAMECENTERCHALLENGE_DEFAULT_MSG_ACHIEVEMENT")),
-            Program.FindActive("GameCenterChallengeActiveChallengesUI/Grid/GameCenterChallengeChallengerItem(Clone)/LabelDesc").GetComponent<UILabel>().processedText);
+            Play.Shown(Item + "LabelDesc"));
     }
 
-    // Facebook signs the local player in and links the same account; the game signs in again and returns to the garage.
+    // Facebook signs the local player in and links the same account; the game signs in again and returns to the
+    // garage. Then photo mode: the share composes the photo into the share screen; the post answers as a Facebook
+    // without network does, with the game's Facebook error.
     [Fact]
-    public void FacebookConnectLinksTheAccount()
+    public void FacebookConnectLinksTheAccountAndAPhotoShareShowsTheFacebookError()
     {
-        EnterGarage();
+        Play.EnterGarage();
         string id = Hub.Instance.LoginManager.LocalUserId.Value.ToString();
         int hard = Profile.Instance.HardCurrency;
 
-        Tap("GarageUI/Facebook_btn");
-        Play.Until(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"));
-        EngineLoop.RunSeconds(2);
-
+        Play.Run("tap GarageUI/Facebook_btn");
+        Play.WaitFor(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"), 30);
+        Play.Run("wait 2");
         Assert.NotEqual(string.Empty, Hub.Instance.LoginManager.LocalUser.FacebookId);
         Assert.Equal(id, Hub.Instance.LoginManager.LocalUserId.Value.ToString());
         Assert.Equal(hard, Profile.Instance.HardCurrency);
         Assert.Null(Program.FindActive("BlockingOperationUI"));
-    }
 
-    // Photo mode after Facebook connect: the share composes the photo into the share screen; the post answers
-    // as a Facebook without network does, with the game's Facebook error.
-    [Fact]
-    public void PhotoShareShowsTheFacebookError()
-    {
-        EnterGarage();
-        Tap("GarageUI/Facebook_btn");
-        Play.Until(() => Hub.Instance.FacebookManager.IsLoggedIn && ScreenManager.Instance.IsScreenOpen("GarageUI"));
-        EngineLoop.RunSeconds(2);
-
-        Tap("GarageUI/Camera_btn");
-        Tap("CameraUI/ButtonShare");
-        Play.Until(() => ScreenManager.Instance.IsScreenOpen("PhotoShareUI"));
+        Play.Run("tap GarageUI/Camera_btn");
+        Play.Run("frames 3");
+        Play.Run("tap CameraUI/ButtonShare");
+        Play.Run("wait 1");
         Assert.NotNull(Program.FindActive("PhotoShareUI/Texture").GetComponent<UITexture>().mainTexture);
-
-        Assert.True(Program.Run("type PhotoShareUI/Input my car", TextWriter.Null));
-        Tap("PhotoShareUI/ButtonShare");
+        Play.Run("type PhotoShareUI/Input my car");
+        Play.Run("tap PhotoShareUI/ButtonShare");
+        Play.Run("frames 3");
         Assert.Contains(EB.Localizer.GetString("ID_SPARX_ERROR_FACEBOOK"), Program.DescribeScreen());
         Assert.True(ScreenManager.Instance.IsScreenOpen("PhotoShareUI"));
     }

@@ -1,81 +1,66 @@
 using EB.Sparx;
-using UnityEngine;
 using Xunit;
 
+// J24/J23: the store from the top bar's add button, the fuel screen from the top bar's fuel gauge.
 public class StoreTests
 {
-    // Boots and signs in as a guest, as the login screens' guest choice does.
-    static void LogIn()
-    {
-        EngineLoop.Reset();
-        Server.Reset();
-        Program.Start();
-        for (int i = 0; i < 600 && !ScreenManager.Instance.IsPopupOpen("LoginTosUI"); i++)
-        {
-            EngineLoop.Frame();
-        }
-        Hub.Instance.LoginManager.LoginGuest();
-        EngineLoop.RunSeconds(5);
-        Assert.Equal(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
-    }
-
-    static void Tap(GameObject root, string name)
-    {
-        UICamera.Tap(EB.Util.GetObjectExactMatch(root, name));
-        EngineLoop.RunSeconds(1);
-    }
-
-    static void TapOk(string popup)
-    {
-        Tap(ScreenManager.Instance.GetPopup(popup), "ButtonOk");
-    }
-
     [Fact]
     public void CurrencyPackIsRefusedUnpaidAndCreditedOnceTheStorePays()
     {
-        LogIn();
+        Play.EnterGarage();
         int hard = Profile.Instance.HardCurrency;
-        GameObject store = ScreenManager.Instance.OpenPopup("StoreCurrencyUI", true);
-        EngineLoop.RunSeconds(1);
-        const string pack = "[1] CurrencyOffer - 110 for '$4.99'";
+        Play.Run("tap TopBarUI/AddButton/Background");
+        Play.Run("wait 1");
+        const string Pack = "tap StoreCurrencyUI/Grid/[1] CurrencyOffer - 110 for '$4.99'";
 
-        Tap(store, pack);
-        Assert.True(ScreenManager.Instance.IsPopupOpen("ErrorUI"));
+        Play.Run(Pack);
+        Play.Run("wait 1");
+        Assert.NotNull(Program.FindActive("ErrorUI"));
         Assert.Equal(hard, Profile.Instance.HardCurrency);
-        Tap(ScreenManager.Instance.GetPopup("ErrorUI"), "Background");
+        Play.Run("tap ErrorUI/ButtonOk/Background");
+        Play.Run("wait 1");
 
         Server.PayNextPurchase();
-        Tap(store, pack);
+        Play.Run(Pack);
+        Play.Run("wait 1");
         Assert.Equal(hard + 110, Profile.Instance.HardCurrency);
-        Assert.Equal((hard + 110).ToString(), EB.Util.GetObjectExactMatch(store, "LabelCoinsHard").GetComponent<UILabel>().text);
-        Assert.True(ScreenManager.Instance.IsPopupOpen("PurchaseConfirmUI"));
+        Assert.Equal((hard + 110).ToString(), Play.Label("StoreCurrencyUI/LabelCoinsHard"));
+        Assert.NotNull(Program.FindActive("PurchaseConfirmUI"));
         Assert.False(ScreenManager.Instance.BlockingOperationUIIsOpen);
     }
 
+    // With the tank empty (as after a day's races), a refill too dear for the wallet sends the player to the store;
+    // one the wallet holds is paid and kept, and using it fills the tank.
     [Fact]
     public void FuelRefillIsBoughtWithCurrencyAndFillsTheTank()
     {
-        LogIn();
+        Play.EnterGarage();
         Profile.Instance.UseEnergy(Profile.Instance.Energy, "e_drag_ladder_01", false, false);
         int hard = Profile.Instance.HardCurrency;
-        GameObject fuel = ScreenManager.Instance.OpenScreen("FuelInventoryUI");
-        EngineLoop.RunSeconds(1);
         InventoryManager inventory = Hub.Instance.InventoryManager;
+        Play.Run("tap TopBarUI/LowerBarOnlineFuel/NosData");
+        Play.Run("wait 1");
 
-        Tap(EB.Util.GetObjectExactMatch(fuel, "Refill3"), "HardCur_btn");
-        TapOk("ConfirmationUI");
-        Assert.True(ScreenManager.Instance.IsPopupOpen("StoreCurrencyUI"));
+        Play.Run("tap FuelInventoryUI/RefillContainer/Refill3/HardCur_btn");
+        Play.Run("wait 1");
+        Play.Run("tap ConfirmationUI/ButtonOk");
+        Play.Run("wait 1");
+        Assert.NotNull(Program.FindActive("StoreCurrencyUI"));
         Assert.Equal(hard, Profile.Instance.HardCurrency);
         Assert.Equal(0, inventory.GetCount("fuel"));
-        Tap(ScreenManager.Instance.GetPopup("StoreCurrencyUI"), "CloseButton");
+        Play.Run("tap StoreCurrencyUI/CloseButton");
+        Play.Run("wait 1");
 
-        Tap(EB.Util.GetObjectExactMatch(fuel, "Refill1"), "HardCur_btn");
-        TapOk("ConfirmationUI");
+        Play.Run("tap FuelInventoryUI/RefillContainer/Refill1/HardCur_btn");
+        Play.Run("wait 1");
+        Play.Run("tap ConfirmationUI/ButtonOk");
+        Play.Run("wait 1");
         Assert.Equal(hard - 5, Profile.Instance.HardCurrency);
         Assert.Equal(1, inventory.GetCount("fuel"));
         Assert.Equal(0, Profile.Instance.Energy);
 
-        Tap(fuel, "Fuel");
+        Play.Run("tap FuelInventoryUI/InventoryDropDown/InventoryPvE/Fuel");
+        Play.Run("wait 1");
         Assert.Equal(Profile.Instance.EnergyMax, Profile.Instance.Energy);
         Assert.Equal(0, inventory.GetCount("fuel"));
     }

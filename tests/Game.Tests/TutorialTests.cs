@@ -1,14 +1,10 @@
-using UnityEngine;
 using Xunit;
 
 // J38: the tutorial's steps as TutorialManager numbers them, each shown where it takes place and done by what its
 // arrow points at.
 public class TutorialTests
 {
-    static string Message()
-    {
-        return Program.FindActive("TutorialUI(Clone)/Tutorial_Message/Dialogue/Dialogue_MSG").GetComponent<UILabel>().text;
-    }
+    const string Message = "TutorialUI(Clone)/Tutorial_Message/Dialogue/Dialogue_MSG";
 
     // A new player's first step is tutorial_01: a tap on the garage's welcome starts it; in the race the launch is
     // taught with its arrow, then shifting (the gear's arrow; the shifter comes on) and the nitrous.
@@ -17,19 +13,19 @@ public class TutorialTests
     {
         Play.ToGarage();
         Assert.Equal(1, TutorialManager.Instance.CurrentTutorialId);
-        Assert.Contains("first race", Message());
+        Assert.Contains("first race", Play.Label(Message));
 
         Play.Run("tap TutorialUI(Clone)");
-        Play.Until(() => Program.FindActive("HudUI/TutorialUI(Clone)") != null);
+        Play.WaitFor(() => Program.FindActive("HudUI/TutorialUI(Clone)") != null, 30);
         Assert.Equal("tutorial_01", RaceManager.Instance.RaceData.raceID);
         Assert.NotNull(Program.FindActive("HudUI/TutorialUI(Clone)/Perfect_RPM_Arrow"));
-        Play.Until(() => Program.FindActive("HudUI/Countdown/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_GO");
+        Play.WaitFor(() => Play.Label("HudUI/Countdown/Label") == "ID_UI_HUD_FEEDBACK_GO", 30);
         Play.Run("tap HudUI/Launch_btn");
         Play.Run("wait 1");
         Assert.Equal(1, Profile.Instance.LastCompletedTutorialId);
         Assert.NotNull(Program.FindActive("HudUI/TutorialUI(Clone)/Gear_Arrow"));
 
-        Play.Until(() => Program.FindActive("HudUI/FeedbackSmall/Label").GetComponent<UILabel>().text == "ID_UI_HUD_FEEDBACK_SHIFT_NOW");
+        Play.WaitFor(() => Play.Label("HudUI/FeedbackSmall/Label") == "ID_UI_HUD_FEEDBACK_SHIFT_NOW", 30);
         Play.Run("tap HudUI/Shifter");
         Play.Run("wait 1");
         Assert.Equal(2, Profile.Instance.LastCompletedTutorialId);
@@ -46,13 +42,13 @@ public class TutorialTests
     {
         Play.ToGarage(tutorialDone: 4);
         Play.Run("tap TutorialUI(Clone)");
-        Play.Until(() => Program.FindActive("HudUI/Countdown/Label") != null);
+        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 30);
         Assert.Equal("tutorial_02", RaceManager.Instance.RaceData.raceID);
-        Play.Until(() => Program.FindActive("ResultsUI/Next_btn") != null);
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 30);
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 4");
         Assert.Equal(5, TutorialManager.Instance.CurrentTutorialId);
-        Assert.Equal("Try again!", Message());
+        Assert.Equal("Try again!", Play.Label(Message));
     }
 
     // From Parts on (steps 12 and 13 skipped), each garage step's arrow points at what ends it, to the first race.
@@ -62,7 +58,7 @@ public class TutorialTests
     {
         Play.ToGarage(tutorialDone: 10);
         Assert.Equal(11, TutorialManager.Instance.CurrentTutorialId);
-        Assert.Contains("Tap Parts", Message());
+        Assert.Contains("Tap Parts", Play.Label(Message));
         Play.Run("tap GarageUI/Style_btn/Background");
         Play.Run("wait 2");
         Play.Run("tap TopBarUI/BackButton/Background");

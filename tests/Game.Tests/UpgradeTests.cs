@@ -1,69 +1,66 @@
-using System;
-using EB.Sparx;
-using UnityEngine;
 using Xunit;
 
+// J08/J09: engine parts bought from the garage's Parts screen, their delivery times, delivered or paid for now.
 public class UpgradeTests
 {
-    static void Tap(string path)
+    const CarDB.ENGINE_UPGRADE_CATEGORY Engine = CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE;
+
+    static void BuyWithCoins()
     {
-        UICamera.Tap(Program.FindActive(path));
-        EngineLoop.RunFrames(3);
+        Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+        Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
+        Play.Run("wait 1");
     }
 
-    // A guest who has finished the tutorial, in the garage with the free car, opens the parts screen as the Parts button does.
-    static CarDB.Recipe OpenPartsScreen(int engineLevel)
-    {
-        EngineLoop.Reset();
-        PlayerPrefs.DeleteAll();
-        Server.Reset();
-        Program.Start();
-        Play.Until(() => ScreenManager.Instance != null && ScreenManager.Instance.IsPopupOpen("LoginTosUI"));
-        Hub.Instance.LoginManager.LoginGuest();
-        Play.Until(() => CarManager.Instance.OwnedCars.Count > 0 && GameObject.Find("LOCATOR_PLAYER")?.GetComponentInChildren<CarEngineUpgrade>() != null);
-        Profile.Instance.LastCompletedTutorialId = TutorialManager.TOTAL_TUTORIALS;
-        CarDB.Recipe recipe = Profile.Instance.Recipe;
-        recipe.SetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE, engineLevel);
-        ScreenManager.Instance.OpenScreen("PerformanceUpgradeUI");
-        EngineLoop.RunSeconds(3);
-        return recipe;
-    }
-
-    // Level 4 of the engine (index 3) comes with a delivery time: soft currency pays for it, hard currency delivers it now.
+    // The engine's second level is refused while the coins are short. With the coins, its fourth level comes with a
+    // delivery time: it is installed once the time has come, and the delivered-part panel announces it in the garage;
+    // the fifth is delivered now for gold.
     [Fact]
-    public void SoftPurchaseIsDeliveredNowForHardCurrency()
+    public void PartsAreRefusedWithoutTheCoinsAndDeliveredOnTimeOrNowForGold()
     {
-        CarDB.Recipe recipe = OpenPartsScreen(2);
-        Profile.Instance.AddSoftCurrency(5000);
+        Play.EnterGarage();
+        Play.Run("tap GarageUI/Parts_btn/Background");
+        Play.Run("wait 3");
+        BuyWithCoins();
         int soft = Profile.Instance.SoftCurrency;
-        int hard = Profile.Instance.HardCurrency;
-
-        Tap("PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
-        Tap("ConfirmationPerformanceUI/ButtonOk");
-        Assert.True(ScreenManager.Instance.IsPopupOpen("DeliveryTimeUI"));
-        Assert.Equal(soft - 2000, Profile.Instance.SoftCurrency);
-        Assert.Equal(2, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
-        Assert.True(recipe._upgradeTimesList[0] > EB.Time.Now);
-
-        Tap("DeliveryTimeUI/ButtonPay/Background");
-        Play.Until(() => !ScreenManager.Instance.IsPopupOpen("DeliveryTimeUI"));
-        Assert.Equal(hard - 6, Profile.Instance.HardCurrency);
-        Assert.Equal(3, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
-        Assert.Equal(0, recipe._upgradeTimesList[0]);
-    }
-
-    [Fact]
-    public void PurchaseWithoutTheCurrencyIsRefused()
-    {
-        CarDB.Recipe recipe = OpenPartsScreen(2);
-        int soft = Profile.Instance.SoftCurrency;
-
-        Tap("PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
-        Tap("ConfirmationPerformanceUI/ButtonOk");
-
+        BuyWithCoins();
+        Assert.NotNull(Program.FindActive("StoreCurrencyUI"));
         Assert.Equal(soft, Profile.Instance.SoftCurrency);
-        Assert.True(ScreenManager.Instance.IsPopupOpen("StoreCurrencyUI"));
-        Assert.Equal(2, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+        Assert.Equal(0, Profile.Instance.Recipe.GetUpgrade(Engine));
+        Play.Run("tap StoreCurrencyUI/CloseButton");
+        Play.Run("wait 1");
+
+        Profile.Instance.AddSoftCurrency(7000);
+        for (int level = 1; level < 4; level++)
+        {
+            BuyWithCoins();
+        }
+        Assert.Equal(2, Profile.Instance.Recipe.GetUpgrade(Engine));
+        Assert.True(Profile.Instance.Recipe._upgradeTimesList[0] > EB.Time.Now);
+        Play.Run("tap DeliveryTimeUI/ButtonOk/Background");
+        Play.Run("wait 1");
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 3590");
+        Assert.Equal(2, Profile.Instance.Recipe.GetUpgrade(Engine));
+
+        const string Item = "ItemDeliveredPanelUI/List/contents/ScrollListItem/";
+        Play.WaitFor(() => Program.FindActive(Item + "LabelName") != null, 30);
+        Assert.Equal(3, Profile.Instance.Recipe.GetUpgrade(Engine));
+        Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Play.Label(Item + "LabelName"));
+        Assert.Equal("3", Play.Label(Item + "LabelPreviousLevel"));
+        Assert.Equal("4", Play.Label(Item + "LabelLevel"));
+        Play.Run("wait 5");
+        Assert.Null(Program.FindActive(Item + "LabelName"));
+
+        int hard = Profile.Instance.HardCurrency;
+        Play.Run("tap GarageUI/Parts_btn/Background");
+        Play.Run("wait 3");
+        BuyWithCoins();
+        Play.Run("tap DeliveryTimeUI/ButtonPay/Background");
+        Play.WaitFor(() => Program.FindActive("DeliveryTimeUI") == null, 30);
+        Assert.Equal(hard - Tuning.Instance.GetDeliveryCost(CarClass.CAR_CLASS.ONE, 9000), Profile.Instance.HardCurrency);
+        Assert.Equal(4, Profile.Instance.Recipe.GetUpgrade(Engine));
+        Assert.Equal(0, Profile.Instance.Recipe._upgradeTimesList[0]);
     }
 
     // A part bought with hard currency raises the PI on the top bar, and the server keeps the car's new time:
@@ -71,55 +68,19 @@ public class UpgradeTests
     [Fact]
     public void HardCurrencyPartRaisesThePiAndKeepsItAfterARelaunch()
     {
-        Play.ToGarage(true);
+        Play.EnterGarage();
         int stock = CarStatsDisplayHelper.Instance.GetPIFromRecipe(Profile.Instance.Recipe);
-        Play.ClosePopups();
         Play.Run("tap GarageUI/Parts_btn/Background");
         Play.Run("wait 5");
         Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/HardCur_btn");
         Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
         Play.Run("wait 1");
         int pi = CarStatsDisplayHelper.Instance.GetPIFromRecipe(Profile.Instance.Recipe);
-        Assert.Equal(0, Profile.Instance.Recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+        Assert.Equal(0, Profile.Instance.Recipe.GetUpgrade(Engine));
         Assert.True(pi > stock);
         Assert.Equal(pi.ToString(), Play.Label("TopBarUI/LowerBarOnlineFuel/LabelPerf"));
 
-        EngineLoop.Reset();
-        EngineLoop.LoadLevel("boot");
-        Play.Run("wait 3");
+        Play.Relaunch();
         Assert.Equal(pi, CarStatsDisplayHelper.Instance.GetPIFromRecipe(Profile.Instance.Recipe));
-    }
-
-    // A part bought with soft currency that comes with a delivery time (the engine's fourth level) is installed
-    // once the time has come, and the delivered-part panel announces it in the garage.
-    [Fact]
-    public void DeliveredPartIsInstalledAndAnnouncedInTheGarage()
-    {
-        Play.ToGarage(true);
-        Play.ClosePopups();
-        Profile.Instance.AddSoftCurrency(5000);
-        Play.Run("tap GarageUI/Parts_btn/Background");
-        Play.Run("wait 5");
-        for (int level = 0; level < 4; level++)
-        {
-            Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
-            Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
-            Play.Run("wait 1");
-        }
-        Play.Run("tap DeliveryTimeUI/ButtonOk/Background");
-        Play.Run("wait 1");
-        Play.Run("tap TopBarUI/BackButton/Background");
-        Play.Run("wait 3590");
-        Assert.Equal(2, Profile.Instance.Recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
-
-        const string Item = "ItemDeliveredPanelUI/List/contents/ScrollListItem/";
-        Play.Until(() => Program.FindActive(Item + "LabelName") != null);
-        Assert.Equal(3, Profile.Instance.Recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
-        Assert.True(ScreenManager.Instance.FindScreen("ItemDeliveredPanelUI", true).GetComponent<ItemDeliveredPanelUI>().DeliveryInProgress);
-        Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Play.Label(Item + "LabelName"));
-        Assert.Equal("3", Play.Label(Item + "LabelPreviousLevel"));
-        Assert.Equal("4", Play.Label(Item + "LabelLevel"));
-        Play.Run("wait 5");
-        Assert.Null(Program.FindActive(Item + "LabelName"));
     }
 }

@@ -1,67 +1,65 @@
-using System.IO;
-using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J05/J06 the active car in the garage; J11 paint bought from the style screen.
+// J11: paint, rims and a spoiler bought from the garage's Style screen.
 public class VisualTests
 {
-    readonly StringWriter _output = new StringWriter();
+    const string List = "VisualUpgradeUI/ScrollListPanel(Clone)/contents/ScrollListItem";
 
-    void Run(string line)
+    // A new guest past the tutorial in the garage, on the Style screen.
+    static void OpenStyle()
     {
-        Assert.True(Program.Run(line, _output));
+        Play.EnterGarage();
+        Play.Run("tap GarageUI/Style_btn/Background");
+        Play.Run("wait 2");
     }
 
-    static GameObject PlayerCar()
+    // In the open category, the tile of the given item.
+    static void Choose(string name)
     {
-        return GameObject.Find("LOCATOR_PLAYER").GetComponentInChildren<CarEngine>().gameObject;
-    }
-
-    void LogIn()
-    {
-        Play.AcceptTerms();
-    }
-
-    // Garage Style button, the Paint category, then the paint's tile.
-    void ChoosePaint(string paint)
-    {
-        ScreenManager.Instance.OpenScreen("GarageUI");
-        Run("wait 1");
-        Run("tap GarageUI/Style_btn/Background");
-        Run("wait 1");
-        Run("tap VisualUpgradeUI/ScrollListPanel(Clone)/contents/ScrollListItem");
-        Run("wait 1");
+        int n = 1;
         foreach (Transform item in Program.FindActive("VisualUpgradeUI/ScrollListPanel(Clone)/contents").transform)
         {
-            if (item.GetComponent<ScrollListItemVisualUpgrade>().VisualUpgradeMetadata.visualUpgradeName == paint)
+            if (item.GetComponent<ScrollListItemVisualUpgrade>().VisualUpgradeMetadata.visualUpgradeName == name)
             {
-                UICamera.Tap(item.gameObject);
+                break;
             }
+            n++;
         }
-        Run("wait 1");
+        Play.Run("tap " + List + "#" + n);
+        Play.Run("wait 1");
     }
 
-    [Fact]
-    public void GarageShowsTheActiveCar()
+    static void Buy(string button)
     {
-        LogIn();
-
-        Assert.Equal(Profile.Instance.Recipe.Name + "(Clone)", PlayerCar().name);
-        Assert.NotNull(PlayerCar().GetComponent<CarCreator>().Composite);
+        Play.Run("tap VisualUpgradeUI/Right/" + button);
+        Play.Run("tap ConfirmationUI/ButtonOk");
+        Play.Run("wait 2");
     }
 
+    // A paint dearer than the coins sends the player to the store and leaves the car as it was; one bought with gold
+    // is paid and put on the car.
     [Fact]
-    public void PaintBoughtWithHardCurrencyIsPaidAndPutOnTheCar()
+    public void PaintBeyondTheWalletIsRefusedAndPaintBoughtWithGoldIsPutOnTheCar()
     {
-        LogIn();
+        OpenStyle();
+        int soft = Profile.Instance.SoftCurrency;
         int hard = Profile.Instance.HardCurrency;
-        ChoosePaint("vu_paint_red");
+        int stock = Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY);
+        Play.Run("tap " + List);
+        Play.Run("wait 1");
 
-        Run("tap VisualUpgradeUI/Right/HardCur_btn");
-        Run("tap ConfirmationUI/ButtonOk");
-        Run("wait 1");
+        Choose("vu_paint_black");
+        Buy("SoftCur_btn");
+        Assert.True(CarDB.GetVisualUpgradeMetaData(EB.Hash.StringHash("vu_paint_black")).visualUpgradeSoftCurrency > soft);
+        Assert.Equal(soft, Profile.Instance.SoftCurrency);
+        Assert.Equal(stock, Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY));
+        Assert.NotNull(Program.FindActive("StoreCurrencyUI"));
+        Play.Run("tap StoreCurrencyUI/CloseButton");
+        Play.Run("wait 1");
 
+        Choose("vu_paint_red");
+        Buy("HardCur_btn");
         CarDB.VisualUpgradeMetaData red = CarDB.GetVisualUpgradeMetaData(EB.Hash.StringHash("vu_paint_red"));
         Assert.Equal(hard - (int)red.visualUpgradeHardCurrency, Profile.Instance.HardCurrency);
         Assert.Equal(red.Hash, Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY));
@@ -69,34 +67,12 @@ public class VisualTests
         Assert.StartsWith("carpaint_red", Program.FindActive("Body_mesh").GetComponent<MeshRenderer>().sharedMaterial.name);
     }
 
-    [Fact]
-    public void PaintCostingMoreThanTheWalletIsRefused()
-    {
-        LogIn();
-        int soft = Profile.Instance.SoftCurrency;
-        int stock = Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY);
-        ChoosePaint("vu_paint_black");
-
-        Run("tap VisualUpgradeUI/Right/SoftCur_btn");
-        Run("tap ConfirmationUI/ButtonOk");
-        Run("wait 1");
-
-        Assert.True(CarDB.GetVisualUpgradeMetaData(EB.Hash.StringHash("vu_paint_black")).visualUpgradeSoftCurrency > soft);
-        Assert.Equal(soft, Profile.Instance.SoftCurrency);
-        Assert.Equal(stock, Profile.Instance.Recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.BODY));
-        Assert.NotNull(Program.FindActive("StoreCurrencyUI"));
-    }
-
     // Rims bought in a paint from the rim paint bar, then a spoiler; the top bar's Back leaves each category for the list.
     [Fact]
     public void RimsInAPaintAndASpoilerAreFittedAndBackLeavesTheCategory()
     {
-        const string List = "VisualUpgradeUI/ScrollListPanel(Clone)/contents/ScrollListItem";
-        Play.ToGarage(true);
-        Play.ClosePopups();
+        OpenStyle();
         Profile.Instance.AddSoftCurrency(1000);
-        Play.Run("tap GarageUI/Style_btn/Background");
-        Play.Run("wait 2");
         // The category's tile, one of its items (and a rim paint), bought with soft currency, then Back.
         void Fit(params string[] taps)
         {
@@ -105,9 +81,7 @@ public class VisualTests
                 Play.Run("tap " + tap);
                 Play.Run("wait 2");
             }
-            Play.Run("tap VisualUpgradeUI/Right/SoftCur_btn");
-            Play.Run("tap ConfirmationUI/ButtonOk");
-            Play.Run("wait 2");
+            Buy("SoftCur_btn");
             Play.Run("tap TopBarUI/BackButton/Background");
             Play.Run("wait 2");
         }
