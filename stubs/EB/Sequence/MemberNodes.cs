@@ -61,15 +61,4 @@ namespace EB.Sequence.Nodes
             Out.Invoke();
         }
     }
-
-    // Call under its older name and entry, as the graph still uses it.
-    [MenuItem(Path = "Actions/Invoke")]
-    public class Invoke : Call
-    {
-        [Entry]
-        public void Call()
-        {
-            Run();
-        }
-    }
 }
