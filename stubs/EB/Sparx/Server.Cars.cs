@@ -6,13 +6,6 @@ namespace EB.Sparx
 {
     public static partial class Server
     {
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void AddCarHandlers()
-        {
-            Handlers["/cars/partUpgrade"] = PartUpgrade;
-            Handlers["/cars/prestige"] = PrestigeCar;
-        }
-
         // The car's stored recipe, or the one the game sends for a car the server has none for yet.
         private static Hashtable CarRecipe(ServerAccount account, Hashtable data, out ServerCar car)
         {

@@ -30,14 +30,6 @@ namespace EB.Sparx
             return Now() / 86400;
         }
 
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void AddGameHandlers()
-        {
-            Handlers["/loginrewards"] = GameLoginRewards;
-            Handlers["/flashsale"] = GameFlashSale;
-            Handlers["/flashsale/expire"] = GameExpireFlashSale;
-        }
-
         // Content of these handlers: Resources/ServerGameData.json.
         private static object GameContent(string key)
         {

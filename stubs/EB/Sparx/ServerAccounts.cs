@@ -175,6 +175,11 @@ namespace EB.Sparx
                 _paid--;
                 account.Hard += EB.Dot.Integer("value", offer, 0);
                 account.Revenue++;
+                // An offer that comes with items (the VIP club membership) gives them too.
+                foreach (DictionaryEntry item in EB.Dot.Object("items", offer, new Hashtable()))
+                {
+                    Give(account, (string)item.Key, Convert.ToInt32(item.Value));
+                }
                 return Wallet(data, account);
             }
             throw new ServerError("ID_SPARX_ERROR_NOT_FOUND");
