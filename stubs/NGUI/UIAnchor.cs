@@ -6,13 +6,8 @@ public partial class UIAnchor : MonoBehaviour
     public enum Side
     {
         BottomLeft,
-        Left,
         TopLeft,
-        Top,
         TopRight,
-        Right,
-        BottomRight,
-        Bottom,
         Center,
     }
 

@@ -7,7 +7,6 @@ public partial class UIDrawCall : MonoBehaviour
     {
         None,
         HardClip,
-        AlphaClip,
         SoftClip,
     }
 }

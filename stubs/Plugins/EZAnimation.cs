@@ -17,17 +17,6 @@ public abstract partial class EZAnimation
 
     public enum EASING_TYPE
     {
-        Linear,
-        QuadraticOut,
-        QuarticIn,
-        QuarticOut,
-        SinusoidalIn,
-        SinusoidalOut,
-        SinusoidalInOut,
-        ExponentialInOut,
-        BackIn,
-        BackOut,
-        BounceOut,
     }
 
     public delegate float Interpolator(float time, float start, float delta, float duration);

@@ -3,7 +3,6 @@ using UnityEngine;
 
 public enum ClosePosition
 {
-    TOP_LEFT,
     TOP_RIGHT,
 }
 

@@ -10,7 +10,6 @@ namespace UnityEngine
         internal byte[] _bytes = new byte[0];
 
         public string text => Encoding.UTF8.GetString(_bytes);
-        public byte[] bytes => _bytes;
     }
 
     public partial class Texture : Object
@@ -68,13 +67,11 @@ namespace UnityEngine
 
     public enum FilterMode
     {
-        Point,
         Bilinear
     }
 
     public enum TextureWrapMode
     {
-        Repeat,
         Clamp
     }
 
@@ -112,21 +109,11 @@ namespace UnityEngine
                 _pool.Add(temp);
             }
         }
-
-        public bool Create()
-        {
-            return true;
-        }
-
-        public void Release()
-        {
-        }
     }
 
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
         ARGBHalf = 2,
         RGB565 = 4,
         ARGB4444 = 5,
@@ -234,11 +221,6 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color color)
         {
             _props[propertyName] = color;
-        }
-
-        public float GetFloat(string propertyName)
-        {
-            return _props.TryGetValue(propertyName, out object v) && v is float f ? f : 0f;
         }
 
         public void SetFloat(string propertyName, float value)

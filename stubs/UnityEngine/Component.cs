@@ -1,6 +1,4 @@
 // Stand-in for Unity's engine (UnityEngine): Component and Behaviour.
-using System;
-
 namespace UnityEngine
 {
     public partial class Component : Object
@@ -37,7 +35,6 @@ namespace UnityEngine
         public Camera camera => GetComponent<Camera>();
         public Collider collider => GetComponent<Collider>();
         public Renderer renderer => GetComponent<Renderer>();
-        public Animation animation => GetComponent<Animation>();
         public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
         public AudioSource audio => GetComponent<AudioSource>();
@@ -45,16 +42,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return _gameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return _gameObject.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return _gameObject.GetComponents<T>();
         }
 
         public T GetComponentInChildren<T>()
@@ -83,11 +70,6 @@ namespace UnityEngine
             _gameObject.SendMessage(methodName, value);
         }
 
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            _gameObject.SendMessage(methodName, options);
-        }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             _gameObject.SendMessage(methodName, value, options);
@@ -113,19 +95,9 @@ namespace UnityEngine
             _gameObject.BroadcastMessage(methodName, parameter, options);
         }
 
-        public void SendMessageUpwards(string methodName)
-        {
-            _gameObject.SendMessageUpwards(methodName);
-        }
-
         public void SendMessageUpwards(string methodName, object value)
         {
             _gameObject.SendMessageUpwards(methodName, value);
-        }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            _gameObject.SendMessageUpwards(methodName, value, options);
         }
     }
 

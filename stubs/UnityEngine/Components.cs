@@ -30,12 +30,6 @@ namespace UnityEngine
             set { m_FarClip = value; }
         }
 
-        public float near
-        {
-            get { return m_NearClip; }
-            set { m_NearClip = value; }
-        }
-
         public float far
         {
             get { return m_FarClip; }
@@ -54,12 +48,6 @@ namespace UnityEngine
         [SerializeField] public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         [SerializeField] public DepthTextureMode depthTextureMode;
         public RenderTexture targetTexture { get; set; }
-
-        public bool orthographic
-        {
-            get { return isOrthoGraphic; }
-            set { isOrthoGraphic = value; }
-        }
 
         internal float aspect => Screen.width / (float)Screen.height;
 
@@ -184,7 +172,6 @@ namespace UnityEngine
             set { m_Enabled = value; }
         }
 
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
         public bool useLightProbes { get; set; }
         public Transform lightProbeAnchor { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
@@ -255,12 +242,6 @@ namespace UnityEngine
     public partial class MeshFilter : Component
     {
         [SerializeField] public Mesh sharedMesh;
-
-        public Mesh mesh
-        {
-            get { return sharedMesh; }
-            set { sharedMesh = value; }
-        }
     }
 
     public partial class Collider : Component
@@ -308,8 +289,6 @@ namespace UnityEngine
 
     public partial class SphereCollider : Collider
     {
-        [SerializeField] public Vector3 center;
-        [SerializeField] public float radius = 0.5f;
     }
 
     public partial class Rigidbody : Component
@@ -343,7 +322,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public partial class ParticleSystem : Component
@@ -367,11 +345,6 @@ namespace UnityEngine
             }
         }
 
-        public void Pause()
-        {
-            Pause(true);
-        }
-
         public void Pause(bool withChildren)
         {
             foreach (ParticleSystem p in Systems(withChildren))
@@ -391,10 +364,6 @@ namespace UnityEngine
             {
                 p._playing = p._paused = false;
             }
-        }
-
-        public void Clear()
-        {
         }
 
         ParticleSystem[] Systems(bool withChildren)

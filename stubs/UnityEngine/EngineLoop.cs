@@ -10,7 +10,6 @@ namespace UnityEngine
         static readonly List<GameObject> _objects = new List<GameObject>();
         static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         static readonly List<Object> _pendingDestroy = new List<Object>();
-        static readonly List<(Object obj, float time)> _timedDestroy = new List<(Object, float)>();
         static string _pendingLevel;
         static bool _inFrame;
 
@@ -87,14 +86,6 @@ namespace UnityEngine
                 Scheduler.Run(Scheduler.Wait.Frame);
                 Each("LateUpdate");
                 Scheduler.Run(Scheduler.Wait.EndOfFrame);
-                foreach (var t in _timedDestroy.ToArray())
-                {
-                    if (Time.time + 1e-4f >= t.time)
-                    {
-                        _timedDestroy.Remove(t);
-                        _pendingDestroy.Add(t.obj);
-                    }
-                }
                 while (_pendingDestroy.Count > 0)
                 {
                     Object o = _pendingDestroy[0];
@@ -136,7 +127,6 @@ namespace UnityEngine
             _inFrame = false;
             _pendingLevel = null;
             _pendingDestroy.Clear();
-            _timedDestroy.Clear();
             foreach (GameObject go in new List<GameObject>(RootObjects))
             {
                 DestroyNow(go);
@@ -252,11 +242,6 @@ namespace UnityEngine
             {
                 _pendingDestroy.Add(obj);
             }
-        }
-
-        internal static void DestroyLater(Object obj, float delay)
-        {
-            _timedDestroy.Add((obj, Time.time + delay));
         }
 
         static void DestroyNow(Object obj)

@@ -12,10 +12,6 @@ namespace UnityEngine
         internal bool _inScene;
         internal bool _dontDestroy;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, true)
         {
         }
@@ -85,8 +81,6 @@ namespace UnityEngine
         public Renderer renderer => GetComponent<Renderer>();
         public Animation animation => GetComponent<Animation>();
         public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
-        public Rigidbody rigidbody => GetComponent<Rigidbody>();
-        public AudioSource audio => GetComponent<AudioSource>();
 
         public T AddComponent<T>() where T : Component
         {
@@ -248,24 +242,9 @@ namespace UnityEngine
             Messages.Send(this, methodName, parameter, options, 1);
         }
 
-        public void SendMessageUpwards(string methodName)
-        {
-            Messages.Send(this, methodName, null, SendMessageOptions.RequireReceiver, -1);
-        }
-
         public void SendMessageUpwards(string methodName, object value)
         {
             Messages.Send(this, methodName, value, SendMessageOptions.RequireReceiver, -1);
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options)
-        {
-            Messages.Send(this, methodName, null, options, -1);
-        }
-
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            Messages.Send(this, methodName, value, options, -1);
         }
 
         public static GameObject Find(string name)

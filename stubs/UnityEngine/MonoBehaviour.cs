@@ -38,16 +38,6 @@ namespace UnityEngine
             Scheduler.Stop(this, c => c._methodName == methodName);
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Scheduler.Stop(this, c => c._routine == routine);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            Scheduler.Stop(this, c => c == routine);
-        }
-
         public void StopAllCoroutines()
         {
             Scheduler.Stop(this, c => true);
@@ -56,26 +46,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time)
         {
             Scheduler.AddInvoke(this, methodName, time, -1f);
-        }
-
-        public void CancelInvoke()
-        {
-            Scheduler.CancelInvoke(this, null);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            Scheduler.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return Scheduler.IsInvoking(this, null);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Scheduler.IsInvoking(this, methodName);
         }
 
 }

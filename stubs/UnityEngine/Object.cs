@@ -79,18 +79,6 @@ namespace UnityEngine
             EngineLoop.Destroy(obj, false);
         }
 
-        public static void Destroy(Object obj, float t)
-        {
-            if (t <= 0f)
-            {
-                EngineLoop.Destroy(obj, false);
-            }
-            else
-            {
-                EngineLoop.DestroyLater(obj, t);
-            }
-        }
-
         public static void DestroyImmediate(Object obj)
         {
             EngineLoop.Destroy(obj, true);
@@ -138,7 +126,6 @@ namespace UnityEngine
 
     public enum HideFlags
     {
-        None = 0,
         DontSave = 4,
         NotEditable = 8,
         HideAndDontSave = 13

@@ -174,11 +174,6 @@ namespace UnityEngine
             _invokes.RemoveAll(i => i.Cancelled);
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            return _invokes.Exists(i => !i.Cancelled && i.Owner == (object)owner && (name == null || i.Name == name));
-        }
-
         internal static void RunInvokes()
         {
             foreach (Invocation i in _invokes.ToArray())

@@ -16,22 +16,11 @@ namespace EB
         public static implicit operator int(SafeInt s) => s._masked ^ s._key;
         public static implicit operator SafeInt(int value) => new SafeInt(value);
         public static SafeInt operator ++(SafeInt s) => new SafeInt((int)s + 1);
-        public static SafeInt operator --(SafeInt s) => new SafeInt((int)s - 1);
         public override string ToString() => ((int)this).ToString();
     }
 
     public struct SafeFloat
     {
-        readonly SafeInt _bits;
-
-        public SafeFloat(float value)
-        {
-            _bits = System.BitConverter.SingleToInt32Bits(value);
-        }
-
-        public static implicit operator float(SafeFloat s) => System.BitConverter.Int32BitsToSingle(s._bits);
-        public static implicit operator SafeFloat(float value) => new SafeFloat(value);
-        public override string ToString() => ((float)this).ToString();
     }
 
     public struct SafeBool

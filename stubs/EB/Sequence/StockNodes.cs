@@ -71,23 +71,6 @@ namespace EB.Sequence.Nodes
         }
     }
 
-    [MenuItem(Path = "Actions/Log")]
-    public class Log : Runtime.Action
-    {
-        [Property]
-        public string Message = string.Empty;
-
-        [Trigger]
-        public Runtime.Trigger Out = new Runtime.Trigger();
-
-        [Entry]
-        public void Write()
-        {
-            EB.Debug.Log(Message);
-            Out.Invoke();
-        }
-    }
-
     // Holds a GameObject: the one assigned, else the active object named Name.
     [MenuItem(Path = "Variables/Game Object", VariableType = typeof(GameObject))]
     public class GameObjectVariable : Runtime.Variable

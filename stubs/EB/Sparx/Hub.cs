@@ -279,10 +279,6 @@ namespace EB.Sparx
 
     public interface AppiraterListener
     {
-        void OnDisplay();
-        void OnRated();
-        void OnDeclined();
-        void OnRemind();
     }
 
     public partial class Key

@@ -30,7 +30,6 @@ namespace EB.Sparx
         void OnLoggedIn();
         void OnLoginFailed(string error, bool silent, bool fatal);
         void OnDisconnected(string error);
-        void OnOfflineDataLoaded();
         void OnNewVersionRequired(string storeUrl);
     }
 

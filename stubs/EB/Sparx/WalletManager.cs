@@ -15,7 +15,6 @@ namespace EB.Sparx
         void OnOffersFetched();
         void OnOfferPurchaseFailed(string error);
         void OnOfferPurchaseSuceeded(EB.IAP.Item item);
-        void OnOfferPurchaseCanceled();
     }
 
     public partial class PayoutSale
