@@ -41,14 +41,10 @@ public partial class TweenAlpha : UITweener
 
     public static TweenAlpha Begin(GameObject go, float duration, float alpha)
     {
-        TweenAlpha comp = Begin<TweenAlpha>(go, duration);
-        comp.from = comp.alpha;
-        comp.to = alpha;
-        if (duration <= 0f)
+        return Begin<TweenAlpha>(go, duration, comp =>
         {
-            comp.Sample(1f, true);
-            comp.enabled = false;
-        }
-        return comp;
+            comp.from = comp.alpha;
+            comp.to = alpha;
+        });
     }
 }

@@ -30,14 +30,10 @@ public partial class TweenColor : UITweener
 
     public static TweenColor Begin(GameObject go, float duration, Color color)
     {
-        TweenColor comp = Begin<TweenColor>(go, duration);
-        comp.from = comp.color;
-        comp.to = color;
-        if (duration <= 0f)
+        return Begin<TweenColor>(go, duration, comp =>
         {
-            comp.Sample(1f, true);
-            comp.enabled = false;
-        }
-        return comp;
+            comp.from = comp.color;
+            comp.to = color;
+        });
     }
 }

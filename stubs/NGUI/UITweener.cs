@@ -173,4 +173,18 @@ public abstract partial class UITweener : MonoBehaviour
         comp.enabled = true;
         return comp;
     }
+
+    // Begin<T> for TweenAlpha and TweenColor: fromTo sets where the tween starts and ends; one of no duration is at
+    // its end at once.
+    protected static T Begin<T>(GameObject go, float duration, System.Action<T> fromTo) where T : UITweener
+    {
+        T comp = Begin<T>(go, duration);
+        fromTo(comp);
+        if (duration <= 0f)
+        {
+            comp.Sample(1f, true);
+            comp.enabled = false;
+        }
+        return comp;
+    }
 }

@@ -1,5 +1,6 @@
 // Replacement for EZ GUI's animation helpers: EZAnimation, the base of AnimatePosition/AnimateScale/AnimateRotation,
-// with its easing functions. Animations run on the simulated clock, driven by the EZAnimator object.
+// with its easing functions and their shared factories (EZAnimation<T>). Animations run on the simulated clock, driven
+// by the EZAnimator object.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -243,5 +244,34 @@ public abstract partial class EZAnimation
         }
         t -= 2.625f / 2.75f;
         return c * (7.5625f * t * t + 0.984375f) + b;
+    }
+}
+
+// The factories AnimatePosition, AnimateScale and AnimateRotation share: Do runs on the game clock; DoRT on the real
+// clock, so it runs on while the game is paused (timeScale 0).
+public abstract class EZAnimation<T> : EZAnimation where T : EZAnimation<T>, new()
+{
+    public static T Do(GameObject sub, ANIM_MODE mode, Vector3 dest, Interpolator interp, float duration, float delay = 0f,
+        EB.Action<EZAnimation> startDel = null, EB.Action<EZAnimation> del = null)
+    {
+        return Run(new T(), sub, mode, false, Vector3.zero, dest, interp, duration, delay, startDel, del, false);
+    }
+
+    public static T Do(GameObject sub, ANIM_MODE mode, Vector3 start, Vector3 dest, Interpolator interp, float duration,
+        float delay = 0f, EB.Action<EZAnimation> startDel = null, EB.Action<EZAnimation> del = null)
+    {
+        return Run(new T(), sub, mode, true, start, dest, interp, duration, delay, startDel, del, false);
+    }
+
+    public static T DoRT(GameObject sub, ANIM_MODE mode, Vector3 dest, Interpolator interp, float duration, float delay = 0f,
+        EB.Action<EZAnimation> startDel = null, EB.Action<EZAnimation> del = null)
+    {
+        return Run(new T(), sub, mode, false, Vector3.zero, dest, interp, duration, delay, startDel, del, true);
+    }
+
+    public static T DoRT(GameObject sub, ANIM_MODE mode, Vector3 start, Vector3 dest, Interpolator interp, float duration,
+        float delay = 0f, EB.Action<EZAnimation> startDel = null, EB.Action<EZAnimation> del = null)
+    {
+        return Run(new T(), sub, mode, true, start, dest, interp, duration, delay, startDel, del, true);
     }
 }
