@@ -327,7 +327,7 @@ namespace UnityEngine
         static void EndBehaviour(MonoBehaviour mb)
         {
             Scheduler.Stop(mb, c => true);
-            Scheduler.CancelInvoke(mb, null);
+            Scheduler.CancelInvoke(mb);
             if (mb._awoken)
             {
                 Messages.CallLifecycle(mb, "OnDestroy");

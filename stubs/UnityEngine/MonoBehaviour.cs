@@ -45,7 +45,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            Scheduler.AddInvoke(this, methodName, time, -1f);
+            Scheduler.AddInvoke(this, methodName, time);
         }
 
 }

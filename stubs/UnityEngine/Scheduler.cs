@@ -21,7 +21,6 @@ namespace UnityEngine
             public MonoBehaviour Owner;
             public string Name;
             public float Time;
-            public float Rate;
             public bool Cancelled;
         }
 
@@ -157,16 +156,16 @@ namespace UnityEngine
             }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string name, float delay, float rate)
+        internal static void AddInvoke(MonoBehaviour owner, string name, float delay)
         {
-            _invokes.Add(new Invocation { Owner = owner, Name = name, Time = Time.time + delay, Rate = rate });
+            _invokes.Add(new Invocation { Owner = owner, Name = name, Time = Time.time + delay });
         }
 
-        internal static void CancelInvoke(MonoBehaviour owner, string name)
+        internal static void CancelInvoke(MonoBehaviour owner)
         {
             foreach (Invocation i in _invokes)
             {
-                if (i.Owner == (object)owner && (name == null || i.Name == name))
+                if (i.Owner == (object)owner)
                 {
                     i.Cancelled = true;
                 }
@@ -182,14 +181,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (i.Rate > 0f)
-                {
-                    i.Time += i.Rate;
-                }
-                else
-                {
-                    i.Cancelled = true;
-                }
+                i.Cancelled = true;
                 if (i.Owner)
                 {
                     System.Reflection.MethodInfo m = Messages.FindMethod(i.Owner.GetType(), i.Name, null, false);
@@ -197,10 +189,6 @@ namespace UnityEngine
                     {
                         Messages.Call(i.Owner, m, null);
                     }
-                }
-                else
-                {
-                    i.Cancelled = true;
                 }
             }
             _invokes.RemoveAll(i => i.Cancelled);
