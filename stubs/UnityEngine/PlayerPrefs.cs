@@ -77,6 +77,7 @@ namespace UnityEngine
 
         public static void DeleteAll()
         {
+            _file = FilePath;
             _store = new Store();
             Save();
         }
