@@ -102,16 +102,12 @@ namespace EB.Sparx
             _paid++;
         }
 
-        // Test hook: forgets every account, the state file and this device's sign-in.
+        // Test hook: forgets every account (the state file, which the next request finds gone) and any purchase a test
+        // paid for but did not make.
         public static void Reset()
         {
-            _state = new ServerState();
             _paid = 0;
             File.Delete(StateFile);
-            foreach (string key in new[] { "sparx-user", "sparx-guest", "sparx-tos", "sparx-fb" })
-            {
-                PlayerPrefs.DeleteKey(key);
-            }
         }
 
         internal static Response Handle(Request request)
