@@ -34,6 +34,7 @@ public class CarEngine : MonoBehaviour
     private bool _raceStarted;
     private bool _throttle;
     private bool _braking;
+    private bool _cornerBraking;
     private bool _eBraking;
     private float _eBrakeMultiplier;
     private bool _forceSkidding;
@@ -110,7 +111,7 @@ public class CarEngine : MonoBehaviour
         _carSuspension = GetComponentInChildren<CarSuspension>();
         _carSuspension.Initialize();
         CarGear.PutInNeutral();
-        _raceStarted = _throttle = _braking = _eBraking = _forceSkidding = _additionalBraking = _turning = false;
+        _raceStarted = _throttle = _braking = _cornerBraking = _eBraking = _forceSkidding = _additionalBraking = _turning = false;
         _speed = _acceleration = _torque = _slipRatio = _clutchTimer = _shiftTimer = _carAngle = 0f;
         _rpm = _engineOn ? CarTorque.MinRPM : 0f;
         InitializeAngles();
@@ -171,7 +172,7 @@ public class CarEngine : MonoBehaviour
         _revved = false;
 
         // The rev limiter cuts the fuel at MaxRPM; engine braking still pulls.
-        _torque = _throttle && !(_allowRevLimiter && _rpm >= CarTorque.MaxRPM) ? CarTorque.GetTorqueInNm(_rpm) : 0f;
+        _torque = _throttle && !_cornerBraking && !(_allowRevLimiter && _rpm >= CarTorque.MaxRPM) ? CarTorque.GetTorqueInNm(_rpm) : 0f;
         float force = 0f;
         _tiresSkidding = _forceSkidding;
         if (driving)
@@ -189,7 +190,7 @@ public class CarEngine : MonoBehaviour
             _slipRatio = CarWheels.GetSlipRatio(Mathf.Abs(force));
         }
 
-        float resistance = (_braking ? CarBrake.BrakingForce : 0f)
+        float resistance = (_braking || _cornerBraking ? CarBrake.BrakingForce : 0f)
             + (_eBraking ? _eBrakeMultiplier * CarBrake.EBrakeForce : 0f)
             + (_additionalBraking ? AdditionalBrakingForceMultiplier * CarBrake._launchBrakingForce : 0f);
         float speed = Mathf.Max(0f, _speed + (force - resistance) / CarWeight.TotalWeightInKg * deltaTime);
@@ -279,6 +280,15 @@ public class CarEngine : MonoBehaviour
         _throttle = false;
         _braking = true;
     }
+
+    // A car that missed a drift corner's entry brakes with the throttle off while on (DriftCarController).
+    public void BrakeInCorner(bool on)
+    {
+        _cornerBraking = on;
+    }
+
+    // The fastest the tires hold the car in its turn without drifting.
+    public float CornerGripSpeed => Mathf.Sqrt(CarWheels.FrictionCoefficient * GRAVITY * Mathf.Abs(TurnRadius));
 
     public void ApplyEBrake(bool on, float multiplier)
     {

@@ -144,7 +144,7 @@ static class Play
             }
             each?.Invoke();
             return RaceManager.Instance.LocalPlayerController.RaceState == PlayerController.RACE_STATE.FINISHED;
-        }, 60);
+        }, 90);
     }
 
     // Class 1's story races up to the given one marked won, as a test sets up the races whose types can't all be played.

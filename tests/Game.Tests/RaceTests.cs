@@ -124,11 +124,12 @@ public class RaceTests
         Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Play.Label("PerformanceUpgradeUI/TopInfo/LabelTitle"));
     }
 
-    // J14: the story's drift race. The first corner is drifted as its entrance lights up and let go as the car
-    // comes out of the turn: a perfect entry and exit, a boost and a bonus; the second corner is left alone: a
-    // missed corner, no boost, no bonus.
+    // J14: the story's drift race. The first corner is left alone: a missed corner, no boost, no bonus, and the car
+    // brakes in it down to the speed its tires hold there; the second is drifted as its entrance lights up and let
+    // go as the car comes out of the turn: a perfect entry and exit, a boost and a bonus. The braking loses the race
+    // to the story's opponent.
     [Fact]
-    public void APerfectDriftExitEarnsABoostAndABonusThatAMissedCornerDoesNot()
+    public void AMissedCornerBrakesTheCarAndLosesWhereAPerfectDriftExitEarnsABoostAndABonus()
     {
         Play.EnterGarage();
         Profile.Instance.AddRaceWon("e_story_01");
@@ -138,15 +139,26 @@ public class RaceTests
         Play.PickOnMap(Race);
         Assert.Equal("e_story_03", RaceManager.Instance.RaceData.raceID);
         PlayerController player = RaceManager.Instance.LocalPlayerController;
+        CarEngine engine = RaceManager.Instance.LocalPlayerCarEngine;
         int corner = 0;
+        float slowest = float.MaxValue;
         Play.Drive(() =>
         {
-            if (corner == 0 && player.DriftState == PlayerController.DRIFT_STATE.ENTERING_HIGHLIGHTED_ZONE)
+            if (corner < 2 && player.DriftState == PlayerController.DRIFT_STATE.DRIFTING)
+            {
+                slowest = Mathf.Min(slowest, engine.Speed);
+                corner = 1;
+            }
+            else if (corner == 1)
+            {
+                corner++;
+            }
+            else if (corner == 2 && player.DriftState == PlayerController.DRIFT_STATE.ENTERING_HIGHLIGHTED_ZONE)
             {
                 Play.Run("press HudUI/EBrake");
                 corner++;
             }
-            else if (corner == 1 && player.DriftTotalTurnProgress > 85f)
+            else if (corner == 3 && player.DriftTotalTurnProgress > 85f)
             {
                 Play.Run("release HudUI/EBrake");
                 corner++;
@@ -156,8 +168,12 @@ public class RaceTests
         Assert.Equal(1, player.NumDriftPerfect);
         Assert.Equal(1, player.NumDriftBoost);
         Assert.Equal(2, player.DriftBonuses.Count);
-        Assert.True(System.Convert.ToSingle(player.DriftBonuses[0]) > 0f);
-        Assert.Equal(0f, System.Convert.ToSingle(player.DriftBonuses[1]));
+        Assert.Equal(0f, System.Convert.ToSingle(player.DriftBonuses[0]));
+        Assert.True(System.Convert.ToSingle(player.DriftBonuses[1]) > 0f);
+        Assert.True(slowest < engine.CornerGripSpeed + 1f);
+        Play.WaitFor(() => RaceManager.Instance.AiPlayerController.FinishTime > 0f, 10);
+        Assert.True(player.FinishTime > RaceManager.Instance.AiPlayerController.FinishTime);
+        Assert.False(RaceManager.Instance.HasPlayerWon());
     }
 
     // J15: the heist's gates have cumulative target times. Shifting far too early, the car reaches the first gate
