@@ -569,7 +569,7 @@ public partial class GameHud : MonoBehaviour
 			
 			UILabel opponent = Util.FindComponent<UILabel>(Util.GetObjectExactMatch(_topBar_Heist, "Opponent_Label_DLP"));
 			
-			User user = Hub.Instance.UserManager.GetUser(RaceWarsManager.Instance.CurrentOpponent.carRecord.ToHashtable() as Hashtable);
+			User user = RaceDB.GetRaceMode(Profile.Instance.CurrentRaceId) == RaceDB.RACE_MODE.RACE_WARS ? Hub.Instance.UserManager.GetUser(RaceWarsManager.Instance.CurrentOpponent.carRecord.ToHashtable() as Hashtable) : null;
 			if (user != null && user.HasName)
 			{
 				opponent.text = user.Name.ToUpper();

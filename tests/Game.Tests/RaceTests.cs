@@ -231,6 +231,29 @@ public class RaceTests
         Assert.False(RaceManager.Instance.HasPlayerWon());
     }
 
+    // The drift-lap race runs laps of the lap circuit's drift corners against the AI car, whose laps are counted as
+    // the player's; left undrifted, every corner brakes the player's car, the AI car finishes its laps first and the
+    // race is lost on the two cars' times.
+    [Fact]
+    public void ADriftLapRaceEndsAfterBothCarsLapsAndIsDecidedByTheirTimes()
+    {
+        Play.EnterGarage();
+        PickAfter("e_ladder", "e_drag_ladder_01", "e_drag_ladder_02", "e_drift_ladder_01", "e_lap_ladder_01", "e_speed_trap_ladder_01");
+        Assert.Equal("e_drift_lap_ladder_01", RaceManager.Instance.RaceData.raceID);
+        Play.Drive();
+
+        int laps = RaceManager.Instance.RaceData.heistGateTimes.Length;
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        PlayerController ai = RaceManager.Instance.AiPlayerController;
+        Assert.Equal(laps, player.CurrentLap);
+        Assert.Equal(laps, ai.CurrentLap);
+        Assert.True(ai.FinishTime > 0f && ai.FinishTime < player.FinishTime);
+        Assert.False(RaceManager.Instance.HasPlayerWon());
+        Play.WaitFor(() => Program.FindActive("ResultsUI/LabelOpponentVal") != null, 30);
+        Play.Run("frames 1");
+        Assert.Equal(ai.FinishTime.ToString("0.000"), Play.Label("ResultsUI/LabelOpponentVal"));
+    }
+
     // The speed trap takes the car's speed where it passes the trap; below the race's target speed it loses.
     [Fact]
     public void ASpeedBelowTheTargetLosesTheSpeedTrap()
