@@ -6,6 +6,16 @@ public class TutorialTests
 {
     const string Message = "TutorialUI(Clone)/Tutorial_Message/Dialogue/Dialogue_MSG";
 
+    // A new player with the tutorial done up to the step before a tutorial race: the garage's message tapped, to the
+    // race's countdown.
+    static void ToTutorialRace(int done, string race)
+    {
+        Play.ToGarage(tutorialDone: done);
+        Play.Run("tap TutorialUI(Clone)");
+        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 30);
+        Assert.Equal(race, RaceManager.Instance.RaceData.raceID);
+    }
+
     // A new player's first step is tutorial_01: a tap on the garage's welcome starts it; in the race the launch is
     // taught with its arrow, then shifting (the gear's arrow; the shifter comes on) and the nitrous.
     [Fact]
@@ -40,15 +50,57 @@ public class TutorialTests
     [Fact]
     public void ALostSecondTutorialRaceIsTriedAgain()
     {
-        Play.ToGarage(tutorialDone: 4);
-        Play.Run("tap TutorialUI(Clone)");
-        Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 30);
-        Assert.Equal("tutorial_02", RaceManager.Instance.RaceData.raceID);
+        ToTutorialRace(4, "tutorial_02");
         Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 30);
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 4");
         Assert.Equal(5, TutorialManager.Instance.CurrentTutorialId);
         Assert.Equal("Try again!", Play.Label(Message));
+    }
+
+    // Step 10 is the drift ladder's race with the HUD's drift tutorial: the first corner is announced; the drift button
+    // let go before the way out of the corner brings the message to hold it, which goes when it is pressed again;
+    // let go on the way out, the drift earns its boost and the drift tutorial ends.
+    [Fact]
+    public void TheDriftStepAnnouncesTheCornerAndAsksToHoldTheDriftButtonUntilTheWayOut()
+    {
+        ToTutorialRace(9, "e_drift_ladder_01");
+        PlayerController player = RaceManager.Instance.LocalPlayerController;
+        string hud = "HudUI/" + Message;
+        int step = 0;
+        Play.Drive(() =>
+        {
+            if (step == 0 && Program.FindActive(hud) != null)
+            {
+                Assert.Equal("A corner is coming up!", Play.Label(hud));
+                step++;
+            }
+            else if (step == 1 && player.DriftState == PlayerController.DRIFT_STATE.ENTERING_HIGHLIGHTED_ZONE)
+            {
+                Play.Run("press HudUI/EBrake");
+                step++;
+            }
+            else if (step == 2 && player.DriftTotalTurnProgress > 5f)
+            {
+                Play.Run("release HudUI/EBrake");
+                step++;
+            }
+            else if (step == 3 && Program.FindActive(hud) != null)
+            {
+                Assert.Equal("Hold the drift button to drift through the corner.", Play.Label(hud));
+                Play.Run("press HudUI/EBrake");
+                Assert.Null(Program.FindActive("HudUI/TutorialUI(Clone)/Tutorial_Message"));
+                step++;
+            }
+            else if (step == 4 && player.DriftTotalTurnProgress > 85f)
+            {
+                Play.Run("release HudUI/EBrake");
+                step++;
+            }
+        });
+
+        Assert.Equal(5, step);
+        Assert.Equal(1, player.NumDriftBoost);
     }
 
     // From Parts on (steps 12 and 13 skipped), each garage step's arrow points at what ends it, to the first race.
