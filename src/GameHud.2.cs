@@ -432,6 +432,11 @@ public partial class GameHud : MonoBehaviour
          Drift();
       }
 
+      if (_listenForTrafficSwipe)
+      {
+         ListenForTrafficSwipe();
+      }
+
       if (_doubleNosEnabled && FastGamepad.Instance.DoubleNitrousPressed())
       {
          // On keyboard, double nitrous needs a normal NOS use first. Gamepads skip this check.
