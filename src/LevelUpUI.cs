@@ -178,6 +178,7 @@ public class LevelUpUI : MonoBehaviour
 			string.Empty,
 			EB.Sparx.LeaderboardManager.UpdateType.Update, 
 			level);
+		GameCenterChallengeManager.Instance.OnScoreReported(1, level);
 		
 		Hashtable data = new Hashtable();
 		data["car"] = Profile.Instance.Recipe.Name.Replace("car_attribute_", string.Empty);

@@ -49,6 +49,51 @@ public class SocialTests
             Play.Shown(Item + "LabelDesc"));
     }
 
+    // A level gained reports the level's score; the next time the garage opens, after a race, it offers to challenge
+    // friends on that leaderboard, and the score challenge sent is in the friend's inbox.
+    [Fact]
+    public void ALevelGainedOffersAScoreChallengeThatTheFriendReceives()
+    {
+        Play.EnterGarage();
+        string first = Hub.Instance.LoginManager.LocalUserId.Value.ToString();
+        Play.ToGarage(true, true);
+        Play.ClosePopups();
+        Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
+        Play.Run("wait 2");
+        Play.Relaunch();
+        Play.Run("tap SplashUI/Continue_btn");
+        Play.Run("wait 3");
+        Play.ClosePopups("LevelUpUI");
+        Play.Run("wait 3");
+        Play.Run("tap LevelUpUI/ButtonClaim");
+        Play.Run("wait 3");
+        Assert.Null(Program.FindActive("GameCenterChallengePopupUI"));
+
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.PickOnMap("e_story_01");
+        Play.Drive();
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 60);
+        Play.Run("wait 3");
+        Play.Run("tap ResultsUI/Next_btn");
+        Play.Run("wait 3");
+        Play.Run("tap GameCenterChallengePopupUI/ButtonChallenge/Background");
+        Play.Run("tap GameCenterChallengeSelectFriendsUI/Grid/GameCenterChallengeFriendItem(Clone)");
+        Play.Run("tap GameCenterChallengeSelectFriendsUI/ButtonChallenge/Background");
+        Play.Run("wait 1");
+
+        PlayerPrefs.DeleteAll();
+        PlayerPrefs.SetString("sparx-user", first);
+        Play.Relaunch();
+        Play.Run("tap SplashUI/Continue_btn");
+        Play.Run("wait 3");
+        Play.ClosePopups();
+        Play.Run("tap GarageUI/Inbox_btn");
+        Play.Run("frames 3");
+        Assert.Equal(EB.Localizer.Format("ID_UI_GAMECENTERCHALLENGE_SCORE_CHALLENGER_TITLE", EB.Localizer.FormatTimeHundredthsSeconds(2), "FF_LEADERBOARD_1"),
+            Play.Label("GameCenterChallengeActiveChallengesUI/Grid/GameCenterChallengeChallengerItem(Clone)/LabelTitle"));
+    }
+
     // Facebook signs the local player in and links the same account; the game signs in again and returns to the
     // garage. Then photo mode: the share composes the photo into the share screen; the post answers as a Facebook
     // without network does, with the game's Facebook error.
