@@ -163,10 +163,7 @@ public class OptionsTests
         // among them.
         Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
         Play.Run("wait 2");
-        Play.Relaunch();
-        Play.Run("tap SplashUI/Continue_btn");
-        Play.Run("wait 3");
-        Play.ClosePopups("LevelUpUI");
+        Play.Reopen("LevelUpUI");
         Assert.Equal("2", Play.Label("LevelUpUI/LevelCircle/LabelLevel"));
         Assert.Equal(gold + Tuning.Instance.Levels[1].Reward, Profile.Instance.HardCurrency);
         Assert.Equal(tokens + Tuning.Instance.Levels[1].CarTokenReward, Hub.Instance.InventoryManager.GetCount("ct"));

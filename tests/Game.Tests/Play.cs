@@ -47,6 +47,15 @@ static class Play
         Run("wait 3");
     }
 
+    // The game started again by its returning player: past the splash, the start-up popups let go up to the given one.
+    public static void Reopen(string until = null)
+    {
+        Relaunch();
+        Run("tap SplashUI/Continue_btn");
+        Run("wait 3");
+        ClosePopups(until);
+    }
+
     // A new player who accepted the terms: signed in as a guest.
     public static void AcceptTerms(bool sameServer = false)
     {

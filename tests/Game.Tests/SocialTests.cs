@@ -36,10 +36,7 @@ public class SocialTests
         // The first device again, which remembers its player.
         PlayerPrefs.DeleteAll();
         PlayerPrefs.SetString("sparx-user", first);
-        Play.Relaunch();
-        Play.Run("tap SplashUI/Continue_btn");
-        Play.Run("wait 3");
-        Play.ClosePopups();
+        Play.Reopen();
         Play.Run("tap GarageUI/Inbox_btn");
         Play.Run("frames 3");
         Assert.Null(Program.FindActive("GameCenterChallengeActiveChallengesUI/LabelNoChallenges"));
@@ -60,10 +57,7 @@ public class SocialTests
         Play.ClosePopups();
         Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
         Play.Run("wait 2");
-        Play.Relaunch();
-        Play.Run("tap SplashUI/Continue_btn");
-        Play.Run("wait 3");
-        Play.ClosePopups("LevelUpUI");
+        Play.Reopen("LevelUpUI");
         Play.Run("wait 3");
         Play.Run("tap LevelUpUI/ButtonClaim");
         Play.Run("wait 3");
@@ -84,10 +78,7 @@ public class SocialTests
 
         PlayerPrefs.DeleteAll();
         PlayerPrefs.SetString("sparx-user", first);
-        Play.Relaunch();
-        Play.Run("tap SplashUI/Continue_btn");
-        Play.Run("wait 3");
-        Play.ClosePopups();
+        Play.Reopen();
         Play.Run("tap GarageUI/Inbox_btn");
         Play.Run("frames 3");
         Assert.Equal(EB.Localizer.Format("ID_UI_GAMECENTERCHALLENGE_SCORE_CHALLENGER_TITLE", EB.Localizer.FormatTimeHundredthsSeconds(2), "FF_LEADERBOARD_1"),
