@@ -17,7 +17,7 @@ public partial class UILabel : UIWidget
     [SerializeField] int _lineWidth;
     [SerializeField] int _maxLineCount;
 
-    // What the label shows: its text, translated when it is a string id.
+    // What the label shows: its text, with the string ids in it translated.
     public string processedText
     {
         get { return Localize != null ? Localize(_text) : _text; }

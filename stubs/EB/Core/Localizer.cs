@@ -32,6 +32,8 @@ namespace EB
     public static partial class Localizer
     {
         static readonly Dictionary<string, string> _strings = new Dictionary<string, string>();
+        // A string id inside a label's text, as in "+13  ID_UI_RESULTS_UNIT_SECS" or "5 x ID_UI_GACHAINFO_CARTOKENS".
+        static readonly System.Text.RegularExpressions.Regex StringId = new System.Text.RegularExpressions.Regex("ID_[A-Za-z0-9_]+");
 
         public static Language Current { get; private set; } = Language.Unknown;
         public static bool ShowStatuses { get; set; }
@@ -50,7 +52,7 @@ namespace EB
                 _strings.Clear();
             }
             Current = language;
-            UILabel.Localize = id => _strings.TryGetValue(id, out string s) ? s : id;
+            UILabel.Localize = text => StringId.Replace(text, id => _strings.TryGetValue(id.Value, out string s) ? s : id.Value);
             var asset = UnityEngine.Resources.Load("Strings/" + language, typeof(UnityEngine.TextAsset)) as UnityEngine.TextAsset;
             if (asset == null || !(JSON.Parse(asset.text) is Hashtable table))
             {
