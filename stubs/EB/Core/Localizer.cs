@@ -108,9 +108,10 @@ namespace EB
             }
         }
 
+        // A whole number, as the counts and AnimateText's Int format show it mid-count.
         public static string FormatNumber(double value, bool separators)
         {
-            return value.ToString(separators ? "#,0.##" : "0.##", CultureInfo.InvariantCulture);
+            return value.ToString(separators ? "#,0" : "0", CultureInfo.InvariantCulture);
         }
 
         public static string FormatTime(int seconds, bool showHours = true)
