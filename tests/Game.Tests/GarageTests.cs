@@ -16,4 +16,20 @@ public class GarageTests
             Assert.True(Profile.ItemOwned(Profile.Instance.Recipe.Name, decal));
         }
     }
+
+    // Touching the 3D garage opens the crew and customize screens, each again after Back: the UI stands apart from the
+    // garage, so a touch meant for the garage does not land on the tray's test-track icon.
+    [Fact]
+    public void TouchingTheGarageOpensTheCrewAndCustomizeScreensAgainAfterBack()
+    {
+        Play.EnterGarage();
+        foreach (string target in new[] { "CUSTOMIZE", "MY_CREW", "CUSTOMIZE" })
+        {
+            Play.Run("tap " + target);
+            Play.Run("wait 3");
+            Assert.True(ScreenManager.Instance.IsScreenOpen(target == "MY_CREW" ? "MyCrewUI" : "CustomizeUI"), target);
+            Play.Run("tap TopBarUI/BackButton/Background");
+            Play.Run("wait 3");
+        }
+    }
 }
