@@ -72,10 +72,14 @@ public class ResultsUI : MonoBehaviour
         if (won)
         {
             profile.AddRaceWon(race.raceID);
+            StatManager.Instance.IncrementStat(StatManager.STAT_TYPE.WINS);
+            StatManager.Instance.ResetStat(StatManager.STAT_TYPE.LOSS_STREAK, true);
         }
         else
         {
             profile.AddRaceLost(race.raceID);
+            StatManager.Instance.IncrementStat(StatManager.STAT_TYPE.LOSSES);
+            StatManager.Instance.IncrementStat(StatManager.STAT_TYPE.LOSS_STREAK);
         }
         bool wonBefore = profile.TotalWon(race.raceID) > 1;
         if (won && race.rewardAiCar && !wonBefore)

@@ -367,6 +367,7 @@ public class RaceTests
         Play.Run("tap StreakEndedUI/ButtonDecline");
         Assert.Equal(0, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
         Assert.Equal(12, Profile.Instance.XP - xp);
+        Assert.Equal(1f, StatManager.Instance.GetStat(StatManager.STAT_TYPE.ONLINE_RACE_BEST_STREAK));
     }
 
     // With no other account on the server there is no opponent: the race is refused before any fuel is spent.
