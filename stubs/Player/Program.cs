@@ -81,7 +81,8 @@ public static class Program
                 }
                 else
                 {
-                    UICamera.Tap(go);
+                    EngineLoop.Frame(() => Touch(go, () => UICamera.Tap(go), arg, output));
+                    break;
                 }
                 EngineLoop.Frame();
                 break;
@@ -97,8 +98,7 @@ public static class Program
                     output.WriteLine("no collider " + arg);
                     break;
                 }
-                UICamera.Drag(go, Across(box, words[words.Length - 2]), Across(box, words[words.Length - 1]));
-                EngineLoop.Frame();
+                EngineLoop.Frame(() => Touch(go, () => UICamera.Drag(go, Across(box, words[words.Length - 2]), Across(box, words[words.Length - 1])), arg, output));
                 break;
             }
             case "press":
@@ -113,8 +113,7 @@ public static class Program
                     output.WriteLine("no active object with an enabled collider " + arg);
                     break;
                 }
-                UICamera.Notify(go, "OnPress", parts[0] == "press");
-                EngineLoop.Frame();
+                EngineLoop.Frame(() => Touch(go, () => UICamera.Notify(go, "OnPress", parts[0] == "press"), arg, output));
                 break;
             }
             case "type":
@@ -127,9 +126,11 @@ public static class Program
                     output.WriteLine("no input field " + arg);
                     break;
                 }
-                field.text = split < 0 ? "" : arg.Substring(split + 1);
-                field.Submit();
-                EngineLoop.Frame();
+                EngineLoop.Frame(() =>
+                {
+                    field.text = split < 0 ? "" : arg.Substring(split + 1);
+                    field.Submit();
+                });
                 break;
             }
             case "back":
@@ -149,6 +150,20 @@ public static class Program
     {
         float x = (float.Parse(place, System.Globalization.CultureInfo.InvariantCulture) - 0.5f) * box.size.x;
         return box.transform.TransformPoint(box.center + new Vector3(x, 0, 0));
+    }
+
+    // A touch on a button, inside the frame: the button's own start-up may have turned its collider off.
+    static void Touch(GameObject go, Action touch, string path, TextWriter output)
+    {
+        Collider collider = go.GetComponent<Collider>();
+        if (collider == null || collider.enabled)
+        {
+            touch();
+        }
+        else
+        {
+            output.WriteLine("no active object with an enabled collider " + path);
+        }
     }
 
     static Transform UIRootOf(Transform t)

@@ -67,6 +67,14 @@ namespace UnityEngine
             Views.LoadLevel(name);
         }
 
+        // A frame in which the player's touch reaches the UI as NGUI's UICamera reads it in its Update: after the
+        // frame's start-up calls, so a screen that appeared last frame has set up its buttons.
+        public static void Frame(System.Action touch)
+        {
+            _touch = touch;
+            Frame();
+        }
+
         public static void Frame()
         {
             _inFrame = true;
@@ -75,6 +83,9 @@ namespace UnityEngine
                 Time.Advance();
                 Input.BeginFrame();
                 RunStarts();
+                System.Action touch = _touch;
+                _touch = null;
+                touch?.Invoke();
                 if (Time.timeScale > 0f)
                 {
                     Each("FixedUpdate");
@@ -139,6 +150,8 @@ namespace UnityEngine
             Random.Reset();
             Social.Reset();
         }
+
+        static System.Action _touch;
 
         static bool Runnable(MonoBehaviour mb)
         {

@@ -363,6 +363,7 @@ public class RaceTests
         xp = Profile.Instance.XP;
         Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
         Play.Run("tap ResultsUI/Restart_btn");
+        Play.Run("frames 1");
         Assert.Equal("1", Play.Label("StreakEndedUI/LabelStreakValue"));
         Play.Run("tap StreakEndedUI/ButtonDecline");
         Assert.Equal(0, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
