@@ -349,6 +349,8 @@ public class RaceTests
         Play.Run("wait 6");
         Play.PickOnMap("e_online_01");
         Assert.Same(CarManager.Instance.OnlinePlayerRecord.recipe, RaceManager.Instance.AiCarRecipe);
+        Play.Run("frames 1");
+        Assert.Equal("RACER", Play.Label("HudUI/TopBar_DragDrift/Opponent_Label"));
         int xp = Profile.Instance.XP;
         Play.Drive();
         FinishAndCollect();
