@@ -115,10 +115,10 @@ public class OnlineRaceManager : MonoBehaviour, ISaveLoadInterface
     public void AddOnlineRaceStreak(MapManager.Class raceClass)
     {
         _streaks[(int)raceClass] = Mathf.Min(_streaks[(int)raceClass] + 1, Tuning.Instance.OnlineRaceTierStreakCap);
-        float best = StatManager.Instance.GetStat(StatManager.STAT_TYPE.ONLINE_RACE_BEST_STREAK);
-        if (GetOnlineRaceTotalStreak() > best)
+        float beyondBest = GetOnlineRaceTotalStreak() - StatManager.Instance.GetStat(StatManager.STAT_TYPE.ONLINE_RACE_BEST_STREAK);
+        if (beyondBest > 0f)
         {
-            StatManager.Instance.IncrementStatByValue(StatManager.STAT_TYPE.ONLINE_RACE_BEST_STREAK, GetOnlineRaceTotalStreak() - best);
+            StatManager.Instance.IncrementStatByValue(StatManager.STAT_TYPE.ONLINE_RACE_BEST_STREAK, beyondBest);
         }
         Save();
     }

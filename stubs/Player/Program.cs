@@ -69,6 +69,7 @@ public static class Program
                 }
                 Transform uiRoot = UIRootOf(go.transform);
                 Collider collider = go.GetComponent<Collider>();
+                Action touch = null;
                 if (uiRoot == null && Camera.main != null)
                 {
                     // An object of the 3D world: a touch at its point on the screen.
@@ -81,10 +82,9 @@ public static class Program
                 }
                 else
                 {
-                    EngineLoop.Frame(() => Touch(go, () => UICamera.Tap(go), arg, output));
-                    break;
+                    touch = () => Touch(go, () => UICamera.Tap(go), arg, output);
                 }
-                EngineLoop.Frame();
+                EngineLoop.Frame(touch);
                 break;
             }
             case "drag":

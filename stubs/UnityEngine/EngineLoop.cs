@@ -11,6 +11,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         static readonly List<Object> _pendingDestroy = new List<Object>();
         static string _pendingLevel;
+        static System.Action _touch;
         static bool _inFrame;
 
         public static string ResourcesRoot { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -67,8 +68,8 @@ namespace UnityEngine
             Views.LoadLevel(name);
         }
 
-        // A frame in which the player's touch reaches the UI as NGUI's UICamera reads it in its Update: after the
-        // frame's start-up calls, so a screen that appeared last frame has set up its buttons.
+        // A frame in which the player's touch, if any, reaches the UI as NGUI's UICamera reads it in its Update: after
+        // the frame's start-up calls, so a screen that appeared last frame has set up its buttons.
         public static void Frame(System.Action touch)
         {
             _touch = touch;
@@ -150,8 +151,6 @@ namespace UnityEngine
             Random.Reset();
             Social.Reset();
         }
-
-        static System.Action _touch;
 
         static bool Runnable(MonoBehaviour mb)
         {
