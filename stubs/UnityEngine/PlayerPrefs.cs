@@ -68,13 +68,6 @@ namespace UnityEngine
             Save();
         }
 
-
-        public static void DeleteKey(string key)
-        {
-            Remove(key);
-            Save();
-        }
-
         public static void DeleteAll()
         {
             _file = FilePath;

@@ -1,11 +1,10 @@
 // Stand-in for Unity's engine (UnityEngine): WWW and WWWForm; nothing goes over the network, only a local file is found.
-using System;
 using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
 {
-    public partial class WWW : IDisposable
+    public partial class WWW
     {
         public WWW(string url)
         {
@@ -22,10 +21,6 @@ namespace UnityEngine
 
         public Texture2D texture => error == null ? new Texture2D { name = url } : null;
         public Texture2D textureNonReadable => texture;
-
-        public void Dispose()
-        {
-        }
     }
 
     public partial class WWWForm
