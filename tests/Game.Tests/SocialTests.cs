@@ -1,8 +1,11 @@
+using System;
+using System.IO;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J42-J45: the garage's challenges inbox, Facebook and camera buttons for a signed-in guest.
+// J42-J45: the garage's game services (leaderboards, achievements), challenges inbox, Facebook and camera buttons for a
+// signed-in guest.
 public class SocialTests
 {
     // The inbox of a player with no challenges shows its no-challenges label. A second device's new player, whose
@@ -83,6 +86,47 @@ public class SocialTests
         Play.Run("frames 3");
         Assert.Equal(EB.Localizer.Format("ID_UI_GAMECENTERCHALLENGE_SCORE_CHALLENGER_TITLE", EB.Localizer.FormatTimeHundredthsSeconds(2), "FF_LEADERBOARD_1"),
             Play.Label("GameCenterChallengeActiveChallengesUI/Grid/GameCenterChallengeChallengerItem(Clone)/LabelTitle"));
+    }
+
+    // The garage's game-services button opens the leaderboards, where the level gained is the player's score, and the
+    // achievements, where the first part bought is achieved; the game service shows them in its own screens, which
+    // the platform stand-in writes to the log.
+    [Fact]
+    public void LeaderboardsAndAchievementsOpenedFromTheGarageShowTheLevelAndTheFirstPart()
+    {
+        Play.EnterGarage();
+        Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
+        Play.Run("wait 2");
+        Play.Reopen("LevelUpUI");
+        Play.Run("wait 3");
+        Play.Run("tap LevelUpUI/ButtonClaim");
+        Play.Run("wait 3");
+        Play.Run("tap GarageUI/Parts_btn/Background");
+        Play.Run("wait 3");
+        Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+        Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
+        Play.Run("wait 1");
+        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.Run("wait 3");
+
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            Play.Run("tap GarageUI/Gamecenter_btn/Background");
+            Play.Run("wait 1");
+            Play.Run("tap GarageUI/Gamecenter_options/Leaderboards_btn/Background");
+            Play.Run("wait 1");
+            Play.Run("tap GarageUI/Gamecenter_options/Achievements_btn/Background");
+            Play.Run("wait 1");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("Sparx: 1. " + Hub.Instance.LoginManager.LocalUser.Name + " 2" + Environment.NewLine, log.ToString());
+        Assert.Contains("Sparx: ACH_FIRST_UPGRADE achieved", log.ToString());
     }
 
     // Facebook signs the local player in and links the same account; the game signs in again and returns to the
