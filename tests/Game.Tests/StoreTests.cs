@@ -1,7 +1,8 @@
 using EB.Sparx;
 using Xunit;
 
-// J24/J23: the store from the top bar's add button, the fuel screen from the top bar's fuel gauge.
+// J24/J23/J46: the store from the top bar's add button, the fuel screen from the top bar's fuel gauge, the garage's
+// offer tab.
 public class StoreTests
 {
     [Fact]
@@ -63,5 +64,23 @@ public class StoreTests
         Play.Run("wait 1");
         Assert.Equal(Profile.Instance.EnergyMax, Profile.Instance.Energy);
         Assert.Equal(0, inventory.GetCount("fuel"));
+    }
+
+    // The garage's trial tab asks the server for an offer; the server has none to give: the wait ends on the garage
+    // with nothing granted.
+    [Fact]
+    public void AnOfferRefusedGrantsNothing()
+    {
+        Play.EnterGarage();
+        int hard = Profile.Instance.HardCurrency;
+        int soft = Profile.Instance.SoftCurrency;
+        Play.Run("tap GarageUI/TrialPay_btn/Content");
+        Assert.True(ScreenManager.Instance.BlockingOperationUIIsOpen);
+        Play.Run("wait 1");
+        Assert.False(ScreenManager.Instance.BlockingOperationUIIsOpen);
+        Assert.Null(Program.FindActive("ErrorUI"));
+        Assert.True(ScreenManager.Instance.IsScreenOpen("GarageUI"));
+        Assert.Equal(hard, Profile.Instance.HardCurrency);
+        Assert.Equal(soft, Profile.Instance.SoftCurrency);
     }
 }
