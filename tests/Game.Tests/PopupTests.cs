@@ -1,9 +1,10 @@
+using System;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J32-J35: the start-up popups in the garage one after another, the message of the day, the flash sale and the store's
-// sale.
+// J32-J35, J47: the start-up popups in the garage one after another, the message of the day, the flash sale, the store's
+// sale and the Samsung reward.
 public class PopupTests
 {
     [Fact]
@@ -71,5 +72,41 @@ public class PopupTests
         Play.Run("tap SaleUI/ButtonNo/Background");
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("SaleUI"));
+    }
+
+    // The Samsung reward (J47): on a desktop the garage's reward screen closes itself with nothing granted; the same
+    // player on a Samsung Galaxy (DEVICE_MODEL, set for this test's run only) is shown it and granted 10 gold, 10000
+    // coins and the Samsung vinyl, once.
+    [Fact]
+    public void TheSamsungRewardIsGrantedOnceOnASamsungPhone()
+    {
+        Play.EnterGarage();
+        Assert.Null(Program.FindActive("SamsungRewardUI"));
+        int gold = Profile.Instance.HardCurrency;
+        int coins = Profile.Instance.SoftCurrency;
+        CarDB.VisualUpgradeMetaData vinyl = CarDB.GetVisualUpgradeMetaData(-613453778);
+        Assert.False(Profile.ItemOwned(Profile.Instance.Recipe.Name, vinyl));
+
+        string model = Environment.GetEnvironmentVariable("DEVICE_MODEL");
+        Environment.SetEnvironmentVariable("DEVICE_MODEL", "SAMSUNG-SGH-I337");
+        try
+        {
+            Play.Reopen();
+            Assert.Equal("ID_UI_GALAXY_REWARD", Play.Label("SamsungRewardUI/Description"));
+            Assert.Equal(gold + 10, Profile.Instance.HardCurrency);
+            Assert.Equal(coins + 10000, Profile.Instance.SoftCurrency);
+            Assert.True(Profile.ItemOwned(Profile.Instance.Recipe.Name, vinyl));
+            Play.Run("tap SamsungRewardUI/ButtonOk");
+            Play.Run("wait 1");
+            Assert.Null(Program.FindActive("SamsungRewardUI"));
+
+            Play.Reopen();
+            Assert.Null(Program.FindActive("SamsungRewardUI"));
+            Assert.Equal(gold + 10, Profile.Instance.HardCurrency);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("DEVICE_MODEL", model);
+        }
     }
 }
