@@ -23,11 +23,13 @@ public class PopupTests
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("DailyRewardUI"));
 
-        // The flash sale: the Dodge at 30% off, refused while the gold is short, then bought at that price.
+        // The flash sale: the Dodge at 30% off, bought at that price (the gold refused while short and the store are
+        // the car purchase's, CarsTests).
         const string Dodge = "car_attribute_dodge_challenger_srt8";
         int price = Mathf.CeilToInt(CarDB.GetCarMetaData(Dodge).hardCost * 0.7f);
+        Hub.Instance.WalletManager.Credit(100, "test");
+        Play.Run("wait 1");
         int gold = Profile.Instance.HardCurrency;
-        Assert.True(gold < price);
         string item = "FlashSaleUI/MidHolder/Draggable Panel/Grid/MyCar_CarItem[1]";
         if (Program.FindActive(item).GetComponent<ChooseCarCarItem>().CarMetaData.name != Dodge)
         {
@@ -37,17 +39,8 @@ public class PopupTests
         Assert.Equal(price.ToString(), Play.Label("FlashSaleUI/BotHolder/HardCur_btn/Amount"));
         Play.Run("tap FlashSaleUI/BotHolder/HardCur_btn");
         Play.Run("tap ConfirmationUI/ButtonOk");
-        Play.Run("wait 1");
-        Assert.NotNull(ScreenManager.Instance.GetPopup("StoreCurrencyUI"));
-        Assert.Equal(gold, Profile.Instance.HardCurrency);
-        Play.Run("tap StoreCurrencyUI/CloseButton");
-
-        Hub.Instance.WalletManager.Credit(100, "test");
-        Play.Run("wait 1");
-        Play.Run("tap FlashSaleUI/BotHolder/HardCur_btn");
-        Play.Run("tap ConfirmationUI/ButtonOk");
         Play.Run("frames 3");
-        Assert.Equal(gold + 100 - price, Profile.Instance.HardCurrency);
+        Assert.Equal(gold - price, Profile.Instance.HardCurrency);
         Play.Run("wait 2");
         Assert.Single(CarManager.Instance.GetCars(CarDB.GetCarMetaData(Dodge).hash, CarClass.CAR_CLASS.TWO));
         Assert.Null(Program.FindActive("FlashSaleUI"));
