@@ -76,9 +76,10 @@ public class OptionsTests
         Assert.NotNull(Program.FindActive("LoginNameUI"));
     }
 
-    // A second language chosen from the options reloads the garage with its string table.
+    // A second language chosen from the options reloads the garage with its string table, and the device keeps it
+    // for the next launch.
     [Fact]
-    public void ChoosingFrenchInTheOptionsTranslatesTheLabels()
+    public void ChoosingFrenchInTheOptionsTranslatesTheLabelsAndIsKept()
     {
         Play.EnterGarage();
         OpenOptions();
@@ -88,6 +89,11 @@ public class OptionsTests
         Play.Run("tap SelectLanguageUI/FRENCH");
         Play.Run("tap SelectLanguageUI/Continue_btn");
         Play.Run("wait 3");
+        OpenOptions();
+        Assert.Equal(EB.Language.FRENCH, Profile.Instance.Language);
+        Assert.Equal("Invité", Play.Shown("OptionsUI/PrivetorId"));
+
+        Play.Reopen();
         OpenOptions();
         Assert.Equal(EB.Language.FRENCH, Profile.Instance.Language);
         Assert.Equal("Invité", Play.Shown("OptionsUI/PrivetorId"));

@@ -35,6 +35,8 @@ namespace EB
         // A string id inside a label's text, as in "+13  ID_UI_RESULTS_UNIT_SECS" or "5 x ID_UI_GACHAINFO_CARTOKENS".
         static readonly System.Text.RegularExpressions.Regex StringId = new System.Text.RegularExpressions.Regex("ID_[A-Za-z0-9_]+");
 
+        internal const string KeptLanguage = "EB.Localizer.Language";
+
         public static Language Current { get; private set; } = Language.Unknown;
         public static bool ShowStatuses { get; set; }
         public static bool ShowStringIds { get; set; }
@@ -45,11 +47,12 @@ namespace EB
             Current = Language.Unknown;
         }
 
-        public static void LoadAllFromResources(Language language, bool clear = false)
+        // A language loaded to keep (the player's choice) is the one the device answers at the next launch.
+        public static void LoadAllFromResources(Language language, bool keep = false)
         {
-            if (clear)
+            if (keep)
             {
-                _strings.Clear();
+                UnityEngine.PlayerPrefs.SetString(KeptLanguage, language.ToString());
             }
             Current = language;
             UILabel.Localize = text => StringId.Replace(text, id => _strings.TryGetValue(id.Value, out string s) ? s : id.Value);

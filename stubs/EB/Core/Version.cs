@@ -45,7 +45,19 @@ namespace EB
             return Enum.TryParse(GetCountryCode().ToUpperInvariant(), out Country country) ? country : Country.Unknown;
         }
 
+        // The language the player chose (Localizer.LoadAllFromResources keeps it), else the device locale's; one with
+        // no string table answers English.
         public static Language GetDefaultLanguageFromLanguageCode()
+        {
+            Language language;
+            if (!Enum.TryParse(UnityEngine.PlayerPrefs.GetString(Localizer.KeptLanguage), out language))
+            {
+                language = LocaleLanguage();
+            }
+            return UnityEngine.Resources.Load("Strings/" + language, typeof(UnityEngine.TextAsset)) != null ? language : Language.ENGLISH_US;
+        }
+
+        static Language LocaleLanguage()
         {
             switch (CultureInfo.CurrentUICulture.TwoLetterISOLanguageName)
             {
