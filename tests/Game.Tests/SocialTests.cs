@@ -81,7 +81,7 @@ public class SocialTests
         Play.Reopen();
         Play.Run("tap GarageUI/Inbox_btn");
         Play.Run("frames 3");
-        Assert.Equal(EB.Localizer.Format("ID_UI_GAMECENTERCHALLENGE_SCORE_CHALLENGER_TITLE", EB.Localizer.FormatTimeHundredthsSeconds(2), "FF_LEADERBOARD_1"),
+        Assert.Equal(EB.Localizer.Format("ID_UI_GAMECENTERCHALLENGE_SCORE_CHALLENGER_TITLE", EB.Localizer.FormatTimeHundredthsSeconds(2), "Player level"),
             Play.Label("GameCenterChallengeActiveChallengesUI/Grid/GameCenterChallengeChallengerItem(Clone)/LabelTitle"));
     }
 

@@ -32,6 +32,12 @@ namespace EB.Sparx
             return new Hashtable { { "player", Player(account) }, { "friends", friends }, { "achievements", GameContent("achievements") } };
         }
 
+        // The game's leaderboard of that number ({id, title}).
+        private static object LeaderboardInfo(Hashtable data, ServerAccount account)
+        {
+            return ((ArrayList)GameContent("leaderboards")).Cast<Hashtable>().FirstOrDefault(board => Int(board, "id") == Int(data, "leaderboard"));
+        }
+
         // Every board that holds scores ({leaderboard: [{rank, name, score}]}), best score first.
         private static object Leaderboards(Hashtable data, ServerAccount account)
         {

@@ -84,7 +84,7 @@ namespace EB.Sparx
             { "/objectives", Objectives }, { "/objectives/report", ReportObjectives }, { "/objectives/reset", ResetObjectives },
             { "/prizes", Prizes }, { "/prizes/claim", ClaimPrize },
             { "/events", Events }, { "/leaderboards/report", ReportScore }, { "/leaderboards", Leaderboards },
-            { "/gameservice/players", GameServicePlayers }, { "/gameservice/challenges", Challenges },
+            { "/gameservice/players", GameServicePlayers }, { "/gameservice/leaderboard", LeaderboardInfo }, { "/gameservice/challenges", Challenges },
             { "/gameservice/challenge", IssueChallenge }, { "/gameservice/decline", DeclineChallenge },
             { "/loginrewards", GameLoginRewards }, { "/loginrewards/claim", ClaimLoginRewards },
             { "/flashsale", GameFlashSale }, { "/flashsale/expire", GameExpireFlashSale },

@@ -86,8 +86,8 @@ namespace EB.Sparx
 
         public void GetLeaderboardTitle(int leaderboard, EB.Action<string, string> callback)
         {
-            string id = Config.LeaderboardPrefix + leaderboard;
-            EB.Coroutines.NextFrame(() => callback(id, id));
+            Call("/gameservice/leaderboard", new Hashtable { { "leaderboard", leaderboard } },
+                response => callback(Config.LeaderboardPrefix + leaderboard, EB.Dot.String("title", response.hashtable, "")));
         }
 
         public void ShowAchievementsUI()
