@@ -32,6 +32,9 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> _fields = new Dictionary<string, object>();
 
+        // The fields as the service that receives the form reads them.
+        public IReadOnlyDictionary<string, object> Fields => _fields;
+
         public void AddField(string fieldName, string value)
         {
             _fields[fieldName] = value;

@@ -1,3 +1,4 @@
+using System.IO;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
@@ -86,10 +87,10 @@ public class SocialTests
     }
 
     // Facebook signs the local player in and links the same account; the game signs in again and returns to the
-    // garage. Then photo mode: the share composes the photo into the share screen; the post answers as a Facebook
-    // without network does, with the game's Facebook error.
+    // garage. Then photo mode: the share composes the photo into the share screen; the post, its caption and image,
+    // is kept by Facebook and the share screen closes.
     [Fact]
-    public void FacebookConnectLinksTheAccountAndAPhotoShareShowsTheFacebookError()
+    public void FacebookConnectLinksTheAccountAndAPhotoIsPosted()
     {
         Play.EnterGarage();
         string id = Hub.Instance.LoginManager.LocalUserId.Value.ToString();
@@ -108,10 +109,14 @@ public class SocialTests
         Play.Run("tap CameraUI/ButtonShare");
         Play.Run("wait 1");
         Assert.NotNull(Program.FindActive("PhotoShareUI/Texture").GetComponent<UITexture>().mainTexture);
+        Directory.CreateDirectory("Facebook/me/photos");
+        string posted = "Facebook/me/photos/" + (Directory.GetFiles("Facebook/me/photos", "*.txt").Length + 1);
         Play.Run("type PhotoShareUI/Input my car");
         Play.Run("tap PhotoShareUI/ButtonShare");
         Play.Run("frames 3");
-        Assert.Contains(EB.Localizer.GetString("ID_SPARX_ERROR_FACEBOOK"), Program.DescribeScreen());
-        Assert.True(ScreenManager.Instance.IsScreenOpen("PhotoShareUI"));
+        Assert.False(ScreenManager.Instance.IsScreenOpen("PhotoShareUI"));
+        Assert.Null(Program.FindActive("ErrorUI"));
+        Assert.Equal("my car", File.ReadAllText(posted + ".txt"));
+        Assert.True(File.Exists(posted + ".png"));
     }
 }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
@@ -126,7 +127,7 @@ namespace EB.Sparx
             public string Id, FirstName;
         }
 
-        // Nothing is posted or sent: the calls answer as a Facebook without network would.
+        // Invites and stream posts are not sent; a signed-in player's Graph post is kept in the working folder.
         public partial class FacebookSDK
         {
             internal FacebookManager Manager;
@@ -146,9 +147,20 @@ namespace EB.Sparx
                 EB.Debug.Log("Sparx: Facebook post not sent: " + title);
             }
 
+            // The post is kept under Facebook/<path> (for /me/photos: N.png, the image, and N.txt, its message) and answered
+            // with its id; one not signed in has no answer.
             public void API<TMethod, TResult>(string path, TMethod method, WWWForm form, EB.Action<TResult> callback)
             {
-                EB.Coroutines.NextFrame(() => callback(default(TResult)));
+                object result = null;
+                if (Manager.IsLoggedIn)
+                {
+                    string folder = Directory.CreateDirectory(Path.Combine("Facebook", path.TrimStart('/'))).FullName;
+                    string id = (Directory.GetFiles(folder, "*.txt").Length + 1).ToString();
+                    File.WriteAllText(Path.Combine(folder, id + ".txt"), (string)form.Fields["message"]);
+                    File.WriteAllBytes(Path.Combine(folder, id + ".png"), (byte[])form.Fields["image"]);
+                    result = new FBResult("{\"id\":\"" + id + "\"}");
+                }
+                EB.Coroutines.NextFrame(() => callback((TResult)result));
             }
         }
 
@@ -175,6 +187,7 @@ namespace EB.Sparx
         public override void Disconnect(bool isLogout)
         {
             IsLoggedIn = false;
+            FB.AccessToken = string.Empty;
         }
 
         internal FacebookUser SignIn()
@@ -187,6 +200,7 @@ namespace EB.Sparx
             }
             User user = Hub.LoginManager.LocalUser;
             LocalUser = new FacebookUser { Id = id, FirstName = user != null && user.HasName ? user.Name : "Player" };
+            FB.AccessToken = "local-" + id;
             IsLoggedIn = true;
             return LocalUser;
         }

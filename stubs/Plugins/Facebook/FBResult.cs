@@ -1,6 +1,12 @@
 // Stand-in for the Facebook SDK: FBResult, the answer to a Graph API call.
 public partial class FBResult
 {
+    public FBResult(string text, string error = null)
+    {
+        Text = text;
+        Error = error;
+    }
+
     public string Text { get; private set; }
     public string Error { get; private set; }
 }
