@@ -227,9 +227,10 @@ public class ScreenManager : MonoBehaviour
         return go == null && includePersistent ? Find(_persistent, name) : go;
     }
 
+    // A popup over the screens is the active one: the start-up popups wait while the player has one open.
     public GameObject GetActiveScreen()
     {
-        return Top(_screens);
+        return Top(_popups) ?? Top(_screens);
     }
 
     public GameObject GetActivePopup()

@@ -2,8 +2,8 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J32-J35: the start-up popups in the garage one after another, the message of the day, the flash sale and the store's
-// sale.
+// J32-J35: the start-up popups in the garage one after another (waiting while the player has the store open), the message
+// of the day, the flash sale and the store's sale.
 public class PopupTests
 {
     [Fact]
@@ -71,5 +71,18 @@ public class PopupTests
         Play.Run("tap SaleUI/ButtonNo/Background");
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("SaleUI"));
+
+        // The start-up popups wait while the store is open: the daily reward comes once it is closed, and is collected.
+        Assert.Null(Program.FindActive("DailyRewardUI"));
+        Play.Run("tap StoreCurrencyUI/CloseButton");
+        Play.Run("wait 1");
+        int soft = Profile.Instance.SoftCurrency;
+        Play.Run("tap DailyRewardUI/ButtonOk");
+        Play.Run("wait 3");
+        Play.Run("tap DailyRewardUI/CollectPopup/Continue_btn");
+        Play.Run("tap DailyRewardUI/ButtonOk");
+        Play.Run("wait 1");
+        Assert.Null(Program.FindActive("DailyRewardUI"));
+        Assert.True(Profile.Instance.SoftCurrency > soft);
     }
 }
