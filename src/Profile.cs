@@ -158,12 +158,17 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
         return level;
     }
 
-    // Each level gained queues a level-up popup.
+    // Each level gained queues a level-up popup: the start-up popups run again and wait at the level up for the garage.
     public void AddXP(int xp)
     {
         int level = Level;
         _xp += xp;
         NumOfLevelUpPopups += Mathf.Max(0, Level - level);
+        if (Level > level)
+        {
+            PopupSequenceManager.PopupsShown.Remove("LevelUpUI");
+            PopupSequenceManager.Instance.StartSequence();
+        }
         Save();
     }
 

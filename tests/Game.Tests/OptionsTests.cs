@@ -159,11 +159,20 @@ public class OptionsTests
         int gold = Profile.Instance.HardCurrency;
         int tokens = Hub.Instance.InventoryManager.GetCount("ct");
 
-        // The game started again with a level gained (as after a race): the start-up popups come again, the level up
-        // among them.
-        Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
-        Play.Run("wait 2");
-        Play.Reopen("LevelUpUI");
+        // A level gained in a race: the garage goes on to the map, and the level up shows once the garage is back, in
+        // the same session.
+        Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP - 10);
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.PickOnMap("e_story_01");
+        Play.Drive();
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 30);
+        Play.Run("wait 3");
+        Play.Run("tap ResultsUI/Next_btn");
+        Play.Run("wait 5");
+        Assert.Null(Program.FindActive("LevelUpUI"));
+        Play.Run("back");
+        Play.Run("wait 1");
         Assert.Equal("2", Play.Label("LevelUpUI/LevelCircle/LabelLevel"));
         Assert.Equal(gold + Tuning.Instance.Levels[1].Reward, Profile.Instance.HardCurrency);
         Assert.Equal(tokens + Tuning.Instance.Levels[1].CarTokenReward, Hub.Instance.InventoryManager.GetCount("ct"));
