@@ -546,6 +546,7 @@ public class UserGuideManager : MonoBehaviour
 	private void DisplayPopup(CarDB.ENGINE_UPGRADE_CATEGORY category, int upgradeLevel, PromptType promptType)
 	{
 		//show the screen (UserGuideUpgradeUI), set the parameters and assign callback
+		ShouldStayInGarage = true;
 		UserGuideUpgradeUI userGuideUpgradeGarageScreen = ScreenManager.Instance.OpenPopup("UserGuideUpgradeUI", true).GetComponent<UserGuideUpgradeUI>();
 
 		// The popup object may lack UserGuideUpgradeUI. In that case nothing is shown, though

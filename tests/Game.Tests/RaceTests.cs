@@ -98,7 +98,7 @@ public class RaceTests
 
     // Staying at the red line in first gear blows the manifold: the engine dies, the lose banner plays out instead of
     // the pre-results stamp, and the results pay nothing. Back in the garage the user guide (J39) suggests the engine,
-    // and its button opens that upgrade.
+    // the garage staying under it, and its button opens that upgrade; Back returns to the garage.
     [Fact]
     public void StayingInFirstGearBlowsTheManifoldLosesPaysNothingAndTheGuideSuggestsAnUpgrade()
     {
@@ -119,9 +119,13 @@ public class RaceTests
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 3");
         Assert.Contains("drag races", Play.Label("UserGuideUpgradeUI/LabelDesc"));
+        Assert.Null(Program.FindActive("MapUI"));
         Play.Run("tap UserGuideUpgradeUI/ButtonOk");
         Play.Run("wait 2");
         Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Play.Label("PerformanceUpgradeUI/TopInfo/LabelTitle"));
+        Play.Run("back");
+        Play.Run("wait 2");
+        Assert.Same(ScreenManager.Instance.GetScreen("GarageUI"), ScreenManager.Instance.GetActiveScreen());
     }
 
     // J14: the story's drift race. The first corner is left alone: a missed corner, no boost, no bonus, and the car
