@@ -3,8 +3,8 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J32-J35, J47: the start-up popups in the garage one after another, the message of the day, the flash sale, the store's
-// sale and the Samsung reward.
+// J32-J35, J47: the start-up popups in the garage one after another (waiting while the player has the store open), the
+// message of the day, the flash sale, the store's sale and the Samsung reward.
 public class PopupTests
 {
     [Fact]
@@ -65,6 +65,19 @@ public class PopupTests
         Play.Run("tap SaleUI/ButtonNo/Background");
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("SaleUI"));
+
+        // The start-up popups wait while the store is open: the daily reward comes once it is closed, and is collected.
+        Assert.Null(Program.FindActive("DailyRewardUI"));
+        Play.Run("tap StoreCurrencyUI/CloseButton");
+        Play.Run("wait 1");
+        int soft = Profile.Instance.SoftCurrency;
+        Play.Run("tap DailyRewardUI/ButtonOk");
+        Play.Run("wait 3");
+        Play.Run("tap DailyRewardUI/CollectPopup/Continue_btn");
+        Play.Run("tap DailyRewardUI/ButtonOk");
+        Play.Run("wait 1");
+        Assert.Null(Program.FindActive("DailyRewardUI"));
+        Assert.True(Profile.Instance.SoftCurrency > soft);
     }
 
     // The Samsung reward (J47): on a desktop the garage's reward screen closes itself with nothing granted; the same
