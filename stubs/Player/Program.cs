@@ -152,11 +152,23 @@ public static class Program
         return box.transform.TransformPoint(box.center + new Vector3(x, 0, 0));
     }
 
-    // A touch on a button, inside the frame: the button's own start-up may have turned its collider off.
+    // A touch on a button, inside the frame: the button's own start-up may have turned its collider off, and a popup
+    // opened over it takes the touch on its full-screen background.
     static void Touch(GameObject go, Action touch, string path, TextWriter output)
     {
         Collider collider = go.GetComponent<Collider>();
-        if (collider == null || collider.enabled)
+        GameObject cover = Cover(go);
+        if (cover != null)
+        {
+            Transform view = cover.transform;
+            while (view.parent.GetComponent<UIRoot>() == null)
+            {
+                view = view.parent;
+            }
+            output.WriteLine(path + " is under " + view.name + ": its background takes the touch");
+            UICamera.Tap(cover);
+        }
+        else if (collider == null || collider.enabled)
         {
             touch();
         }
@@ -164,6 +176,36 @@ public static class Program
         {
             output.WriteLine("no active object with an enabled collider " + path);
         }
+    }
+
+    // A full-screen background in a view opened after the object's view under the UI root: that view stands in front
+    // of it, and the UI camera gives a touch anywhere on the screen to the background's collider.
+    static GameObject Cover(GameObject go)
+    {
+        Transform root = UIRootOf(go.transform);
+        if (root == null)
+        {
+            return null;
+        }
+        Transform view = go.transform;
+        while (view.parent != root)
+        {
+            view = view.parent;
+        }
+        float height = root.GetComponent<UIRoot>().manualHeight;
+        bool over = false;
+        for (int i = 0; i < root.childCount; i++)
+        {
+            foreach (BoxCollider box in over ? root.GetChild(i).GetComponentsInChildren<BoxCollider>() : new BoxCollider[0])
+            {
+                if (box.enabled && box.size.y >= height && box.size.x >= height * Screen.width / Screen.height)
+                {
+                    return box.gameObject;
+                }
+            }
+            over |= root.GetChild(i) == view;
+        }
+        return null;
     }
 
     static Transform UIRootOf(Transform t)

@@ -129,9 +129,20 @@ static class Play
         }
     }
 
+    // Past the story's sixth race the race wars challenge comes by itself and, with no other account on the server,
+    // finds no opponent: its error is closed before the screen under it is touched.
+    static void CloseNoOpponentError()
+    {
+        if (ScreenManager.Instance.IsPopupOpen("ErrorUI"))
+        {
+            Run("tap ErrorUI/ButtonOk/Background");
+        }
+    }
+
     // From the map on screen: the race icon, then Race, to the countdown.
     public static void PickOnMap(string icon)
     {
+        CloseNoOpponentError();
         Run("tap LOCATOR_MAP/Map/" + icon + "/MapIcon");
         Run("wait 2");
         Run("tap MapUI/RaceInfo/Race_btn");
@@ -165,9 +176,20 @@ static class Play
         }
     }
 
+    // The race's closing story popup stands over its results until the player has tapped through it.
+    public static void TapThroughStory()
+    {
+        for (int i = 0; i < 10 && Program.FindActive("StoryPopupUI") != null; i++)
+        {
+            Run("tap StoryPopupUI");
+            Run("wait 1");
+        }
+    }
+
     // On the class unlock's ChooseCarUI: the first reward car chosen and confirmed.
     public static void ChooseRewardCar()
     {
+        CloseNoOpponentError();
         Run("tap ChooseCarUI/Draggable Panel/Grid/MyCar_CarItem[1]");
         Run("wait 2");
         Run("tap ChooseCarUI/ButtonOk/bg_active");

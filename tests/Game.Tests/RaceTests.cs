@@ -53,6 +53,7 @@ public class RaceTests
         Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 15);
         Play.Run("wait 3");
         int paid = Profile.Instance.SoftCurrency - soft;
+        Play.TapThroughStory();
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 3");
         Assert.NotNull(Program.FindActive("GarageUI"));
@@ -115,6 +116,8 @@ public class RaceTests
         Assert.Equal(soft, Profile.Instance.SoftCurrency);
         Assert.False(RaceManager.Instance.HasPlayerWon());
         Assert.False(Profile.Instance.IsRaceWon(Race));
+
+        Play.TapThroughStory();
 
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 3");
@@ -330,6 +333,8 @@ public class RaceTests
         Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
         int fuel = Profile.Instance.Energy;
 
+        Play.TapThroughStory();
+
         Play.Run("tap ResultsUI/Restart_btn");
         Play.Run("tap UserGuideUpgradeUI/ButtonCancel");
         Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
@@ -364,6 +369,7 @@ public class RaceTests
         Play.PickOnMap("e_online_01");
         xp = Profile.Instance.XP;
         Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
+        Play.TapThroughStory();
         Play.Run("tap ResultsUI/Restart_btn");
         Play.Run("frames 1");
         Assert.Equal("1", Play.Label("StreakEndedUI/LabelStreakValue"));
@@ -451,6 +457,7 @@ public class RaceTests
 
         Play.Run("tap TestTrackPayoutUI/Next_btn");
         Play.Run("wait 2");
+        Play.TapThroughStory();
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 3");
         Assert.NotNull(Program.FindActive("GarageUI"));

@@ -69,6 +69,7 @@ public class SocialTests
         Play.Drive();
         Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 60);
         Play.Run("wait 3");
+        Play.TapThroughStory();
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 3");
         Play.Run("tap GameCenterChallengePopupUI/ButtonChallenge/Background");

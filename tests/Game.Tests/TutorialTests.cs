@@ -52,6 +52,7 @@ public class TutorialTests
     {
         ToTutorialRace(4, "tutorial_02");
         Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 30);
+        Play.TapThroughStory();
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 4");
         Assert.Equal(5, TutorialManager.Instance.CurrentTutorialId);
