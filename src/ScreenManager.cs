@@ -129,6 +129,7 @@ public class ScreenManager : MonoBehaviour
         GameObject go = Open(name);
         _popups.Add(go);
         go.SendMessage("OnOpenPopup", SendMessageOptions.DontRequireReceiver);
+        go.SendMessage("OnOpenScreen", SendMessageOptions.DontRequireReceiver);
         return go;
     }
 
@@ -147,6 +148,7 @@ public class ScreenManager : MonoBehaviour
     void ClosePopup(GameObject go)
     {
         _popups.Remove(go);
+        go.SendMessage("OnCloseScreen", SendMessageOptions.DontRequireReceiver);
         Destroy(go);
         // The start-up popup sequence waits for its popup to close.
         if (PopupSequenceManager.Instance != null)

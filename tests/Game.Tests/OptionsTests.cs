@@ -174,6 +174,7 @@ public class OptionsTests
         Play.Drive();
         Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 30);
         Play.Run("wait 3");
+        Play.TapThroughStory();
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 5");
         Assert.Null(Program.FindActive("LevelUpUI"));
