@@ -90,15 +90,28 @@ public static class Program
             case "drag":
             {
                 // PATH FROM TO: FROM and TO are places across the object's collider, 0 at its left edge, 1 at its right.
+                // On a phone it is also the finger's touch, over three frames; an object with no collider is then
+                // swiped across the screen at its height.
                 string[] words = arg.Split(' ');
                 GameObject go = words.Length > 2 ? FindActive(string.Join(" ", words, 0, words.Length - 2)) : null;
                 BoxCollider box = go != null ? go.GetComponent<BoxCollider>() : null;
-                if (box == null)
+                bool phone = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
+                if (box == null && (go == null || !phone))
                 {
                     output.WriteLine("no collider " + arg);
                     break;
                 }
-                EngineLoop.Frame(() => Touch(go, () => UICamera.Drag(go, Across(box, words[words.Length - 2]), Across(box, words[words.Length - 1])), arg, output));
+                if (phone)
+                {
+                    Transform uiRoot = UIRootOf(go.transform);
+                    Camera camera = uiRoot != null ? uiRoot.GetComponentInChildren<Camera>() : Camera.main;
+                    Input.Swipe(ScreenPoint(camera, go, box, words[words.Length - 2]), ScreenPoint(camera, go, box, words[words.Length - 1]));
+                }
+                EngineLoop.Frame(box == null ? null : () => Touch(go, () => UICamera.Drag(go, Across(box, words[words.Length - 2]), Across(box, words[words.Length - 1])), arg, output));
+                if (phone)
+                {
+                    EngineLoop.RunFrames(2);
+                }
                 break;
             }
             case "press":
@@ -150,6 +163,15 @@ public static class Program
     {
         float x = (float.Parse(place, System.Globalization.CultureInfo.InvariantCulture) - 0.5f) * box.size.x;
         return box.transform.TransformPoint(box.center + new Vector3(x, 0, 0));
+    }
+
+    static Vector2 ScreenPoint(Camera camera, GameObject go, BoxCollider box, string place)
+    {
+        if (box != null)
+        {
+            return camera.WorldToScreenPoint(Across(box, place));
+        }
+        return new Vector2(float.Parse(place, System.Globalization.CultureInfo.InvariantCulture) * Screen.width, camera.WorldToScreenPoint(go.transform.position).y);
     }
 
     // A touch on a button, inside the frame: the button's own start-up may have turned its collider off.

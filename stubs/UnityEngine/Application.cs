@@ -1,4 +1,5 @@
-// Stand-in for Unity's engine (UnityEngine): Application, Screen, SystemInfo and Debug, answering as a desktop player.
+// Stand-in for Unity's engine (UnityEngine): Application, Screen, SystemInfo and Debug, answering as a desktop player
+// unless a setting names a phone.
 using System;
 using System.IO;
 
@@ -8,7 +9,9 @@ namespace UnityEngine
     {
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
+        // A desktop, unless the setting DEVICE_PLATFORM (an environment variable) names a phone's: Android or IPhonePlayer.
+        public static RuntimePlatform platform => Enum.TryParse(Environment.GetEnvironmentVariable("DEVICE_PLATFORM"), out RuntimePlatform phone) ? phone
+            : OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
             : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static string persistentDataPath => Directory.GetCurrentDirectory();
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine): Input, answering as a desktop with no touch; keys and mouse presses only as the player makes them.
+// Stand-in for Unity's engine (UnityEngine): Input: keys, mouse presses and a phone's touches only as the player makes them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -22,8 +22,21 @@ namespace UnityEngine
             _press = screenPosition;
         }
 
+        static readonly Queue<Touch> _touches = new Queue<Touch>();
+        static Touch? _touch;
+
+        // A finger on a phone's screen over the next three frames: down at one screen point, moved to another, lifted
+        // (the Player's drag on a phone).
+        public static void Swipe(Vector2 from, Vector2 to)
+        {
+            _touches.Enqueue(new Touch { position = from, phase = TouchPhase.Began });
+            _touches.Enqueue(new Touch { position = to, deltaPosition = to - from, deltaTime = Time.deltaTime, phase = TouchPhase.Moved });
+            _touches.Enqueue(new Touch { position = to, phase = TouchPhase.Ended });
+        }
+
         internal static void BeginFrame()
         {
+            _touch = _touches.Count > 0 ? _touches.Dequeue() : (Touch?)null;
             _down.Clear();
             _down.UnionWith(_pressed);
             _pressed.Clear();
@@ -35,13 +48,13 @@ namespace UnityEngine
             _press = null;
         }
 
-        public static int touchCount => 0;
+        public static int touchCount => _touch.HasValue ? 1 : 0;
         public static Vector3 mousePosition { get; private set; }
         public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
 
         public static Touch GetTouch(int index)
         {
-            return default(Touch);
+            return index == 0 && _touch.HasValue ? _touch.Value : default(Touch);
         }
 
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key);

@@ -198,6 +198,36 @@ public class RaceTests
         Assert.False(RaceManager.Instance.HasPlayerWon());
     }
 
+    // J15: on a phone (DEVICE_PLATFORM), the heist's oncoming traffic shows its arrow, and a finger swiped across the
+    // screen while it shows is read as the swerve it asks for.
+    [Fact]
+    public void OnAPhoneASwipeAcrossTheScreenSwervesFromTheOncomingTraffic()
+    {
+        Environment.SetEnvironmentVariable("DEVICE_PLATFORM", "Android");
+        try
+        {
+            Play.EnterGarage();
+            PickAfter(Race, "e_story_01", "e_story_02", "e_story_03", "e_story_04");
+            UISprite arrow = Program.FindActive("HudUI/OncomingTrafficArrow").GetComponent<UISprite>();
+            PlayerController player = RaceManager.Instance.LocalPlayerController;
+            bool swiped = false;
+            Play.Drive(() =>
+            {
+                if (!swiped && arrow.color.a > 0f)
+                {
+                    Play.Run("drag HudUI 0.3 0.7");
+                    swiped = true;
+                }
+            });
+            Assert.True(swiped);
+            Assert.Equal(PlayerController.SWERVE_TYPE.RIGHT, player.CurrentSwerveType);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("DEVICE_PLATFORM", null);
+        }
+    }
+
     // The warehouse run is against its target time alone: shifting far too early it comes in over the target.
     [Fact]
     public void AWarehouseRunOverItsTargetTimeLoses()
