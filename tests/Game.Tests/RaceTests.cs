@@ -199,7 +199,7 @@ public class RaceTests
     }
 
     // J15: on a phone (DEVICE_PLATFORM), the heist's oncoming traffic shows its arrow, and a finger swiped across the
-    // screen while it shows is read as the swerve it asks for.
+    // screen while it shows is read as the swerve it asks for: the car swerves right past the traffic.
     [Fact]
     public void OnAPhoneASwipeAcrossTheScreenSwervesFromTheOncomingTraffic()
     {
@@ -221,6 +221,7 @@ public class RaceTests
             });
             Assert.True(swiped);
             Assert.Equal(PlayerController.SWERVE_TYPE.RIGHT, player.CurrentSwerveType);
+            Assert.True(Program.FindActive("LOCATOR_PLAYER/AnimNode").GetComponent<Animation>()["Swerve_Right_Success"].enabled);
         }
         finally
         {
