@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Reads the connected game controller. None can be connected here: the type is NONE, no button
+/// Reads the connected game controller. The type is what the setting DEVICE_CONTROLLERS (an
+/// environment variable) names, e.g. KEYBOARD or KEYBOARD,MOUSE, and NONE without it; no button
 /// is down and the sticks rest at the centre.
 /// </summary>
 public class EBGamepad : MonoBehaviour
@@ -31,7 +32,7 @@ public class EBGamepad : MonoBehaviour
     void Awake()
     {
         Instance = this;
-        GamepadType = GAMEPAD_TYPE.NONE;
+        GamepadType = (GAMEPAD_TYPE)System.Enum.Parse(typeof(GAMEPAD_TYPE), System.Environment.GetEnvironmentVariable("DEVICE_CONTROLLERS") ?? "NONE");
     }
 
     public static GAMEPAD_TYPE TheGamepadType()
