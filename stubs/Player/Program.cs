@@ -165,6 +165,7 @@ public static class Program
         return box.transform.TransformPoint(box.center + new Vector3(x, 0, 0));
     }
 
+    // A place on the screen: across the object's collider, or without one across the screen at the object's height.
     static Vector2 ScreenPoint(Camera camera, GameObject go, BoxCollider box, string place)
     {
         if (box != null)
