@@ -215,7 +215,7 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
 
     public void CacheSoftCurrency(string key, int value) { Cache(key, "sc", value); }
     public void CacheXp(string key, int value) { Cache(key, "xp", value); }
-    public void CacheRespect(string key, int value) { Cache(key, "rp", value); }
+    public void CacheRespect(string key, int value) { _failsafeRespect = 0; Cache(key, "rp", value); }
 
     public void GrantCachedRewards(string key)
     {

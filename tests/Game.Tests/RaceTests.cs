@@ -338,8 +338,8 @@ public class RaceTests
         Assert.Equal(fuel - 1, Profile.Instance.Energy);
     }
 
-    // The other player's car is the opponent. A win adds to the streak, and the streak's bonus to the race's XP; after a
-    // loss, racing again asks whether the streak ends.
+    // The other player's car is the opponent. A win adds to the streak, and the streak's bonus to the race's XP; a loss
+    // left at its results costs its respect once at the next launch, and racing again asks whether the streak ends.
     [Fact]
     public void AnOnlineWinGrowsTheStreakAndItsXpBonusAndALossEndsIt()
     {
@@ -363,9 +363,17 @@ public class RaceTests
         Assert.Equal(EB.Localizer.Format("ID_UI_MAP_ONLINE_BONUS", 40), Play.Label("MapUI/RaceInfo/RewardOnline/Bonus"));
         Play.PickOnMap("e_online_01");
         xp = Profile.Instance.XP;
+        int respect = Profile.Instance.RespectPoints;
         Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
-        Play.Run("tap ResultsUI/Restart_btn");
-        Play.Run("frames 1");
+        Play.Run("wait 2");
+        Play.Reopen();
+        Assert.Equal(respect - 6, Profile.Instance.RespectPoints);
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.Run("tap LOCATOR_MAP/Map/e_online_01/MapIcon");
+        Play.Run("wait 2");
+        Play.Run("tap MapUI/RaceInfo/Race_btn");
+        Play.Run("wait 1");
         Assert.Equal("1", Play.Label("StreakEndedUI/LabelStreakValue"));
         Play.Run("tap StreakEndedUI/ButtonDecline");
         Assert.Equal(0, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
