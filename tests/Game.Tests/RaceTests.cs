@@ -81,7 +81,7 @@ public class RaceTests
         Play.Run("frames 30");
         Assert.Equal(fuel - 1, Profile.Instance.Energy);
         // J19/J18: the track loads behind the loading screen and its tip; the race's story popup greets the player.
-        Assert.Contains(Play.Label("LoadingUI/Label_Tip"), Enumerable.Range(0, 45).Select(i => EB.Localizer.GetString("ID_UI_TIP_" + i.ToString("00"))));
+        Assert.Contains(Play.Label("LoadingUI/Label_Tip"), Enumerable.Range(0, 5).Select(i => EB.Localizer.GetString("ID_UI_TIP_" + i.ToString("00"))));
         const string Story = "StoryPopupUI/StoryPopupSmallItem(Clone)/AnchorLeft/DialogueAnchor/Dialogue/Text";
         Play.WaitFor(() => Program.FindActive(Story) != null && Play.Shown(Story) != "", 10);
         Assert.Equal(EB.Localizer.Format("ID_UI_STORY_E_STORY_01_SA", "Racer"), Play.Shown(Story));
