@@ -81,6 +81,15 @@ static class Play
         Run("wait 3");
     }
 
+    // A level gained in the garage, its level-up popup claimed.
+    public static void GainALevel()
+    {
+        Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
+        Run("wait 3");
+        Run("tap LevelUpUI/ButtonClaim");
+        Run("wait 3");
+    }
+
     // Runs frames until done, or fails after the given simulated seconds.
     public static void WaitFor(Func<bool> done, float seconds)
     {

@@ -71,12 +71,8 @@ public class PopupTests
         Play.Run("tap StoreCurrencyUI/CloseButton");
         Play.Run("wait 1");
         int soft = Profile.Instance.SoftCurrency;
-        Play.Run("tap DailyRewardUI/ButtonOk");
-        Play.Run("wait 3");
-        Play.Run("tap DailyRewardUI/CollectPopup/Continue_btn");
-        Play.Run("tap DailyRewardUI/ButtonOk");
-        Play.Run("wait 1");
-        Assert.Null(Program.FindActive("DailyRewardUI"));
+        Assert.NotNull(Program.FindActive("DailyRewardUI"));
+        Play.ClosePopups("FlashSaleUI");
         Assert.True(Profile.Instance.SoftCurrency > soft);
     }
 

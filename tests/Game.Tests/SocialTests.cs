@@ -58,12 +58,7 @@ public class SocialTests
         string first = Hub.Instance.LoginManager.LocalUserId.Value.ToString();
         Play.ToGarage(true, true);
         Play.ClosePopups();
-        Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
-        Play.Run("wait 2");
-        Play.Reopen("LevelUpUI");
-        Play.Run("wait 3");
-        Play.Run("tap LevelUpUI/ButtonClaim");
-        Play.Run("wait 3");
+        Play.GainALevel();
         Assert.Null(Program.FindActive("GameCenterChallengePopupUI"));
 
         Play.Run("tap GarageUI/Next_btn/Background");
@@ -96,12 +91,7 @@ public class SocialTests
     public void LeaderboardsAndAchievementsOpenedFromTheGarageShowTheLevelAndTheFirstPart()
     {
         Play.EnterGarage();
-        Profile.Instance.AddXP(Tuning.Instance.Levels[1].XP);
-        Play.Run("wait 2");
-        Play.Reopen("LevelUpUI");
-        Play.Run("wait 3");
-        Play.Run("tap LevelUpUI/ButtonClaim");
-        Play.Run("wait 3");
+        Play.GainALevel();
         Play.Run("tap GarageUI/Parts_btn/Background");
         Play.Run("wait 3");
         Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
