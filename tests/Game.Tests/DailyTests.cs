@@ -1,11 +1,13 @@
 using EB.Sparx;
+using UnityEngine;
 using Xunit;
 
 // J29/J30: the daily login reward and the daily goals, from the garage.
 public class DailyTests
 {
     // The first day's coins are collected from the start-up popup and shown on the top bar; the same day the tray's
-    // reward has nothing more to give, and the next day it gives the second day's reward.
+    // reward has nothing more to give, and a day later on the device's clock the relaunched game gives the second
+    // day's reward.
     [Fact]
     public void LoginRewardIsCollectedOnceADayAndTheNextDaysComesTheNextDay()
     {
@@ -13,31 +15,23 @@ public class DailyTests
         Assert.Equal("1,250", Play.Label("TopBarUI/UpperBar/Currency/Soft/LabelSoft"));
         int coins = Profile.Instance.SoftCurrency;
 
-        // The same day there is nothing more to collect; midnight passes while the popup is open.
         Play.Run("tap GarageUI/TrayMenu_btn/Tray_menu/LoginReward_btn/LoginReward_icon");
         Play.Run("wait 1");
         Assert.Equal("ID_UI_CONTINUE", Play.Label("DailyRewardUI/ButtonOk/LabelBtnOk"));
         int fuel = Hub.Instance.InventoryManager.GetCount("fuel");
-        try
-        {
-            Server.DaysAhead = 1;
-            Play.Run("tap DailyRewardUI/ButtonOk");
-            Play.Run("wait 1");
-            Assert.Null(Program.FindActive("DailyRewardUI"));
-            Assert.Equal(coins, Profile.Instance.SoftCurrency);
+        Play.Run("tap DailyRewardUI/ButtonOk");
+        Play.Run("wait 1");
+        Assert.Null(Program.FindActive("DailyRewardUI"));
+        Assert.Equal(coins, Profile.Instance.SoftCurrency);
 
-            Play.Run("tap GarageUI/TrayMenu_btn/Tray_menu/LoginReward_btn/LoginReward_icon");
-            Play.Run("wait 1");
-            Assert.Equal(EB.Localizer.Format("ID_UI_DAILY_REWARD_TITLE", 2), Play.Label("DailyRewardUI/LabelPopupTitle"));
-            Play.Run("tap DailyRewardUI/ButtonOk");
-            Play.Run("wait 3");
-            Assert.Equal(fuel + 1, Hub.Instance.InventoryManager.GetCount("fuel"));
-            Assert.Equal(coins, Profile.Instance.SoftCurrency);
-        }
-        finally
-        {
-            Server.DaysAhead = 0;
-        }
+        // The device's clock, kept with its settings, a day later.
+        PlayerPrefs.SetInt("eb-time", EB.Time.Now + 86400);
+        Play.Reopen("DailyRewardUI");
+        Assert.Equal(EB.Localizer.Format("ID_UI_DAILY_REWARD_TITLE", 2), Play.Label("DailyRewardUI/LabelPopupTitle"));
+        Play.Run("tap DailyRewardUI/ButtonOk");
+        Play.Run("wait 3");
+        Assert.Equal(fuel + 1, Hub.Instance.InventoryManager.GetCount("fuel"));
+        Assert.Equal(coins, Profile.Instance.SoftCurrency);
     }
 
     // An engine part bought on the Parts screen, then Back, and the daily goals screen from the garage.

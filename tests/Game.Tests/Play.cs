@@ -101,7 +101,7 @@ static class Play
 
     // Lets the start-up popups go one by one, up to the given one, each through its own buttons as a player does: the
     // message of the day closed, the daily reward collected, the flash sale turned down (so it no longer keeps the
-    // garage from going on to the map after a race).
+    // garage from going on to the map after a race), what the cars won online while the player was away collected.
     public static void ClosePopups(string until = null)
     {
         for (int i = 0; i < 10 && ScreenManager.Instance.PopupOpen && ScreenManager.Instance.GetActivePopup().name != until; i++)
@@ -116,6 +116,9 @@ static class Play
                     Run("wait 3");
                     Run("tap DailyRewardUI/CollectPopup/Continue_btn");
                     Run("tap DailyRewardUI/ButtonOk");
+                    break;
+                case "OnlineRaceWhileAwayUI":
+                    Run("tap OnlineRaceWhileAwayUI/ButtonCollect");
                     break;
                 case "FlashSaleUI":
                     Run("tap FlashSaleUI/BotHolder/Cancel_btn");

@@ -468,28 +468,23 @@ public class RaceTests
         TournamentManager.Instance.Report(new Hashtable { { "ep", 4 } }, new Hashtable(), new Hashtable());
         Play.Run("wait 1");
         Assert.Empty(Hub.Instance.PrizesManager.Prizes);
-        try
-        {
-            Server.DaysAhead = 7;
-            Play.Run("tap GarageUI/TrayMenu_btn/Tray_menu/Tournment_btn/Tournment_icon");
-            Play.Run("wait 1");
-            Assert.Contains("Test track trials", Play.Label("UI Root (2D)/WebView"));
-            Play.Run("back");
-            Play.Run("wait 1");
-            Assert.Null(Program.FindActive("UI Root (2D)/WebView"));
-            Assert.NotNull(Program.FindActive("GarageUI"));
-            Assert.Equal("2", Hub.Instance.PrizesManager.Prizes[0].Reason);
-            const string prize = "GarageUI/TrayMenu_btn/Tray_menu/Prize_btn/";
-            Assert.Equal("2", Play.Label(prize + "PrizeBadgeHolder/Badge_Label"));
-            Assert.True(Program.FindActive(prize + "Prize_icon").GetComponent<Collider>().enabled);
+        // The device's clock, kept with its settings, a week later.
+        PlayerPrefs.SetInt("eb-time", EB.Time.Now + 7 * 86400);
+        Play.Reopen();
+        Play.Run("tap GarageUI/TrayMenu_btn/Tray_menu/Tournment_btn/Tournment_icon");
+        Play.Run("wait 1");
+        Assert.Contains("Test track trials", Play.Label("UI Root (2D)/WebView"));
+        Play.Run("back");
+        Play.Run("wait 1");
+        Assert.Null(Program.FindActive("UI Root (2D)/WebView"));
+        Assert.NotNull(Program.FindActive("GarageUI"));
+        Assert.Equal("2", Hub.Instance.PrizesManager.Prizes[0].Reason);
+        const string prize = "GarageUI/TrayMenu_btn/Tray_menu/Prize_btn/";
+        Assert.Equal("2", Play.Label(prize + "PrizeBadgeHolder/Badge_Label"));
+        Assert.True(Program.FindActive(prize + "Prize_icon").GetComponent<Collider>().enabled);
 
-            Play.Run("tap " + prize + "Prize_icon");
-            Play.Run("wait 1");
-            Assert.Contains("Your prizes", Play.Label("UI Root (2D)/WebView"));
-        }
-        finally
-        {
-            Server.DaysAhead = 0;
-        }
+        Play.Run("tap " + prize + "Prize_icon");
+        Play.Run("wait 1");
+        Assert.Contains("Your prizes", Play.Label("UI Root (2D)/WebView"));
     }
 }

@@ -64,4 +64,20 @@ public class StoreTests
         Assert.Equal(Profile.Instance.EnergyMax, Profile.Instance.Energy);
         Assert.Equal(0, inventory.GetCount("fuel"));
     }
+
+    // The tank fills again on the device's clock, which carries on across launches: a unit used and its time waited,
+    // the relaunched game's top bar shows the tank full.
+    [Fact]
+    public void TheTankFilledWhileWaitingIsFullAfterARelaunch()
+    {
+        Play.EnterGarage();
+        Profile.Instance.UseEnergy(1, "e_drag_ladder_01", false, false);
+        Play.Run("wait 1");
+        const string Last = "TopBarUI/LowerBarOnlineFuel/NosData/BottleIndicators/NosItem6";
+        Assert.Equal("TopBar_Nos_Bar_Back", Program.FindActive(Last).GetComponent<UISprite>().spriteName);
+
+        Play.Run("wait " + Tuning.Instance.EnergyRegenTime);
+        Play.Reopen();
+        Assert.Equal("TopBar_Nos_Bar_Fill", Program.FindActive(Last).GetComponent<UISprite>().spriteName);
+    }
 }

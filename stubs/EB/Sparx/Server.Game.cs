@@ -15,19 +15,10 @@ namespace EB.Sparx
     {
         private static Hashtable _gameContent;
 
-        // Test hook: the server's calendar runs this many days ahead of the wall clock.
-        public static int DaysAhead;
-
-        // The server's clock, in Unix seconds.
-        internal static int Now()
-        {
-            return EB.Time.Now + DaysAhead * 86400;
-        }
-
         // The day number the login rewards count by.
         internal static int Today()
         {
-            return Now() / 86400;
+            return EB.Time.Now / 86400;
         }
 
         // Content of these handlers: Resources/ServerGameData.json.

@@ -200,7 +200,7 @@ namespace EB.Sparx
                 }
                 e["start"] = e["starts"];
                 e["end"] = e["ends"];
-                e["state"] = Int(e, "ends") <= Now() ? "Ended" : "Active";
+                e["state"] = Int(e, "ends") <= EB.Time.Now ? "Ended" : "Active";
                 e["contenders"] = contenders;
                 e["ranges"] = new ArrayList { new Hashtable { { "min", e["min"] }, { "max", e["max"] }, { "prizes", e["rewards"] } } };
                 events.Add(e);
@@ -244,7 +244,7 @@ namespace EB.Sparx
         // The content's tournament runs again every "every" seconds from "start"; run n is its own tournament (id_n).
         private static int TournamentRun(Hashtable content)
         {
-            return content == null ? 0 : (Now() - Int(content, "start")) / Math.Max(1, Int(content, "every"));
+            return content == null ? 0 : (EB.Time.Now - Int(content, "start")) / Math.Max(1, Int(content, "every"));
         }
 
         private static Hashtable Tournament(Hashtable content, int run)
@@ -290,7 +290,7 @@ namespace EB.Sparx
                     {
                         account.Prizes.Add(new ServerPrize
                         {
-                            Reason = rank.ToString(), From = Str(content, "name"), Received = Now(),
+                            Reason = rank.ToString(), From = Str(content, "name"), Received = EB.Time.Now,
                             Items = EB.JSON.Stringify(EB.Dot.Array("rewards", content, new ArrayList())),
                         });
                     }
