@@ -93,13 +93,14 @@ public class OptionsTests
         Assert.Equal("Invité", Play.Shown("OptionsUI/PrivetorId"));
     }
 
-    // The server's state removed while in the garage: the next call finds the session lost, the listener shows the
-    // error, and its OK logs in again, as a new guest of the server that lost the account.
+    // A session idle for an hour of the device's clock is ended by the server: the next call finds it lost, the
+    // listener shows the error, and its OK logs in again to the same account, back in its garage.
     [Fact]
     public void ALostSessionShowsTheErrorAndLogsInAgain()
     {
         Play.EnterGarage();
-        File.Delete(Server.StateFile);
+        long id = Hub.Instance.LoginManager.LocalUser.Id.Value;
+        Play.Run("wait 3601");
 
         Play.Run("tap TopBarUI/AddButton/Background");
         Play.Run("wait 1");
@@ -109,7 +110,8 @@ public class OptionsTests
         Play.Run("tap ErrorUI/ButtonOk/Background");
         Play.Run("wait 5");
         Assert.Equal(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
-        Assert.NotNull(Program.FindActive("LoginNameUI"));
+        Assert.Equal(id, Hub.Instance.LoginManager.LocalUser.Id.Value);
+        Assert.Null(Program.FindActive("LoginNameUI"));
         Assert.Null(Program.FindActive("StoreCurrencyUI"));
     }
 

@@ -47,6 +47,7 @@ namespace EB.Sparx
     {
         public int NextId = 1;
         public Dictionary<string, ServerAccount> Accounts = new Dictionary<string, ServerAccount>();
+        public Dictionary<string, int> Sessions = new Dictionary<string, int>();
     }
 
     // The account state lives in memory and in StateFile in the working folder. Each request path has a
@@ -122,10 +123,16 @@ namespace EB.Sparx
             {
                 return new Response(null, "ID_SPARX_ERROR_NOT_FOUND");
             }
+            // A session ends after an hour of the device's clock without a call; the account stays.
             ServerAccount account = null;
-            if (request.Session != null && !_state.Accounts.TryGetValue(request.Session, out account))
+            int seen;
+            if (request.Session != null && (!_state.Sessions.TryGetValue(request.Session, out seen) || EB.Time.Now - seen > 3600 || !_state.Accounts.TryGetValue(request.Session, out account)))
             {
                 return new Response(null, LostSession);
+            }
+            if (account != null)
+            {
+                _state.Sessions[request.Session] = EB.Time.Now;
             }
             // A login from a client older than the content's minimum version is refused with the address of the update.
             Hashtable client = (Hashtable)Content("client");

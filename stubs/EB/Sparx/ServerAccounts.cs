@@ -10,6 +10,7 @@ namespace EB.Sparx
     {
         private static Hashtable SignIn(ServerAccount account)
         {
+            _state.Sessions[account.Id] = EB.Time.Now;
             return new Hashtable { { "user", UserTable(account) }, { "xp", account.Xp }, { "tournaments", LatestTournament(null, account) } };
         }
 
