@@ -7,7 +7,7 @@ public class DailyTests
 {
     // The first day's coins are collected from the start-up popup and shown on the top bar; the same day the tray's
     // reward has nothing more to give, and a day later on the device's clock the relaunched game gives the second
-    // day's reward.
+    // day's reward, fuel (the coins meanwhile are what the cars won online while the player was away).
     [Fact]
     public void LoginRewardIsCollectedOnceADayAndTheNextDaysComesTheNextDay()
     {
@@ -27,6 +27,7 @@ public class DailyTests
         // The device's clock, kept with its settings, a day later.
         PlayerPrefs.SetInt("eb-time", EB.Time.Now + 86400);
         Play.Reopen("DailyRewardUI");
+        coins = Profile.Instance.SoftCurrency;
         Assert.Equal(EB.Localizer.Format("ID_UI_DAILY_REWARD_TITLE", 2), Play.Label("DailyRewardUI/LabelPopupTitle"));
         Play.Run("tap DailyRewardUI/ButtonOk");
         Play.Run("wait 3");
@@ -37,12 +38,7 @@ public class DailyTests
     // An engine part bought on the Parts screen, then Back, and the daily goals screen from the garage.
     static void UpgradeAndOpenTheGoals()
     {
-        Play.Run("tap GarageUI/Parts_btn/Background");
-        Play.Run("wait 3");
-        Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
-        Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
-        Play.Run("wait 1");
-        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.BuyEnginePart();
         Play.Run("wait 2");
         Play.Run("tap GarageUI/DailyGoal_btn/Background");
         Play.Run("wait 4");

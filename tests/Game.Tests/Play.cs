@@ -90,6 +90,17 @@ static class Play
         Run("wait 3");
     }
 
+    // An engine part bought with coins on the Parts screen from the garage, then Back.
+    public static void BuyEnginePart()
+    {
+        Run("tap GarageUI/Parts_btn/Background");
+        Run("wait 3");
+        Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+        Run("tap ConfirmationPerformanceUI/ButtonOk");
+        Run("wait 1");
+        Run("tap TopBarUI/BackButton/Background");
+    }
+
     // Runs frames until done, or fails after the given simulated seconds.
     public static void WaitFor(Func<bool> done, float seconds)
     {

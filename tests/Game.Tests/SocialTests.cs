@@ -92,12 +92,7 @@ public class SocialTests
     {
         Play.EnterGarage();
         Play.GainALevel();
-        Play.Run("tap GarageUI/Parts_btn/Background");
-        Play.Run("wait 3");
-        Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
-        Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
-        Play.Run("wait 1");
-        Play.Run("tap TopBarUI/BackButton/Background");
+        Play.BuyEnginePart();
         Play.Run("wait 3");
 
         TextWriter console = Console.Out;
