@@ -82,7 +82,7 @@ public class CarDB
     [EB.Serializable]
     public class CarMetaData
     {
-        public string name;
+        public string name = string.Empty;
         public int hash;
         public int carClass;
         public string _friendlyName;

@@ -325,6 +325,8 @@ public class MyCarsClassItem : MonoBehaviour
 				padMd.friendlyName = "ID_UI_MYCAR_PADDED_ITEM";
 				info.carMetaData = padMd;
 				info.state = MyCarsCarItem.MyCarInfo.CarState.Unknown;
+				info.record = new CarManager.CarRecord();
+				info.record.recipe = new CarDB.Recipe(string.Empty, data.CarClass);
 
 				// Placeholder names continue after the real items.
 				CreateItem(counter+i, info, data.Parent);

@@ -38,8 +38,9 @@ public class CarsTests
         Assert.Null(Program.FindActive("CarDetailsUI"));
     }
 
-    // Owned cars are listed in their class, a prize-box car with no coin or gold price (the Honda) too; the Dodge
-    // picked from its details screen becomes the active car in the garage and on the top bar.
+    // Owned cars are listed in their class, a prize-box car with no coin or gold price (the Honda) too, and a class with
+    // no car is padded with a row of tiles; the Dodge picked from its details screen becomes the active car in the
+    // garage and on the top bar.
     [Fact]
     public void OwnedCarsAreListedAndThePickedOneBecomesTheActiveCar()
     {
@@ -59,6 +60,10 @@ public class CarsTests
             listed |= item.Find("Label").GetComponent<UILabel>().text == CarDB.GetCarMetaData(Honda).friendlyName;
         }
         Assert.True(listed);
+        // A class with no car yet shows a full row of "Coming soon" tiles.
+        Play.Run("tap MyCarsUI/tierButton3");
+        Play.Run("wait 2");
+        Assert.Equal("ID_UI_MYCAR_PADDED_ITEM", Play.Label("MyCarsUI/Draggable Panel/MyCarsClassItem(Clone)/Grid/MyCar_CarItem[4]/Label"));
         Play.Run("tap TopBarUI/BackButton/Background");
         Play.Run("wait 2");
 
