@@ -95,6 +95,7 @@ public static class Program
                 string[] words = arg.Split(' ');
                 GameObject go = words.Length > 2 ? FindActive(string.Join(" ", words, 0, words.Length - 2)) : null;
                 BoxCollider box = go != null ? go.GetComponent<BoxCollider>() : null;
+                string from = words[words.Length - 2], to = words[words.Length - 1];
                 bool phone = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
                 if (box == null && (go == null || !phone))
                 {
@@ -105,9 +106,9 @@ public static class Program
                 {
                     Transform uiRoot = UIRootOf(go.transform);
                     Camera camera = uiRoot != null ? uiRoot.GetComponentInChildren<Camera>() : Camera.main;
-                    Input.Swipe(ScreenPoint(camera, go, box, words[words.Length - 2]), ScreenPoint(camera, go, box, words[words.Length - 1]));
+                    Input.Swipe(ScreenPoint(camera, go, box, from), ScreenPoint(camera, go, box, to));
                 }
-                EngineLoop.Frame(box == null ? null : () => Touch(go, () => UICamera.Drag(go, Across(box, words[words.Length - 2]), Across(box, words[words.Length - 1])), arg, output));
+                EngineLoop.Frame(box == null ? null : () => Touch(go, () => UICamera.Drag(go, Across(box, from), Across(box, to)), arg, output));
                 if (phone)
                 {
                     EngineLoop.RunFrames(2);
@@ -219,11 +220,14 @@ public static class Program
         bool over = false;
         for (int i = 0; i < root.childCount; i++)
         {
-            foreach (BoxCollider box in over ? root.GetChild(i).GetComponentsInChildren<BoxCollider>() : new BoxCollider[0])
+            if (over)
             {
-                if (box.enabled && box.size.y >= height && box.size.x >= height * Screen.width / Screen.height)
+                foreach (BoxCollider box in root.GetChild(i).GetComponentsInChildren<BoxCollider>())
                 {
-                    return box.gameObject;
+                    if (box.enabled && box.size.y >= height && box.size.x >= height * Screen.width / Screen.height)
+                    {
+                        return box.gameObject;
+                    }
                 }
             }
             over |= root.GetChild(i) == view;

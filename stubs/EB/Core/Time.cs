@@ -16,13 +16,14 @@ namespace EB
             {
                 // The engine's time since start-up going back is a new launch.
                 float since = UnityEngine.Time.realtimeSinceStartup;
+                int kept = UnityEngine.PlayerPrefs.GetInt(Kept);
                 if (since < _since)
                 {
-                    _start = System.Math.Max(System.DateTimeOffset.UtcNow.ToUnixTimeSeconds(), UnityEngine.PlayerPrefs.GetInt(Kept)) - (long)since;
+                    _start = System.Math.Max(System.DateTimeOffset.UtcNow.ToUnixTimeSeconds(), kept) - (long)since;
                 }
                 _since = since;
                 int now = (int)(_start + (long)since);
-                if (now > UnityEngine.PlayerPrefs.GetInt(Kept))
+                if (now > kept)
                 {
                     UnityEngine.PlayerPrefs.SetInt(Kept, now);
                 }

@@ -1,10 +1,9 @@
 // Stand-in for the Facebook SDK: FBResult, the answer to a Graph API call.
 public partial class FBResult
 {
-    public FBResult(string text, string error = null)
+    public FBResult(string text)
     {
         Text = text;
-        Error = error;
     }
 
     public string Text { get; private set; }
