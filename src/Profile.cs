@@ -166,10 +166,15 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
         NumOfLevelUpPopups += Mathf.Max(0, Level - level);
         if (Level > level)
         {
-            PopupSequenceManager.PopupsShown.Remove("LevelUpUI");
-            PopupSequenceManager.Instance.StartSequence();
+            ShowLevelUps();
         }
         Save();
+    }
+
+    void ShowLevelUps()
+    {
+        PopupSequenceManager.PopupsShown.Remove("LevelUpUI");
+        PopupSequenceManager.Instance.StartSequence();
     }
 
     // The server reports the XP a purchase earned as its tally before and after.
@@ -178,11 +183,16 @@ public class Profile : MonoBehaviour, EB.Sparx.ISaveLoadInterface, IRaceReporing
         AddXP(newXp - oldXp);
     }
 
+    // A level up claimed; the next one queued shows in turn once its popup has closed.
     public IEnumerator TimesLeveledUp()
     {
         NumOfLevelUpPopups = Mathf.Max(0, NumOfLevelUpPopups - 1);
         Save();
-        yield break;
+        yield return null;
+        if (NumOfLevelUpPopups > 0)
+        {
+            ShowLevelUps();
+        }
     }
 
     public int RespectPoints { get { return _respect; } }

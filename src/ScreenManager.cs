@@ -124,9 +124,12 @@ public class ScreenManager : MonoBehaviour
         return go;
     }
 
+    // A popup stands in front of every screen, whenever it was opened: nearer to the UI camera than the screens that
+    // pull themselves forward (LoginNameUI to -290).
     public GameObject OpenPopup(string name, bool animate = true)
     {
         GameObject go = Open(name);
+        go.transform.localPosition = new Vector3(0f, 0f, -300f);
         _popups.Add(go);
         go.SendMessage("OnOpenPopup", SendMessageOptions.DontRequireReceiver);
         go.SendMessage("OnOpenScreen", SendMessageOptions.DontRequireReceiver);

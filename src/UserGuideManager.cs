@@ -546,7 +546,8 @@ public class UserGuideManager : MonoBehaviour
 	private void DisplayPopup(CarDB.ENGINE_UPGRADE_CATEGORY category, int upgradeLevel, PromptType promptType)
 	{
 		//show the screen (UserGuideUpgradeUI), set the parameters and assign callback
-		ShouldStayInGarage = true;
+		// The garage stays under the popup; the loss restart flow's popup is shown over the results instead.
+		ShouldStayInGarage = _onLossRestartCancel == null;
 		UserGuideUpgradeUI userGuideUpgradeGarageScreen = ScreenManager.Instance.OpenPopup("UserGuideUpgradeUI", true).GetComponent<UserGuideUpgradeUI>();
 
 		// The popup object may lack UserGuideUpgradeUI. In that case nothing is shown, though

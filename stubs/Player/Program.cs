@@ -69,6 +69,20 @@ public static class Program
                 }
                 Transform uiRoot = UIRootOf(go.transform);
                 Collider collider = go.GetComponent<Collider>();
+                if (uiRoot != null && go.transform.parent != uiRoot && collider == null)
+                {
+                    // A widget with no collider of its own, as a button, is touched at its place: where its drawing's
+                    // collider (a button's background) lies over its view.
+                    foreach (Collider drawn in go.GetComponentsInChildren<Collider>())
+                    {
+                        if (drawn.enabled)
+                        {
+                            go = drawn.gameObject;
+                            collider = drawn;
+                            break;
+                        }
+                    }
+                }
                 Action touch = null;
                 if (uiRoot == null && Camera.main != null)
                 {
@@ -202,8 +216,9 @@ public static class Program
         }
     }
 
-    // A full-screen background in a view opened after the object's view under the UI root: that view stands in front
-    // of it, and the UI camera gives a touch anywhere on the screen to the background's collider.
+    // A full-screen background in a view that stands in front of the object's view under the UI root: one nearer to the
+    // UI camera (a popup, over every screen), or as near and opened after it. The UI camera gives a touch anywhere on
+    // the screen to that background's collider.
     static GameObject Cover(GameObject go)
     {
         Transform root = UIRootOf(go.transform);
@@ -217,10 +232,11 @@ public static class Program
             view = view.parent;
         }
         float height = root.GetComponent<UIRoot>().manualHeight;
-        bool over = false;
+        bool after = false;
         for (int i = 0; i < root.childCount; i++)
         {
-            if (over)
+            float z = root.GetChild(i).localPosition.z;
+            if (z < view.localPosition.z || z == view.localPosition.z && after)
             {
                 foreach (BoxCollider box in root.GetChild(i).GetComponentsInChildren<BoxCollider>())
                 {
@@ -230,7 +246,7 @@ public static class Program
                     }
                 }
             }
-            over |= root.GetChild(i) == view;
+            after |= root.GetChild(i) == view;
         }
         return null;
     }
@@ -283,6 +299,11 @@ public static class Program
         else if (texture != null && texture.enabled && texture.mainTexture != null)
         {
             what = "texture " + texture.mainTexture.name;
+        }
+        UIWidget widget = t.GetComponent<UIWidget>();
+        if (what != null && widget != null && widget.alpha < 1f)
+        {
+            what += " alpha " + widget.alpha.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
         }
         Collider collider = t.GetComponent<Collider>();
         bool tappable = collider != null && collider.enabled;

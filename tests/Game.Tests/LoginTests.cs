@@ -10,7 +10,7 @@ public class LoginTests
     {
         Play.NewPlayer();
         Assert.NotNull(Program.FindActive("LoginTosUI"));
-        Play.Run("tap LoginTosUI/Button_Accept/Background");
+        Play.Run("tap LoginTosUI/Button_Accept");
         Play.Run("wait 3");
         Assert.Null(Program.FindActive("LoginTosUI"));
         Assert.True(Hub.Instance.LoginManager.LocalUser.IsGuest);

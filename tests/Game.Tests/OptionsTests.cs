@@ -112,7 +112,7 @@ public class OptionsTests
         Assert.Equal(LoginState.OUT, Hub.Instance.LoginManager.LoginState);
         Assert.Equal(EB.Localizer.GetString("ID_SPARX_ERROR_SESSION_LOST"), Play.Shown("ErrorUI/LabelDesc"));
 
-        Play.Run("tap ErrorUI/ButtonOk/Background");
+        Play.Run("tap ErrorUI/ButtonOk");
         Play.Run("wait 5");
         Assert.Equal(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
         Assert.Equal(id, Hub.Instance.LoginManager.LocalUser.Id.Value);
@@ -131,7 +131,7 @@ public class OptionsTests
         client["minVersion"] = "9.0.0";
         try
         {
-            Play.Run("tap LoginTosUI/Button_Accept/Background");
+            Play.Run("tap LoginTosUI/Button_Accept");
             Play.Run("wait 2");
             Assert.Equal(EB.Localizer.GetString("ID_UI_NEW_BUILD_TITLE"), Play.Shown("ConfirmationUI/LabelPopupTitle"));
             Assert.NotEqual(LoginState.Finished, Hub.Instance.LoginManager.LoginState);
@@ -189,5 +189,21 @@ public class OptionsTests
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("LevelUpUI"));
         Assert.Equal(0, Profile.Instance.NumOfLevelUpPopups);
+    }
+
+    // Several levels gained at once show their popups one after another in the garage.
+    [Fact]
+    public void LevelsGainedAtOnceShowTheirPopupsInTurn()
+    {
+        Play.EnterGarage();
+        Profile.Instance.AddXP(Tuning.Instance.Levels[2].XP);
+        foreach (string level in new[] { "2", "3" })
+        {
+            Play.Run("wait 3");
+            Assert.Equal(level, Play.Label("LevelUpUI/LevelCircle/LabelLevel"));
+            Play.Run("tap LevelUpUI/ButtonClaim");
+        }
+        Play.Run("wait 3");
+        Assert.Null(Program.FindActive("LevelUpUI"));
     }
 }

@@ -60,7 +60,7 @@ static class Play
     public static void AcceptTerms(bool sameServer = false)
     {
         NewPlayer(sameServer);
-        Run("tap LoginTosUI/Button_Accept/Background");
+        Run("tap LoginTosUI/Button_Accept");
         Run("wait 3");
     }
 
@@ -129,7 +129,7 @@ static class Play
             switch (ScreenManager.Instance.GetActivePopup().name)
             {
                 case "MotdPopupUI":
-                    Run("tap MotdPopupUI/CloseButton/Background");
+                    Run("tap MotdPopupUI/CloseButton");
                     break;
                 case "DailyRewardUI":
                     Run("tap DailyRewardUI/ButtonOk");
@@ -152,20 +152,17 @@ static class Play
         }
     }
 
-    // Past the story's sixth race the race wars challenge comes by itself and, with no other account on the server,
-    // finds no opponent: its error is closed before the screen under it is touched.
-    static void CloseNoOpponentError()
+    // Past the story's sixth race the race wars challenge comes by itself on the map and, with no other account on the
+    // server, finds no opponent: its error is closed before the screen under it is touched.
+    public static void CloseNoOpponentError()
     {
-        if (ScreenManager.Instance.IsPopupOpen("ErrorUI"))
-        {
-            Run("tap ErrorUI/ButtonOk/Background");
-        }
+        Assert.Equal(EB.Localizer.GetString("ID_SPARX_ERROR_UNKNOWN"), Label("ErrorUI/LabelDesc"));
+        Run("tap ErrorUI/ButtonOk");
     }
 
     // From the map on screen: the race icon, then Race, to the countdown.
     public static void PickOnMap(string icon)
     {
-        CloseNoOpponentError();
         Run("tap LOCATOR_MAP/Map/" + icon + "/MapIcon");
         Run("wait 2");
         Run("tap MapUI/RaceInfo/Race_btn");
@@ -212,10 +209,9 @@ static class Play
     // On the class unlock's ChooseCarUI: the first reward car chosen and confirmed.
     public static void ChooseRewardCar()
     {
-        CloseNoOpponentError();
         Run("tap ChooseCarUI/Draggable Panel/Grid/MyCar_CarItem[1]");
         Run("wait 2");
-        Run("tap ChooseCarUI/ButtonOk/bg_active");
+        Run("tap ChooseCarUI/ButtonOk");
         Run("wait 3");
     }
 }

@@ -13,7 +13,7 @@ public class PopupTests
         Play.ToGarage(true);
         Assert.Equal("WELCOME, RACER", Play.Label("MotdPopupUI/Messages/motd_item_[0]/LabelPopupTitle"));
         Assert.Null(Program.FindActive("DailyRewardUI"));
-        Play.Run("tap MotdPopupUI/CloseButton/Background");
+        Play.Run("tap MotdPopupUI/CloseButton");
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("MotdPopupUI"));
         Play.Run("tap DailyRewardUI/ButtonOk");
@@ -53,7 +53,7 @@ public class PopupTests
     {
         Play.ToGarage(true);
         Play.Run("wait 7");
-        Play.Run("tap MotdPopupUI/Messages/motd_item_[1]/ButtonOK/Background");
+        Play.Run("tap MotdPopupUI/Messages/motd_item_[1]/ButtonOK");
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("MotdPopupUI"));
         Assert.NotNull(ScreenManager.Instance.GetPopup("StoreCurrencyUI"));
@@ -62,7 +62,7 @@ public class PopupTests
         Play.Run("wait 1");
         Assert.Equal("WEEKEND SALE", Play.Label("SaleUI/LabelPopupTitle"));
         Assert.Contains("500 x", Play.Label("SaleUI/ScrollListPanel/LabelDescription"));
-        Play.Run("tap SaleUI/ButtonNo/Background");
+        Play.Run("tap SaleUI/ButtonNo");
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("SaleUI"));
 

@@ -19,13 +19,13 @@ public class PremiumTests
         Play.Run("wait 1");
         Assert.NotNull(Program.FindActive("PremiumAccountUI"));
 
-        Play.Run("tap PremiumAccountUI/ButtonJoin/Background");
+        Play.Run("tap PremiumAccountUI/ButtonJoin");
         Play.Run("wait 1");
         Assert.False(PremiumAccountManager.Instance.IsMember());
         Assert.Equal(0, Profile.Instance.Energy);
 
         Server.PayNextPurchase();
-        Play.Run("tap PremiumAccountUI/ButtonJoin/Background");
+        Play.Run("tap PremiumAccountUI/ButtonJoin");
         Play.Run("wait 1");
         Assert.True(PremiumAccountManager.Instance.IsMember());
         Assert.Equal(Profile.Instance.EnergyMax, Profile.Instance.Energy);

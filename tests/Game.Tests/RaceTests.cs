@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using EB.Sparx;
 using UnityEngine;
@@ -123,6 +124,12 @@ public class RaceTests
         Play.Run("wait 3");
         Assert.Contains("drag races", Play.Label("UserGuideUpgradeUI/LabelDesc"));
         Assert.Null(Program.FindActive("MapUI"));
+        // The popup stands in front of the garage's screens opened after it: their buttons take no touch.
+        StringWriter output = new StringWriter();
+        Program.Run("tap GarageUI/Cars_btn/Background", output);
+        Play.Run("wait 2");
+        Assert.Contains("is under UserGuideUpgradeUI", output.ToString());
+        Assert.Null(Program.FindActive("MyCarsUI"));
         Play.Run("tap UserGuideUpgradeUI/ButtonOk");
         Play.Run("wait 2");
         Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Play.Label("PerformanceUpgradeUI/TopInfo/LabelTitle"));
@@ -241,7 +248,11 @@ public class RaceTests
     public void AWarehouseRunOverItsTargetTimeLoses()
     {
         Play.EnterGarage();
-        PickAfter(Race, "e_story_01", "e_story_02", "e_story_03", "e_story_04", "e_story_05", "e_story_06", "e_story_07");
+        Play.MarkStoryWon(7);
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.CloseNoOpponentError();
+        Play.PickOnMap(Race);
         Assert.Equal("e_story_08", RaceManager.Instance.RaceData.raceID);
         Assert.Null(RaceManager.Instance.AiPlayerController);
         DriveShiftingEarly();
@@ -376,6 +387,13 @@ public class RaceTests
         Assert.Null(Program.FindActive("GarageUI"));
         Assert.Equal("e_drag_ladder_01", RaceManager.Instance.RaceData.raceID);
         Assert.Equal(fuel - 1, Profile.Instance.Energy);
+
+        // The restarted race's Next goes on to the map.
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Next_btn") != null, 45);
+        Play.Run("wait 3");
+        Play.TapThroughStory();
+        Play.Run("tap ResultsUI/Next_btn");
+        Play.WaitFor(() => Program.FindActive("MapUI") != null, 10);
     }
 
     // The other player's car is the opponent. A win adds to the streak, and the streak's bonus to the race's XP; a loss
@@ -446,6 +464,7 @@ public class RaceTests
         Play.MarkStoryWon(8);
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
+        Play.CloseNoOpponentError();
         Play.PickOnMap(Race);
         Assert.Equal("e_story_09", RaceManager.Instance.RaceData.raceID);
         Play.Drive();
@@ -458,7 +477,7 @@ public class RaceTests
         Assert.Contains(CarManager.Instance.OwnedCars, car => car.recipe.Name == used);
         Assert.Equal(used, Profile.Instance.Recipe.Name);
         Assert.True(UnlocksManager.Instance.IsUnlocked("class_2"));
-        Play.Run("tap CarAwardedUI/ButtonYes/Background");
+        Play.Run("tap CarAwardedUI/ButtonYes");
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
         Assert.NotNull(Program.FindActive("MapUI"));

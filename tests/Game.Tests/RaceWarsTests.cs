@@ -40,8 +40,9 @@ public class RaceWarsTests
         Play.MarkStoryWon(9);
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 6");
+        Play.CloseNoOpponentError();
         Play.ChooseRewardCar();
-        Play.Run("tap CarAwardedUI/ButtonYes/Background");
+        Play.Run("tap CarAwardedUI/ButtonYes");
         Play.Run("tap GarageUI/Next_btn/Background");
         Play.Run("wait 8");
         Assert.True(Profile.Instance.GetBossPinkSlipExpiryTime(MapManager.Class.TWO) > EB.Time.Now);
@@ -52,7 +53,7 @@ public class RaceWarsTests
         Play.Run("wait 2");
         string boss = RaceDB.GetRaceDB("d_boss_pink_slip_01").AiCarPrefabName;
         Assert.Equal(CarDB.GetCarMetaData(boss).friendlyName, Play.Label("PinkSlipUI/LabelCarName"));
-        Play.Run("tap PinkSlipUI/ButtonYes/Background");
+        Play.Run("tap PinkSlipUI/ButtonYes");
         Play.WaitFor(() => Program.FindActive("HudUI/Countdown/Label") != null, 20);
         Assert.Equal(boss, RaceManager.Instance.AiCarRecipe.Name);
         Play.Drive();

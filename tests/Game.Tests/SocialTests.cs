@@ -20,7 +20,7 @@ public class SocialTests
         Play.Run("frames 3");
         Assert.NotNull(Program.FindActive("GameCenterChallengeActiveChallengesUI/LabelNoChallenges"));
         Assert.Equal(0, Program.FindActive("GameCenterChallengeActiveChallengesUI/Grid").transform.childCount);
-        Play.Run("tap GameCenterChallengeActiveChallengesUI/ButtonOK/Background");
+        Play.Run("tap GameCenterChallengeActiveChallengesUI/ButtonOK");
         Play.Run("frames 3");
         Assert.Null(Program.FindActive("GameCenterChallengeActiveChallengesUI"));
 
@@ -30,9 +30,9 @@ public class SocialTests
             Play.Run("tap " + step);
             Play.Run("wait 3");
         }
-        Play.Run("tap GameCenterChallengePopupUI/ButtonChallenge/Background");
+        Play.Run("tap GameCenterChallengePopupUI/ButtonChallenge");
         Play.Run("tap GameCenterChallengeSelectFriendsUI/Grid/GameCenterChallengeFriendItem(Clone)");
-        Play.Run("tap GameCenterChallengeSelectFriendsUI/ButtonChallenge/Background");
+        Play.Run("tap GameCenterChallengeSelectFriendsUI/ButtonChallenge");
         Play.Run("wait 1");
         Assert.Null(Program.FindActive("GameCenterChallengeSelectFriendsUI"));
 
@@ -70,9 +70,9 @@ public class SocialTests
         Play.TapThroughStory();
         Play.Run("tap ResultsUI/Next_btn");
         Play.Run("wait 3");
-        Play.Run("tap GameCenterChallengePopupUI/ButtonChallenge/Background");
+        Play.Run("tap GameCenterChallengePopupUI/ButtonChallenge");
         Play.Run("tap GameCenterChallengeSelectFriendsUI/Grid/GameCenterChallengeFriendItem(Clone)");
-        Play.Run("tap GameCenterChallengeSelectFriendsUI/ButtonChallenge/Background");
+        Play.Run("tap GameCenterChallengeSelectFriendsUI/ButtonChallenge");
         Play.Run("wait 1");
 
         PlayerPrefs.DeleteAll();
@@ -111,7 +111,7 @@ public class SocialTests
         {
             Console.SetOut(console);
         }
-        Assert.Contains("Sparx: 1. " + Hub.Instance.LoginManager.LocalUser.Name + " 2" + Environment.NewLine, log.ToString());
+        Assert.Contains("Sparx: leaderboard Player level" + Environment.NewLine + "Sparx: 1. " + Hub.Instance.LoginManager.LocalUser.Name + " 2" + Environment.NewLine, log.ToString());
         Assert.Contains("Sparx: ACH_FIRST_UPGRADE achieved", log.ToString());
     }
 

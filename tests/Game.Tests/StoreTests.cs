@@ -18,7 +18,7 @@ public class StoreTests
         Play.Run("wait 1");
         Assert.NotNull(Program.FindActive("ErrorUI"));
         Assert.Equal(hard, Profile.Instance.HardCurrency);
-        Play.Run("tap ErrorUI/ButtonOk/Background");
+        Play.Run("tap ErrorUI/ButtonOk");
         Play.Run("wait 1");
 
         Server.PayNextPurchase();

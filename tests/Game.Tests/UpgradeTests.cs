@@ -37,7 +37,7 @@ public class UpgradeTests
         }
         Assert.Equal(2, Profile.Instance.Recipe.GetUpgrade(Engine));
         Assert.True(Profile.Instance.Recipe._upgradeTimesList[0] > EB.Time.Now);
-        Play.Run("tap DeliveryTimeUI/ButtonOk/Background");
+        Play.Run("tap DeliveryTimeUI/ButtonOk");
         Play.Run("wait 1");
         Play.Run("tap TopBarUI/BackButton/Background");
         Play.Run("wait 3590");
@@ -56,7 +56,7 @@ public class UpgradeTests
         Play.Run("tap GarageUI/Parts_btn/Background");
         Play.Run("wait 3");
         BuyWithCoins();
-        Play.Run("tap DeliveryTimeUI/ButtonPay/Background");
+        Play.Run("tap DeliveryTimeUI/ButtonPay");
         Play.WaitFor(() => Program.FindActive("DeliveryTimeUI") == null, 30);
         Assert.Equal(hard - Tuning.Instance.GetDeliveryCost(CarClass.CAR_CLASS.ONE, 9000), Profile.Instance.HardCurrency);
         Assert.Equal(4, Profile.Instance.Recipe.GetUpgrade(Engine));

@@ -38,7 +38,8 @@ namespace EB.Sparx
             return ((ArrayList)GameContent("leaderboards")).Cast<Hashtable>().FirstOrDefault(board => Int(board, "id") == Int(data, "leaderboard"));
         }
 
-        // Every board that holds scores ({leaderboard: [{rank, name, score}]}), best score first.
+        // Every board that holds scores ({title: [{rank, name, score}]}, the board's number where the game names no title),
+        // best score first.
         private static object Leaderboards(Hashtable data, ServerAccount account)
         {
             Need(account);
@@ -50,7 +51,8 @@ namespace EB.Sparx
                 {
                     ranked.Add(new Hashtable { { "rank", ranked.Count + 1 }, { "name", scorer.Name }, { "score", scorer.Scores[board] } });
                 }
-                boards[board.Substring("lb".Length)] = ranked;
+                Hashtable info = (Hashtable)LeaderboardInfo(new Hashtable { { "leaderboard", int.Parse(board.Substring("lb".Length)) } }, account);
+                boards[info != null ? Str(info, "title") : board.Substring("lb".Length)] = ranked;
             }
             return new Hashtable { { "boards", boards } };
         }

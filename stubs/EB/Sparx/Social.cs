@@ -110,7 +110,7 @@ namespace EB.Sparx
             {
                 foreach (DictionaryEntry board in EB.Dot.Object("boards", response.hashtable, new Hashtable()))
                 {
-                    EB.Debug.Log("Sparx: leaderboard " + Config.LeaderboardPrefix + board.Key);
+                    EB.Debug.Log("Sparx: leaderboard " + board.Key);
                     foreach (Hashtable entry in (ArrayList)board.Value)
                     {
                         EB.Debug.Log("Sparx: " + EB.Dot.Integer("rank", entry, 0) + ". " + EB.Dot.String("name", entry, "") + " " + EB.Dot.Integer("score", entry, 0));
