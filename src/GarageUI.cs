@@ -771,6 +771,12 @@ public class GarageUI : MonoBehaviour
             SetupMOTDButton();
             OnGarageReady();
         }
+
+        // The user guide's "Show me" on a race's results loaded the garage for the parts screen.
+        if (UserGuideManager.Instance.MustLoadPerformanceUpgrade())
+        {
+            OnPartsClicked(gameObject);
+        }
     }
     
     IEnumerator CheckUpgrades()

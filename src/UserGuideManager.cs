@@ -612,8 +612,9 @@ public class UserGuideManager : MonoBehaviour
 						}
 						else			//If we need to load the garage
 						{
-							// Outside the garage, the main scene is loaded and the flag set above
-							// carries the request across.
+							// Outside the garage, the main scene is loaded and the garage stays; the flag
+							// set above carries the request across to the garage's opening.
+							ShouldStayInGarage = true;
 							Setup.Instance.LoadMainScene();
 						}
 					}

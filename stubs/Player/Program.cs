@@ -69,11 +69,12 @@ public static class Program
                 }
                 Transform uiRoot = UIRootOf(go.transform);
                 Collider collider = go.GetComponent<Collider>();
-                if (uiRoot != null && go.transform.parent != uiRoot && collider == null)
+                // A widget with no collider of its own, as a button, is touched at its place: where its drawing's
+                // collider (a button's background) lies over its view; one with none under it, as a button's label,
+                // where the collider under its nearest ancestor below its view lies.
+                for (Transform at = go.transform; uiRoot != null && at != uiRoot && at.parent != uiRoot && collider == null; at = at.parent)
                 {
-                    // A widget with no collider of its own, as a button, is touched at its place: where its drawing's
-                    // collider (a button's background) lies over its view.
-                    foreach (Collider drawn in go.GetComponentsInChildren<Collider>())
+                    foreach (Collider drawn in at.GetComponentsInChildren<Collider>())
                     {
                         if (drawn.enabled)
                         {
@@ -300,10 +301,17 @@ public static class Program
         {
             what = "texture " + texture.mainTexture.name;
         }
+        // The alpha a player sees: the widget's times that of the panels above it.
         UIWidget widget = t.GetComponent<UIWidget>();
-        if (what != null && widget != null && widget.alpha < 1f)
+        float alpha = widget != null ? widget.alpha : 1f;
+        for (Transform above = t; above != null; above = above.parent)
         {
-            what += " alpha " + widget.alpha.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+            UIPanel panel = above.GetComponent<UIPanel>();
+            alpha *= panel != null ? panel.alpha : 1f;
+        }
+        if (what != null && widget != null && alpha < 1f)
+        {
+            what += " alpha " + alpha.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
         }
         Collider collider = t.GetComponent<Collider>();
         bool tappable = collider != null && collider.enabled;

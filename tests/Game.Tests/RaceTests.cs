@@ -39,6 +39,17 @@ public class RaceTests
         Play.PickOnMap(icon);
     }
 
+    // The user guide's "Show me": the parts screen on the part it suggests, and Back to the garage.
+    static void ShowMe(string part)
+    {
+        Play.Run("tap UserGuideUpgradeUI/ButtonOk");
+        Play.Run("wait 2");
+        Assert.Equal(part, Play.Label("PerformanceUpgradeUI/TopInfo/LabelTitle"));
+        Play.Run("back");
+        Play.Run("wait 2");
+        Assert.Same(ScreenManager.Instance.GetScreen("GarageUI"), ScreenManager.Instance.GetActiveScreen());
+    }
+
     // The bonus cash of a perfect launch and of the perfect and great shifts, as the HUD shows it.
     static int SkillBonus()
     {
@@ -130,12 +141,7 @@ public class RaceTests
         Play.Run("wait 2");
         Assert.Contains("is under UserGuideUpgradeUI", output.ToString());
         Assert.Null(Program.FindActive("MyCarsUI"));
-        Play.Run("tap UserGuideUpgradeUI/ButtonOk");
-        Play.Run("wait 2");
-        Assert.Equal("ID_UI_PERF_UPGRADE_ENGINE", Play.Label("PerformanceUpgradeUI/TopInfo/LabelTitle"));
-        Play.Run("back");
-        Play.Run("wait 2");
-        Assert.Same(ScreenManager.Instance.GetScreen("GarageUI"), ScreenManager.Instance.GetActiveScreen());
+        ShowMe("ID_UI_PERF_UPGRADE_ENGINE");
     }
 
     // J14: the story's drift race. The first corner is left alone: a missed corner, no boost, no bonus, and the car
@@ -394,6 +400,25 @@ public class RaceTests
         Play.TapThroughStory();
         Play.Run("tap ResultsUI/Next_btn");
         Play.WaitFor(() => Program.FindActive("MapUI") != null, 10);
+    }
+
+    // "Show me" on the restart offer loads the garage, which stays, with the parts screen on the recommended part: the
+    // intake, as the engine was bought first.
+    [Fact]
+    public void ShowMeOnTheRestartOfferOpensTheRecommendedPartInTheGarage()
+    {
+        Play.EnterGarage();
+        Play.BuyEnginePart();
+        Play.Run("wait 2");
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.PickOnMap("e_ladder");
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
+        Play.TapThroughStory();
+
+        Play.Run("tap ResultsUI/Restart_btn");
+        ShowMe("ID_UI_PERF_UPGRADE_INTAKE");
+        Assert.Null(Program.FindActive("MapUI"));
     }
 
     // The other player's car is the opponent. A win adds to the streak, and the streak's bonus to the race's XP; a loss
