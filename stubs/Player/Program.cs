@@ -303,15 +303,18 @@ public static class Program
         }
         // The alpha a player sees: the widget's times that of the panels above it.
         UIWidget widget = t.GetComponent<UIWidget>();
-        float alpha = widget != null ? widget.alpha : 1f;
-        for (Transform above = t; above != null; above = above.parent)
+        if (what != null && widget != null)
         {
-            UIPanel panel = above.GetComponent<UIPanel>();
-            alpha *= panel != null ? panel.alpha : 1f;
-        }
-        if (what != null && widget != null && alpha < 1f)
-        {
-            what += " alpha " + alpha.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+            float alpha = widget.alpha;
+            for (Transform above = t; above != null; above = above.parent)
+            {
+                UIPanel panel = above.GetComponent<UIPanel>();
+                alpha *= panel != null ? panel.alpha : 1f;
+            }
+            if (alpha < 1f)
+            {
+                what += " alpha " + alpha.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+            }
         }
         Collider collider = t.GetComponent<Collider>();
         bool tappable = collider != null && collider.enabled;
