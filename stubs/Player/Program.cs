@@ -69,20 +69,11 @@ public static class Program
                 }
                 Transform uiRoot = UIRootOf(go.transform);
                 Collider collider = go.GetComponent<Collider>();
-                // A widget with no collider of its own, as a button, is touched at its place: where its drawing's
-                // collider (a button's background) lies over its view; one with none under it, as a button's label,
-                // where the collider under its nearest ancestor below its view lies.
-                for (Transform at = go.transform; uiRoot != null && at != uiRoot && at.parent != uiRoot && collider == null; at = at.parent)
+                bool own = collider != null;
+                if (uiRoot != null && go.transform.parent != uiRoot && !own)
                 {
-                    foreach (Collider drawn in at.GetComponentsInChildren<Collider>())
-                    {
-                        if (drawn.enabled)
-                        {
-                            go = drawn.gameObject;
-                            collider = drawn;
-                            break;
-                        }
-                    }
+                    collider = ButtonCollider(go);
+                    go = collider != null ? collider.gameObject : go;
                 }
                 Action touch = null;
                 if (uiRoot == null && Camera.main != null)
@@ -90,7 +81,7 @@ public static class Program
                     // An object of the 3D world: a touch at its point on the screen.
                     Input.PressMouse(Camera.main.WorldToScreenPoint(go.transform.position));
                 }
-                else if (uiRoot != null && (collider == null || !collider.enabled))
+                else if (uiRoot != null && (collider == null || own && !collider.enabled))
                 {
                     // A part of the UI that takes no tap: a touch on the screen at its point.
                     Input.PressMouse(uiRoot.GetComponentInChildren<Camera>().WorldToScreenPoint(go.transform.position));
@@ -173,6 +164,33 @@ public static class Program
                 break;
         }
         return true;
+    }
+
+    // The collider of the button that a widget with none of its own belongs to: the one under it (a popup's button,
+    // through its background), else its parent's, where the parent is that button: its own, or its ButtonScript's
+    // Background's. One turned off takes the tap and presses nothing.
+    static Collider ButtonCollider(GameObject go)
+    {
+        Collider[] under = go.GetComponentsInChildren<Collider>();
+        foreach (Collider drawn in under)
+        {
+            if (drawn.enabled)
+            {
+                return drawn;
+            }
+        }
+        if (under.Length > 0)
+        {
+            return under[0];
+        }
+        Transform parent = go.transform.parent;
+        Collider collider = parent.GetComponent<Collider>();
+        GameObject background = EB.Util.GetObjectExactMatch(parent.gameObject, "Background");
+        if (collider == null && background != null && parent.GetComponent<ButtonScript>() != null)
+        {
+            collider = background.GetComponent<Collider>();
+        }
+        return collider;
     }
 
     static Vector3 Across(BoxCollider box, string place)
