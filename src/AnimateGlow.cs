@@ -42,7 +42,7 @@ public class AnimateGlow : MonoBehaviour
 		{
 			// This is recomputed on every pass, so changes to _distanceToTravel at runtime apply
 			// on the next slide.
-			PositionToMove = new Vector3(origPos.x + _distanceToTravel, origPos.y, origPos.z);
+			PositionToMove = new Vector3(_distanceToTravel, 0f, 0f);
 			
 			Tweencolor.duration = FadeDuration;
 			
