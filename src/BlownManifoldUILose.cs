@@ -182,12 +182,14 @@ public class BlownManifoldUILose : MonoBehaviour
         if(RaceManager.Instance.FlipCarFail)
         {
             float timer = 0f;
+            float lastRealTime = Time.realtimeSinceStartup;
             while (timer < 3f)
             {
                 if (Time.timeScale != 0)
                     timer += Time.deltaTime / Time.timeScale;
                 else
-                    timer += Time.deltaTime; 
+                    timer += Time.realtimeSinceStartup - lastRealTime;
+                lastRealTime = Time.realtimeSinceStartup;
 
                 yield return new WaitForEndOfFrame();
             }
