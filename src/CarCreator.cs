@@ -1036,7 +1036,7 @@ public class CarCreator : MonoBehaviour
             GameObject wheelParent = EB.Util.GetObjectExactMatch(attribute._parentObj, "Wheel_" + side.ToString() + "_a");
             GameObject addedObject = AssemblePart(attribute, wheelParent.transform, wheelPartCategory);
 
-            if (wheelPartCategory == CarDB.PART_CATEGORY.RIM_BLUR_FRONT || wheelPartCategory == CarDB.PART_CATEGORY.RIM_BLUR_REAR)
+            if (addedObject != null && (wheelPartCategory == CarDB.PART_CATEGORY.RIM_BLUR_FRONT || wheelPartCategory == CarDB.PART_CATEGORY.RIM_BLUR_REAR))
             {
                 MeshRenderer meshRenderer = addedObject.GetComponent<MeshRenderer>();
                 if (meshRenderer != null)
