@@ -552,7 +552,7 @@ public class CarDetailsUI : MonoBehaviour {
 		GameObject hpObj = EB.Util.GetObjectExactMatch(gameObject, "SpecItem_power");
 		if (hpObj != null)
 		{
-			int hp = CarStatsDisplayHelper.Instance.GetHP(Profile.Instance.Recipe.quartermile);
+			int hp = CarStatsDisplayHelper.Instance.GetHP(_carInfo.record.recipe.quartermile);
 			EB.UIUtils.SetLabelContents(hpObj, "Value_lbl", hp.ToString());
 			GameObject Bar = EB.Util.GetObjectExactMatch(hpObj, "XPBar");
 			if (Bar != null)
