@@ -213,7 +213,7 @@ public class CarStatsDisplayHelper : MonoBehaviour
             case UserSettings.DIFFICULTY.NOVICE: difficultyMultB = 1; break;
         }
 
-        switch (launchDifficulty)
+        switch (shiftDifficulty)
         {
             case UserSettings.DIFFICULTY.EASY: difficultyMultC = 1.0875f; break;
             case UserSettings.DIFFICULTY.HARD: difficultyMultC = 1; break;
@@ -222,7 +222,7 @@ public class CarStatsDisplayHelper : MonoBehaviour
             case UserSettings.DIFFICULTY.NOVICE: difficultyMultC = 1; break;
         }
 
-        switch (launchDifficulty)
+        switch (driftDifficulty)
         {
             case UserSettings.DIFFICULTY.EASY: difficultyMultD = 1.0875f; break;
             case UserSettings.DIFFICULTY.HARD: difficultyMultD = 1; break;
@@ -231,11 +231,10 @@ public class CarStatsDisplayHelper : MonoBehaviour
             case UserSettings.DIFFICULTY.NOVICE: difficultyMultD = 1; break;
         }
 
-		// The multiplier is not applied, so all three overloads return the same value as
-		// GetPIFromRecipe.
+		// The multiplier scales the quarter-mile time before the PI is computed.
 		difficultyMultA = 0.3333f * difficultyMultB + 0.3333f * difficultyMultC + 0.3333f * difficultyMultD;
 
-		return GetPI(recipe.quartermile, 
+		return GetPI(recipe.quartermile * difficultyMultA, 
 			recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.SUSPENSION),
 			recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.TIRES));
 	}
