@@ -170,7 +170,7 @@ public class CarWeight : MonoBehaviour
 	public float GetCarRollAngle(float normalizedLateralTorque)
 	{
 		// roll negative is right 
-		return Mathf.Lerp(0, _maxRollWeightShiftAngle - _maxRollWeightShiftAngleDecrease, normalizedLateralTorque);
+		return (_maxRollWeightShiftAngle - _maxRollWeightShiftAngleDecrease) * normalizedLateralTorque;
 	}
 	
 	// Given a roll angle, we get the normalized weight ratio, between 0.5 - 1, can be used to calculate friction force on that tire
