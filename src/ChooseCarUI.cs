@@ -486,6 +486,10 @@ public class ChooseCarUI : PopupScript
                 data["car"] = carInfo.record.recipe.Name.Replace("car_attribute_",string.Empty);
                 Telemetry.Event("custom/car_awarded", 1, data);
             }
+            else
+            {
+                _allowInput = true;
+            }
 
             ScreenManager.Instance.HideBlockingOperationUI();
         }));
