@@ -39,8 +39,8 @@ public class ClosingBG : MonoBehaviour
 
 		// offscreen as initial state
 		_bgAbove.transform.localPosition = new Vector3(0, 5000, 0);
-		// Both panels are parked at the same offscreen point until Animate runs.
-		_bgBelow.transform.localPosition = new Vector3(0, 5000, 0);
+		// Each panel is parked offscreen on its own side until Animate runs.
+		_bgBelow.transform.localPosition = new Vector3(0, -5000, 0);
 
 		_emitter = gameObject.AddComponent<AudioEmitter>();
 		_emitter.m_PlayMode = AudioEmitter.PlayMode.Once;
