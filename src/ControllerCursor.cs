@@ -49,7 +49,7 @@ void HandleOnControllerConnectionChanged ()
 		if ((bool)EBGamepad.Instance == false)
 			return;
 		
-		// While locked, _delta is not refreshed, so the last delta keeps moving the cursor.
+		// While locked, _delta is not refreshed; it is cleared on lock so the cursor stays put.
 		if( !_bPosLock )
 		{
 			switch( EBGamepad.Instance.GamepadType )
@@ -58,6 +58,7 @@ void HandleOnControllerConnectionChanged ()
 				case EBGamepad.GAMEPAD_TYPE.EXTENDED_GAMEPAD:
 				{
 					Vector2 pos;
+					_delta = Vector2.zero;
 		
 					//left
 					if (_useLeftStick) {
@@ -76,8 +77,7 @@ void HandleOnControllerConnectionChanged ()
 						//make it sensitive
 						pos.x *= pos.x*pos.x;
 						pos.y *= pos.y*pos.y;
-						// Added to the left stick value, so both sticks together move faster, and
-						// with only the right stick enabled the old delta is carried over.
+						// Added to the left stick value, so both sticks together move faster.
 						_delta += pos;
 					}
 				} break;
@@ -227,6 +227,7 @@ void HandleOnControllerConnectionChanged ()
 		Vector3 pos = _uiCamera.WorldToScreenPoint(worldPos);
 		_cursorPos.x = pos.x;
 		_cursorPos.y = pos.y;
+		_delta = Vector2.zero;
 		
 		_bPosLock = true;
 	}
