@@ -488,6 +488,10 @@ public class DailyRewardUI : PopupScript
 		// closes the popup.
 		if(_isCollectable)
 		{
+			if(_showingCollect)
+			{
+				return;
+			}
 			EB.Sparx.Hub.Instance.LoginRewardsManager.ClaimPrizes();
 			
 			StartCoroutine("ShowCollectAnimation");
