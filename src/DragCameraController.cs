@@ -80,6 +80,7 @@ public class DragCameraController : MonoBehaviour {
 		
 		_playerCar = newPlayerCar;
 		_playerCarEngine = _playerCar.GetComponentInChildren<CarEngine>();
+		_carFocus = _playerCar.transform;
 		//Director set-up
 		
 		
@@ -167,7 +168,7 @@ public class DragCameraController : MonoBehaviour {
 		{
 			_lookAtCar = true;
 			
-			// Throws unless _carFocus has been set. This class never assigns it.
+			// Throws unless _carFocus has been set. SetupPlayer assigns it.
 			_directorGO.transform.LookAt(_carFocus.position);
 			_lookAtPosition = _directorGO.transform.position;
 		}
