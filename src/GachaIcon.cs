@@ -89,7 +89,8 @@ public class GachaIcon : MonoBehaviour
             Coroutines.NextFrame(SafeAction.Wrap(this, () =>
             {
                 // Now load everything
-                textures = new Dictionary<string, Texture2D>();
+                Dictionary<string, Texture2D> loading = new Dictionary<string, Texture2D>();
+                textures = loading;
                 for (int i = 0; i < icons.Count; ++i)
                 {
                     string path = icons[i].iconPath;
@@ -112,6 +113,12 @@ public class GachaIcon : MonoBehaviour
                         TexturePoolManager.Instance.LoadTexture(path, this, 
                             SafeAction.Wrap<Texture2D>(this, (Texture2D t) =>
                             {
+                                if (textures != loading)
+                                {
+                                    // A newer set replaced this one; hand the texture back.
+                                    TexturePoolManager.Instance.ReleaseTexture(path);
+                                    return;
+                                }
                                 --stillLoading;
                                 textures[path] = t;
                                 if (stillLoading < 1)
@@ -382,8 +389,8 @@ public class GachaIcon : MonoBehaviour
     }
 
     /// <summary>
-    /// Releases each pooled path once and drops the dictionary, so calling it twice does nothing
-    /// the second time.
+    /// Releases each loaded pooled path once and drops the dictionary, so calling it twice does nothing
+    /// the second time. Paths still loading are released when their load returns.
     /// </summary>
     private void ReleaseTextures()
     {
@@ -391,7 +398,10 @@ public class GachaIcon : MonoBehaviour
 
         foreach (KeyValuePair<string, Texture2D> t in textures)
         {
-            TexturePoolManager.Instance.ReleaseTexture(t.Key);
+            if (t.Value != null)
+            {
+                TexturePoolManager.Instance.ReleaseTexture(t.Key);
+            }
         }
         
         textures = null;
