@@ -151,6 +151,13 @@ public class GachaRewardsUI : MonoBehaviour
 				padding = 0.0f;
 				halfItemWidth = itemWidth;
 			}
+			else
+			{
+				// Later items step from the previous centre by both half widths.
+				totalWidth += halfItemWidth;
+				itemWidth *= 0.5f;
+				halfItemWidth = itemWidth;
+			}
 			
 			totalWidth += itemWidth + padding;			
 			
@@ -158,8 +165,8 @@ public class GachaRewardsUI : MonoBehaviour
 		}
 		
 		// Shifts the holder left so the row is centred. Example with car, normal, normal:
-		// totalWidth runs 256, 528, 800 and halfItemWidth is 256, so the shift is 400 + 128 = 528
-		// and the items sit at -272, 0 and 272.
+		// totalWidth runs 256, 656, 928 and halfItemWidth ends as the last item's 128, so the shift
+		// is 464 + 64 = 528 and the items sit at -272, 128 and 400.
 		holder.transform.localPosition = holder.transform.localPosition +
 			(Vector3.left * totalWidth * 0.5f) + 
 			(Vector3.left * halfItemWidth * 0.5f);
