@@ -61,6 +61,8 @@ public class GachaSpinner : MonoBehaviour
 
     private bool _isHeroReward;
 
+    private Dictionary<UITexture, Vector3> _flareTextureBaseScales = new Dictionary<UITexture, Vector3> ();
+
     private string _group = null;
 
     private int _selectedTableId;
@@ -599,7 +601,7 @@ public class GachaSpinner : MonoBehaviour
         {
             string carName = path.Substring (prefix.Length);
             CarDB.CarMetaData carMD = CarDB.GetCarMetaData (carName);
-            description = carMD.friendlyName;
+            description = carMD != null ? carMD.friendlyName : string.Empty;
         }
 
         return new GachaIcon.Icon (path, duration, fadeTime, description, !string.IsNullOrEmpty (description), false);
@@ -619,8 +621,9 @@ public class GachaSpinner : MonoBehaviour
         float tickFadeTimeRatio = Tuning.Instance.GachaSpinFadeTimeRatio;
         float spinAnimSlowdownRatio = Tuning.Instance.GachaSpinAnimSlowdownRatio;
 
-        // Draws exactly as many paths as there are ticks. Each tick takes one from the front.
-        List<string> randomIcons = RandomizeIcons (allIconPaths, numFastTicks + slowingTicksCount);
+        // Draws one path per tick plus one spare for when the last slowing tick skips the winner.
+        // Each tick takes one from the front.
+        List<string> randomIcons = RandomizeIcons (allIconPaths, numFastTicks + slowingTicksCount + 1);
         string winningPath = spinResult.GetGachaIconPath ();
         bool isElite = winningPath.StartsWith ("ui_elite");
         bool tempIsElite = false;
@@ -846,8 +849,8 @@ public class GachaSpinner : MonoBehaviour
     }
 
     /// <summary>
-    /// Plays a flare. Hero rewards tint it with _heroCarFlashColor and double each texture's scale
-    /// on every call. Afterwards, the flare root is set to a fixed 0.1 scale.
+    /// Plays a flare. Hero rewards tint it with _heroCarFlashColor and show each texture at twice
+    /// its first-seen scale. Afterwards, the flare root is set to a fixed 0.1 scale.
     /// </summary>
     private IEnumerator AnimateFlare (string animation)
     {
@@ -862,10 +865,13 @@ public class GachaSpinner : MonoBehaviour
         {
             texture.color = flareColor;
 
-            if (_isHeroReward)
+            Vector3 baseScale;
+            if (!_flareTextureBaseScales.TryGetValue (texture, out baseScale))
             {
-                texture.transform.localScale = texture.transform.localScale * 2.0f;
+                baseScale = texture.transform.localScale;
+                _flareTextureBaseScales[texture] = baseScale;
             }
+            texture.transform.localScale = _isHeroReward ? baseScale * 2.0f : baseScale;
         }
 
         Animation flareAnim = Util.FindComponent<Animation> (flare);
