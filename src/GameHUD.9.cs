@@ -476,7 +476,10 @@ public partial class GameHud : MonoBehaviour
     private void OnDestroy()
     {
         // Releases every path in _texturesToPreLoad, the same list LoadTextures filled.
-        _callBackHudManager.UnloadHud();
+        if (_callBackHudManager != null)
+        {
+            _callBackHudManager.UnloadHud();
+        }
         UnloadTextures();
     }
 
