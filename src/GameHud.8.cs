@@ -152,6 +152,7 @@ public partial class GameHud : MonoBehaviour
 		// faded in and no bonus is recorded.
 		if( stayOn &&  !_showBonusFeedback )
 		{
+			StopCoroutine( "BlinkBonusLabelsUntilStopped" );
 			yield break;
 		}
 		
