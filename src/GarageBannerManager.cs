@@ -106,8 +106,12 @@ public class GarageBannerManager : MonoBehaviour, FastWalletListener
             if (saleAvailable == false)
             {
                 // Removing leaves only available banners in the rotation list; a banner removed
-                // here is never added back, because only Awake adds.
+                // here is added back below once the sale becomes available.
                 _banners.Remove(_saleBanner);
+            }
+            else if (!_banners.Contains(_saleBanner))
+            {
+                _banners.Add(_saleBanner);
             }
         }
         if (_vipBanner != null)
