@@ -309,6 +309,7 @@ public class GarageUI : MonoBehaviour
         
         goObj = Util.GetObjectExactMatch(gameObject, "Cars_btn");
         script = Util.FindComponent<UIButtonTextureOnClick>(goObj);
+        script.onButtonClick -= new UIButtonTextureOnClick.buttonEventHandler(OnCarsClicked);
         script.onButtonClick += new UIButtonTextureOnClick.buttonEventHandler(OnCarsClicked);
 
         goObj = Util.GetObjectExactMatch(gameObject, "Gacha_btn");
