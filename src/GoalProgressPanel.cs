@@ -71,11 +71,12 @@ public class GoalProgressPanel : MonoBehaviour
 		GameObject itemPanel = ScreenManager.Instance.FindScreen("ItemDeliveredPanelUI", true);
 		bool deliveringItem = itemPanel != null && itemPanel.GetComponent<ItemDeliveredPanelUI>().DeliveryInProgress;
 		
-		// deliveringItem is read once before the loop, so a delivery that starts or ends while
-		// waiting does not change the wait.
+		// deliveringItem is re-read every frame, so a delivery that starts or ends while
+		// waiting changes the wait.
 		while(_reportingInProgress || deliveringItem)
 		{
 			yield return 1;
+			deliveringItem = itemPanel != null && itemPanel.GetComponent<ItemDeliveredPanelUI>().DeliveryInProgress;
 		}
 		
 		_reportingInProgress = true;
@@ -251,6 +252,12 @@ public class GoalProgressPanel : MonoBehaviour
 		
 		if(progress.Count > 0)
 		{
+			if(_reportingInProgress)
+			{
+				StartCoroutine(ShowProgressWhenIdle(new List<ObjectivesManager.ObjectiveData>(progress)));
+				return;
+			}
+			
 			foreach(ObjectivesManager.ObjectiveData ood in progress)
 			{
 				SetGoalProgress(ood.Objective.Id, ood.Name, ood.Objective.Current, ood.LastProgressShown, ood.Objective.Target);
@@ -260,6 +267,23 @@ public class GoalProgressPanel : MonoBehaviour
 			
 			StartCoroutine(WaitToReport());
 		}
+	}
+	
+	private IEnumerator ShowProgressWhenIdle(List<ObjectivesManager.ObjectiveData> progress)
+	{
+		while(_reportingInProgress)
+		{
+			yield return null;
+		}
+		
+		foreach(ObjectivesManager.ObjectiveData ood in progress)
+		{
+			SetGoalProgress(ood.Objective.Id, ood.Name, ood.Objective.Current, ood.LastProgressShown, ood.Objective.Target);
+		}
+		
+		SetupGoals();
+		
+		StartCoroutine(WaitToReport());
 	}
 	
 	public void ToggleProgressUI(bool enable)
