@@ -273,7 +273,7 @@ public class InventoryListener : MonoBehaviour, EB.Sparx.InventoryListener
             bool swapActiveRecipe = false;
 			// Checked after the save completes, so the new car becomes active only if the player
 			// still owns no car.
-			if (CarManager.Instance.OwnedCars.Count == 0)
+			if (success && CarManager.Instance.OwnedCars.Count == 0)
 			{
 				EB.Debug.Log("No owned cars yet - use the new recipe as our active car");
                 Profile.Instance.SetActiveRecipe(newRecipe.hash, cr.carId);
