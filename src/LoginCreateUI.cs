@@ -226,7 +226,7 @@ public class LoginCreateUI : MonoBehaviour
 		{
 			AnimatePosition.Do(
 				_slider,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialSliderPos + (Vector3.up * keyboardSlideValue),
 				EZAnimation.linear,
 				0.1f,
@@ -235,7 +235,7 @@ public class LoginCreateUI : MonoBehaviour
 			
 			AnimatePosition.Do(
 				_loginButton,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialLoginButtonPos + (Vector3.up * buttonSlideValue),
 				EZAnimation.linear,
 				0.1f,
@@ -246,7 +246,7 @@ public class LoginCreateUI : MonoBehaviour
 		{
 			AnimatePosition.Do(
 				_slider,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialSliderPos,
 				EZAnimation.linear,
 				0.1f,
@@ -254,7 +254,7 @@ public class LoginCreateUI : MonoBehaviour
 				);
 			AnimatePosition.Do(
 				_loginButton,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialLoginButtonPos,
 				EZAnimation.linear,
 				0.1f,

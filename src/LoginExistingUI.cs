@@ -317,7 +317,7 @@ public class LoginExistingUI : MonoBehaviour
 		{
 			AnimatePosition.Do(
 				_slider,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialSliderPos + (Vector3.up * keyboardSlideValue),
 				EZAnimation.linear,
 				0.1f,
@@ -326,7 +326,7 @@ public class LoginExistingUI : MonoBehaviour
 			
 			AnimatePosition.Do(
 				_sliderButton,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialButtonPos + (Vector3.up * buttonSlideValue),
 				EZAnimation.linear,
 				0.1f,
@@ -338,7 +338,7 @@ public class LoginExistingUI : MonoBehaviour
 			
 			AnimatePosition.Do(
 				_slider,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialSliderPos,
 				EZAnimation.linear,
 				0.1f,
@@ -346,7 +346,7 @@ public class LoginExistingUI : MonoBehaviour
 				);
 			AnimatePosition.Do(
 				_sliderButton,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialButtonPos,
 				EZAnimation.linear,
 				0.1f,
