@@ -155,7 +155,7 @@ public class LoginMergeUI : MonoBehaviour
 		{
 			AnimatePosition.Do(
 				_slider,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialSliderPos + (Vector3.up * keyboardSlideValue),
 				EZAnimation.linear,
 				0.1f,
@@ -164,7 +164,7 @@ public class LoginMergeUI : MonoBehaviour
 			
 			AnimatePosition.Do(
 				_sliderButton,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialButtonPos + (Vector3.up * buttonSlideValue),
 				EZAnimation.linear,
 				0.1f,
@@ -175,7 +175,7 @@ public class LoginMergeUI : MonoBehaviour
 		{
 			AnimatePosition.Do(
 				_slider,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialSliderPos,
 				EZAnimation.linear,
 				0.1f,
@@ -183,7 +183,7 @@ public class LoginMergeUI : MonoBehaviour
 				);
 			AnimatePosition.Do(
 				_sliderButton,
-				EZAnimation.ANIM_MODE.By, 
+				EZAnimation.ANIM_MODE.To, 
 				_initialButtonPos,
 				EZAnimation.linear,
 				0.1f,
