@@ -183,7 +183,9 @@ public class MapDBObject : MonoBehaviour
             if (mapInfo.mapId.Contains("\r"))
             {
                 EB.Debug.LogWarning("bad character in mapId");
-                mapInfo.mapId = RaceDB.SanitizeRaceId(mapInfo.mapId);
+                string cleanId = RaceDB.SanitizeRaceId(mapInfo.mapId);
+                mapInfo.ResetMapId();
+                mapInfo.mapId = cleanId;
             }       
         }  
     }
