@@ -514,7 +514,8 @@ public class MapIcon : MonoBehaviour
 				if (_thisRaceMode != RaceDB.RACE_MODE.ONLINE &&
 				    _thisRaceMode != RaceDB.RACE_MODE.RACE_WARS &&
 					_thisRaceMode != RaceDB.RACE_MODE.TEST_TRACK &&
-					_thisRaceMode != RaceDB.RACE_MODE.BOSS_PINK_SLIP)
+					_thisRaceMode != RaceDB.RACE_MODE.BOSS_PINK_SLIP &&
+					_isCollapsible == false)
 				{
 					NGUITools.SetActive(_raceProgressLbl.gameObject, false);
 				}
