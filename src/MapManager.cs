@@ -706,11 +706,11 @@ public class MapManager : MonoBehaviour, IProfileListenerInterface
         // takes the first branch that matches.
         if (mapID.Contains("daily_race"))
         {
-            return DailyRaceManager.Instance.ShowDailyRaceIcon(mapID) && _mapIds.Contains(mapID) && _mapIds.Contains(mapID);
+            return DailyRaceManager.Instance.ShowDailyRaceIcon(mapID) && _mapIds.Contains(mapID) && (bool)_mapIds[mapID];
         }
         else if (mapID.Contains("_trial_"))
         {
-            return TournamentManager.Instance.ShowTestTrack() && _mapIds.Contains(mapID) && _mapIds.Contains(mapID);
+            return TournamentManager.Instance.ShowTestTrack() && _mapIds.Contains(mapID) && (bool)_mapIds[mapID];
         }
         else if (mapID.ToLower().Contains("online"))
         {
