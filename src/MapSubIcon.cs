@@ -35,7 +35,7 @@ public class MapSubIcon : MonoBehaviour {
             _enabled = value;
             collider.enabled = _enabled;
 
-            ToggleColors (_enabled);
+            ToggleColors (_enabled && _isSelected);
         }
     }
 
