@@ -492,7 +492,7 @@ public class MapUI : MonoBehaviour
 
                 Debug.LogWarning("requiredCar is " + (requiredCar != null ? requiredCar.name : "none"));
 
-                var activeCarUnlockName = string.IsNullOrEmpty(activeCar.unlockName) ? string.Empty : activeCar.unlockName;
+                var activeCarUnlockName = activeCar == null || string.IsNullOrEmpty(activeCar.unlockName) ? string.Empty : activeCar.unlockName;
 
                 if (requiredCar != null && activeCar != null && !activeCarUnlockName.Equals(requiredCar.name) && !activeCar.name.Equals(requiredCar.name))
                 {
@@ -1027,8 +1027,8 @@ public class MapUI : MonoBehaviour
             NGUITools.SetActive(requiredPIContainer, false);
 
             // Operator precedence groups this as (test track and not done and tournament active)
-            // or not a test track. Latest is dereferenced without a null check here.
-            if (selectedRace.raceMode == RaceDB.RACE_MODE.TEST_TRACK && ((!testTrackComplete || !correctClass) && TournamentManager.Instance.Latest.IsActive()) ||
+            // or not a test track. A missing tournament counts as not active.
+            if (selectedRace.raceMode == RaceDB.RACE_MODE.TEST_TRACK && ((!testTrackComplete || !correctClass) && TournamentManager.Instance.Latest != null && TournamentManager.Instance.Latest.IsActive()) ||
                 selectedRace.raceMode != RaceDB.RACE_MODE.TEST_TRACK)
                 NGUITools.SetActive(gameObject.GetObjectExactMatch("Difficulty"), true);
         }
@@ -1080,7 +1080,7 @@ public class MapUI : MonoBehaviour
         {
             _detailedDescription.text = "ID_UI_MAP_SUCCESSFULLY_COMPLETED";
         }
-        else if (selectedRace.raceMode == RaceDB.RACE_MODE.TEST_TRACK && !TournamentManager.Instance.Latest.IsActive())
+        else if (selectedRace.raceMode == RaceDB.RACE_MODE.TEST_TRACK && (TournamentManager.Instance.Latest == null || !TournamentManager.Instance.Latest.IsActive()))
         {
             _detailedDescription.gameObject.SetLabelContents("ID_UI_MAP_TEST_TRACK_CLOSED");
         }
@@ -1789,9 +1789,9 @@ public class MapUI : MonoBehaviour
             }
             else
             {
-                // Lock checks index the unfiltered raceIDList here, while the race itself is
-                // chosen from the filtered list.
-                string prevRaceId = _currentMapInfo.raceIDList[index - 1];
+                // Lock checks index the same filtered list that the race itself is
+                // chosen from.
+                string prevRaceId = FilterRaceIdList(_currentMapInfo.raceIDList, _currentRace.RaceType)[index - 1];
 
                 if (Profile.Instance.IsRaceWon(prevRaceId))
                 {
