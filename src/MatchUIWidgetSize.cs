@@ -139,11 +139,12 @@ public class MatchUIWidgetSize: MonoBehaviour {
 
     void ResizeToMatchWidget()
     {
-        if (resizeMe != null && widgetToMatch != null)
+        if ((resizeMe != null || whatToResize == WhatToResize.Transform) && widgetToMatch != null)
         {
-            // The target's bounds are measured relative to resizeMe's transform.
-            Bounds b = NGUIMath.CalculateRelativeWidgetBounds(resizeMe.cachedTransform, widgetToMatch.cachedTransform);
-            Vector2 size = new Vector2(b.max.x - b.min.x, b.max.y - b.min.y);
+            // The target's bounds are measured relative to this transform, then scaled back out of its local scale.
+            Bounds b = NGUIMath.CalculateRelativeWidgetBounds(this.transform, widgetToMatch.cachedTransform);
+            Vector3 s = this.transform.localScale;
+            Vector2 size = new Vector2((b.max.x - b.min.x) * s.x, (b.max.y - b.min.y) * s.y);
             ResizeToMatch(size);
 
         }
