@@ -208,7 +208,7 @@ public class MotdPopupUI : PopupScript {
         AnimatePosition.Do(_messages[newIndex], 
             EZAnimation.ANIM_MODE.By, 
             scrollOnLoc, 
-            visibleLoc, 
+            -scrollOnLoc, 
             new EZAnimation.Interpolator(EZAnimation.sinusInOut), 
             1f, 
             0, 
