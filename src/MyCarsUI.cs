@@ -726,7 +726,7 @@ public class MyCarsUI : MonoBehaviour
 		// Starts 650 below its resting place and animates up; dragging is off until the animation
 		// ends.
 		panel.transform.localPosition += new Vector3(0f, -650f, 0f); // offset further down
-		AnimatePosition.Do(panel, EZAnimation.ANIM_MODE.By, _panelOrigPos, EZAnimation.expInOut, 1f, 0f, null, EB.SafeAction.Wrap<EZAnimation>(this, (anim) => {
+		AnimatePosition.Do(panel, EZAnimation.ANIM_MODE.By, new Vector3(0f, 650f, 0f), EZAnimation.expInOut, 1f, 0f, null, EB.SafeAction.Wrap<EZAnimation>(this, (anim) => {
 			isAnimating = false;
 			_draggablePanel.enabled = true;
 			panel.transform.localPosition = _panelOrigPos;
