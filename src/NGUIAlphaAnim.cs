@@ -19,10 +19,14 @@ public class NGUIAlphaAnim : MonoBehaviour
 			if(widget != null)
 			{
 				// Only a partly faded alpha, strictly between 0.001 and 0.999, gets the 0.0001
-				// nudge each frame. Fully hidden and fully opaque values are left alone.
+				// nudge each frame. Fully hidden values are left alone; fully opaque is set to 0.9999.
 				if(widget.alpha > 0.001f && widget.alpha < 0.999f)
 				{
 					widget.alpha += .0001f;
+				}
+				else if(widget.alpha >= 0.999f)
+				{
+					widget.alpha = 0.9999f;
 				}
 			}
 			
@@ -31,6 +35,10 @@ public class NGUIAlphaAnim : MonoBehaviour
 				if(panel.alpha > 0.001f && panel.alpha < 0.999f)
 				{
 					panel.alpha += .0001f;
+				}
+				else if(panel.alpha >= 0.999f)
+				{
+					panel.alpha = 0.9999f;
 				}
 			}
 			
