@@ -297,6 +297,8 @@ public class NewGachaUI : MonoBehaviour
 			
 			foreach (GachaTab.TabInfo tabInfo in _tabs)
 			{
+				if (tabInfo.TabComponent == null)
+					continue;
 				// Every tab is scanned, so when several tabs have boxes the last one in _tabs
 				// becomes active. Tabs without boxes get their buttons disabled.
 				if(tabInfo.TabComponent == oldActiveTab || tabInfo.TabComponent.Boxes.Count == 0)
@@ -332,6 +334,8 @@ public class NewGachaUI : MonoBehaviour
 	{
 		foreach (GachaTab.TabInfo tabInfo in _tabs)
 		{
+			if (tabInfo.TabComponent == null)
+				continue;
 			foreach (GachaBoxObject box in tabInfo.TabComponent.Boxes)
 			{
 				// update cost amounts
@@ -344,6 +348,8 @@ public class NewGachaUI : MonoBehaviour
 	{
 		foreach (GachaTab.TabInfo tabInfo in _tabs)
 		{
+			if (tabInfo.TabComponent == null)
+				continue;
 			// work out # amount of tokens...
 			int tokenAmount = 0;
 			foreach (GachaBoxObject box in tabInfo.TabComponent.Boxes)
@@ -540,6 +546,7 @@ public class NewGachaUI : MonoBehaviour
 			if(fail || !string.IsNullOrEmpty(error)) // show an error
 			{
 				ScreenManager.Instance.ShowError("ID_SPARX_ERROR_UNKNOWN", (PopupScript.CALLBACK_BUTTON callbackButton) => {
+					_allowInput = true;
 					SetSelectedBox(null);
 				});
 				ScreenManager.Instance.EnableQueue = true;
