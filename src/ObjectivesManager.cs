@@ -296,6 +296,8 @@ public class ObjectivesManager : MonoBehaviour
 				// Local progress moves up by one per report entry, not by the entry's count, so
 				// the display can lag until the server result arrives through OnObjectivesLoaded.
 				var target = Objectives.Find(objective => objective.Objective.Id == obj.Id);
+				if (target == null)
+					continue;
 				target.Objective.IncrementProgress(1);
 				_shouldDisplayDict[target.Objective.Id] = target;
 			}
