@@ -384,7 +384,6 @@ public class OnlineResultsUI : ResultsUI
 							if(_prevRespectReward < 0)
 							{
 								int rescue = Mathf.Abs(_newRespectReward);
-								rescue += Mathf.Abs(_prevRespectReward);
 								Profile.Instance.AddRespectPoints(rescue);
 								
 								Hashtable eventArgs = new Hashtable();

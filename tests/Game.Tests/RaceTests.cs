@@ -464,6 +464,33 @@ public class RaceTests
         Assert.Equal(1f, StatManager.Instance.GetStat(StatManager.STAT_TYPE.ONLINE_RACE_BEST_STREAK));
     }
 
+    // Restart after a loss that follows a win asks whether the streak ends; continuing it for gold gives back the
+    // respect the results showed lost, no more.
+    [Fact]
+    public void ContinuingTheStreakAfterALossGivesBackItsRespect()
+    {
+        Play.ToGarage(true);
+        Play.EnterGarage(true);
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.PickOnMap("e_online_01");
+        Play.Drive();
+        FinishAndCollect();
+        Play.Run("wait 6");
+        Play.PickOnMap("e_online_01");
+        Play.WaitFor(() => Program.FindActive("ResultsUI/Restart_btn") != null, 45);
+        Play.Run("wait 8");
+        int lost = int.Parse(Play.Label("ResultsUI/LabelRespectExtraVal"));
+        Profile.Instance.GrantAllCachedRewards();
+        int respect = Profile.Instance.RespectPoints;
+        Play.Run("tap ResultsUI/Restart_btn");
+        Play.Run("wait 1");
+        Play.Run("tap StreakEndedUI/ButtonContinue");
+        Play.Run("wait 2");
+        Assert.Equal(1, OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
+        Assert.Equal(respect - lost, Profile.Instance.RespectPoints);
+    }
+
     // With no other account on the server there is no opponent: the race is refused before any fuel is spent.
     [Fact]
     public void AnOnlineRaceWithNoOtherPlayerIsRefused()
