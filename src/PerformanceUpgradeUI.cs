@@ -672,7 +672,7 @@ public class PerformanceUpgradeUI : MonoBehaviour {
                 item.ToggleFullyUpgradeIcon(Profile.Instance.Recipe._engineUpgradeList[(int)du] >= _carEngineUpgrade.TotalUpgrades((CarDB.ENGINE_UPGRADE_CATEGORY)du) - 1);
 
                 var curr = Profile.Instance.Recipe._engineUpgradeList[(int)du] + 1;
-                if (curr >= totalUpgrades)
+                if (curr >= _carEngineUpgrade.TotalUpgrades((CarDB.ENGINE_UPGRADE_CATEGORY)du))
                 {
                     item.ToggleCanUpgradeIconAndGlow(false);
                     item.ToggleClockIcon(false);
