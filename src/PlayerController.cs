@@ -739,7 +739,7 @@ public class PlayerController : MonoBehaviour
     public bool DoubleNosUsed
     {
         set { _doubleNosUsed = value; }
-        get { return _nosUsed; }
+        get { return _doubleNosUsed; }
     }
 
     public bool SuperNosUsed
