@@ -67,7 +67,7 @@ public class PopupScript : MonoBehaviour
 		{
 			NGUITools.SetActive(closeButton, showCloseButton);
 			ButtonScript closeButtonScript = EB.Util.FindComponent<ButtonScript>(closeButton);
-            // Clicking the close button goes through Close and then OnClose, just like ClosePopup.
+            // Clicking the close button goes through Close, which reports CLOSE, and then OnClose, as ClosePopup does.
             closeButtonScript.onButtonClick += Close;
         }
 
@@ -214,7 +214,7 @@ public class PopupScript : MonoBehaviour
 		}
 		
         // The callback runs after the popup has been closed. _pressedButton keeps its default, OK,
-        // unless a subclass sets it.
+        // unless a subclass or the close button sets it.
         if (_callback != null)
         {
             _callback(_pressedButton);
@@ -252,6 +252,7 @@ public class PopupScript : MonoBehaviour
 
 	protected virtual void Close(GameObject caller)
 	{
+		_pressedButton = CALLBACK_BUTTON.CLOSE;
 		OnClose();
 	}
 
