@@ -14,6 +14,7 @@ public class ShowMOTD : PopupShowConditions
 		{
 			return true;
 		}
+		SkipThisPopup = true;
 		return false;
 	}
 }
