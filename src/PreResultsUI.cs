@@ -445,19 +445,21 @@ public class PreResultsUI : MonoBehaviour
 		if(RaceManager.Instance.FlipCarFail) // wait a little longer
         {
             float timer = 0f;
+            float lastRealTime = Time.realtimeSinceStartup;
             while (timer < 3f)
             {
                 if (Time.timeScale != 0f)
                 {
                     // Divides out the time scale to count unscaled seconds, so the 3 second
                     // flip-fail pause lasts about as long at any game speed. At timeScale 0
-                    // deltaTime is already unscaled.
+                    // the real time elapsed since the previous frame is counted instead.
                     timer += Time.deltaTime / Time.timeScale;
                 }
                 else
                 {
-                    timer += Time.deltaTime;
+                    timer += Time.realtimeSinceStartup - lastRealTime;
                 }
+                lastRealTime = Time.realtimeSinceStartup;
                 yield return new WaitForEndOfFrame();
             }
 		}
