@@ -62,6 +62,10 @@ public class ProgressBar : MonoBehaviour
         // below returns, so zero never animates.
         if (newValue == 0)
         {
+            if (_secondBarAnim != null)
+            {
+                AnimateProgressBar.Finish(_secondBarAnim);
+            }
             _secondBarCurValue = newValue;
             _secondBarSprite.transform.localScale = new Vector3(0, _secondBarSprite.transform.localScale.y, _secondBarSprite.transform.localScale.z);
         }
