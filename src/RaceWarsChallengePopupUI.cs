@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using EB.Sparx;
 using System.Collections.Generic;
+using System.Linq;
 
 public class RaceWarsChallengePopupUI : MonoBehaviour 
 {
@@ -102,16 +103,18 @@ public class RaceWarsChallengePopupUI : MonoBehaviour
         _playerInfo = RaceWarsManager.Instance.PlayerInfo;
 
         // Challenging first opponent for now...
-        _opponentInfo = _challengeInfo.currOpponents[0];
+        _opponentInfo = (_challengeInfo != null && _challengeInfo.currOpponents != null) ? _challengeInfo.currOpponents.FirstOrDefault() : null;
 
         if(_challengeInfo == null || _opponentInfo == null)
         {
-            // The error popup only closes the screen when its button is pressed; Awake carries on
-            // filling the UI meanwhile.
+            // The error popup only closes the screen when its button is pressed; Awake stops here
+            // and Update is disabled meanwhile.
             ScreenManager.Instance.ShowError("ID_SPARX_ERROR_UNKNOWN", (PopupScript.CALLBACK_BUTTON callbackButton) =>
             {
                 Close();
             });
+            enabled = false;
+            return;
         }
 
         // Store this until challenge is over
