@@ -110,7 +110,7 @@ public class RaceWarsGachaRewardUI : MonoBehaviour
 		
 
 		// The blocking UI and the disabled queue stay on until the server answers; both are undone
-		// only in the success path of GachaResultCallback.
+		// in GachaResultCallback.
 		ScreenManager.Instance.ShowBlockingOperationUI("ID_UI_PLEASE_WAIT", "ID_UI_TRANSACTION_IN_PROGRESS", true, true);
 		ScreenManager.Instance.EnableQueue = false;
 		// The payout box id comes from the current streak, so the streak must not change before
@@ -135,7 +135,8 @@ public class RaceWarsGachaRewardUI : MonoBehaviour
 	{
 		if (result == null)
 		{
-			// The queue is left disabled on this path, unlike the success path below.
+			// The queue is enabled again on this path, as in the success path below.
+			ScreenManager.Instance.EnableQueue = true;
 			ScreenManager.Instance.HideBlockingOperationUI();
 			ScreenManager.Instance.ShowError("ID_SPARX_ERROR_UNKNOWN", null);
 			EB.Debug.LogError("Error did not get a result");
