@@ -421,10 +421,9 @@ public class RenderQualitySettings : MonoBehaviour
 		Shader.DisableKeyword ( m_packUVs ? "DONT_PACK_UVS":"PACK_UVS");
 		
 		string env_name = m_environmentSetting.ToString ().ToLower ();
-		// The asset is only reloaded when the environment changes; a snow toggle alone within one
-		// environment keeps the old asset until a forced reload changes nothing either, since the
-		// name check ignores snow.
-		if(last_env_name != env_name)
+		string env_key = env_name + (SnowManager.Instance.IsSnowing()? "_snow":"");
+		// The asset is only reloaded when the environment or the snow state changes.
+		if(last_env_name != env_key)
 		{
 			if(m_ShaderGlobal != null)
 			{
@@ -445,7 +444,7 @@ public class RenderQualitySettings : MonoBehaviour
 				EB.Debug.LogError("Couldn't load any render settings");
 			}
 			
-			last_env_name = env_name;
+			last_env_name = env_key;
 		}
 	
 		// Apply runs on every call, even without a reload, so globals and cameras are refreshed
