@@ -134,7 +134,7 @@ public class SaleUI : PopupScript
     {
         // Checked every frame, but the label is only rewritten when the formatted text changes,
         // which is about once a second.
-        string currTime = GetSaleTime();
+        string currTime = SaleManager.Instance.SaleData != null ? GetSaleTime() : _timerText;
 
         if (_timerText != currTime)
         {
