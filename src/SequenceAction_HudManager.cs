@@ -572,7 +572,7 @@ public class SequenceAction_HudManager : Action
 	
 	public void ClearShiftChecks()
 	{
-		_shiftChecks = new int[MAX_NUMBER_OF_GEARS -1];
+		_shiftChecks = new int[MAX_NUMBER_OF_GEARS];
 	}
 	
 	public void OnShiftDownTouched()
