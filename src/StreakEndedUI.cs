@@ -102,10 +102,9 @@ public class StreakEndedUI : PopupScript
 	{
 		ScreenManager.Instance.ShowBlockingOperationUI("ID_UI_PLEASE_WAIT", "ID_UI_COMMUNICATING_WITH_SERVER", true, true);
 		
-		// The XP shown on the button comes from the cost of the current streak, but the XP granted
-		// here comes from the OnlineRaceStreakContinue tuning value.
-		int xpAward = Economy.CalculateXPForHardSpent(Tuning.Instance.OnlineRaceStreakContinue, true);
+		// The XP granted here comes from the cost of the current streak, matching the button.
 		int cost = Tuning.Instance.GetOnlineRaceStreakContinueCost(OnlineRaceManager.Instance.GetOnlineRaceTotalStreak());
+		int xpAward = Economy.CalculateXPForHardSpent(cost, true);
 		
 		WalletListener.Instance.Debit(cost, "extend_streak", xpAward, EB.SafeAction.Wrap<bool>(this,
             (result) =>
