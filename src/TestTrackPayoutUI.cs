@@ -64,8 +64,8 @@ public class TestTrackPayoutUI : MonoBehaviour
         _boxBottomTexture = EB.Util.FindComponent<UITexture>(EB.Util.GetObjectExactMatch(this.gameObject, "BoxBottomTexture"));
 
         // Input is blocked and the screen queue is held while the prize pick is outstanding; both
-        // are restored only in GachaResultCallback, so every path out of this wait has to undo
-        // them.
+        // are restored in GachaResultCallback, or below when there is no prize, so every path out
+        // of this wait has to undo them.
         ScreenManager.Instance.ShowBlockingOperationUI("ID_UI_PLEASE_WAIT", "ID_UI_TRANSACTION_IN_PROGRESS", true, true);
         ScreenManager.Instance.EnableQueue = false;
         // An empty or null result means the car progress earns no prize box; the screen then skips
@@ -80,6 +80,8 @@ public class TestTrackPayoutUI : MonoBehaviour
         {
             // With no prize, this goes straight to the results screen; OnAnimOutComplete does not
             // use its argument, so null is accepted here.
+            ScreenManager.Instance.EnableQueue = true;
+            ScreenManager.Instance.HideBlockingOperationUI();
             OnAnimOutComplete(null);
         }
 
@@ -119,7 +121,7 @@ public class TestTrackPayoutUI : MonoBehaviour
     }
 
     /// <summary>
-    /// This is the only place that lifts the blocking UI and re-enables the queue, and it must run
+    /// When a prize is picked, this lifts the blocking UI and re-enables the queue, and it must run
     /// before any of the reveal animation starts.
     /// </summary>
     private void GachaResultCallback(FastGachaManager.GachaResult result)
