@@ -218,8 +218,8 @@ public class TextureCompositeManager : MonoBehaviour
 
         // clean up
         RenderTexture.ReleaseTemporary(renderTexture);
-        Destroy(bodyGameObject);
-        Destroy(hoodGameObject);
+        DestroyImmediate(bodyGameObject);
+        DestroyImmediate(hoodGameObject);
 
         // This reads texelSize after ReleaseTemporary, which is fine because only the size is
         // read. A negative y means the render target is stored upside down, so the decal scale on
