@@ -44,6 +44,7 @@ public static class TextureUtils
 
         RenderTexture scaleRenderTexture = RenderTexture.GetTemporary(width, height, 0, targetFormat);
         Graphics.Blit(msaaTexture, scaleRenderTexture);
+        UnityEngine.Object.Destroy(msaaTexture);
 
         Texture2D result = EB.TextureUtils.FromRenderTexture(scaleRenderTexture, false, true);
         result.filterMode = FilterMode.Bilinear;
