@@ -424,6 +424,7 @@ public class TopBarUI : MonoBehaviour
             {
                 int oldCarTokenValue = _carTokens;
                 _carTokens = nextCarTokens;
+                _tokenAmountLbl.text = Localizer.FormatNumber( _carTokens, true );
                 if (oldCarTokenValue >= 0 && _carTokens - oldCarTokenValue > 0)
                 {
                     StartCoroutine(AnimateNumberRaise(labelTokenCurrency, tokenCurrencyGlow, oldCarTokenValue, _carTokens));
@@ -521,7 +522,7 @@ public class TopBarUI : MonoBehaviour
     /// </summary>
     public void ToggleGachaBar(bool enable)
     {
-        NGUITools.SetActive(_lowerbarOnlineFuelGameObj, !enable);
+        NGUITools.SetActive(_lowerbarOnlineFuelGameObj, !enable && Tuning.Instance.UseOnlineFuel);
         NGUITools.SetActive(_upperBarGameObj, !enable);
         NGUITools.SetActive(_gachaBarGameObj, enable);
        
