@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -594,7 +595,7 @@ public class RaceDB
                 data.aiName = fields[(int)RaceField.aiName];
                 data.SetPlayerVehicle( fields[(int)RaceField.playerVehicle] );
                 data.playerVisual = fields[(int)RaceField.playerVisual];
-                if (!float.TryParse(fields[(int)RaceField.playerTargetTime], out data.playerTargetTime)) data.playerTargetTime = 0.0f;
+                if (!float.TryParse(fields[(int)RaceField.playerTargetTime], NumberStyles.Float, CultureInfo.InvariantCulture, out data.playerTargetTime)) data.playerTargetTime = 0.0f;
                 if (!Int32.TryParse(fields[(int)RaceField.hardReward], out data.hardReward)) data.hardReward = 0;
                 if (!Int32.TryParse(fields[(int)RaceField.softReward], out data.softReward)) data.softReward = 0;
                 if (!Int32.TryParse(fields[(int)RaceField.xpReward], out data.xpReward)) data.xpReward = 0;
@@ -615,7 +616,7 @@ public class RaceDB
                 data.heistHardCurrencyReward = fields[(int)RaceField.heistHardCurrencyReward];
                 data.heistRewardTexture = fields[(int)RaceField.heistRewardTexture];
                 
-                if ( !float.TryParse(fields[(int)RaceField.aiTargetTime], out data.aiTargetTime) ) data.aiTargetTime = 0.0f;
+                if ( !float.TryParse(fields[(int)RaceField.aiTargetTime], NumberStyles.Float, CultureInfo.InvariantCulture, out data.aiTargetTime) ) data.aiTargetTime = 0.0f;
                 data.aiVisual = fields[(int)RaceField.aiVisual];
 
                 // Class and mode are derived from the race ID text, not from any column.
@@ -634,7 +635,7 @@ public class RaceDB
                     data.heistGateTimes = new float[heistGateTimesStr.Length];
                     for (int j = 0; j < heistGateTimesStr.Length; j++)
                     {
-                        if (!float.TryParse(heistGateTimesStr[j], out data.heistGateTimes[j])) data.heistGateTimes[j] = 0.0f;
+                        if (!float.TryParse(heistGateTimesStr[j], NumberStyles.Float, CultureInfo.InvariantCulture, out data.heistGateTimes[j])) data.heistGateTimes[j] = 0.0f;
                     }
                 }
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Reflection;
+using System.Globalization;
 
 /// <summary>
 /// Scene singleton holding tuning defaults. Server values overwrite public fields in
@@ -784,7 +785,7 @@ public class Tuning : MonoBehaviour
 					carClass = (int)Mathf.Clamp(carClass, 0, tempStrings.Length - 1);
 					// A token that fails to parse leaves value at 0 rather than using the fallback
 					// field.
-					float.TryParse(tempStrings[carClass], out value);
+					float.TryParse(tempStrings[carClass], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 				}
 				break;
 			case "medium":
@@ -796,7 +797,7 @@ public class Tuning : MonoBehaviour
 				else
 				{
 					carClass = (int)Mathf.Clamp(carClass, 0, tempStrings.Length - 1);
-					float.TryParse(tempStrings[carClass], out value);
+					float.TryParse(tempStrings[carClass], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 				}
 				break;
 			case "hard":
@@ -808,7 +809,7 @@ public class Tuning : MonoBehaviour
 				else
 				{
 					carClass = (int)Mathf.Clamp(carClass, 0, tempStrings.Length - 1);
-					float.TryParse(tempStrings[carClass], out value);
+					float.TryParse(tempStrings[carClass], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 				}
 				break;
 			default:
@@ -820,7 +821,7 @@ public class Tuning : MonoBehaviour
 				else
 				{
 					carClass = (int)Mathf.Clamp(carClass, 0, tempStrings.Length - 1);
-					float.TryParse(tempStrings[carClass], out value);
+					float.TryParse(tempStrings[carClass], NumberStyles.Float, CultureInfo.InvariantCulture, out value);
 				}
 				break;
 		}
@@ -849,6 +850,9 @@ public class Tuning : MonoBehaviour
 			{
 				const string key = "levels";
 				tuningManager.Apply(this, field, key);
+				for (int i = 0; i < this.Levels.Length; i++) {
+					this.Levels[i].Level = i + 1;
+				}
 			}
 			else if (field.Name == "MapIconToggles")
 			{
