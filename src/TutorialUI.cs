@@ -22,6 +22,8 @@ public class TutorialUI : MonoBehaviour
 	private GameObject _flareObject;
 	private Vector3 _bgOrigPosition;
     private Vector3 _origBgScale;
+	private Vector3 _defaultBgScale;
+	private Vector3 _defaultBgPosition;
 	private Vector3 _startingBgScale;
 	public float _slideInDuration = 0.3f;
 	public float _slideInDelay = 0.0f;
@@ -137,6 +139,8 @@ public class TutorialUI : MonoBehaviour
 		_welcomeLabel3 = EB.Util.GetObjectExactMatch(_tutorialElementList[TutorialManager.TUTORIAL_UI_ELEMENTS.WELCOME]._gameObject, "Label_03");
 		_welcomeTapLabel = EB.Util.GetObjectExactMatch(_tutorialElementList[TutorialManager.TUTORIAL_UI_ELEMENTS.WELCOME]._gameObject, "Label_Tap");
 		_origBgScale = _messageBgObject.transform.localScale;
+		_defaultBgScale = _origBgScale;
+		_defaultBgPosition = _messageBgObject.transform.localPosition;
 		// The background starts at 20% of its height and scales back up to _origBgScale. For
 		// example, a y scale of 300 starts at 60.
 		_startingBgScale = new Vector3(_origBgScale.x, _origBgScale.y*0.2f, _origBgScale.z);
@@ -298,6 +302,11 @@ public class TutorialUI : MonoBehaviour
 						_origBgScale = new Vector3(1368, extraBgSize, 0f);
 						_messageBgObject.transform.localPosition = new Vector3(0f, bgPos, 1f);
 					}
+					else
+					{
+						_origBgScale = _defaultBgScale;
+						_messageBgObject.transform.localPosition = _defaultBgPosition;
+					}
 				}
 			}
 			else if(_tutorialElementList[TutorialManager.TUTORIAL_UI_ELEMENTS.PROMPT]._active)
@@ -324,6 +333,8 @@ public class TutorialUI : MonoBehaviour
 			{
 				_nameLabel.text = string.Empty;
 				NGUITools.SetActive(_portraitObject, false);
+				ReleaseTexture();
+				_portraitTextureName = null;
 			}
 
 			// Dequeue only after the label is filled. Reset the completion flag so DisplayNextItem
