@@ -119,14 +119,14 @@ public class UnlocksManager : MonoBehaviour, EB.Sparx.ISaveLoadInterface
     public IEnumerator Load(EB.Sparx.Id userId, Hashtable data)
     {
         // A missing "values" yields an empty list. Duplicates and ids already covered by defaults
-        // or unlock-all are dropped.
+        // are dropped.
         ArrayList tmp = EB.Dot.Array("values", data, new ArrayList());
         _unlocks.Clear();
 
         foreach (object o in tmp)
         {
             string id = o.ToString();
-            if (!string.IsNullOrEmpty(id) && !IsUnlocked(id))
+            if (!string.IsNullOrEmpty(id) && !_unlocks.Contains(id) && !_defaults.Contains(id))
             {
                 EB.Debug.LogWarning("adding unlock " + id);
                 _unlocks.Add(id);
