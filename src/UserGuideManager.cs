@@ -26,7 +26,7 @@ public class UserGuideManager : MonoBehaviour
 	/// </summary>
 	private EB.Action _onLossRestartCancel = null;
 	/// <summary>
-	/// Baseline for GetRacesSinceLastSuggestion. Within this class it is set only in Start.
+	/// Baseline for GetRacesSinceLastSuggestion. It is set in Start and each time a popup is displayed.
 	/// </summary>
 	private int _racesPlayedAtLastSuggestion = 0;
 	private bool _stayInGarage = false;
@@ -72,7 +72,7 @@ public class UserGuideManager : MonoBehaviour
   void Start()
   {
     // The baseline is GAMES_PLAYED at startup. The "N races since last suggestion" rules count
-    // from here.
+    // from here until the first suggestion.
     UpdateRacesPlayedAtLastSuggestion();
   }
 
@@ -545,6 +545,8 @@ public class UserGuideManager : MonoBehaviour
 	/// </summary>
 	private void DisplayPopup(CarDB.ENGINE_UPGRADE_CATEGORY category, int upgradeLevel, PromptType promptType)
 	{
+		UpdateRacesPlayedAtLastSuggestion();
+
 		//show the screen (UserGuideUpgradeUI), set the parameters and assign callback
 		// The garage stays under the popup; the loss restart flow's popup is shown over the results instead.
 		ShouldStayInGarage = _onLossRestartCancel == null;
