@@ -2,7 +2,7 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J06/J07 through the Player's path: the garage's Cars button, the class tabs, a car's tile, its details screen.
+// Through the Player's path: the garage's Cars button, the class tabs, a car's tile, its details screen.
 public class CarsTests
 {
     const string Dodge = "car_attribute_dodge_challenger_srt8";

@@ -2,7 +2,7 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J29/J30: the daily login reward and the daily goals, from the garage.
+// The daily login reward and the daily goals, from the garage.
 public class DailyTests
 {
     // The first day's coins are collected from the start-up popup and shown on the top bar; the same day the tray's

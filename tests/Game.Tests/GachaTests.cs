@@ -1,7 +1,7 @@
 using EB.Sparx;
 using Xunit;
 
-// J31: the prize boxes from the garage's box button.
+// The prize boxes from the garage's box button.
 public class GachaTests
 {
     const string Box = "NewGachaUI/Tab_Holder/GachaTab(Clone)/DraggablePanel/Grid/{0}(Clone)/Holder_Global/Panel_Button";

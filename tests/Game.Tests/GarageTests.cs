@@ -1,6 +1,6 @@
 using Xunit;
 
-// J05: the garage of a player who has finished the tutorial.
+// The garage of a player who has finished the tutorial.
 public class GarageTests
 {
     // Once the tutorial is done, the garage gives the active car the two holiday decals, behind the unlock that keeps

@@ -2,7 +2,7 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J02/J04/J05 through the Player's path: boot, the login screens, the splash, the name prompt and the garage.
+// Through the Player's path: boot, the login screens, the splash, the name prompt and the garage.
 public class LoginTests
 {
     // Accepting the terms signs the new player in as a guest; the main scene then shows the splash.

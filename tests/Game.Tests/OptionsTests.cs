@@ -4,7 +4,7 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J40/J41/J03/J48/J21: the options screen from the garage, logging out, a lost session, a new version, the quit question
+// The options screen from the garage, logging out, a lost session, a new version, the quit question
 // and the level-up popup.
 public class OptionsTests
 {

@@ -3,7 +3,7 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J32-J35, J47: the start-up popups in the garage one after another (waiting while the player has the store open), the
+// The start-up popups in the garage one after another (waiting while the player has the store open), the
 // message of the day, the flash sale, the store's sale and the Samsung reward.
 public class PopupTests
 {
@@ -76,7 +76,7 @@ public class PopupTests
         Assert.True(Profile.Instance.SoftCurrency > soft);
     }
 
-    // The Samsung reward (J47): on a desktop the garage's reward screen closes itself with nothing granted; the same
+    // The Samsung reward: on a desktop the garage's reward screen closes itself with nothing granted; the same
     // player on a Samsung Galaxy (DEVICE_MODEL, set for this test's run only) is shown it and granted 10 gold, 10000
     // coins and the Samsung vinyl, once.
     [Fact]

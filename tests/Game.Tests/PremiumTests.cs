@@ -3,7 +3,7 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J36 the premium membership from the fuel screen's banner; J10 a car promoted from the parts screen.
+// The premium membership from the fuel screen's banner; a car promoted from the parts screen.
 public class PremiumTests
 {
     // Joining from the fuel screen's banner goes to the store: unpaid it is refused; paid, the membership

@@ -6,9 +6,9 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J12/J13/J14/J15/J20/J22/J37: the map; drag, drift, heist, warehouse, lap and speed-trap races run by the master sequence
-// from it, to the results and back to the garage; online races against another account's car; the class unlock. J27/J28:
-// test track races and the tournament's prizes.
+// The map; drag, drift, heist, warehouse, lap and speed-trap races run by the master sequence from it, to the results
+// and back to the garage; online races against another account's car; the class unlock; test track races and the
+// tournament's prizes.
 public class RaceTests
 {
     const string Race = "e_story_01";
@@ -72,7 +72,7 @@ public class RaceTests
         return paid;
     }
 
-    // J12: the garage's Next shows class 1's races on the map, the race info following the icon picked; the race picked
+    // The garage's Next shows class 1's races on the map, the race info following the icon picked; the race picked
     // runs for a unit of fuel. The results pay the race's reward and the skill bonuses the HUD showed: the perfect
     // launch and each perfect or great shift.
     [Fact]
@@ -93,7 +93,7 @@ public class RaceTests
         Play.Run("tap MapUI/RaceInfo/Race_btn");
         Play.Run("frames 30");
         Assert.Equal(fuel - 1, Profile.Instance.Energy);
-        // J19/J18: the track loads behind the loading screen and its tip; the race's story popup greets the player.
+        // The track loads behind the loading screen and its tip; the race's story popup greets the player.
         Assert.Contains(Play.Label("LoadingUI/Label_Tip"), Enumerable.Range(0, 5).Select(i => EB.Localizer.GetString("ID_UI_TIP_" + i.ToString("00"))));
         const string Story = "StoryPopupUI/StoryPopupSmallItem(Clone)/AnchorLeft/DialogueAnchor/Dialogue/Text";
         Play.WaitFor(() => Program.FindActive(Story) != null && Play.Shown(Story) != "", 10);
@@ -110,7 +110,7 @@ public class RaceTests
     }
 
     // Staying at the red line in first gear blows the manifold: the engine dies, the lose banner plays out instead of
-    // the pre-results stamp, and the results pay nothing. Back in the garage the user guide (J39) suggests the engine,
+    // the pre-results stamp, and the results pay nothing. Back in the garage the user guide suggests the engine,
     // the garage staying under it, and its button opens that upgrade; Back returns to the garage.
     [Fact]
     public void StayingInFirstGearBlowsTheManifoldLosesPaysNothingAndTheGuideSuggestsAnUpgrade()
@@ -144,7 +144,7 @@ public class RaceTests
         ShowMe("ID_UI_PERF_UPGRADE_ENGINE");
     }
 
-    // J14: the story's drift race. The first corner is left alone: a missed corner, no boost, no bonus, and the car
+    // The story's drift race. The first corner is left alone: a missed corner, no boost, no bonus, and the car
     // brakes in it down to the speed its tires hold there; the second is drifted as its entrance lights up and let
     // go as the car comes out of the turn: a perfect entry and exit, a boost and a bonus. The braking loses the race
     // to the story's opponent.
@@ -196,7 +196,7 @@ public class RaceTests
         Assert.False(RaceManager.Instance.HasPlayerWon());
     }
 
-    // J15: the heist's gates have cumulative target times. Shifting far too early, the car reaches the first gate
+    // The heist's gates have cumulative target times. Shifting far too early, the car reaches the first gate
     // late and the second one's time runs out: that gate turns red and the heist ends there, lost with one gate of
     // three.
     [Fact]
@@ -218,7 +218,7 @@ public class RaceTests
         Assert.False(RaceManager.Instance.HasPlayerWon());
     }
 
-    // J15: on a phone (DEVICE_PLATFORM), the heist's oncoming traffic shows its arrow, and a finger swiped across the
+    // On a phone (DEVICE_PLATFORM), the heist's oncoming traffic shows its arrow, and a finger swiped across the
     // screen while it shows is read as the swerve it asks for: the car swerves right past the traffic.
     [Fact]
     public void OnAPhoneASwipeAcrossTheScreenSwervesFromTheOncomingTraffic()
@@ -507,7 +507,7 @@ public class RaceTests
         Assert.Equal(fuel, Profile.Instance.OnlineFuel);
     }
 
-    // J37: winning the last story race of class 1 (the others marked won, as their race types are not all playable
+    // Winning the last story race of class 1 (the others marked won, as their race types are not all playable
     // here) unlocks class 2; the map then offers class 2's used cars, and the chosen one is the player's.
     [Fact]
     public void CompletingClassOneLetsThePlayerChooseARewardCar()
@@ -535,7 +535,7 @@ public class RaceTests
         Assert.NotNull(Program.FindActive("MapUI"));
         Assert.False(ScreenManager.Instance.IsPopupOpen("ChooseCarUI"));
 
-        // J12: class 1's races refuse the class 2 car, before any fuel is spent.
+        // Class 1's races refuse the class 2 car, before any fuel is spent.
         int fuel = Profile.Instance.Energy;
         Play.Run("tap MapUI/MapTopBarUI/PreviousClassButton");
         Play.Run("wait 3");

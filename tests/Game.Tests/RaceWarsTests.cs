@@ -1,6 +1,6 @@
 using Xunit;
 
-// J25/J26: the race wars challenge against another player's car, and the boss pink-slip race.
+// The race wars challenge against another player's car, and the boss pink-slip race.
 public class RaceWarsTests
 {
     // Past e_story_06, the map's first-time flow brings up the challenge against the other player's car; won, the race

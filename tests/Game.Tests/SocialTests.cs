@@ -4,7 +4,7 @@ using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// J42-J45: the garage's game services (leaderboards, achievements), challenges inbox, Facebook and camera buttons for a
+// The garage's game services (leaderboards, achievements), challenges inbox, Facebook and camera buttons for a
 // signed-in guest.
 public class SocialTests
 {

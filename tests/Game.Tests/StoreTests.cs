@@ -1,7 +1,7 @@
 using EB.Sparx;
 using Xunit;
 
-// J24/J23/J46: the store from the top bar's add button, the fuel screen from the top bar's fuel gauge, the garage's
+// The store from the top bar's add button, the fuel screen from the top bar's fuel gauge, the garage's
 // offer tab.
 public class StoreTests
 {

@@ -1,6 +1,6 @@
 using Xunit;
 
-// J38: the tutorial's steps as TutorialManager numbers them, each shown where it takes place and done by what its
+// The tutorial's steps as TutorialManager numbers them, each shown where it takes place and done by what its
 // arrow points at.
 public class TutorialTests
 {

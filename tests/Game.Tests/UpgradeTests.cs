@@ -1,6 +1,6 @@
 using Xunit;
 
-// J08/J09: engine parts bought from the garage's Parts screen, their delivery times, delivered or paid for now.
+// Engine parts bought from the garage's Parts screen, their delivery times, delivered or paid for now.
 public class UpgradeTests
 {
     const CarDB.ENGINE_UPGRADE_CATEGORY Engine = CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE;

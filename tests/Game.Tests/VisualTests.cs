@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J11: paint, rims and a spoiler bought from the garage's Style screen.
+// Paint, rims and a spoiler bought from the garage's Style screen.
 public class VisualTests
 {
     const string List = "VisualUpgradeUI/ScrollListPanel(Clone)/contents/ScrollListItem";
