@@ -159,7 +159,7 @@ public class RenderQualitySettings : MonoBehaviour
 	private bool m_isInitialized = false;
 	public bool m_showOnStart = false;
 	
-	private string last_env_name = string.Empty;
+	private string last_env_key = string.Empty;
 	
 	static string m_platformInfoDEBUG;
 	private static RenderQualitySettings _this = null;
@@ -423,7 +423,7 @@ public class RenderQualitySettings : MonoBehaviour
 		string env_name = m_environmentSetting.ToString ().ToLower ();
 		string env_key = env_name + (SnowManager.Instance.IsSnowing()? "_snow":"");
 		// The asset is only reloaded when the environment or the snow state changes.
-		if(last_env_name != env_key)
+		if(last_env_key != env_key)
 		{
 			if(m_ShaderGlobal != null)
 			{
@@ -444,7 +444,7 @@ public class RenderQualitySettings : MonoBehaviour
 				EB.Debug.LogError("Couldn't load any render settings");
 			}
 			
-			last_env_name = env_key;
+			last_env_key = env_key;
 		}
 	
 		// Apply runs on every call, even without a reload, so globals and cameras are refreshed
