@@ -252,20 +252,8 @@ public class GoalProgressPanel : MonoBehaviour
 		
 		if(progress.Count > 0)
 		{
-			if(_reportingInProgress)
-			{
-				StartCoroutine(ShowProgressWhenIdle(new List<ObjectivesManager.ObjectiveData>(progress)));
-				return;
-			}
-			
-			foreach(ObjectivesManager.ObjectiveData ood in progress)
-			{
-				SetGoalProgress(ood.Objective.Id, ood.Name, ood.Objective.Current, ood.LastProgressShown, ood.Objective.Target);
-			}
-			
-			SetupGoals();
-			
-			StartCoroutine(WaitToReport());
+			// A report still animating clears its goals when it ends, so new ones wait for it.
+			StartCoroutine(ShowProgressWhenIdle(progress));
 		}
 	}
 	
