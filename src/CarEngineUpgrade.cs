@@ -633,10 +633,6 @@ public class CarEngineUpgrade : MonoBehaviour
         carEngine.SetupEngineUpgrades(Profile.Instance.Recipe, false);
 
         #endregion
-
-        // The prefab is only a source of values and is destroyed once its components and upgrade
-        // entries have been copied.
-        Destroy(prestigePrefab);
     }
 
     #region Upgrade Value Classes

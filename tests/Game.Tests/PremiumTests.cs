@@ -71,5 +71,13 @@ public class PremiumTests
         Assert.Equal(CarClass.CAR_CLASS.TWO, recipe.CarClass);
         Assert.Equal("car_attribute_dodge_challenger_srt8", recipe.PrestigeCar);
         Assert.Equal(-1, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+
+        // The next part bought is fitted on the prestige car, which then stands beside the car.
+        Profile.Instance.AddSoftCurrency(20000);
+        Play.Run("tap PerformanceUpgradeUI/FadePanels/Purchase/SoftCur_btn");
+        Play.Run("tap ConfirmationPerformanceUI/ButtonOk");
+        Play.Run("wait 1");
+        Assert.Equal(0, recipe.GetUpgrade(CarDB.ENGINE_UPGRADE_CATEGORY.ENGINE));
+        Assert.Single(GameObject.FindGameObjectsWithTag("Prestige"));
     }
 }
