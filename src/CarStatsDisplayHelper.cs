@@ -162,18 +162,17 @@ public class CarStatsDisplayHelper : MonoBehaviour
             case UserSettings.DIFFICULTY.NOVICE: difficultyMultD = 1; break;
         }
 
-		// difficultyMultA is computed but never read, so the result depends only on the recipe or
-		// the race's AI target time.
+		// The multiplier scales the time returned below.
 		difficultyMultA = 0.3333f * difficultyMultB + 0.3333f * difficultyMultC + 0.3333f * difficultyMultD;
 
 		// A null recipe falls back to the race's aiTargetTime.
 		if (recipe != null)		
 		{
-			return recipe.quartermile;
+			return recipe.quartermile * difficultyMultA;
 		}
 		else
 		{
-			return raceData.aiTargetTime;
+			return raceData.aiTargetTime * difficultyMultA;
 		}
 	}
 	

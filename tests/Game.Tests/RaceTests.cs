@@ -326,6 +326,23 @@ public class RaceTests
         Assert.Equal(Mathf.Round(speed).ToString(), Play.Label("ResultsUI/LabelPlayerVal"));
     }
 
+    // The race info rates a drag race by the player's quarter-mile time against the opponent's, the opponent's time
+    // allowing for the race's difficulty: a medium race (4 % slower) against a car a tenth of a second slower is easy.
+    [Fact]
+    public void TheMapRatesADragRaceAllowingForItsDifficulty()
+    {
+        Play.EnterGarage();
+        Profile.Instance.Recipe.quartermile = RaceDB.GetRaceDB("e_drag_ladder_01").aiTargetTime + 0.1f;
+        Play.Run("tap GarageUI/Next_btn/Background");
+        Play.Run("wait 6");
+        Play.Run("tap LOCATOR_MAP/Map/e_ladder/MapIcon");
+        Play.Run("wait 2");
+        Assert.Equal("ID_RACE_E_DRAG_LADDER_01_TITLE", Play.Label("MapUI/RaceInfo/Description"));
+        UISprite[] difficulty = GameObject.Find("MapUI").GetComponent<MapUI>()._difficulty;
+        Assert.Equal("difficulty_easy", difficulty[0].spriteName);
+        Assert.False(difficulty[1].enabled);
+    }
+
     // After a race the garage goes on to the map by itself; the race picked there is the one that runs and pays.
     [Fact]
     public void TheSecondRaceOfASessionIsTheOneChosenOnTheMap()
