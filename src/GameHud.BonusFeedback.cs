@@ -289,14 +289,13 @@ public partial class GameHud : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Hides the banner at once by deactivating every part. StopCoroutine by string only affects
-	/// coroutines that were started by name.
+	/// Hides the banner at once by deactivating every part, and stops its animation.
 	/// </summary>
 	public void CloseBonusFeedbackLbl()
 	{
 		if( _animatingBonusFeedback )
 		{
-			StopCoroutine("AnimateBonusFeedbackCoroutine");
+			StopCoroutine(_bonusFeedbackCoroutine);
 			StopCoroutine("BlinkBonusLabels");
 			
 			_bonusFeedbackBG.gameObject.SetActive( false );

@@ -509,7 +509,7 @@ public partial class GameHud : MonoBehaviour
         {
             // The bonus display runs as its own coroutine alongside this one, so closing this
             // label does not stop it by itself.
-            StartCoroutine(AnimateBonusFeedbackCoroutine(message.bonusAmount, message.color, message.stayOn));
+            _bonusFeedbackCoroutine = StartCoroutine(AnimateBonusFeedbackCoroutine(message.bonusAmount, message.color, message.stayOn));
         }
 
         if (message.audioEvent != null)
@@ -584,6 +584,6 @@ public partial class GameHud : MonoBehaviour
 
     public void AnimateBonusFeedback(float amt, Color color, bool stayOn)
     {
-        StartCoroutine(AnimateBonusFeedbackCoroutine(amt, color, stayOn));
+        _bonusFeedbackCoroutine = StartCoroutine(AnimateBonusFeedbackCoroutine(amt, color, stayOn));
     }
 }

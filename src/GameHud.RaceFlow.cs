@@ -487,7 +487,9 @@ public partial class GameHud : MonoBehaviour {
 		
 		// Stops the success and blink animations so they cannot restore colours or positions
 		// during the fail fade-out.
-		StopCoroutine("AnimateBonusFeedbackCoroutine");
+		if(_bonusFeedbackCoroutine != null) {
+			StopCoroutine(_bonusFeedbackCoroutine);
+		}
 		StopCoroutine("BlinkBonusLabels");
 		StopCoroutine("BlinkBonusLabelsUntilStopped");
 		

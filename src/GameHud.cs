@@ -247,6 +247,7 @@ public partial class GameHud : MonoBehaviour
 	private Vector3 _lapComplete_Color_OrigScale;
 	private bool _animatingFeedback;
 	private bool _animatingBonusFeedback;
+	private Coroutine _bonusFeedbackCoroutine;
 	private EZAnimation[] _feedbackBonusAnims = new EZAnimation[4];
 	private bool _awardDriftBonus;
 	private float _speedNeedleAngleMultiplier;

@@ -38,6 +38,11 @@ namespace UnityEngine
             Scheduler.Stop(this, c => c._methodName == methodName);
         }
 
+        public void StopCoroutine(Coroutine routine)
+        {
+            Scheduler.Stop(this, c => c == routine);
+        }
+
         public void StopAllCoroutines()
         {
             Scheduler.Stop(this, c => true);
