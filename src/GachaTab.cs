@@ -51,13 +51,6 @@ public class GachaTab : MonoBehaviour
 	{
 		_dragPanel = EB.Util.GetObjectExactMatch(this.gameObject, "DraggablePanel").GetComponent<UIDraggablePanel>();
 		_grid = EB.Util.GetObjectExactMatch(this.gameObject, "Grid").GetComponent<UIGrid>();
-		
-		TutorialHook hook = this.gameObject.GetComponent<TutorialHook>();
-		if (hook != null)
-		{
-			// Info is only set in Init, so this reads Info.name before Init has run.
-			hook._tutorialId = Info.name;
-		}
 	}
 	
 	public void Init(TabInfo info, NewGachaUI parent)
@@ -65,6 +58,12 @@ public class GachaTab : MonoBehaviour
 		info.TabComponent = this;
 		info.Parent = parent;
 		this.Info = info;
+		
+		TutorialHook hook = this.gameObject.GetComponent<TutorialHook>();
+		if (hook != null)
+		{
+			hook._tutorialId = Info.name;
+		}
 		
 		// Each cell is the box size plus half the spacing, so a 200-wide cell with 20 spacing
 		// gives a 210 cell width.
