@@ -25,6 +25,9 @@ public class MoviePlayer : MonoBehaviour
     public void Play(string name, EB.Action onComplete)
     {
         enabled = true;
+        // Set before StartCoroutine, which runs DoPlay up to its first yield and so clears it
+        // once the callback has run.
+        IsPlaying = true;
 
         StartCoroutine(
             DoPlay(name, ()=>
@@ -34,10 +37,6 @@ public class MoviePlayer : MonoBehaviour
                 }
             })
         );
-
-        // Set after StartCoroutine, which runs DoPlay up to its first yield and so has already
-        // cleared the flag; this leaves IsPlaying true once the callback has run.
-        IsPlaying = true;
     }
 
     IEnumerator DoPlay(string name, EB.Action onComplete)
