@@ -11,8 +11,6 @@ public class DriftLight : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		_thisSprite = gameObject.GetComponent<UISprite>();
-		
-		Destroy(gameObject);
 	}
 	
 		/// <summary>
