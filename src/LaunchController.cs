@@ -248,8 +248,8 @@ public class LaunchController : MonoBehaviour
             case UserSettings.DIFFICULTY.HARD:
             case UserSettings.DIFFICULTY.EXPERT:
             {
-                // Hard and expert AI launch in the great band, between the PERFECT and GREAT
-                // constants, so Launch grades them GREAT or PERFECT.
+                // Hard and expert AI launch between the PERFECT and GREAT constants, which Launch
+                // grades PERFECT; only expert AI also gets the perfect launch boost.
                 if (remainingTime >= PlayerController.GetStartShiftTimeConstant(PlayerController.START_SHIFT_QUALITY.PERFECT) && remainingTime < PlayerController.GetStartShiftTimeConstant(PlayerController.START_SHIFT_QUALITY.GREAT))
                 {
                     Launch(remainingTime);
